@@ -1,0 +1,127 @@
+using Raylib.Multidrop.commands;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.Properties;
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Media.Imaging;
+
+namespace Raylib.Multidrop.ViewModels
+{
+	class GraphPlotControlsViewModel : ViewModelCommons
+	{
+		#region PROPERTIES
+
+		CollectionViewSource TrackConfigsViewSource { get; set; }
+
+		public System.ComponentModel.ICollectionView TrackConfigs { get; set; }
+
+		CollectionViewSource _deviceConfiguration;
+		ICollectionView _deviceConfigurations;
+		public ICollectionView DeviceConfigurations
+		{
+			get { return _deviceConfigurations; }
+			private set
+			{
+				if (value != _deviceConfigurations)
+				{
+					_deviceConfigurations = value;
+					TriggerPropertyChanged("DeviceConfigurations");
+				}
+			}
+		}
+
+		public System.Windows.Input.ICommand StartPollingCommand
+		{
+			get { return Workspace.S.StartPolling; }
+		}
+
+		public SensorToGraphConfiguration DeviceSelection { get; set; }
+
+		#endregion
+
+		public readonly string GraphPlotPropertiesContentID = "Graph Controls";
+
+		public static string TrackListViewModelID = "TrackList";
+
+		public GraphPlotControlsViewModel() : base(Strings.GraphPlotPropertiesTitle)
+		{
+            // ContentId uses TrackListViewModelID, not GraphPlotPropertiesContentID, so layout
+            // lookups must use TrackList.
+            ContentId = TrackListViewModelID;
+			
+			var uri = new Uri("/Assets/property-blue.png", UriKind.RelativeOrAbsolute);
+			var icon = new BitmapImage();
+			{
+				// BeginInit and EndInit bracket UriSource so the image loads once with the source
+				// set.
+				icon.BeginInit();
+				icon.UriSource = uri;
+				icon.EndInit();
+			}
+			IconSource = icon;
+
+			// register for property change handling
+			Workspace.S.PropertyChanged += This_PropertyChanged;
+
+			// Init ui and data
+			populateTrackConfigs();
+			populateDeviceConfigs();
+
+			Title = "Select Connection";
+		}
+
+		/// <summary>
+		/// The static workspace keeps a reference to this handler, so this finalizer only runs once
+		/// that reference is gone.
+		/// </summary>
+		~GraphPlotControlsViewModel()
+		{
+			Workspace.S.PropertyChanged -= This_PropertyChanged;
+		}
+
+		private void This_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			// Both views are rebuilt when the set of sensor graph configurations on the workspace
+			// changes.
+			if (e.PropertyName == DataModelCommons.GetPropertyName((() => Workspace.S.CurrentSensorToGraphConfigs)))
+			{
+				populateTrackConfigs();
+				populateDeviceConfigs();
+			}
+		}
+
+		/// <summary>
+		/// Sets up the router that handles changing UI bindings for sensor/track configurations for the controls
+		/// </summary>
+		private void populateDeviceConfigs()
+		{
+			if (_deviceConfiguration == null)
+			{
+				_deviceConfiguration = new CollectionViewSource();
+			}
+			// The view source is reused and only its Source swapped; reassigning the View raises
+			// DeviceConfigurations changes only when the view object differs.
+			_deviceConfiguration.Source = Workspace.S.CurrentSensorToGraphConfigs;
+			DeviceConfigurations = _deviceConfiguration.View;
+		}
+
+		private void populateTrackConfigs()
+		{
+			// Track view is created once, and only once a selected configuration exists; later
+			// selection changes keep the first configuration's tracks.
+			if (TrackConfigsViewSource == null && Workspace.S.CurrentlySelectedSensorToGraphConfiguration != null)
+			{
+				TrackConfigsViewSource = new CollectionViewSource();
+				TrackConfigsViewSource.Source = Workspace.S.CurrentlySelectedSensorToGraphConfiguration.TrackConfigurations;
+				TrackConfigs = TrackConfigsViewSource.View;
+			}
+		}
+
+		public override void Dispose()
+		{
+
+		}
+	}
+}

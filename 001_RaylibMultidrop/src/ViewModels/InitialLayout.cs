@@ -1,0 +1,203 @@
+using Xceed.Wpf.AvalonDock.Layout;
+using System.Windows.Controls;
+using System.Linq;
+using Xceed.Wpf.AvalonDock;
+
+namespace Raylib.Multidrop.ViewModels
+{
+    /// <summary>
+    /// Layout strategy for AvalonDock that places chart documents in one horizontal group and value
+    /// and video documents in one vertical group, creating both groups on first use.
+    /// </summary>
+    class InitialLayout : ILayoutUpdateStrategy
+    {
+        public bool BeforeInsertAnchorable(LayoutRoot layout, LayoutAnchorable anchorableToShow, ILayoutContainer destinationContainer)
+        {
+            return false;
+        }
+
+        public void AfterInsertAnchorable(LayoutRoot layout, LayoutAnchorable anchorableShown)
+        {
+
+        }
+
+        LayoutDocumentPaneGroup vertical = new LayoutDocumentPaneGroup();
+        LayoutDocumentPaneGroup horizontal = new LayoutDocumentPaneGroup();
+
+        
+        public bool BeforeInsertDocument(LayoutRoot layout, LayoutDocument anchorableToShow, ILayoutContainer destinationContainer)
+        {
+            bool execute = false;
+            vertical.Orientation = Orientation.Vertical;
+            horizontal.Orientation = Orientation.Horizontal;
+            
+            LayoutPanel mypanel = null;
+            mypanel = layout.RootPanel;
+            // Walks down the first child of each nested LayoutPanel until it finds document groups
+            // or panes, and returns false when a panel has no children so AvalonDock falls back to
+            // its own placement.
+            while (!execute)
+            {
+                int docPaneCount = mypanel.Children.Count(o => o is LayoutDocumentPane);
+                int docPaneGrpCount = mypanel.Children.Count(o => o is LayoutDocumentPaneGroup);
+                if (docPaneGrpCount > 0)
+                {
+                    bool bvertical = false;
+                    bool bhorizontal = false;
+                    
+                    foreach (var item in mypanel.Children)
+                    {
+                        if(item as LayoutDocumentPaneGroup != null)
+                        {
+                            if((item as LayoutDocumentPaneGroup).Orientation == Orientation.Vertical)
+                            {
+                                // Adopts the groups already in the layout, so later inserts reuse
+                                // them instead of the fresh instances created with this object.
+                                vertical = item as LayoutDocumentPaneGroup;
+                                bvertical = true;
+                            }
+                            else if ((item as LayoutDocumentPaneGroup).Orientation == Orientation.Horizontal)
+                            {
+                                horizontal = item as LayoutDocumentPaneGroup;
+                                bhorizontal = true;
+                            }
+                        }
+                        if (bvertical)
+                        {
+                            if (bhorizontal)
+                            {
+                                break;
+                            }
+                        }
+
+                    }
+                    if (!bvertical)
+                    {
+                        // The vertical group goes first and the horizontal group last, which fixes
+                        // the order of the two groups on screen.
+                        mypanel.Children.Insert(0, vertical);
+                    }
+                    if (!bhorizontal)
+                    {
+                        mypanel.Children.Add(horizontal);
+                    }
+                    execute = true;
+                }
+                else if (docPaneCount > 0)
+                {
+                    // Always reads index 0 and steps i back after each move, so a loose document
+                    // pane at the front is moved into the horizontal group and the loop scans
+                    // again.
+                    for (int i = 0; i < mypanel.Children.Count; i++)
+                    {
+                        if(mypanel.Children[0] as LayoutDocumentPane != null)
+                        {
+                            horizontal.Children.Add(mypanel.Children[0] as LayoutDocumentPane);
+                            i--;
+                        }
+                    }
+                    // The loop has no exit on this path, so the next pass sees the groups just
+                    // added and takes the first branch.
+                    mypanel.Children.Add(horizontal);
+                    mypanel.Children.Add(vertical);
+                }
+                else if (mypanel.Children.Count > 0)
+                {
+                    if(mypanel.Children[0] as LayoutPanel != null)
+                    {
+                        mypanel = mypanel.Children[0] as LayoutPanel;
+                    }
+                }
+                else
+                {
+                    return false;
+                }
+            }
+
+
+            // A content type outside the three handled here lands in a new pane that is never
+            // attached to the layout.
+            LayoutDocumentPane target = new LayoutDocumentPane();
+            LayoutDocumentPaneGroup determinedTarget = vertical;
+            if (anchorableToShow.Content is GraphPlotViewModel)
+            {
+                determinedTarget = horizontal;
+                // Charts take pane 0 of the horizontal group, value displays pane 0 of the
+                // vertical group and video pane 1, so video sits beside the values.
+                target = checkPaneCountAndReturnTargetPane(determinedTarget, 2, 0);
+            }
+            else if(anchorableToShow.Content is DigitalValueViewModel)
+            {
+                determinedTarget = vertical;
+                target = checkPaneCountAndReturnTargetPane(determinedTarget, 2, 0);
+            }
+            else if(anchorableToShow.Content is VideoViewModel)
+            {
+                determinedTarget = vertical;
+                target = checkPaneCountAndReturnTargetPane(determinedTarget, 2, 1);
+            }
+ 
+            target.Children.Add(anchorableToShow);
+            anchorableToShow.IsActive = anchorableToShow.IsEnabled = true;
+            // Selects the document just added so it becomes the visible tab of its pane.
+            target.SelectedContentIndex = target.Children.Count - 1;
+            return true;
+        }
+
+        private LayoutDocumentPane checkPaneCountAndReturnTargetPane(LayoutDocumentPaneGroup target, int p1, int p2)
+        {
+            int docPaneCountInTargetGrp = target.Children.Count(o => o is LayoutDocumentPane);
+            // The count is reset to 0, so every call appends two more panes and then returns the
+            // pane at index p2 of the group; p1 is not read.
+            docPaneCountInTargetGrp = 0;
+            while (true)
+            {
+                switch (docPaneCountInTargetGrp)
+                {
+                    case 0:
+                        target.Children.Add(new LayoutDocumentPane());
+                        target.Children.Add(new LayoutDocumentPane());
+                        break;
+                    case 1:
+                        target.Children.Add(new LayoutDocumentPane());
+                        break;
+                    case 2:
+                        // With the count at 2 the index goes straight into the group's children,
+                        // so p2 must be 0 or 1.
+                        return target.Children[p2] as LayoutDocumentPane;
+                    default:
+                        foreach (var item in target.Children)
+                        {
+                            if(item as LayoutDocumentPane != null)
+                            {
+                                if(docPaneCountInTargetGrp++ == p2)
+                                return item as LayoutDocumentPane;
+                            }
+                        }
+                        break;
+                }
+                docPaneCountInTargetGrp++;
+            }
+        }
+
+        LayoutDocument finalSelected;
+
+        public LayoutDocument FinalSelected
+        {
+            get { return finalSelected; }
+            set { finalSelected = value; }
+        }
+
+        
+        /// <summary>
+        /// Remembers the last chart document inserted.
+        /// </summary>
+        public void AfterInsertDocument(LayoutRoot layout, LayoutDocument anchorableShown)
+        {
+            if(anchorableShown.Content is GraphPlotViewModel)
+            {
+                finalSelected = anchorableShown;
+            }
+        }
+    }
+}

@@ -1,0 +1,48 @@
+using System;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.Helpers;
+using System.Runtime.CompilerServices;
+using Raylib.Multidrop.Properties;
+using System.Threading.Tasks;
+using System.Windows;
+using SciChart.Charting.Visuals.TradeChart.Overview.NavigationBar;
+using Teldadex.AsciiTalk.ViewModels;
+using SciChart.Data.Model;
+using SciChart.Charting.Visuals.Axes;
+using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
+using Xceed.Wpf.Toolkit;
+using SciChart.Charting.ChartModifiers;
+using SciChart.Core.Framework.ServiceLocation;
+using SciChart.Charting.Model.ChartSeries;
+using SciChart.Core.Utility.Mouse;
+using System.Security.Policy;
+using SciChart.Charting.Visuals.Annotations;
+using SciChart.Charting.Visuals;
+using SciChart.Charting.Visuals.RenderableSeries;
+
+namespace Raylib.Multidrop.ViewModels
+{
+    /// <summary>
+    /// Review view model for log files; it keeps the base video review behaviour and only changes
+    /// what the title shows.
+    /// </summary>
+    internal class LogReviewViewModel : VideoReviewViewModel
+    {
+
+        public LogReviewViewModel(VideoReviewConfiguration config) : base(config)
+        {
+            Title = Strings.LogReview;
+            // Stores this concrete type in the configuration so the same view model kind is chosen
+            // again later.
+            config.type = typeof(LogReviewViewModel);
+        }
+
+        protected override async Task doOpenLogFile()
+        {
+            await base.doOpenLogFile();
+            // Set only after the base open completes, so the title shows the loaded log file's
+            // name instead of the generic caption.
+            Title = LogFileName;
+        }
+   }
+}

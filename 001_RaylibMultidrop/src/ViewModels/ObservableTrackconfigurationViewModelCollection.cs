@@ -1,0 +1,59 @@
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+
+namespace Raylib.Multidrop.ViewModels
+{
+    /// <summary>
+    /// View model list kept in step with a list of GraphTrackConfig, wrapping each new config with
+    /// a DigitalViewCommandFilter.
+    /// </summary>
+    class ObservableTrackconfigurationViewModelCollection : ObservableCollection<TrackConfigurationViewModel>
+    {
+        ObservableCollection<Raylib.Multidrop.model.GraphTrackConfig> linkage;
+        Raylib.Multidrop.model.IDeviceNameConfiguration config;
+
+        public ObservableTrackconfigurationViewModelCollection(ObservableCollection<Raylib.Multidrop.model.GraphTrackConfig> linkage, Raylib.Multidrop.model.IDeviceNameConfiguration config)
+        {
+            linkage.CollectionChanged += new NotifyCollectionChangedEventHandler(linkage_CollectionChanged);
+            this.config = config;
+            this.linkage = linkage;
+            
+        }
+
+        /// <summary>
+        /// The finalizer only runs once the source list no longer holds this handler, so in
+        /// practice the handler stays attached as long as the source list lives.
+        /// </summary>
+        ~ObservableTrackconfigurationViewModelCollection()
+        {
+            linkage.CollectionChanged -= new NotifyCollectionChangedEventHandler(linkage_CollectionChanged);
+        }
+
+        void linkage_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            switch (e.Action)
+            {
+                case NotifyCollectionChangedAction.Add:
+                    foreach (var item in e.NewItems)
+                    {
+                        TrackConfigurationViewModel tmp = new TrackConfigurationViewModel(item as Raylib.Multidrop.model.GraphTrackConfig, config);
+                        tmp.CommandFilter = new viewdatafilters.DigitalViewCommandFilter(tmp);
+                        this.Add(tmp);
+                    }
+                    break;
+                case NotifyCollectionChangedAction.Remove:
+                    // Removes at the source's starting index once per removed item, which assumes
+                    // both lists hold the same items in the same order.
+                    for (int i = 0; i < e.OldItems.Count; i++)
+                    {
+                        this.RemoveAt(e.OldStartingIndex);
+                    }
+                    break;
+                // Replace, Move and Reset are ignored, so after any of them the two lists can
+                // drift apart.
+                default:
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,109 @@
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.components;
+using System;
+using System.Collections.Generic;
+
+namespace Raylib.Multidrop.components
+{
+    class ExportThread : RecordingThread
+    {
+        int _dataIndexPointer = 0;
+        internal static ExportThread ExportDataSession(model.RecorderConfiguration rc)
+        {
+            ExportThread thread = new ExportThread(rc);
+            return thread;
+        }
+        public ExportThread(model.RecorderConfiguration rc) : base(rc, null) { }
+
+        protected override void doWork(object state)
+        {
+            double timeindex = 0;
+            bool iscomming = true;
+            // Each row advances timeindex by RecordingInterval * 1000, and timeindex is divided by
+            // 1000 again when converted to milliseconds; an interval of 5 gives a step of 5000 per
+            // row.
+            int inc = RecorderConfiguration.RecordingInterval * 1000;
+   // for recalculating the date time for each data element
+            DateTime starttime = DateTime.Now;
+
+            // WriteHeader must run first, because it returns the column count and sets
+            // _dataIndexPointer to the total number of channels, which sizes indexarray.
+            int linedatacounter = WriteHeader(starttime, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
+
+            //line data for speed optimization
+            DataRecorder.LineData ld = new DataRecorder.LineData();
+            // One slot per channel, counting session by session and then DataStore by DataStore;
+            // both passes below must walk that same order.
+            int[] indexarray = new int[_dataIndexPointer];
+            for (int index = 0; index < indexarray.Length; index++) { indexarray[index] = 0; } //default closest index should be the first one
+
+            while (!_cancellationToken.IsCancellationRequested && iscomming != false)
+            {
+                //First we check if any of the indexes can be incremented
+                _dataIndexPointer = 0;
+                // The export continues only while some channel still has entries after its current
+                // index. An empty list never keeps it going, since 0 < -1 is false.
+                iscomming = false;
+                foreach (DataSession<CommunicationData> tmpSession in _sessions)
+                {
+                    for (int dataIndex = 0; dataIndex < tmpSession.DataStore.Length; dataIndex++)
+                    {
+                        ICollection<ResponseData> tmpRDList = tmpSession.DataStore[dataIndex];
+                        int currentIndex = indexarray[_dataIndexPointer];
+                        if (tmpRDList.Count > 0)
+                        {
+                            indexarray[_dataIndexPointer] = findClosestResponseData(tmpRDList, currentIndex, timeindex);
+                        }
+                        iscomming |= (indexarray[_dataIndexPointer] < tmpRDList.Count - 1);
+                        _dataIndexPointer++;
+                    }
+                }
+                // Reset so the export pass addresses the same slots as the index pass.
+                _dataIndexPointer = 0;
+                //then we export it to the dataline
+                ld.Values = new double[linedatacounter];
+                foreach (DataSession<CommunicationData> tmpSession in _sessions)
+                {
+                    double tmpmaxscantime = double.MaxValue;
+                    for (int dataIndex = 0; dataIndex < tmpSession.DataStore.Length; dataIndex++)
+                    {
+                        int closestIndex = indexarray[_dataIndexPointer];
+                        ICollection<ResponseData> tmpRDList = tmpSession.DataStore[dataIndex];
+                        if (tmpRDList.Count == 0)
+                        {
+                            // An empty channel still fills its column, with 0, so later columns
+                            // stay aligned.
+                            ld.Values[_dataIndexPointer++] = 0;
+                            continue;
+                        }
+                        lock (tmpSession)
+                        {
+                            if (timeindex == 0)
+                            {
+                                tmpmaxscantime = timeindex;
+                            }
+                        }
+                        if (RecorderConfiguration.IncludeDateInTimeColumn)
+                        {
+                            DateTime currenttime = starttime.AddMilliseconds(tmpmaxscantime / 1000);
+                            ld.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0} {1:HH:mm:ss.fff}"), starttime.ToShortDateString(), currenttime);
+                        }
+                        else
+                        {
+                            ld.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0:HH:mm:ss.fff}"), starttime.AddMilliseconds(tmpmaxscantime / 1000));
+                        }
+                        _dataIndexPointer++;
+
+                    }
+                }
+                dr.WriteData(ld);
+                timeindex += inc;
+            }
+        }
+
+        private int findClosestResponseData(ICollection<ResponseData> responseList, int currentIndex, double timeindex)
+        {
+            return 0;
+        }
+    }
+}

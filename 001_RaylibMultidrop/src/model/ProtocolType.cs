@@ -1,0 +1,31 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Raylib.Multidrop.model
+{
+    [Serializable]
+    [XmlTypeAttribute(Namespace = "http://www.teldadex.de/asciitalk")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.33440")]
+    public enum ProtocolType
+    {
+        @default,
+
+        Serial,
+
+        RS232,
+
+        RS485,
+
+        Ethernet,
+
+        EthernetTCP,
+
+        EthernetUDP,
+
+        Profinet,
+
+        Profibus,
+
+        Modbus,
+    }
+}

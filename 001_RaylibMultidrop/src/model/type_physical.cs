@@ -1,0 +1,29 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Raylib.Multidrop.model
+{
+    [Serializable]
+    [XmlTypeAttribute(Namespace = "http://www.teldadex.de/asciitalk")]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.33440")]
+    public enum type_physical
+    {
+        not_specified,
+
+        Temperature,
+
+        Percent,
+
+        Seconds,
+
+        Milisecond,
+
+        Fahrenheit,
+
+        Celsius,
+
+        Energy,
+
+        CurrentmA,
+    }
+}

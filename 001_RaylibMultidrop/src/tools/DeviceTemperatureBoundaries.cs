@@ -1,0 +1,55 @@
+using System;
+using System.Text;
+
+using Raylib.Multidrop.components;
+
+namespace Raylib.Multidrop.tools
+{
+    /// <summary>
+    /// Starts with low at MaxValue and high at MinValue as "unset" markers, which FallbackSafety
+    /// detects.
+    /// </summary>
+    internal class DeviceTemperatureBoundaries
+    {
+	    public double low { get; set; }
+	    public double high { get; set; }
+
+        public DeviceTemperatureBoundaries()
+        {
+            high = double.MinValue;
+            low = double.MaxValue;
+        }
+
+        public void AddDeviceBoundaries(EstablishedDevice device)
+		{
+			if (device != null) {
+				double convertedLow, convertedHigh;
+				foreach (var TemperatureBoundary in device.DeviceTemperatureBoundaries.Values)
+				{
+                    convertedLow = model.Unit.Convert(device.TemperatureUnit, model.DataModel.S.ApplicationSettings.ApplicationTemperatureUnit, TemperatureBoundary.Item1);
+                    convertedHigh = model.Unit.Convert(device.TemperatureUnit, model.DataModel.S.ApplicationSettings.ApplicationTemperatureUnit, TemperatureBoundary.Item2);
+
+					// The extra comparisons against the opposite bound mean the first device
+					// boundary can only be taken once the other bound has been moved off its start
+					// value.
+					if (low > convertedLow && convertedLow>high)
+                        low = convertedLow;
+                    if (high < convertedHigh && convertedHigh > low)
+                        high = convertedHigh;
+				}
+			}
+		}
+
+        /// <summary>
+        /// Replaces only bounds still at their start markers; bounds already set are kept.
+        /// </summary>
+        public void FallbackSafety(double defaulHighValue = 3000, double defaultLowValue = -30)
+        {
+            if (high == double.MinValue)
+                high = defaulHighValue;
+            if (low == double.MaxValue)
+                low = defaultLowValue;
+        }
+
+	}
+}

@@ -1,0 +1,10 @@
+using IniFile;
+namespace StingrayFirmwareUpdateAPI
+{
+    /// <summary>
+    /// Empty type.
+    /// </summary>
+    class Timer
+    {
+    }
+}
