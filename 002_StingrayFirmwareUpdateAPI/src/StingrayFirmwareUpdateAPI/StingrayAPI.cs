@@ -31,6 +31,8 @@ namespace StingrayFirmwareUpdateAPI
         FOURWIRE = 2,
         HARTWIRE = 3,
         RECERVED = 4,
-        UNKNOWN = 5
+        UNKNOWN = 5,
+        HART_UNIT = HARTWIRE,
+        SERIAL_PORT = UNKNOWN
     }
 }
