@@ -59,8 +59,8 @@ namespace Raylib.Multidrop.components
                     builder.Append(header);
                 }
                 builder.AppendLine();
-                // Uses the current culture's default format, which is not the pattern DataReader
-                // parses with.
+                // The current culture's general format, which DataReader parses with
+                // CultureTools.GetDateTimePatternForHeader.
                 builder.Append(FileHeaders.StartTime.ToString());
                 foreach (String header in FileHeaders.CommandHeaders)
                 {

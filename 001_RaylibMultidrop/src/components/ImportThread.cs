@@ -19,7 +19,7 @@ namespace Raylib.Multidrop.components
     /// Reads a recorded log file on a long-running task and builds one DataSession per header block
     /// found in it.
     /// </summary>
-    class ImportThread
+    class ImportThread : IDisposable
     {
         private readonly String[] timePattern = CultureTools.GetTimePatternMs();
         private readonly String[] dateTimePattern = CultureTools.GetShortDateTimePatternMs();

@@ -1,6 +1,7 @@
 using Raylib.Multidrop.components.collections;
 using Raylib.Multidrop.components.protocol;
 using Raylib.Multidrop.engine.ResponsePipeline;
+using Raylib.Multidrop.engine;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.Properties;
 using Raylib.Multidrop.tools;

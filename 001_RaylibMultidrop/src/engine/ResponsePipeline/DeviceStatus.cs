@@ -1,4 +1,4 @@
-using Raylib.Multidrop.ViewModels.Workspace;
+using static Raylib.Multidrop.ViewModels.Workspace;
 using Raylib.Multidrop.components;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.events;

@@ -64,13 +64,13 @@ namespace Raylib.Multidrop.engine.alarms
                 {
                     // Hysteresis is a temperature span, so it is only scaled and not offset. With
                     // a scale of 1.8, a 2 degree Celsius band becomes 3.6.
-                    Setting.UpperHysteresis = original.UpperHysteresis * Units.Fahrenheit.Scale;
+                    Setting.UpperHysteresis = (float)(original.UpperHysteresis * Units.Fahrenheit.Scale);
                     updatedAlarms = true;
                 }
 
                 if (original.LowerHysteresis != changeDetection.LowerHysteresis)
                 {
-                    Setting.LowerHysteresis = original.LowerHysteresis * Units.Fahrenheit.Scale;
+                    Setting.LowerHysteresis = (float)(original.LowerHysteresis * Units.Fahrenheit.Scale);
                     updatedAlarms = true;
                 }
 

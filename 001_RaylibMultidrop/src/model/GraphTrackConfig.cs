@@ -1,0 +1,34 @@
+using System;
+using System.Drawing;
+using System.Xml.Serialization;
+
+namespace Raylib.Multidrop.model
+{
+    /// <summary>
+    /// One track of a graph: the command plotted for a device, optionally for one head only.
+    /// </summary>
+    [Serializable]
+    public class GraphTrackConfig : DataModelCommons
+    {
+        public CommandName CommandName { get; set; }
+        public Color TrackColor { get; set; }
+        public string TrackName { get; set; }
+        public bool IsActive { get; set; }
+        public bool IsVisible { get; set; }
+        public bool HeadIDEnabled { get; set; }
+        public int HeadID { get; set; }
+
+        [XmlIgnore]
+        internal SensorToGraphConfiguration Parent { get; set; }
+
+        public GraphTrackConfig()
+        {
+            IsVisible = true;
+        }
+
+        internal static GraphTrackConfig New(CommandName commandName, Color color, string trackName)
+        {
+            return new GraphTrackConfig { CommandName = commandName, TrackColor = color, TrackName = trackName, IsActive = true };
+        }
+    }
+}
