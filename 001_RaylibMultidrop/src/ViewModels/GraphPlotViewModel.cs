@@ -24,12 +24,9 @@ using System.Windows;
 using System.Windows.Media;
 using Raylib.Multidrop.ViewModels.scichart;
 using System.Threading;
-using SciChart.Charting.Common.Extensions;
-using SciChart.Charting.Visuals.TradeChart;
 using System.Linq;
 using Raylib.Multidrop.components.sciChart;
 using Raylib.Multidrop.engine.CommandAssociation;
-using SciChart.Charting.Common;
 using System.Windows.Input;
 using Raylib.Multidrop.types;
 

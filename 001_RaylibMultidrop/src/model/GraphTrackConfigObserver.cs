@@ -1,5 +1,4 @@
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Model.RenderableSeries;
 using System;
 
 namespace Raylib.Multidrop.model

@@ -1,6 +1,5 @@
 using Raylib.Multidrop.action;
 using SciChart.Charting.ChartModifiers;
-using SciChart.Charting.Visuals.TradeChart;
 using SciChart.Core.Utility;
 using SciChart.Core.Utility.Mouse;
 using System;

@@ -4,7 +4,6 @@ using SciChart.Charting.Numerics.TickProviders;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Core.Utility.Mouse;
 using SciChart.Data.Model;
-using SimpleWpfTutorial.ChartModifiers;
 using System;
 using System.Windows;
 

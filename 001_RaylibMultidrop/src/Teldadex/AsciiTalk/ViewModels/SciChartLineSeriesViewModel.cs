@@ -4,17 +4,12 @@ using System.Runtime.CompilerServices;
 using System.Windows.Media;
 using Raylib.Multidrop.ViewModels;
 using SciChart.Charting.ChartModifiers;
-using SciChart.Charting.Messaging;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Charting.Numerics.CoordinateCalculators;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.PaletteProviders;
 using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Charting.Visuals.RenderableSeries.Bands;
-using SciChart.Charting.Visuals.RenderableSeries.FastLine;
 using SciChart.Data.Numerics;
-using SciChart.Data.Numerics.PointResamplers;
 
 namespace Teldadex.AsciiTalk.ViewModels
 {
