@@ -18,7 +18,7 @@ namespace Raylib.Multidrop.Views
             InitializeComponent();
 
             lblQuestion.Content = question;
-            ((TextBox)txtAnswer).Text = defaultAnswer;
+            txtAnswer.Password = defaultAnswer;
             Title = string.Empty;
         }
 
@@ -33,7 +33,7 @@ namespace Raylib.Multidrop.Views
         /// </summary>
         private void Window_ContentRendered(object sender, EventArgs e)
         {
-            ((TextBoxBase)txtAnswer).SelectAll();
+            txtAnswer.SelectAll();
             txtAnswer.Focus();
         }
     }
