@@ -29,7 +29,7 @@ namespace Raylib.Multidrop.ViewModels
             set
             {
                 _DoubleUpDownFormatString = value;
-                TriggerPropertyChanged(this.GetPropertyName(() => this.DoubleUpDownFormatString));
+                TriggerPropertyChanged(GetPropertyName(() => this.DoubleUpDownFormatString));
             }
         }
 

@@ -575,9 +575,9 @@ namespace Raylib.Multidrop.ViewModels
 
 		protected LocItem<object>[] getDefaultsInteger(CommandDeclaration cmdDec)
 		{
-			// Enum and bitfield parameters never get presets; the same rule guards the float and
+			// Array and bitfield parameters never get presets; the same rule guards the float and
 			// string versions.
-			if ((cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.@enum) || (cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.bitfield))
+			if ((cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.array) || (cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.bitfield))
 			{
 				return null;
 			}
@@ -597,7 +597,7 @@ namespace Raylib.Multidrop.ViewModels
 
 		protected LocItem<object>[] getDefaultsFloat(CommandDeclaration cmdDec)
 		{
-			if ((cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.@enum) || (cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.bitfield))
+			if ((cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.array) || (cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.bitfield))
 			{
 				return null;
 			}
@@ -615,7 +615,7 @@ namespace Raylib.Multidrop.ViewModels
 
 		protected LocItem<object>[] getDefaultsString(CommandDeclaration cmdDec)
 		{
-			if ((cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.@enum) || (cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.bitfield))
+			if ((cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.array) || (cmdDec.ascii_cmd.return_type_modSpecified && cmdDec.ascii_cmd.return_type_mod == type_mod.bitfield))
 			{
 				return null;
 			}

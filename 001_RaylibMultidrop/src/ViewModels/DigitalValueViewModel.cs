@@ -431,7 +431,7 @@ namespace Raylib.Multidrop.ViewModels
             }
             // Commands without a physical type hide the unit. Only temperature gets a label. Other
             // physical types show an empty label but keep it visible.
-            if (value.Content.ascii_cmd.return_type_physical == type_physical.NONE) {
+            if (value.Content.ascii_cmd.return_type_physical == type_physical.not_specified) {
                 this.UnitVisible = false;
                 return;
             }
@@ -452,7 +452,7 @@ namespace Raylib.Multidrop.ViewModels
             // Decimal places are taken from the command only for decimal return types with a
             // declared fixed length. For example, fixed_length 3 gives "F3". Otherwise the default
             // "F1" is used.
-            if (value.Content.ascii_cmd.fixed_lengthSpecified && value.Content.ascii_cmd.return_type == type_list.dec) {
+            if (value.Content.ascii_cmd.fixed_lengthSpecified && value.Content.ascii_cmd.return_type == type_list.@float) {
                 doubleFormatString = String.Format("F{0}", value.Content.ascii_cmd.fixed_length);
             }
             else {

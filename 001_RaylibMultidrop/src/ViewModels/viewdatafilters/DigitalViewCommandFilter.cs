@@ -43,7 +43,7 @@ namespace Raylib.Multidrop.ViewModels.viewdatafilters
                         if (filterItem.Content.ascii_cmd.return_typeSpecified)
                         {
                             // if it returns a number, it may be valid for view
-                            if (filterItem.Content.ascii_cmd.return_type == type_list.decimal_number || filterItem.Content.ascii_cmd.return_type == type_list.integer)
+                            if (filterItem.Content.ascii_cmd.return_type == type_list.@float || filterItem.Content.ascii_cmd.return_type == type_list.integer)
                             {
 
                                 // A temperature without a return modifier skips this check and is
