@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.ViewModels;
+using Raylib.WPFCustomControls;
 
 namespace Raylib.Multidrop.Views
 {
@@ -35,6 +36,7 @@ namespace Raylib.Multidrop.Views
             NavigateBackCommand = NavigationCommands.BrowseBack;
             Navigated += (s, e) => (e.Content as FrameworkElement).DataContext = DataContext;
             Loaded += window_Loaded;
+            AddHandler(WizardControlButton.WizardFinishedEvent, new RoutedEventHandler((s, e) => DialogResult = true));
         }
 
         /// <summary>
