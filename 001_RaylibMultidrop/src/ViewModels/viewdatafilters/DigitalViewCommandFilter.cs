@@ -1,7 +1,6 @@
 using Raylib.Multidrop.components;
 using System.Windows;
 using Raylib.Multidrop.model;
-using Raylib.Multidrop.Serialization.DeviceModel.ASCII;
 
 namespace Raylib.Multidrop.ViewModels.viewdatafilters
     {

@@ -1,0 +1,138 @@
+using System.Collections.ObjectModel;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using Raylib.Multidrop.components.protocol;
+using Raylib.Multidrop.engine.alarms;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.tools;
+using Raylib.Multidrop.ViewModels;
+using Raylib.Multidrop.ViewModels.viewdatafilters;
+using Xunit;
+
+namespace Multidrop.Tests
+{
+    // Issue 8: what the view models compute without WPF (filters, alarm settings, the log pane,
+    // parameter view models over CommunicationData).
+    public class ViewModelTests
+    {
+        static CommandDeclaration Command(CommandName id, type_list type, type_physical physical, bool set = false)
+        {
+            return new CommandDeclaration
+            {
+                cmd_id = id,
+                set = set,
+                setSpecified = set,
+                ascii_cmd = new CommandDeclarationAscii_cmd { Value = "E", return_type = type, return_typeSpecified = true, return_type_physical = physical }
+            };
+        }
+
+        static CommunicationData Reply(CommandDeclaration command, string reply)
+        {
+            var data = new CommunicationData { CommandDeclaration = command, Protocol = new AsciiProtocol() };
+            data.DataStream.Add(new ResponseData(reply, 0));
+            return data;
+        }
+
+        [Fact]
+        public void DigitalViewOffersMeasuredNumbersOnly()
+        {
+            var track = new TrackConfigurationViewModel(new GraphTrackConfig(), new SensorToGraphConfiguration());
+            var filter = new DigitalViewCommandFilter(track);
+            bool keeps(CommandDeclaration c) => filter.Filter(new LocItem<CommandDeclaration>(c.cmd_id.ToString(), c));
+
+            Assert.True(keeps(Command(CommandName.Targettemperature, type_list.@float, type_physical.Temperature)));
+            Assert.True(keeps(Command(CommandName.Measuredattenuation, type_list.@float, type_physical.Percent)));
+            Assert.False(keeps(Command(CommandName.Emissivity, type_list.@float, type_physical.not_specified)));
+            Assert.False(keeps(Command(CommandName.Targettemperature, type_list.@string, type_physical.Temperature)));
+            Assert.False(keeps(Command(CommandName.Targettemperature, type_list.@float, type_physical.Temperature, set: true)));
+            Assert.False(filter.Filter(track));
+        }
+
+        [Fact]
+        public void GraphSettingsAddEachDeviceOnce()
+        {
+            var graph = new GraphConfiguration();
+            var settings = new GraphSettingsViewModel(graph);
+            var device = new SimulatorConfiguration { Name = "Sim 1" };
+
+            Assert.NotNull(settings.AddSensorFor(device));
+            Assert.Null(settings.AddSensorFor(device));
+            Assert.Equal("Sim 1", graph.Single().DeviceIdentification);
+            Assert.False(settings.DeviceFilter.Filter(device));
+        }
+
+        [Fact]
+        public void AlarmSettingsStartFromDefaultsAndReplaceTheRegisteredSetting()
+        {
+            var storage = new ObservableCollection<AlarmSetting>();
+            var alarms = new Alarms(storage, new AlarmSetting { UpperAlarmColor = Color.Red });
+            var device = new SimulatorConfiguration { Name = "Sim 1" };
+
+            var first = new AlarmSettingsViewModel(alarms, null, device, CommandName.Targettemperature, false, 0);
+            Assert.False(first.IsRegistered);
+            Assert.Equal(new[] { 0f, 0f, 90f, 100f, -1f }, new[] { first.Setting.LowerAlarm, first.Setting.LowerWarning, first.Setting.UpperWarning, first.Setting.UpperAlarm, first.Setting.MultidropID });
+            first.Setting.UpperAlarm = 500;
+            first.ApplySetting();
+            Assert.Equal(500f, storage.Single().UpperAlarm);
+            Assert.Equal(Color.Red, storage.Single().UpperAlarmColor);
+
+            var again = new AlarmSettingsViewModel(alarms, null, device, CommandName.Targettemperature, false, 0);
+            Assert.True(again.IsRegistered);
+            again.Setting.UpperAlarm = 600;
+            Assert.Equal(500f, storage.Single().UpperAlarm);
+            again.ApplySetting();
+            Assert.Equal(600f, storage.Single().UpperAlarm);
+            again.RemoveSetting();
+            Assert.Empty(storage);
+            Assert.False(new AlarmSettingsViewModel(alarms, null, device, CommandName.Targettemperature, true, 2).IsRegistered);
+        }
+
+        class InlineContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) { d(state); }
+        }
+
+        [Fact]
+        public void ApplicationLogShowsWhatIsLogged()
+        {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new InlineContext());
+            var entries = new ObservableCollection<LogEntry>();
+            new ListLogEntryLogger(entries);
+            SynchronizationContext.SetSynchronizationContext(previous);
+            var pane = new LoggingViewModel(entries);
+
+            Log.Error("port closed");
+
+            Assert.Contains(pane.LogEntries, e => e.Message == "port closed" && e.LogLevel == LogEntry.LEVEL.ERROR);
+        }
+
+        [Fact]
+        public void FloatParameterShowsTheLastReplyAndMarksEdits()
+        {
+            var command = Command(CommandName.Emissivity, type_list.@float, type_physical.not_specified, set: true);
+            var parameter = new ConfigurableFloatParameterViewModel(Reply(command, "!E0.950"), null, null);
+
+            Assert.Equal("0.950", parameter.Value);
+            Assert.Equal("F3", parameter.DoubleUpDownFormatString);
+            Assert.False(parameter.CanSave);
+            parameter.NewValue = 0.9f;
+            Assert.True(parameter.CanSave);
+        }
+
+        [Fact]
+        public void StatusValueOfAnArrayReplyGetsNoPresets()
+        {
+            var command = Command(CommandName.ErrorCode, type_list.integer, type_physical.not_specified);
+            command.ascii_cmd.return_type_mod = type_mod.array;
+            command.ascii_cmd.return_type_modSpecified = true;
+            command.@default = new[] { new default_value_choice { presets_i = new[] { new presets_iPreset { id = "NoError", Value = 3 } } } };
+
+            var status = new StatusValueViewModel(Reply(command, "!E3"), null);
+
+            Assert.Null(status.Presets);
+            Assert.Equal("3", status.Value);
+        }
+    }
+}
