@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.ViewModels.viewdatafilters;
@@ -20,6 +21,11 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         public IViewDataFilter DeviceFilter { get; private set; }
+
+        public ObservableCollection<IConnectionConfiguration> Devices
+        {
+            get { return DataModel.S.ConnectionConfigurations; }
+        }
 
         /// <summary>
         /// Parameter: the IConnectionConfiguration to draw.
