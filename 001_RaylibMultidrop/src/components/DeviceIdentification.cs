@@ -53,7 +53,7 @@ namespace Raylib.Multidrop.components
 
          // The order here fixes the DataStore indexes read below: 0 is the unique id, 1 the serial
          // number, 2 the firmware revision.
-         CommandName[] cmds = { CommandName.Uniqueidentifier, CommandName.Serialnumber, CommandName.BoxFirmwareRevision };
+         CommandName[] cmds = { CommandName.Unitidentification, CommandName.Serialnumber, CommandName.BoxFirmwareRevision };
          CommandDeclaration[] commands;
          var pt = SessionFactory.This.CreateTaskObject(cmds, com, new UserOperation(UserOperation.ExclusiveOperations.ONCE), p, out commands);
 

@@ -8,7 +8,6 @@ using Raylib.Multidrop.exceptions;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.engine;
 using System.Globalization;
-using Raylib.Multidrop.helper;
 
 namespace Raylib.Multidrop.components
 {

@@ -190,7 +190,7 @@ namespace Raylib.Multidrop.components
         {
             // Video is turned on if any include has it, and the poll interval takes the largest
             // value found.
-            if(deviceDeclaration.video == BooleanType.no)
+            if(deviceDeclaration.video == video_type.none)
             {
                 deviceDeclaration.video = includeDevice.video;
             }
@@ -234,7 +234,7 @@ namespace Raylib.Multidrop.components
 
             foreach(CommunicationModel protocol in deviceDeclaration.protocol)
             {
-                if(!protocol.typeSpecified || protocol.type == ProtocolType.none || protocol.type == this.type)
+                if(!protocol.typeSpecified || protocol.type == ProtocolType.@default || protocol.type == this.type)
                 {
                     // An ordinal string comparison, not a numeric one, so "10" sorts before "9".
                     // It keeps protocols whose minimum version is not above the device version.
@@ -255,7 +255,7 @@ namespace Raylib.Multidrop.components
 
             foreach(CommunicationModel protocol in includeDevice.protocol)
             {
-                if(!protocol.typeSpecified || protocol.type == ProtocolType.none || protocol.type == this.type)
+                if(!protocol.typeSpecified || protocol.type == ProtocolType.@default || protocol.type == this.type)
                 {
                     // Same test as CompareTo <= 0, written differently.
                     if(protocol.min_fw_version.CompareTo(fwVersion) < 1)

@@ -6,7 +6,6 @@ using Raylib.Multidrop.engine;
 using Raylib.Multidrop.exceptions;
 using System.Xml.Serialization;
 using Raylib.Multidrop.components;
-using Raylib.Multidrop.engine.modelenums;
 using System.Threading;
 using Raylib.Multidrop.components.protocol;
 using Raylib.Multidrop.components.collections;

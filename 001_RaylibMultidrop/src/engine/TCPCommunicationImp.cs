@@ -84,7 +84,7 @@ namespace Raylib.Multidrop.engine
         /// 	Gets the type.
         /// </summary>
         /// 		ProtocolType.Ethernet
-        public ProtocolType Type { get { return ProtocolType.Ethernet; } }
+        public model.ProtocolType Type { get { return model.ProtocolType.Ethernet; } }
 
         /// <summary>
         /// 	Gets or sets the communication configuration.

@@ -1,4 +1,3 @@
-using Raylib.Multidrop.extensions;
 using System;
 using System.Xml.Serialization;
 

@@ -10,7 +10,7 @@ namespace Raylib.Multidrop.model {
 	/// the stored address string and port rather than serialized directly.
 	/// </summary>
 	[Serializable]
-	public class EthernetConfiguration : DataModelCommons, IConnectionConfiguration, IComparable<Guid>, tools.logging.IConnectionConfigurationReadonly, engine.ILastKnowDeviceIdentificationData, engine.IPhysicalDeviceID
+	public class EthernetConfiguration : DataModelCommons, IConnectionConfiguration, IComparable<Guid>, IConnectionConfigurationReadonly, ILastKnowDeviceIdentificationData, engine.IPhysicalDeviceID
 	{
 		#region Properties
 		private string _name;
