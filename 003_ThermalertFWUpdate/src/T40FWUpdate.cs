@@ -226,7 +226,7 @@ namespace ThermalertFWUpdate
                     curr_port.WriteTimeout = 2000;
                     curr_port.WriteBufferSize = 128;
                     curr_port.ReadBufferSize = 128;
-                    curr_port.ReceivedBytesThreshold = 1;
+                    if (Type.GetType("Mono.Runtime") == null) curr_port.ReceivedBytesThreshold = 1; // not implemented by Mono
                     curr_port.Open();
                     Close.Enabled = true;
                     FWupdate.Enabled = false;
@@ -254,7 +254,7 @@ namespace ThermalertFWUpdate
                 // Wait for port to answer.
                 System.Threading.Thread.Sleep(100);
                 // Output answer.
-                ans = curr_port.ReadExisting();
+                ans = curr_port.BytesToRead > 0 ? curr_port.ReadExisting() : ""; // Mono's ReadExisting waits ReadTimeout and throws when nothing came
         
             }
         }

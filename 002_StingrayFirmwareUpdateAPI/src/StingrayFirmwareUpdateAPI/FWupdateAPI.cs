@@ -319,6 +319,14 @@ namespace StingrayFirmwareUpdateAPI
             }
         }
 
+        // Mono never raises DataReceived, so there the wait loops hand waiting bytes to the handler.
+        private static readonly bool onMono = Type.GetType("Mono.Runtime") != null;
+        private void PollReceived()
+        {
+            if (onMono && StingrayCommport.IsOpen && StingrayCommport.BytesToRead > 0)
+                DataReceivedHandler(StingrayCommport, null);
+        }
+
         private void DeleteFolder(string dir)
         {
             foreach (string d in Directory.GetFileSystemEntries(dir))
@@ -364,13 +372,13 @@ namespace StingrayFirmwareUpdateAPI
             {
                 fileName = file.Name;
             }
-            analogFile = rootPath + "\\" + fileName;
+            analogFile = Path.Combine(rootPath, fileName);
 
             foreach (System.IO.FileInfo file in root.GetFiles("*.srec"))
             {
                 fileName = file.Name;
             }
-            mainFile = rootPath + "\\" + fileName;
+            mainFile = Path.Combine(rootPath, fileName);
 
             try
             {
@@ -408,7 +416,7 @@ namespace StingrayFirmwareUpdateAPI
             StingrayCommport.WriteTimeout = 2000;
             StingrayCommport.WriteBufferSize = 128;
             StingrayCommport.ReadBufferSize = 128;
-            StingrayCommport.ReceivedBytesThreshold = 1;
+            if (!onMono) StingrayCommport.ReceivedBytesThreshold = 1; // not implemented by Mono, where 1 is the default anyway
             StingrayCommport.DataReceived += DataReceivedHandler;
         }
 
@@ -495,6 +503,7 @@ namespace StingrayFirmwareUpdateAPI
                 {
                     while (communicate_well)
                     {
+                        PollReceived();
                         if (current_cmd_answer.Contains("\r"))
                             break;
                     }
@@ -503,6 +512,7 @@ namespace StingrayFirmwareUpdateAPI
                 {
                     while (communicate_well)
                     {
+                        PollReceived();
                         if (current_cmd_answer == "")
                             break;
                     }
@@ -511,6 +521,7 @@ namespace StingrayFirmwareUpdateAPI
                 {
                     while (communicate_well)
                     {
+                        PollReceived();
                         if (current_cmd_answer.Length >= desired_answer_bytes_length)
                             break;
                     }

@@ -171,7 +171,7 @@ namespace StingrayHartPortAPI
             HartPort.DtrEnable = false;
             // A threshold of 1 raises DataReceived on the first byte, so a reply may arrive across
             // several handler calls.
-            HartPort.ReceivedBytesThreshold = 1;
+            if (!onMono) HartPort.ReceivedBytesThreshold = 1; // not implemented by Mono, where 1 is the default anyway
             HartPort.ReadBufferSize = 512;
             HartPort.WriteBufferSize = 2048;
             HartPort.ReadTimeout = 3000;
@@ -532,6 +532,7 @@ namespace StingrayHartPortAPI
                 // those fields being re-read on each pass.
                 do
                 {
+                    PollReceived();
                 }
                 while (!(ansReadCount >= 13 || com_rx_status == COM_RX_STATUS.TIME_OUT));
 
@@ -561,6 +562,7 @@ namespace StingrayHartPortAPI
                 // ansReadCount at 0, so this loop adds nothing. The line is then trimmed directly.
                 do
                 {
+                    PollReceived();
                 }
                 while (!(ReadLineCompelet == true || com_rx_status == COM_RX_STATUS.TIME_OUT));
 
@@ -593,6 +595,13 @@ namespace StingrayHartPortAPI
             Array.Clear(ansByte, 0, ansByte.Length);
             Array.Clear(ansChar, 0, ansByte.Length);
             return com_rx_status;
+        }
+        // Mono never raises DataReceived, so there the wait loops hand waiting bytes to the handler.
+        static readonly bool onMono = Type.GetType("Mono.Runtime") != null;
+        void PollReceived()
+        {
+            if (onMono && HartPort.IsOpen && HartPort.BytesToRead > 0)
+                HartPort_DataReceived(HartPort, null);
         }
         private void tmr_time_out_Elapsed(object sender, ElapsedEventArgs e)
         {
