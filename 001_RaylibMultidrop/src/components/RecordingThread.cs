@@ -12,7 +12,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static Raylib.Multidrop.model.ConnectionConfiguration;
 
 namespace Raylib.Multidrop.components
 {
