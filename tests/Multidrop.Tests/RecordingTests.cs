@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Raylib.Multidrop.components;
+using Raylib.Multidrop.components.collections;
+using Raylib.Multidrop.components.protocol;
+using Raylib.Multidrop.engine;
+using Raylib.Multidrop.engine.ResponsePipeline;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.tools;
+using Xunit;
+
+namespace Multidrop.Tests
+{
+    [Collection("Pipeline state")]
+    public class RecordingTests
+    {
+        /// <summary>
+        /// Builds pipelines the way the workspace does for its callers.
+        /// </summary>
+        class PipelineProvider : IPipelineProvider
+        {
+            public ChainOfResponsibility<ResponsePipelineData> GetPipelineFor(IConnectionConfiguration config, CommandDeclaration commandDeclaration, PipelineFlags flags)
+            {
+                ResponsePipelineFactory.PipelineFlags = flags;
+                return ResponsePipelineFactory.CreateUnitCorrectedPipeline();
+            }
+        }
+
+        static DataSession<CommunicationData> temperatureSession(ICollection<ResponseData> stream)
+        {
+            stream.SetUnitForCollection(Units.Celcius);
+            return new DataSession<CommunicationData> {
+                new CommunicationData {
+                    CommandDeclaration = new CommandDeclaration { ascii_cmd = new CommandDeclarationAscii_cmd { Value = "T", return_typeSpecified = true, return_type_physical = type_physical.Temperature } },
+                    ConnectionConfig = new ImportedDeviceConfiguration { Name = "dev" },
+                    CommandString = "?T",
+                    Protocol = new AsciiProtocol(),
+                    DataStream = stream
+                } };
+        }
+
+        static string newFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        static void assertRecording(string file, bool withRows)
+        {
+            string[] lines = File.ReadAllLines(file);
+            Assert.Equal("\tdev", lines[0]);
+            Assert.EndsWith("\t?T", lines[1]);
+            Assert.Equal("Time\t" + Units.Celcius.Abbreviation, lines[2]);
+            Assert.Equal(withRows, lines.Length > 3);
+            Assert.All(lines.Skip(3), l => Assert.Matches(@"^\d\d:\d\d:\d\d\S\d{3}\t23\S40$", l));
+        }
+
+        [Fact]
+        public void PolledDataIsRecordedAndTheFileRotatedAtTheSetTime()
+        {
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
+            string dir = newFolder();
+            // Rotation goes by hour and minute, so it happens at the start of the next minute.
+            var rc = new RecorderConfiguration { RecordFileName = Path.Combine(dir, "log.txt"), RecordingInterval = 20, RotateLogFile = true, LogRotationInterval = DateTime.Now.AddMinutes(1) };
+            var stream = new CircularBuffer<ResponseData>(1000, true);
+            var session = temperatureSession(stream);
+            var recording = RecordingThread.New(rc, new PipelineProvider()).Start(new[] { session });
+
+            var rotated = new string[0];
+            for (int i = 0; rotated.Length == 0 || i % 20 != 0; i++)
+            {
+                lock (stream)
+                {
+                    stream.Add(new ResponseData("!T23.4", (DateTime.Now - session.SessionStart).TotalMilliseconds * 1000));
+                }
+                Thread.Sleep(50);
+                rotated = Directory.GetFiles(dir).Where(f => !f.EndsWith(Path.DirectorySeparatorChar + "log.txt")).ToArray();
+                Assert.True(i < 1500, "no rotation");
+            }
+            recording.Stop().Wait();
+
+            assertRecording(Assert.Single(rotated), true);
+            assertRecording(rc.RecordFileName, true);
+            Directory.Delete(dir, true);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RecordedFileIsImportedWithTheSameValues(bool includeDate)
+        {
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
+            string dir = newFolder();
+            var rc = new RecorderConfiguration { RecordFileName = Path.Combine(dir, "log.txt") };
+            var start = DateTime.Now.Date.AddHours(10);
+            using (var recorder = new DataRecorder(File.Create(rc.RecordFileName)))
+            {
+                recorder.FileHeaders = new DataRecorder.Headers { DeviceNameHeaders = new[] { "dev", "dev" }, CommandHeaders = new[] { "?T", "?1T" }, Unit = new[] { "°C", "°F" }, StartTime = start };
+                recorder.WriteFileHeaders();
+                for (int i = 0; i < 3; i++)
+                {
+                    var time = start.AddMilliseconds(1500 * i);
+                    recorder.WriteData(new DataRecorder.LineData {
+                        TimeString = includeDate ? string.Format(CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0} {1:HH:mm:ss.fff}"), time.ToShortDateString(), time)
+                            : string.Format(CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0:HH:mm:ss.fff}"), time),
+                        Values = new[] { 20.5 + i, 100.5 - i }, Formatting = new[] { DataRecorder.LineData.DEFAULT, DataRecorder.LineData.DEFAULT } });
+                }
+            }
+
+            var sessions = new List<DataSession<CommunicationData>>();
+            using (var importer = ImportThread.ImportDataLog(rc).Start(sessions))
+            {
+                importer.Wait();
+            }
+
+            var session = Assert.Single(sessions);
+            Assert.Equal(start, session.SessionStart);
+            ResponsePipelineFactory.PipelineFlags = PipelineFlags.IMPORT_MODE;
+            var values = session.Select(data => {
+                var pipeline = ResponsePipelineFactory.CreateSimpleParserPipeline();
+                var request = new ResponsePipelineData { Protocol = data.Protocol, RawCommand = data.CommandDeclaration.ascii_cmd.Value };
+                return data.DataStream.Select(r => { request.Response = r; pipeline.HandleRequest(request); return FormattableString.Invariant($"{request.DResult}@{r.Timestamp}"); }).ToArray();
+            }).ToArray();
+            ResponsePipelineFactory.PipelineFlags = PipelineFlags.NONE;
+            Assert.Equal(new[] { "dev", "dev" }, session.Select(d => d.ConnectionConfig.Name));
+            Assert.Equal(new[] { Units.Celcius, Units.Fahrenheit }, session.Select(d => d.DataStream.GetUnitForCollection()));
+            Assert.Equal(new[] { "20.5@0", "21.5@1500000", "22.5@3000000" }, values[0]);
+            Assert.Equal(new[] { "100.5@0", "99.5@1500000", "98.5@3000000" }, values[1]);
+            Directory.Delete(dir, true);
+        }
+    }
+
+    public class DeviceParameterSaveFileTests
+    {
+        [Fact]
+        public void DeviceParametersAreSavedAndLoadedBack()
+        {
+            string file = Path.GetTempFileName();
+            var saved = new DeviceParameterSaveFile {
+                DeviceParameters = new List<Tuple<CommandName, string>> { Tuple.Create(CommandName.Serialnumber, "1234"), Tuple.Create(CommandName.ErrorCode, "0") },
+                HeadParameters = new[] { new List<Tuple<CommandName, string>> { Tuple.Create(CommandName.DeviceInternalTemperature, "25.5") } } };
+            Assert.True(saved.SaveData(file));
+
+            var loaded = new DeviceParameterSaveFile();
+            Assert.True(loaded.LoadData(file));
+            Assert.Equal(saved.DeviceParameters, loaded.DeviceParameters);
+            Assert.Equal(saved.HeadParameters, loaded.HeadParameters);
+            File.Delete(file);
+            Assert.False(loaded.LoadData(file));
+        }
+    }
+}
