@@ -27,6 +27,11 @@ namespace Multidrop.Tests
                 ResponsePipelineFactory.PipelineFlags = flags;
                 return ResponsePipelineFactory.CreateUnitCorrectedPipeline();
             }
+
+            public ChainOfResponsibility<ResponsePipelineData> GetNoTempCompensatedPipelineFor(IConnectionConfiguration config, CommandDeclaration commandDeclaration, PipelineFlags flags)
+            {
+                return GetPipelineFor(config, commandDeclaration, flags);
+            }
         }
 
         static DataSession<CommunicationData> temperatureSession(ICollection<ResponseData> stream)

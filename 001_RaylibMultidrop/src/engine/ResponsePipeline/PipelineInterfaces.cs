@@ -46,5 +46,10 @@ namespace Raylib.Multidrop.engine.ResponsePipeline
     public interface IPipelineProvider
     {
         ChainOfResponsibility<ResponsePipelineData> GetPipelineFor(IConnectionConfiguration config, CommandDeclaration commandDeclaration, PipelineFlags flags = PipelineFlags.NONE);
+
+        /// <summary>
+        /// The same without correction tables.
+        /// </summary>
+        ChainOfResponsibility<ResponsePipelineData> GetNoTempCompensatedPipelineFor(IConnectionConfiguration config, CommandDeclaration commandDeclaration, PipelineFlags flags = PipelineFlags.NONE);
     }
 }
