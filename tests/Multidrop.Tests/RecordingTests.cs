@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Raylib.Multidrop.components;
 using Raylib.Multidrop.components.collections;
 using Raylib.Multidrop.components.protocol;
@@ -65,7 +66,7 @@ namespace Multidrop.Tests
         }
 
         [Fact]
-        public void PolledDataIsRecordedAndTheFileRotatedAtTheSetTime()
+        public async Task PolledDataIsRecordedAndTheFileRotatedAtTheSetTime()
         {
             Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
             string dir = newFolder();
@@ -86,7 +87,7 @@ namespace Multidrop.Tests
                 rotated = Directory.GetFiles(dir).Where(f => !f.EndsWith(Path.DirectorySeparatorChar + "log.txt")).ToArray();
                 Assert.True(i < 1500, "no rotation");
             }
-            recording.Stop().Wait();
+            await recording.Stop();
 
             assertRecording(Assert.Single(rotated), true);
             assertRecording(rc.RecordFileName, true);
