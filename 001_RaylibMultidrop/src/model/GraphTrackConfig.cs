@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Xml.Serialization;
 
 namespace Raylib.Multidrop.model
 {
@@ -18,7 +17,6 @@ namespace Raylib.Multidrop.model
         public bool HeadIDEnabled { get; set; }
         public int HeadID { get; set; }
 
-        [XmlIgnore]
         internal SensorToGraphConfiguration Parent { get; set; }
 
         public GraphTrackConfig()
