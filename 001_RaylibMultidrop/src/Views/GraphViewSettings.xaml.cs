@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using Raylib.Multidrop.ViewModels;
+using Raylib.Multidrop.Views.popups;
 
 namespace Raylib.Multidrop.Views
 {
@@ -10,6 +13,17 @@ namespace Raylib.Multidrop.Views
         public GraphViewSettings()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Offers the connections the graph does not draw yet and adds the one picked.
+        /// </summary>
+        private void addDevice_Click(object sender, RoutedEventArgs e)
+        {
+            GraphSettingsViewModel settings = DataContext as GraphSettingsViewModel;
+            ConnectionSelection picker = new ConnectionSelection(settings.DeviceFilter) { Owner = Window.GetWindow(this) };
+            if (picker.ShowDialog() == true && settings.AddSensor.CanExecute(picker.DeviceSelection))
+                settings.AddSensor.Execute(picker.DeviceSelection);
         }
     }
 }
