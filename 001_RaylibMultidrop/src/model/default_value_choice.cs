@@ -36,6 +36,8 @@ namespace Raylib.Multidrop.model {
         
         private bool integerFieldSpecified;
         
+        private string stringField;
+        
         private CommandName min_bindField;
         
         private bool min_bindFieldSpecified;
@@ -186,6 +188,17 @@ namespace Raylib.Multidrop.model {
             }
             set {
                 this.integerFieldSpecified = value;
+            }
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("string")]
+        public string @string {
+            get {
+                return this.stringField;
+            }
+            set {
+                this.stringField = value;
             }
         }
         
