@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
-using Raylib.Multidrop.components.protocol;
+using Raylib.Multidrop.components;
 using Raylib.Multidrop.engine.alarms;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.tools;
@@ -12,8 +12,8 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 8: what the view models compute without WPF (filters, alarm settings, the log pane,
-    // parameter view models over CommunicationData).
+    // Issue 8: what the view models compute without WPF (filters, alarm settings, the log pane).
+    // The parameter view models cannot be built under Mono: their Presets setter uses WPF.
     public class ViewModelTests
     {
         static CommandDeclaration Command(CommandName id, type_list type, type_physical physical, bool set = false)
@@ -25,13 +25,6 @@ namespace Multidrop.Tests
                 setSpecified = set,
                 ascii_cmd = new CommandDeclarationAscii_cmd { Value = "E", return_type = type, return_typeSpecified = true, return_type_physical = physical }
             };
-        }
-
-        static CommunicationData Reply(CommandDeclaration command, string reply)
-        {
-            var data = new CommunicationData { CommandDeclaration = command, Protocol = new AsciiProtocol() };
-            data.DataStream.Add(new ResponseData(reply, 0));
-            return data;
         }
 
         [Fact]
@@ -50,11 +43,42 @@ namespace Multidrop.Tests
         }
 
         [Fact]
+        public void TrackOffersTheDeviceCommandsItsFilterKeepsAndStoresTheChoice()
+        {
+            var device = new SimulatorConfiguration("Sim track");
+            DataModel.S.ConnectionConfigurations.Add(device);
+            try
+            {
+                EstablishedDevice identified;
+                Assert.True(Workspace.S.GetEstablishedDevice(device, SessionFactory.This.FabCommunication(device), out identified));
+                var config = new GraphTrackConfig { CommandName = CommandName.DeviceInternalTemperature };
+                var track = new TrackConfigurationViewModel(config, new SensorToGraphConfiguration { DeviceIdentification = "Sim track" });
+                Assert.Same(device, track.Device);
+                Assert.Equal(CommandName.DeviceInternalTemperature, track.Command.Content.cmd_id);
+                Assert.Contains(track.Commands, c => c.Content.cmd_id == CommandName.Emissivity);
+
+                track.CommandFilter = new DigitalViewCommandFilter(track);
+                Assert.DoesNotContain(track.Commands, c => c.Content.cmd_id == CommandName.Emissivity);
+                Assert.Equal(CommandName.DeviceInternalTemperature, track.Command.Content.cmd_id);
+
+                track.CommandFilter = new AllCommandsFilter(track);
+                track.Command = track.Commands.First(c => c.Content.cmd_id == CommandName.Emissivity);
+                Assert.Equal(CommandName.Emissivity, config.CommandName);
+                Assert.Equal("Sim track " + track.Command.LocText, config.TrackName);
+            }
+            finally
+            {
+                Workspace.S.ClearEstablishedDeviceCache(device);
+                DataModel.S.ConnectionConfigurations.Remove(device);
+            }
+        }
+
+        [Fact]
         public void GraphSettingsAddEachDeviceOnce()
         {
             var graph = new GraphConfiguration();
             var settings = new GraphSettingsViewModel(graph);
-            var device = new SimulatorConfiguration { Name = "Sim 1" };
+            var device = new SimulatorConfiguration("Sim 1");
 
             Assert.NotNull(settings.AddSensorFor(device));
             Assert.Null(settings.AddSensorFor(device));
@@ -67,7 +91,7 @@ namespace Multidrop.Tests
         {
             var storage = new ObservableCollection<AlarmSetting>();
             var alarms = new Alarms(storage, new AlarmSetting { UpperAlarmColor = Color.Red });
-            var device = new SimulatorConfiguration { Name = "Sim 1" };
+            var device = new SimulatorConfiguration("Sim 1");
 
             var first = new AlarmSettingsViewModel(alarms, null, device, CommandName.Targettemperature, false, 0);
             Assert.False(first.IsRegistered);
@@ -106,33 +130,6 @@ namespace Multidrop.Tests
             Log.Error("port closed");
 
             Assert.Contains(pane.LogEntries, e => e.Message == "port closed" && e.LogLevel == LogEntry.LEVEL.ERROR);
-        }
-
-        [Fact]
-        public void FloatParameterShowsTheLastReplyAndMarksEdits()
-        {
-            var command = Command(CommandName.Emissivity, type_list.@float, type_physical.not_specified, set: true);
-            var parameter = new ConfigurableFloatParameterViewModel(Reply(command, "!E0.950"), null, null);
-
-            Assert.Equal("0.950", parameter.Value);
-            Assert.Equal("F3", parameter.DoubleUpDownFormatString);
-            Assert.False(parameter.CanSave);
-            parameter.NewValue = 0.9f;
-            Assert.True(parameter.CanSave);
-        }
-
-        [Fact]
-        public void StatusValueOfAnArrayReplyGetsNoPresets()
-        {
-            var command = Command(CommandName.ErrorCode, type_list.integer, type_physical.not_specified);
-            command.ascii_cmd.return_type_mod = type_mod.array;
-            command.ascii_cmd.return_type_modSpecified = true;
-            command.@default = new[] { new default_value_choice { presets_i = new[] { new presets_iPreset { id = "NoError", Value = 3 } } } };
-
-            var status = new StatusValueViewModel(Reply(command, "!E3"), null);
-
-            Assert.Null(status.Presets);
-            Assert.Equal("3", status.Value);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         public AlarmSettingsViewModel(IConnectionConfiguration device, CommandName cmdId, bool headIDEnabled, int headID)
-            : this(Workspace.S.AlarmsSubsystem, Workspace.S.GetEstablishedDeviceFromCache(device.Name), device, cmdId, headIDEnabled, headID)
+            : this(Workspace.S.AlarmsSubsystem, Workspace.S.GetEstablishedDevice(device.Name), device, cmdId, headIDEnabled, headID)
         {
         }
 

@@ -99,7 +99,7 @@ namespace Raylib.Multidrop.ViewModels
 
         /// <summary>
         /// The device is looked up by the configured name; its head and command are restored from
-        /// the track configuration when the established device is cached.
+        /// the track configuration.
         /// </summary>
         public DeviceConnectedViewModel(GraphTrackConfig trackConfiguration, IDeviceNameConfiguration nameConfiguration)
         {
@@ -114,9 +114,9 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// Only a restore keeps the configured device name and head untouched; it takes the device
-        /// from the cache, while a chosen device is fetched from the workspace. Returns true when
-        /// the device is established, so its heads and commands are known.
+        /// Only a restore keeps the configured device name and head untouched. Returns true when
+        /// the workspace knows the device (identified, or rebuilt from its stored identification),
+        /// so its heads and commands are known.
         /// </summary>
         protected virtual bool deviceChanged(IConnectionConfiguration value, bool restoreDeviceIdentificationFromConfig, int headID)
         {
@@ -126,9 +126,9 @@ namespace Raylib.Multidrop.ViewModels
                 nameConfiguration.DeviceIdentification = value.Name;
             }
             EstablishedDevice estDevice = null;
-            if (value != null && (restoreDeviceIdentificationFromConfig || !Workspace.S.GetEstablishedDevice(value, out estDevice)))
+            if (value != null)
             {
-                estDevice = Workspace.S.GetEstablishedDeviceFromCache(value.Name);
+                Workspace.S.GetEstablishedDevice(value, out estDevice);
             }
             setHeadIDList(estDevice);
             if (restoreDeviceIdentificationFromConfig)
