@@ -1,7 +1,6 @@
 using Raylib.Multidrop.components.collections;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.Properties;
-using Raylib.Multidrop.views;
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Media.Imaging;

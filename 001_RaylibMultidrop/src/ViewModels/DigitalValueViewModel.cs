@@ -10,10 +10,8 @@ using Raylib.Multidrop.ViewModels.viewdatafilters;
 using Raylib.Multidrop.engine.alarms;
 using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.events;
-using Raylib.Multidrop.gui.common;
 using Drawing = System.Drawing;
 using Raylib.Multidrop.components.datasession;
-using Raylib.Multidrop.gui.view;
 using System.Collections.Specialized;
 using Raylib.Multidrop.components.protocol;
 

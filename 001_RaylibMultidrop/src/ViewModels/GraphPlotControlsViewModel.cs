@@ -1,4 +1,3 @@
-using Raylib.Multidrop.commands;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.Properties;
 using System;

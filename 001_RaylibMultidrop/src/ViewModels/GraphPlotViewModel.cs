@@ -25,10 +25,7 @@ using System.Windows.Media;
 using Raylib.Multidrop.ViewModels.scichart;
 using System.Threading;
 using System.Linq;
-using Raylib.Multidrop.components.sciChart;
-using Raylib.Multidrop.engine.CommandAssociation;
 using System.Windows.Input;
-using Raylib.Multidrop.types;
 
 namespace Raylib.Multidrop.ViewModels
 {

@@ -1,6 +1,5 @@
 using System;
 using Raylib.Multidrop.model;
-using Raylib.Multidrop.Helpers;
 using System.Runtime.CompilerServices;
 using Raylib.Multidrop.Properties;
 using System.Threading.Tasks;

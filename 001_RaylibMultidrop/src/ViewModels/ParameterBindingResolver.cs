@@ -1,5 +1,4 @@
 using Raylib.Multidrop.model;
-using Raylib.Multidrop.view;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

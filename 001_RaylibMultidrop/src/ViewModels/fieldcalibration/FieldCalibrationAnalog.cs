@@ -3,10 +3,8 @@ using Raylib.Multidrop.components.protocol;
 using Raylib.Multidrop.engine;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.Properties;
-using Raylib.Multidrop.services.exceptions;
 using Raylib.Multidrop.tools;
 using Raylib.Multidrop.Views;
-using Raylib.Multidrop.services;
 using System;
 using Raylib.Multidrop.engine.ResponsePipeline;
 using System.Collections.Generic;
@@ -16,11 +14,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Raylib.Multidrop.ViewModels.settings;
 using WPFLocalizeExtension.Engine;
 using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.RenderableSeries;
-using Raylib.Multidrop.engine.api.communication;
 
 namespace Raylib.Multidrop.ViewModels.fieldcalibration
 {

@@ -1,4 +1,3 @@
-using Raylib.Multidrop.action;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Core.Utility;
 using SciChart.Core.Utility.Mouse;

@@ -1,4 +1,3 @@
-using Raylib.Multidrop.action;
 using Raylib.Multidrop.model;
 using SciChart.Charting;
 using SciChart.Charting.ChartModifiers;

@@ -1,4 +1,3 @@
-using Raylib.Multidrop.action;
 using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Numerics.TickProviders;
 using SciChart.Charting.Visuals.Axes;
