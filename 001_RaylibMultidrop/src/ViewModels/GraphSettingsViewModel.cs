@@ -1,4 +1,3 @@
-using System.Collections.ObjectModel;
 using System.Windows.Input;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.ViewModels.viewdatafilters;
@@ -21,11 +20,6 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         public IViewDataFilter DeviceFilter { get; private set; }
-
-        public ObservableCollection<IConnectionConfiguration> Devices
-        {
-            get { return DataModel.S.ConnectionConfigurations; }
-        }
 
         /// <summary>
         /// Parameter: the IConnectionConfiguration to draw.
