@@ -134,8 +134,21 @@ namespace Multidrop.Tests
         }
 
         [Fact]
-        public void MultidropDetectBaudRateFindsTheRateAndAddressAndTheDeviceIsIdentifiedThroughIt()
+        public void BaudRateAndMultidropAddressAreFoundAndTheDeviceIsIdentifiedThroughTheSearch()
         {
+            using (var device = new PtyDevice(-1))
+            {
+                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
+                serial.PortName = device.PortName;
+                serial.BaudRate = 1200;
+
+                using (var detect = new AutoDetectBaudRate(SessionFactory.This.FabCommunication(serial) as SerialPortCommunicationImp, 75))
+                {
+                    Assert.True(new EstablishedDevice().EstablishConnection(detect).Result);
+                    Assert.Equal(9600, detect.Config.BaudRate);
+                }
+            }
+
             using (var device = new PtyDevice(7))
             {
                 SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
