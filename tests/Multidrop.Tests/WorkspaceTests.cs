@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Threading;
+using Raylib.Multidrop.components;
+using Raylib.Multidrop.engine;
+using Raylib.Multidrop.engine.alarms;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.ViewModels;
+using Xunit;
+
+namespace Multidrop.Tests
+{
+    // Issue 9: polling the configured devices through the workspace, as the program joins it.
+    [Collection("Pipeline state")]
+    public class WorkspaceTests
+    {
+        /// <summary>
+        /// A simulator with one graph track for its target temperature.
+        /// </summary>
+        static SimulatorConfiguration configureSimulator(string name)
+        {
+            var device = new SimulatorConfiguration(name) { PollInterval = 20 };
+            var graph = new IDGraphConfiguration();
+            var sensor = new SensorToGraphConfiguration { DeviceIdentification = name };
+            sensor.AddSeriesConfiguration(name, CommandName.Targettemperature, System.Drawing.Color.Red);
+            graph.Add(sensor);
+            DataModel.S.ConnectionConfigurations.Add(device);
+            DataModel.S.ViewConfigurations.Add(graph);
+            return device;
+        }
+
+        static void cleanUp()
+        {
+            Workspace.S.StopPolling.Execute(null);
+            SpinWait.SpinUntil(() => !Workspace.S.IsPolling, 5000);
+            foreach (var device in DataModel.S.ConnectionConfigurations)
+                Workspace.S.ClearEstablishedDeviceCache(device);
+            DataModel.S.ConnectionConfigurations.Clear();
+            DataModel.S.ViewConfigurations.Clear();
+            DataModel.S.AlarmConfiguration.Clear();
+        }
+
+        static ICollection<ResponseData> polledReplies()
+        {
+            return DataModel.S.DataSessions.Single().Single().DataStream;
+        }
+
+        [Fact]
+        public void PollingPutsTheSimulatorsRepliesIntoTheDataSessions()
+        {
+            var device = configureSimulator("Polled sim");
+            var events = new List<string>();
+            Workspace.S.PollingEvent += (s, e) => events.Add(e.Start ? "start" : e.Stop ? "stop" : "restart");
+            Workspace.S.DataSessionsChanged += (s, e) => events.Add("sessions");
+            try
+            {
+                Workspace.S.StartPollingAsync().Wait();
+
+                Assert.True(Workspace.S.IsPolling);
+                var session = DataModel.S.DataSessions.Single();
+                Assert.Equal(device.PhysicalInterfaceKey, session.PhysicalInterfaceKey);
+                Assert.Equal(CommandName.Targettemperature, session.Single().CommandDeclaration.cmd_id);
+                Assert.Same(session, Workspace.S.CurrentlyActiveInterfaces.Single().Session);
+                Assert.True(SpinWait.SpinUntil(() => polledReplies().Count >= 3, 5000));
+                Assert.StartsWith("!T", polledReplies().First().Response);
+                Assert.Equal("DeviceSimulator", Workspace.S.GetEstablishedDeviceFromCache("Polled sim").BoxID);
+
+                Workspace.S.StopPolling.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => !Workspace.S.IsPolling, 5000));
+                Assert.Empty(DataModel.S.DataSessions);
+                Assert.Equal(new[] { "sessions", "start", "sessions", "stop" }, events);
+            }
+            finally
+            {
+                cleanUp();
+            }
+        }
+
+        [Fact]
+        public void DeviceCacheFallsBackToTheStoredIdentification()
+        {
+            var device = configureSimulator("Cached sim");
+            try
+            {
+                Assert.Null(Workspace.S.GetEstablishedDevice("Cached sim"));
+                EstablishedDevice established;
+                Assert.True(Workspace.S.GetEstablishedDevice(device, new DeviceSimulatorCommunicationImp(device), out established));
+                Assert.Same(established, Workspace.S.GetEstablishedDevice("Cached sim"));
+
+                // Identification stored the device's UID with the connection, so after clearing the
+                // cache the device is rebuilt from it without asking the device.
+                Workspace.S.ClearEstablishedDeviceCache(device);
+                Assert.Null(Workspace.S.GetEstablishedDeviceFromCache("Cached sim"));
+                var rebuilt = Workspace.S.GetEstablishedDevice("Cached sim");
+                Assert.IsType<PreviouslyEstablishedDevice>(rebuilt);
+                Assert.Equal("DeviceSimulator", rebuilt.BoxID);
+                Assert.Null(Workspace.S.GetEstablishedDevice("unknown"));
+            }
+            finally
+            {
+                cleanUp();
+            }
+        }
+
+        [Fact]
+        public void FunctionRunsOnThePolledLinkWhilePollingPauses()
+        {
+            var device = configureSimulator("Paused sim");
+            try
+            {
+                Workspace.S.StartPollingAsync().Wait();
+                var active = Workspace.S.CurrentlyActiveInterfaces.Single();
+                ICommunication used = null;
+                bool pausedDuringCall = false;
+
+                object result = Workspace.S.TryToStopPollAndInvokeFunction(device, (com, established) =>
+                {
+                    used = com;
+                    pausedDuringCall = active.Session.Task.Paused.IsSet;
+                    return Task.FromResult<object>(established.BoxID);
+                }).Result;
+
+                Assert.Equal("DeviceSimulator", result);
+                Assert.Same(active.com, used);
+                Assert.True(pausedDuringCall);
+                int count = polledReplies().Count;
+                Assert.True(SpinWait.SpinUntil(() => polledReplies().Count > count, 5000));
+            }
+            finally
+            {
+                cleanUp();
+            }
+        }
+
+        [Fact]
+        public void RecorderWritesThePolledValuesToTheConfiguredFile()
+        {
+            configureSimulator("Recorded sim");
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
+            DataModel.S.DataRecorderConfiguration.RecordFileName = file;
+            var recorderEvents = new List<bool>();
+            Workspace.S.DataRecorderEvent += (s, e) => recorderEvents.Add(e.Start);
+            try
+            {
+                Workspace.S.StartPollingAsync().Wait();
+                Workspace.S.StartRecording.Execute(null);
+                Assert.True(Workspace.S.IsRecording);
+                Thread.Sleep(1000);
+                Workspace.S.StopRecording.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => !Workspace.S.IsRecording, 5000));
+
+                string[] lines = File.ReadAllLines(file);
+                Assert.Contains(lines, l => l.Contains("Recorded sim"));
+                Assert.Contains(lines, l => l.Split('\t').Any(v => v.StartsWith("7") || v.StartsWith("8")));
+                Assert.Equal(new[] { true, false }, recorderEvents);
+            }
+            finally
+            {
+                cleanUp();
+                File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// The poll's relays read the replies on a dispatcher timer through the workspace's pipeline
+        /// into its alarms; here the test thread's dispatcher runs that timer's tick once.
+        /// </summary>
+        [Fact]
+        public void PolledValueOverTheLimitRaisesTheAlarm()
+        {
+            var device = configureSimulator("Alarmed sim");
+            DataModel.S.AlarmConfiguration.Add(new AlarmSetting
+            {
+                DeviceName = device.Name, CmdId = CommandName.Targettemperature, MultidropID = -1,
+                UpperAlarm = 700, UpperWarning = 600, LowerWarning = -10, LowerAlarm = -20
+            });
+            var raised = new List<AlarmState>();
+            Alarms.AlarmEventHandler handler = (s, e) => raised.Add(e.AlarmState);
+            Workspace.S.AlarmsSubsystem.Alarm += handler;
+            try
+            {
+                Workspace.S.StartPollingAsync().Wait();
+                Assert.True(SpinWait.SpinUntil(() => polledReplies().Count >= 2, 5000));
+                CommunicationData data = DataModel.S.DataSessions.Single().Single();
+                using (new AlarmAndErrorMessageRelay(data, data.ConnectionConfig))
+                {
+                    int count = polledReplies().Count;
+                    Assert.True(SpinWait.SpinUntil(() => polledReplies().Count > count, 5000));
+                    var frame = new DispatcherFrame();
+                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+                    Dispatcher.PushFrame(frame);
+                }
+                Assert.Equal(AlarmState.UPPERALARM, raised.First());
+            }
+            finally
+            {
+                Workspace.S.AlarmsSubsystem.Alarm -= handler;
+                cleanUp();
+            }
+        }
+    }
+}
