@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Raylib.Multidrop.commands;
 using Raylib.Multidrop.engine;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.exceptions;
-using Raylib.Multidrop.utilities;
 using System.IO;
 
 namespace Raylib.Multidrop.components

@@ -1,4 +1,3 @@
-using Raylib.Multidrop.components.settings;
 
 using System;
 using System.Net.NetworkInformation;

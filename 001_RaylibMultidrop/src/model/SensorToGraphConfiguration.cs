@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using Raylib.Multidrop.engine;
-using Raylib.Multidrop.engine.communication.Queries;
 
 namespace Raylib.Multidrop.model
 {
