@@ -1,6 +1,7 @@
 // Stand-in for Xceed AvalonDock (docking host). Plain: the layout model holds its panes; DockingManager
 // keeps its layout and hands each item of DocumentsSource/AnchorablesSource to LayoutUpdateStrategy,
 // or else to the first document pane. It draws nothing of its own.
+// LayoutItem wraps each pane's view model (Model); the pane styles set its title, id and icon.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -8,8 +9,27 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.AvalonDock.Layout;
+using System.Windows.Media;
 
+[assembly: System.Windows.Markup.XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/avalondock", "Xceed.Wpf.AvalonDock.Controls")]
 [assembly: System.Windows.Markup.XmlnsDefinition("http://schemas.xceed.com/wpf/xaml/avalondock", "Xceed.Wpf.AvalonDock")]
+
+namespace Xceed.Wpf.AvalonDock.Controls
+{
+    public class LayoutItem : FrameworkElement
+    {
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(LayoutItem));
+        public static readonly DependencyProperty ContentIdProperty = DependencyProperty.Register("ContentId", typeof(string), typeof(LayoutItem));
+        public static readonly DependencyProperty IconSourceProperty = DependencyProperty.Register("IconSource", typeof(ImageSource), typeof(LayoutItem));
+
+        public LayoutItem() { DataContext = this; }
+
+        public object Model { get; set; }
+        public string Title { get { return (string)GetValue(TitleProperty); } set { SetValue(TitleProperty, value); } }
+        public string ContentId { get { return (string)GetValue(ContentIdProperty); } set { SetValue(ContentIdProperty, value); } }
+        public ImageSource IconSource { get { return (ImageSource)GetValue(IconSourceProperty); } set { SetValue(IconSourceProperty, value); } }
+    }
+}
 
 namespace Xceed.Wpf.AvalonDock.Layout
 {
