@@ -112,7 +112,7 @@ namespace Raylib.Multidrop.ViewModels
         private string busyContent;
         private ObservableCollection<SensorToGraphConfiguration> currentSensorToGraphConfigs;
         private SensorToGraphConfiguration currentlySelectedSensorToGraphConfiguration;
-        private ICommand startPolling, stopPolling, restartPolling, startRecording, stopRecording, openConfiguration, addDevice;
+        private ICommand startPolling, stopPolling, restartPolling, startRecording, stopRecording, openConfiguration, addDevice, showDeviceConfiguration;
 
         private Workspace()
         {
@@ -316,6 +316,25 @@ namespace Raylib.Multidrop.ViewModels
             view.Dispose();
         }
 
+        /// <summary>
+        /// Opens the parameter pane of the device given as parameter, which writes through the
+        /// paused poll.
+        /// </summary>
+        public ICommand ShowDeviceConfiguration
+        {
+            get
+            {
+                return showDeviceConfiguration ?? (showDeviceConfiguration = new RelayCommand(p =>
+                {
+                    var config = p as IConnectionConfiguration;
+                    ViewModelCommons pane = Documents.FirstOrDefault(o => o is DeviceConfigurationViewModel && o.ContentId == config.Name + DeviceConfigurationViewModel.IDENTIFIER);
+                    if (pane == null)
+                        Documents.Add(pane = new DeviceConfigurationViewModel(config, new IParamWriterImplementation(this)));
+                    ActiveDocument = pane;
+                }, p => p is IConnectionConfiguration));
+            }
+        }
+
         public void ShowApplicationLogView()
         {
             if (loggingViewModel == null)
@@ -466,8 +485,6 @@ namespace Raylib.Multidrop.ViewModels
         /// </summary>
         public void UpdateVideoViewConfigWithDeviceSpecificData(EthernetConfiguration device, VideoViewConfig config)
         {
-            config.SelectedDeviceName = device.Name;
-            config.SelectedDeviceNameNew = device.Name;
             if (!config[0].TrackConfigurations.Any(o => o.CommandName == CommandName.Targettemperature))
                 config[0].AddSeriesConfiguration(device.Name, CommandName.Targettemperature, System.Drawing.Color.Red);
         }
