@@ -520,8 +520,11 @@ namespace Raylib.Multidrop.ViewModels
             {
                 return restartPolling ?? (restartPolling = new RelayCommand(async p =>
                 {
+                    bool recording = IsRecording;
                     await stopPollingAndRecording(false);
                     await StartPollingAsync(false);
+                    if (recording && !IsRecording)
+                        startRecordingNow();
                     raisePollingEvent(new PollEventArgs { Restart = true });
                 }));
             }
@@ -535,6 +538,8 @@ namespace Raylib.Multidrop.ViewModels
         {
             if (IsPolling) return;
             IsPolling = true;
+            graphTimer = new Timer(o => post(() => { UpdateGraphDataTick?.Invoke(this, EventArgs.Empty); UpdateGraphViewTick?.Invoke(this, EventArgs.Empty); }),
+                null, GRAPH_TICK_INTERVAL, GRAPH_TICK_INTERVAL);
             var tracks = polledTracks();
             foreach (var link in tracks.Keys.GroupBy(o => o.PhysicalInterfaceKey))
             {
@@ -563,8 +568,6 @@ namespace Raylib.Multidrop.ViewModels
                 task.Run();
                 DataModel.S.DataSessions.Add(session);
             }
-            graphTimer = new Timer(o => post(() => { UpdateGraphDataTick?.Invoke(this, EventArgs.Empty); UpdateGraphViewTick?.Invoke(this, EventArgs.Empty); }),
-                null, GRAPH_TICK_INTERVAL, GRAPH_TICK_INTERVAL);
             if (raiseEvent)
                 raisePollingEvent(new PollEventArgs { Start = true });
             if (DataModel.S.DataRecorderConfiguration.AutoStart)
