@@ -6,8 +6,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Raylib.Multidrop.components;
+using Raylib.Multidrop.components.protocol;
 using Raylib.Multidrop.engine;
 using Raylib.Multidrop.engine.alarms;
+using Raylib.Multidrop.engine.CalibrationCorrection;
+using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.ViewModels;
 using Xunit;
@@ -102,6 +105,35 @@ namespace Multidrop.Tests
             }
             finally
             {
+                cleanUp();
+            }
+        }
+
+        [Fact]
+        public void CorrectionTableOfTheDeviceCorrectsOnlyTheCompensatedPipeline()
+        {
+            var device = configureSimulator("Corrected sim");
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
+            try
+            {
+                EstablishedDevice established;
+                Workspace.S.GetEstablishedDevice(device, new DeviceSimulatorCommunicationImp(device), out established);
+                CommandDeclaration command = established.GetCommandListBox().First(o => o.cmd_id == CommandName.Targettemperature);
+                DataModel.S.CorrectionTables[established.BoxID + established.BoxSerialnumber + command.cmd_id + 0] =
+                    new List<CorrectionDataPoint> { new CorrectionDataPoint { Temperature = 1000, Correction = 10 } };
+                Func<ChainOfResponsibility<ResponsePipelineData>, double> run = pipeline =>
+                {
+                    var request = new ResponsePipelineData { Protocol = new AsciiProtocol(), RawCommand = "T", TemperatureUnit = Units.Celcius, Response = new ResponseData("!T500.0", 0) };
+                    pipeline.HandleRequest(request);
+                    return request.DResult;
+                };
+
+                Assert.Equal(505, run(Workspace.S.GetPipelineFor(device, command)), 3);
+                Assert.Equal(500, run(Workspace.S.GetNoTempCompensatedPipelineFor(device, command)), 3);
+            }
+            finally
+            {
+                DataModel.S.CorrectionTables.Clear();
                 cleanUp();
             }
         }
