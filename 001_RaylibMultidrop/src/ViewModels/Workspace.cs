@@ -106,7 +106,6 @@ namespace Raylib.Multidrop.ViewModels
         private DevicesListViewModel devicesViewModel;
         private ViewModelCommons loggingViewModel;
         private readonly ObservableCollection<LogEntry> logEntries = new ObservableCollection<LogEntry>();
-        private Log logger;
         private ViewModelCommons activeDocument;
         private bool isPolling, isRecording, uiPasswordUnLocked, lockButtonActive, busyIndicator;
         private string busyContent;
@@ -205,7 +204,7 @@ namespace Raylib.Multidrop.ViewModels
         public async void HandleMainWindowLoaded()
         {
             // The logger posts to the thread it is made on, so it is made here, on the UI thread.
-            logger = new ListLogEntryLogger(logEntries);
+            new ListLogEntryLogger(logEntries);
             DockManager.LayoutUpdateStrategy = new InitialLayout();
             LockButtonActive = !string.IsNullOrEmpty(Properties.Settings.Default.AdminPassword);
             devicesViewModel = new DevicesListViewModel();
