@@ -115,8 +115,7 @@ namespace Raylib.Multidrop.ViewModels
             }
 
 
-            // A content type outside the three handled here lands in a new pane that is never
-            // attached to the layout.
+            // A content type outside the three handled here is left to AvalonDock's own placement.
             LayoutDocumentPane target = new LayoutDocumentPane();
             LayoutDocumentPaneGroup determinedTarget = vertical;
             if (anchorableToShow.Content is GraphPlotViewModel)
@@ -136,6 +135,8 @@ namespace Raylib.Multidrop.ViewModels
                 determinedTarget = vertical;
                 target = checkPaneCountAndReturnTargetPane(determinedTarget, 2, 1);
             }
+            else
+                return false;
  
             target.Children.Add(anchorableToShow);
             anchorableToShow.IsActive = anchorableToShow.IsEnabled = true;
