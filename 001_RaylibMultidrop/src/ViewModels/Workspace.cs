@@ -248,14 +248,15 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// Opens a configuration file (parameter FileInfo or path), as the welcome page lists them.
+        /// Opens a configuration file (parameter FileInfo or path), as the welcome page lists them;
+        /// the one left is stored first, as on closing.
         /// </summary>
         public ICommand OpenConfiguration
         {
             get
             {
                 return openConfiguration ?? (openConfiguration = new RelayCommand(
-                    async p => await openConfigurationFile(p is FileInfo ? (p as FileInfo).FullName : p as string),
+                    async p => { DataModel.S.Store(ConfigurationFile); await openConfigurationFile(p is FileInfo ? (p as FileInfo).FullName : p as string); },
                     p => p is FileInfo || p is string));
             }
         }
