@@ -57,6 +57,16 @@ namespace Raylib.Multidrop
 			}
 		}
 
+		private void OpenApplicationSettings(object sender, RoutedEventArgs e)
+		{
+			var settings = new ApplicationSettingsViewModel { FinishButtonText = Strings.FinishButton };
+			Workspace.DocumentPaneSettings.Execute(settings);
+			settings.StoreSettings();
+			// Polling takes the unit when it starts.
+			if (settings.TemperatureUnitChanged && Workspace.S.IsPolling)
+				Workspace.S.RestartPolling.Execute(null);
+		}
+
 		private void Show_DevicesView(object sender, RoutedEventArgs e)
 		{
 			Workspace.S.DevicesViewModel.IsVisible = true;

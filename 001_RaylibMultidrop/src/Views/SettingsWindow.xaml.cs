@@ -142,6 +142,11 @@ namespace Raylib.Multidrop.Views
                 Title = Strings.MenuItemFieldCalibrationAnalogOutput;
                 settingsContent.Content = fd;
             }
+            else if (this.DataContext is ApplicationSettingsViewModel)
+            {
+                settingsContent.Content = new ApplicationSettingsView();
+                Title = Strings.SettingsTitle;
+            }
             else
             {
                 // Unmatched types are shown as raw content; WPF renders them via a data template
