@@ -17,6 +17,7 @@ using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.events;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.tools;
+using Raylib.Multidrop.ViewModels.fieldcalibration;
 using Raylib.Multidrop.Views;
 using Xceed.Wpf.AvalonDock;
 
@@ -112,6 +113,7 @@ namespace Raylib.Multidrop.ViewModels
         private ObservableCollection<SensorToGraphConfiguration> currentSensorToGraphConfigs;
         private SensorToGraphConfiguration currentlySelectedSensorToGraphConfiguration;
         private ICommand startPolling, stopPolling, restartPolling, startRecording, stopRecording, openConfiguration, addDevice, showDeviceConfiguration;
+        private ICommand showFieldCalibration, showAnalogOutputCalibration, showFiberChange;
 
         private Workspace()
         {
@@ -333,6 +335,47 @@ namespace Raylib.Multidrop.ViewModels
                     ActiveDocument = pane;
                 }, p => p is IConnectionConfiguration));
             }
+        }
+
+        /// <summary>
+        /// The one and two point temperature field calibration of the device given as parameter.
+        /// </summary>
+        public ICommand ShowFieldCalibration
+        {
+            get { return showFieldCalibration ?? (showFieldCalibration = deviceDialog(com => new FieldCalibration(MainWindow, com, this).ShowDialog())); }
+        }
+
+        public ICommand ShowAnalogOutputCalibration
+        {
+            get
+            {
+                return showAnalogOutputCalibration ?? (showAnalogOutputCalibration = deviceDialog(com =>
+                {
+                    var calibration = new FieldCalibrationAnalog(MainWindow, com, this);
+                    try { calibration.LoadDeviceValues(); }
+                    catch (Exception) { calibration.ExceptionHappens(); return; }
+                    DocumentPaneSettings.Execute(calibration);
+                    calibration.Dispose();
+                }));
+            }
+        }
+
+        public ICommand ShowFiberChange
+        {
+            get { return showFiberChange ?? (showFiberChange = deviceDialog(com => DocumentPaneSettings.Execute(new FiberChange(MainWindow, com)))); }
+        }
+
+        /// <summary>
+        /// Shows a dialog that talks to the device given as parameter over its link, polling paused
+        /// meanwhile.
+        /// </summary>
+        private ICommand deviceDialog(Action<GenericDeviceInterface> show)
+        {
+            return new RelayCommand(async p => await TryToStopPollAndInvokeFunction(p as IConnectionConfiguration, (com, device) =>
+            {
+                show(new GenericDeviceInterface(com, device));
+                return Task.FromResult<object>(null);
+            }), p => p is IConnectionConfiguration);
         }
 
         public void ShowApplicationLogView()
