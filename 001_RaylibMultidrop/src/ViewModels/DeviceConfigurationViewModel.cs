@@ -319,19 +319,14 @@ namespace Raylib.Multidrop.ViewModels
                             {
                                 try
                                 {
-                                    // This key ends with the multidrop address, or -1 when the
-                                    // connection is not IMultidrop. SelectedItem and the
-                                    // correction-table commands end it with HeadID instead. The
-                                    // two keys only match when those values are equal.
+                                    // The key ends with HeadID, as SelectedItem and the
+                                    // correction-table commands build it.
                                     if (estDevice != null)
                                         CorrectionTableLoaded =
                                             DataModel.S.CorrectionTables.ContainsKey(estDevice.BoxID +
                                                                                      estDevice.BoxSerialnumber +
                                                                                      data.CommandDeclaration.cmd_id.ToString() +
-                                                                                     (this.config is IMultidrop
-                                                                                          ? (this.config as IMultidrop)
-                                                                                              .MultidropAddress
-                                                                                          : -1));
+                                                                                     data.HeadID);
                                 }
                                 catch (Exception ex)
                                 {

@@ -140,10 +140,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
 
             token = cts.Token;
 
-            MaxGain = 0.1;
-            // MinGain is larger than MaxGain here. Because of that, the range test in
-            // checkIfGainOrOffesetAreOutOfRange flags every gain.
-            MinGain = 100d;
+            MaxGain = 100d;
+            MinGain = 0.1;
             MaxOffset = 200d;
             MinOffset = -200d;
 
@@ -234,9 +232,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             // 1.025641 ≈ 4.307692, so the offset is about -0.307692.
             Offset = LOW_CURRENT - ((((CurrentLow - offset) / gain)) * Gain);
 
-            // This returns true when a value is out of range. The caller treats true as success,
-            // so values are written only when a limit is exceeded.
-            return checkIfGainOrOffesetAreOutOfRange();
+            // The caller treats true as success, so values are written only when within range.
+            return !checkIfGainOrOffesetAreOutOfRange();
         }
 
         /// <summary>
@@ -247,6 +244,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         {
             OffsetOutOfRange = Offset < MinOffset || Offset > MaxOffset;
             GainOutOfRange = Gain < MinGain || Gain > MaxGain;
+            ShowInfo = OffsetOutOfRange || GainOutOfRange;
 
             return (OffsetOutOfRange || GainOutOfRange);
         }
@@ -258,7 +256,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             // unchanged.
             Offset = Offset + (currentbase - currentset);
 
-            return checkIfGainOrOffesetAreOutOfRange();
+            return !checkIfGainOrOffesetAreOutOfRange();
         }
 
         private RelayCommand _SetCurrentCommand;

@@ -354,7 +354,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                 // ResetFieldCalibration reports success, so ResetNeeded becomes true when the
                 // reset fails.
                 ResetNeeded = !await iface.ResetFieldCalibration(token);
-                if (ResetNeeded)
+                if (!ResetNeeded)
                 {
                     // Only the flag of the color mode that was just reset is cleared.
                     if (TwoColorMode)
