@@ -102,7 +102,7 @@ namespace Raylib.Multidrop.ViewModels
                     Settings.Default.AdminPassword = value;
                     Settings.Default.Save();
                     this.TriggerPropertyChanged(GetPropertyName(() => AdminPassword));
-                    Workspace.S.LockButtonActive = true;
+                    Workspace.S.LockButtonActive = value.Length > 0;
                 }
             }
         }
