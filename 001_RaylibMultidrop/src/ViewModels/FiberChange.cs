@@ -36,10 +36,11 @@ namespace Raylib.Multidrop.ViewModels
             CALIMODE = 0, READ_TOP_CALI, READ_BOTTOM_CALI, WRITE_TOP_TRANS, WRITE_BOTTOM_TRANS, SUCCESS
         }
 
-        private Window owner;
+        // The owner window is held as object, so the class also runs where WPF is missing.
+        private object owner;
         private GenericDeviceInterface com;
 
-        public FiberChange(Window owner, GenericDeviceInterface com)
+        public FiberChange(object owner, GenericDeviceInterface com)
         {
             this.owner = owner;
             this.com = com;

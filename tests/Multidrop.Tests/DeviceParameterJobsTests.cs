@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Raylib.Multidrop.components;
+using Raylib.Multidrop.components.protocol;
+using Raylib.Multidrop.engine;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.Properties;
+using Raylib.Multidrop.ViewModels;
+using Xunit;
+
+namespace Multidrop.Tests
+{
+    // Issue 11: the device parameter pane, loading a configuration and the fibre change, each
+    // ending in what the simulator stores.
+    [Collection("Pipeline state")]
+    public class DeviceParameterJobsTests
+    {
+        static string stored(SimulatorConfiguration device, string key)
+        {
+            return device.ResponseStorage.Single(o => o.Item1 == key).Item2;
+        }
+
+        [Fact]
+        public void ParametersAreReadAndAnEditedValueIsWrittenToTheDevice()
+        {
+            var device = new SimulatorConfiguration("Parameter sim");
+            try
+            {
+                var read = (DeviceConfiguration)Workspace.S.TryToStopPollAndInvokeFunction(device, Workspace.S.LoadDeviceConfig).Result;
+                CommunicationData emissivity = read.DeviceData.Single(o => o.CommandDeclaration.cmd_id == CommandName.Emissivity);
+                Assert.Equal("!E0.95", emissivity.DataStream.Last().Response);
+
+                Assert.True(new IParamWriterImplementation(Workspace.S).WriteParameter(emissivity, 0.9f).Result);
+                Assert.Equal("0.90", stored(device, "E"));
+                Assert.Equal("!E0.90", emissivity.DataStream.Last().Response);
+            }
+            finally
+            {
+                Workspace.S.ClearEstablishedDeviceCache(device);
+            }
+        }
+
+        [Fact]
+        public void LoadedConfigurationIsWrittenAsOneBatch()
+        {
+            var device = new SimulatorConfiguration("Configured sim");
+            // As the pane builds them: a saved parameter with its declaration, a command file line without.
+            Func<CommandDeclaration, string, CommunicationData> entry = (declaration, command) => new CommunicationData {
+                CommandDeclaration = declaration, CommandString = command, ConnectionConfig = device, Protocol = new AsciiProtocol(), DataStream = new List<ResponseData>() };
+            var parameters = new List<Tuple<CommunicationData, string>> {
+                Tuple.Create(entry(new CommandDeclaration { cmd_id = CommandName.Emissivity, ascii_cmd = new CommandDeclarationAscii_cmd { Value = "E" } }, null), "0.80"),
+                Tuple.Create(entry(null, "U"), "F") };
+            try
+            {
+                Assert.True(new IParamWriterImplementation(Workspace.S).BatchWriteParameter(parameters).Result);
+                Assert.Equal("0.80", stored(device, "E"));
+                Assert.Equal("F", stored(device, "U"));
+            }
+            finally
+            {
+                Workspace.S.ClearEstablishedDeviceCache(device);
+            }
+        }
+
+        [Fact]
+        public void FiberCodeWritesBothTransmissionsOverTheCalibrationReferences()
+        {
+            var device = new SimulatorConfiguration("Fiber sim");
+            foreach (var reply in new[] { "CC", "%XGTC", "%XGBC", "%XGT", "%XGB" })
+                device.ResponseStorage.Add(Tuple.Create(reply, reply == "%XGTC" ? "0.8" : "1.0"));
+            try
+            {
+                object done = Workspace.S.TryToStopPollAndInvokeFunction(device, (com, established) =>
+                {
+                    var change = new FiberChange(null, new GenericDeviceInterface(com, established)) { FiberCode = "1388 2710" };
+                    Assert.True(change.Transfer.CanExecute("new"));
+                    change.Transfer.Execute("new");
+                    return System.Threading.Tasks.Task.FromResult<object>(change.Instruction);
+                }).Result;
+
+                Assert.Equal(Strings.TransferComplete, done);
+                // Hex 1388 is 0.5 over the top reference 0.8, hex 2710 is 1.0 over 1.0.
+                Assert.Equal("0.625000", stored(device, "%XGT"));
+                Assert.Equal("1.000000", stored(device, "%XGB"));
+            }
+            finally
+            {
+                Workspace.S.ClearEstablishedDeviceCache(device);
+            }
+        }
+    }
+}
