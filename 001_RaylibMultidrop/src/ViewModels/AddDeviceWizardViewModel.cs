@@ -24,7 +24,8 @@ namespace Raylib.Multidrop.ViewModels
 {
     /// <summary>
     /// Holds the state of the add-device wizard for USB, HART, multidrop and Ethernet connections,
-    /// including device detection, bus scanning and name validation.
+    /// including device detection, bus scanning and name validation. The brush and the configuration
+    /// views are held as object, so the class also loads where WPF is missing.
     /// </summary>
     class AddDeviceWizardViewModel : ViewModelCommons, IDataWizard
     {
@@ -44,14 +45,14 @@ namespace Raylib.Multidrop.ViewModels
         volatile bool lockForwardNavigation;
 
         Regex _ipAddressPatternValidation = new Regex(@"^(?:(?:2[0-4]\d|25[0-5]|1\d{2}|[1-9]?\d)\.){3}(?:2[0-4]\d|25[0-5]|1\d{2}|[1-9]?\d)$");
-        Brush _buttonBackground = Brushes.LightGray;
+        object _buttonBackground;
         LocItem<ProtocolType>[] _communicationProtocols = LocItems.CommunicationProtocols;
         KeyValuePair<int, ExtendedEstablishedDevice> _currentMultidropDevice;
         LocItem<ProtocolType>[] _ipProtocols = LocItems.IPProtocols;
 
         bool _enableDeviceTypeSelection;
         string _selectedComPort;
-        UserControl _currentProtocolConfigurationView;
+        object _currentProtocolConfigurationView;
         LocItem<ProtocolType> _selectedProtocolType;
 
         string _iPAddress;
@@ -229,7 +230,7 @@ namespace Raylib.Multidrop.ViewModels
 
         public LocItem<ProtocolType> SelectedIPProtocol { get; set; }
 
-        public UserControl CurrentProtocolConfigurationView
+        public object CurrentProtocolConfigurationView
         {
             get { return _currentProtocolConfigurationView; }
             set
@@ -237,13 +238,13 @@ namespace Raylib.Multidrop.ViewModels
                 if (_currentProtocolConfigurationView != value)
                 {
                     _currentProtocolConfigurationView = value;
-                    this.TriggerPropertyChanged(GetPropertyName<UserControl>(() => CurrentProtocolConfigurationView));
+                    this.TriggerPropertyChanged(GetPropertyName<object>(() => CurrentProtocolConfigurationView));
                 }
             }
         }
 
-        public UserControl SerialConfigurationControl { get; set; }
-        public UserControl EthernetConfigurationControl { get; set; }
+        public object SerialConfigurationControl { get; set; }
+        public object EthernetConfigurationControl { get; set; }
 
         public string IPAddress
         {
@@ -426,7 +427,7 @@ namespace Raylib.Multidrop.ViewModels
 
         public Brush TestButtonBackground
         {
-            get { return _buttonBackground; }
+            get { return _buttonBackground as Brush ?? Brushes.LightGray; }
             set
             {
                 _buttonBackground = value;
@@ -477,13 +478,24 @@ namespace Raylib.Multidrop.ViewModels
                 // Index 1 of the protocol list is used for Ethernet and index 0 for the serial
                 // modes throughout this class.
                 this.SelectedProtocolType = LocItems.CommunicationProtocols[1];
+                EthernetConfiguration ethernet = (EthernetConfiguration)configuration;
+                this.Mode = ConnectionTypes.ETHERNET;
+                this.IPAddress = ethernet.IPv4Address;
+                this.Port = ethernet.Port.ToString();
+                this.SelectedIPProtocol = LocItems.IPProtocols[ethernet.UDP ? 1 : 0];
             }
             else if (configuration is ISerialPortConfiguration)
             {
                 this.SelectedProtocolType = LocItems.CommunicationProtocols[0];
+                this.MultidropAddress = (configuration as ISerialPortConfiguration).MultidropAddress;
             }
 
             this._connectionConfiguration = configuration;
+            // The form starts from the configuration's values.
+            this.UncheckedName = configuration.Name;
+            this._validName = true;
+            this.PollInterval = configuration.PollInterval;
+            this.MonitorDeviceStatus = configuration.MonitorDeviceStatus;
         }
 
         internal bool CanNavigateToDeviceTypeSelectionPage()
@@ -878,6 +890,7 @@ namespace Raylib.Multidrop.ViewModels
                                 EthernetConfiguration ecs = EthernetConfiguration.DefaultConfiguration();
                                 ecs.Port = int.Parse(Port);
                                 ecs.IPv4Address = IPAddress;
+                                ecs.UDP = UDP;
                                 ecs.Name = ecs.IPv4Address + " - " + ecs.Port;
 
                                 using (GenericDeviceInterface genericClient = new GenericDeviceInterface(ecs, false))
@@ -1032,7 +1045,7 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         public bool EthernetMode { get; set; }
-        public bool UDP { get; set; }
+        public bool UDP { get { return SelectedIPProtocol != null && SelectedIPProtocol.Content == ProtocolType.EthernetUDP; } }
         public Uri ForwardNavigation { get; set; }
         public Uri DeviceConfigurationPage { get; set; }
         public ConnectionTypes Mode { get; set; }
