@@ -112,7 +112,7 @@ namespace Raylib.Multidrop.ViewModels
         private string busyContent;
         private ObservableCollection<SensorToGraphConfiguration> currentSensorToGraphConfigs;
         private SensorToGraphConfiguration currentlySelectedSensorToGraphConfiguration;
-        private ICommand startPolling, stopPolling, restartPolling, startRecording, stopRecording, openConfiguration, addDevice, showDeviceConfiguration;
+        private ICommand startPolling, stopPolling, restartPolling, startRecording, stopRecording, openConfiguration, addDevice, editDevice, showDeviceConfiguration;
         private ICommand showFieldCalibration, showAnalogOutputCalibration, showFiberChange;
 
         private Workspace()
@@ -421,12 +421,23 @@ namespace Raylib.Multidrop.ViewModels
             {
                 return addDevice ?? (addDevice = new RelayCommand(p =>
                 {
-                    var window = new AdvancedDeviceConnection { Owner = MainWindow, DataContext = new AddDeviceWizardViewModel() };
+                    var wizard = new AddDeviceWizardViewModel();
+                    if (p is IConnectionConfiguration)
+                        wizard.ReadyForEdit((IConnectionConfiguration)p);
+                    var window = new AdvancedDeviceConnection { Owner = MainWindow, DataContext = wizard };
                     if (window.ShowDialog() == true)
                         FinishWizard(activeWizard);
                     activeWizard = null;
                 }));
             }
+        }
+
+        /// <summary>
+        /// Edits the connection given as parameter in the wizard, from its configuration page.
+        /// </summary>
+        public ICommand EditDevice
+        {
+            get { return editDevice ?? (editDevice = new RelayCommand(p => AddDevice.Execute(p), p => p is IConnectionConfiguration)); }
         }
 
         /// <summary>
@@ -455,11 +466,12 @@ namespace Raylib.Multidrop.ViewModels
         private static IEnumerable<IConnectionConfiguration> configurationsOf(AddDeviceWizardViewModel wizard)
         {
             var configs = new List<IConnectionConfiguration>();
-            if (wizard.ConnectionConfiguration != null)
+            if (wizard.ConnectionConfiguration != null && wizard.Mode != AddDeviceWizardViewModel.ConnectionTypes.ETHERNET)
                 configs.Add(wizard.ConnectionConfiguration as IConnectionConfiguration);
             else if (wizard.Mode == AddDeviceWizardViewModel.ConnectionTypes.ETHERNET)
             {
-                EthernetConfiguration ethernet = EthernetConfiguration.DefaultConfiguration();
+                // An edited connection takes the address, port and protocol of the form.
+                EthernetConfiguration ethernet = wizard.ConnectionConfiguration as EthernetConfiguration ?? EthernetConfiguration.DefaultConfiguration();
                 ethernet.IPv4Address = wizard.IPAddress;
                 ethernet.Port = int.Parse(wizard.Port);
                 ethernet.UDP = wizard.UDP;
