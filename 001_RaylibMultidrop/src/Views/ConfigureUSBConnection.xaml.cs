@@ -27,6 +27,8 @@ namespace Raylib.Multidrop.Views
 		{
 			updatePageNavigation();
             multidropCounter = 0;
+            // The form shows the first selected bus device, not the first one the scan found.
+            (DataContext as AddDeviceWizardViewModel).ConfigureMultidropDevice(multidropCounter);
 
             NavigationService.Navigating += this.NavigationService_Navigating;
 		}

@@ -53,6 +53,8 @@ namespace Raylib.Multidrop.Views
             listBoxInterfaces.SelectedItem = null;
             AdvancedDeviceConnection parent = this.Parent as AdvancedDeviceConnection;
             parent.CancelTokenSource.Cancel();
+            // The next page (the Ethernet test) gets a token that is not cancelled.
+            parent.CancelTokenSource = new System.Threading.CancellationTokenSource();
             NavigationService.Navigating -= NavigationService_Navigating;
         }
 
