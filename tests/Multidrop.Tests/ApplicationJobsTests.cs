@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using Raylib.Multidrop.engine;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.Properties;
+using Raylib.Multidrop.ViewModels;
+using Xunit;
+
+namespace Multidrop.Tests
+{
+    // Issue 11: the jobs of the main window that run without WPF: application settings and the welcome page's list.
+    [Collection("Pipeline state")]
+    public class ApplicationJobsTests
+    {
+        [Fact]
+        public void ApplicationSettingsSetTheUnitTheProgramShowsTheLockButtonAndAutostart()
+        {
+            string unit = Settings.Default.TemperatureUnit, password = Settings.Default.AdminPassword;
+            Settings.Default.TemperatureUnit = "C";
+            try
+            {
+                var settings = new ApplicationSettingsViewModel();
+                settings.TemperatureUnitSelection = settings.TemperatureUnitSelections[0];
+                settings.AutostartAfterAppStart = true;
+                settings.StoreSettings();
+
+                Assert.True(settings.TemperatureUnitChanged);
+                Assert.Same(Units.Fahrenheit, DataModel.S.ApplicationTemperatureUnit);
+                Assert.True(DataModel.S.ApplicationSettings.AutostartAfterAppStart);
+
+                settings.AdminPassword = " secret ";
+                Assert.Equal("secret", Settings.Default.AdminPassword);
+                Assert.True(Workspace.S.LockButtonActive);
+                settings.AdminPassword = "";
+                Assert.False(Workspace.S.LockButtonActive);
+            }
+            finally
+            {
+                DataModel.S.ApplicationSettings.AutostartAfterAppStart = false;
+                Settings.Default.TemperatureUnit = unit;
+                Settings.Default.AdminPassword = password;
+                Settings.Default.Save();
+            }
+        }
+
+        /// <summary>
+        /// The welcome page lists what the start opens: the newest stored configuration first. Opening
+        /// one (OpenConfiguration) needs WPF for the panes it opens.
+        /// </summary>
+        [Fact]
+        public void WelcomePageListsTheStoredConfigurationsNewestFirst()
+        {
+            string older = Path.Combine(Workspace.ConfigurationFolder, Path.GetRandomFileName() + Workspace.dataModelTypeAppendix);
+            string newer = Path.Combine(Workspace.ConfigurationFolder, Path.GetRandomFileName() + Workspace.dataModelTypeAppendix);
+            try
+            {
+                foreach (string file in new[] { older, newer })
+                    DataModel.S.Store(file);
+                File.SetLastWriteTime(older, DateTime.Now.AddDays(1));
+                File.SetLastWriteTime(newer, DateTime.Now.AddDays(2));
+
+                var page = new RecentlyUsedConfigurationsViewModel(Workspace.RecentConfigurations());
+
+                Assert.Equal(new[] { newer, older }, page.Configurations.Take(2).Select(o => o.FullName));
+            }
+            finally
+            {
+                File.Delete(older);
+                File.Delete(newer);
+            }
+        }
+    }
+}
