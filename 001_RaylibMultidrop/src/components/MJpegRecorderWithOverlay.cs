@@ -72,7 +72,7 @@ namespace Raylib.Multidrop.components
                     if (recordingFilename != String.Empty)
                     {
                         startFFmpeg(recordingFilename);
-                        lastStopWatchTimeStamp = (stopwatch.ElapsedMilliseconds) - maxFramerate; // hack oder fix
+                        lastStopWatchTimeStamp = (stopwatch.ElapsedMilliseconds) - maxFrameTime; // hack oder fix
                     }
                 }
                 frameRateMeasurementDone = true;

@@ -284,7 +284,7 @@ namespace Raylib.Multidrop.components
                     if (recordingFilename != String.Empty)
                     {
                         startFFmpeg(recordingFilename);
-                        lastStopWatchTimeStamp = stopwatch.ElapsedMilliseconds - maxFramerate;
+                        lastStopWatchTimeStamp = stopwatch.ElapsedMilliseconds - maxFrameTime;
                     }
                 }
                 frameRateMeasurementDone = true;

@@ -1,0 +1,90 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Raylib.Multidrop.components;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.tools;
+using Xunit;
+
+namespace Multidrop.Tests
+{
+    // Issue 11: the video pane's recording (ffmpeg through the NReco stand-in; needs Debian's ffmpeg).
+    public class VideoAndRecorderJobsTests
+    {
+        /// <summary>
+        /// The UI thread the decoder posts decoded frames to; there is none here, so posts are counted only.
+        /// </summary>
+        class CountingContext : SynchronizationContext
+        {
+            public int Posts;
+            public override void Post(SendOrPostCallback d, object state) { Interlocked.Increment(ref Posts); }
+        }
+
+        /// <summary>
+        /// A camera on 127.0.0.1: an MJPEG stream of the frames, 200 ms apart, then the end of the stream.
+        /// </summary>
+        static void serve(TcpListener listener, byte[] frame, int count)
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            using (NetworkStream stream = client.GetStream())
+            {
+                var request = new StreamReader(stream, Encoding.ASCII);
+                while (request.ReadLine() != string.Empty) { }
+                byte[] header = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=frame\r\n\r\n");
+                stream.Write(header, 0, header.Length);
+                for (int i = 0; i < count; i++)
+                {
+                    byte[] part = Encoding.ASCII.GetBytes("--frame\r\nContent-Type: image/jpeg\r\nContent-Length: " + frame.Length + "\r\n\r\n");
+                    stream.Write(part, 0, part.Length);
+                    stream.Write(frame, 0, frame.Length);
+                    stream.Write(new byte[] { 13, 10 }, 0, 2);
+                    Thread.Sleep(200);
+                }
+            }
+        }
+
+        [Fact]
+        public void StreamIsRecordedFromItsFirstFrameWithTheCrosshairComment()
+        {
+            string video = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".avi");
+            byte[] frame;
+            using (var image = new Bitmap(32, 24))
+            using (var jpeg = new MemoryStream())
+            {
+                image.Save(jpeg, ImageFormat.Jpeg);
+                frame = jpeg.ToArray();
+            }
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task camera = Task.Run(() => serve(listener, frame, 5));
+
+            // As VideoViewModel starts a stream with recording on: the recorder is made on the UI
+            // thread and SegmentedVideoRecording asks it for the file before the first frame.
+            var ui = new CountingContext();
+            SynchronizationContext test = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            var recorder = new MjpegRecorder(DataModel.S.DataRecorderConfiguration.MaxVideoFPS, FileMetaData.GetVideoComment(0.02, 0.4, 0.6));
+            SynchronizationContext.SetSynchronizationContext(test);
+            recorder.StartRecorder(video);
+            recorder.Run(new MjpegRecorder.State { StreamUri = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/camera?action=stream"), CancelToken = CancellationToken.None });
+
+            // Five frames, then the end of the stream.
+            Assert.True(SpinWait.SpinUntil(() => ui.Posts == 6, 10000));
+            recorder.StopRecoder();
+            camera.Wait();
+            listener.Stop();
+
+            byte[] avi = File.ReadAllBytes(video);
+            Assert.Equal(5, Enumerable.Range(0, avi.Length - 2).Count(i => avi[i] == 0xFF && avi[i + 1] == 0xD8 && avi[i + 2] == 0xFF));
+            Assert.Contains("RC0.020RX0.400RY0.600", Encoding.ASCII.GetString(avi));
+            File.Delete(video);
+        }
+    }
+}
