@@ -1210,13 +1210,10 @@ namespace Raylib.Multidrop.ViewModels
                             {
                                 fn_valid = true; // used for timestamp parsing later
 
-                                // Only part 0 survives this loop, because each pass clears the
-                                // builder first. The probable device name is therefore the first
-                                // space-separated part of the file name, not every part before the
-                                // timestamp.
-                                for (; i >= 0; i--)
+                                // The probable device name is every part before the timestamp.
+                                fn_sb.Clear();
+                                for (i = fn_part.Length - 1 - i; i >= 0; i--)
                                 {
-                                    fn_sb.Clear();
                                     fn_sb.Insert(0, fn_part[i]);
                                     fn_sb.Insert(0, " ");
                                 }
