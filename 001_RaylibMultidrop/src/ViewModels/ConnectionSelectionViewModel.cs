@@ -44,7 +44,7 @@ namespace Raylib.Multidrop.ViewModels
             get { return _deviceConfigurations; }
             private set
             {
-                if (value != _deviceConfiguration)
+                if (value != _deviceConfigurations)
                 {
                     _deviceConfigurations = value;
 
