@@ -2,10 +2,12 @@
 // keeps its layout and hands each item of DocumentsSource/AnchorablesSource to LayoutUpdateStrategy,
 // or else to the first document pane. It draws nothing of its own.
 // LayoutItem wraps each pane's view model (Model); the pane styles set its title, id and icon.
+// As in the library, a layout element added to a panel, group or pane leaves the one it was in.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.AvalonDock.Layout;
@@ -35,6 +37,33 @@ namespace Xceed.Wpf.AvalonDock.Layout
 {
     public interface ILayoutContainer { }
 
+    internal class LayoutChildren<T> : ObservableCollection<T>
+    {
+        // One table for all element types: a pane moves between collections of different types.
+        private static ConditionalWeakTable<object, IList> parents { get { return LayoutParents.Table; } }
+
+        protected override void InsertItem(int index, T item)
+        {
+            IList parent;
+            if (parents.TryGetValue(item, out parent) && !ReferenceEquals(parent, this))
+                parent.Remove(item);
+            parents.Remove(item);
+            parents.Add(item, this);
+            base.InsertItem(index, item);
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            parents.Remove(this[index]);
+            base.RemoveItem(index);
+        }
+    }
+
+    internal static class LayoutParents
+    {
+        internal static readonly ConditionalWeakTable<object, IList> Table = new ConditionalWeakTable<object, IList>();
+    }
+
     public interface ILayoutPanelElement { }
 
     public interface ILayoutDocumentPane : ILayoutPanelElement { }
@@ -60,7 +89,7 @@ namespace Xceed.Wpf.AvalonDock.Layout
 
     public class LayoutDocumentPane : ILayoutDocumentPane, ILayoutContainer
     {
-        public ObservableCollection<LayoutContent> Children { get; } = new ObservableCollection<LayoutContent>();
+        public ObservableCollection<LayoutContent> Children { get; } = new LayoutChildren<LayoutContent>();
         public int SelectedContentIndex { get; set; } = -1;
     }
 
@@ -69,12 +98,12 @@ namespace Xceed.Wpf.AvalonDock.Layout
         // Orientation lives in PresentationFramework: kept as object so the layout model loads without it.
         private object orientation;
         public Orientation Orientation { get { return orientation is Orientation ? (Orientation)orientation : default(Orientation); } set { orientation = value; } }
-        public ObservableCollection<ILayoutDocumentPane> Children { get; } = new ObservableCollection<ILayoutDocumentPane>();
+        public ObservableCollection<ILayoutDocumentPane> Children { get; } = new LayoutChildren<ILayoutDocumentPane>();
     }
 
     public class LayoutPanel : ILayoutPanelElement, ILayoutContainer
     {
-        public ObservableCollection<ILayoutPanelElement> Children { get; } = new ObservableCollection<ILayoutPanelElement>();
+        public ObservableCollection<ILayoutPanelElement> Children { get; } = new LayoutChildren<ILayoutPanelElement>();
     }
 
     public class LayoutRoot : ILayoutContainer

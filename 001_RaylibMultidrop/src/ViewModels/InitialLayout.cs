@@ -147,10 +147,9 @@ namespace Raylib.Multidrop.ViewModels
 
         private LayoutDocumentPane checkPaneCountAndReturnTargetPane(LayoutDocumentPaneGroup target, int p1, int p2)
         {
+            // A group with fewer than two panes gets more; then the pane at index p2 is returned. p1 is
+            // not read.
             int docPaneCountInTargetGrp = target.Children.Count(o => o is LayoutDocumentPane);
-            // The count is reset to 0, so every call appends two more panes and then returns the
-            // pane at index p2 of the group; p1 is not read.
-            docPaneCountInTargetGrp = 0;
             while (true)
             {
                 switch (docPaneCountInTargetGrp)
@@ -167,6 +166,7 @@ namespace Raylib.Multidrop.ViewModels
                         // so p2 must be 0 or 1.
                         return target.Children[p2] as LayoutDocumentPane;
                     default:
+                        docPaneCountInTargetGrp = 0;
                         foreach (var item in target.Children)
                         {
                             if(item as LayoutDocumentPane != null)
