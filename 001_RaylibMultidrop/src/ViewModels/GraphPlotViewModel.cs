@@ -294,6 +294,7 @@ namespace Raylib.Multidrop.ViewModels
             {
                 Properties.Settings.Default.GraphPlotViewHelpPopup = value;
                 Properties.Settings.Default.Save();
+                controller.DisableHelpOverlayPermanently = value;
             }
         }
 
@@ -389,6 +390,8 @@ namespace Raylib.Multidrop.ViewModels
             FinishButtonText = Strings.FinishButton;
             HasHelpFeature = HasSettings = true;
             controller = Workspace.S.GetHelpOverlay(this, new GraphHelpOverlay());
+            // The stored choice hides the overlay the controller has just shown.
+            controller.DisableHelpOverlayPermanently = DisableHelpOverlayPermanently;
 
             XAxes = new ObservableCollection<IAxisViewModel>();
             YAxes = new ObservableCollection<IAxisViewModel>();
