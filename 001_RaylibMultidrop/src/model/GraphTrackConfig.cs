@@ -19,9 +19,13 @@ namespace Raylib.Multidrop.model
 
         internal SensorToGraphConfiguration Parent { get; set; }
 
+        /// <summary>
+        /// A new track is polled and shown, as the digital value pane's first track must be.
+        /// </summary>
         public GraphTrackConfig()
         {
             IsVisible = true;
+            IsActive = true;
         }
 
         internal static GraphTrackConfig New(CommandName commandName, Color color, string trackName)
