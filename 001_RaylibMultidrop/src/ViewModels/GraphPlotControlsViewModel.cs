@@ -36,7 +36,14 @@ namespace Raylib.Multidrop.ViewModels
 			get { return Workspace.S.StartPolling; }
 		}
 
-		public SensorToGraphConfiguration DeviceSelection { get; set; }
+		/// <summary>
+		/// The device picked in the track list is the one a finished track wizard adds its track to.
+		/// </summary>
+		public SensorToGraphConfiguration DeviceSelection
+		{
+			get { return Workspace.S.CurrentlySelectedSensorToGraphConfiguration; }
+			set { Workspace.S.CurrentlySelectedSensorToGraphConfiguration = value; }
+		}
 
 		#endregion
 

@@ -286,18 +286,59 @@ namespace Raylib.Multidrop.ViewModels
         private void openPanes()
         {
             foreach (IDGraphConfiguration config in DataModel.S.ViewConfigurations)
+                openPane(config);
+        }
+
+        private void openPane(IDGraphConfiguration config)
+        {
+            ViewModelCommons pane;
+            if (config is DigitalValueConfig)
+                pane = new DigitalValueViewModel(config as DigitalValueConfig, this);
+            else if (config is VideoViewConfig)
+                pane = new VideoViewModel(config as VideoViewConfig);
+            else if (config is VideoReviewConfiguration)
+                pane = config.type == typeof(LogReviewViewModel) ? new LogReviewViewModel(config as VideoReviewConfiguration) : new VideoReviewViewModel(config as VideoReviewConfiguration);
+            else
+                pane = new GraphPlotViewModel(config);
+            paneConfigurations.Add(pane, config);
+            Documents.Add(pane);
+        }
+
+        private ICommand addView, addTrack;
+
+        /// <summary>
+        /// Adds a view to the configuration and opens its pane: a digital value for the parameter
+        /// "digital", else a graph. Its device and value are picked in its settings.
+        /// </summary>
+        public ICommand AddView
+        {
+            get
             {
-                ViewModelCommons pane;
-                if (config is DigitalValueConfig)
-                    pane = new DigitalValueViewModel(config as DigitalValueConfig, this);
-                else if (config is VideoViewConfig)
-                    pane = new VideoViewModel(config as VideoViewConfig);
-                else if (config is VideoReviewConfiguration)
-                    pane = config.type == typeof(LogReviewViewModel) ? new LogReviewViewModel(config as VideoReviewConfiguration) : new VideoReviewViewModel(config as VideoReviewConfiguration);
-                else
-                    pane = new GraphPlotViewModel(config);
-                paneConfigurations.Add(pane, config);
-                Documents.Add(pane);
+                return addView ?? (addView = new RelayCommand(p =>
+                {
+                    IDGraphConfiguration config = "digital".Equals(p) ? new DigitalValueConfig { Title = Properties.Strings.MenuItemDigitalValue }
+                        : new IDGraphConfiguration(typeof(GraphPlotViewModel)) { Title = Properties.Strings.GraphPlotTitle };
+                    DataModel.S.ViewConfigurations.Add(config);
+                    openPane(config);
+                }));
+            }
+        }
+
+        /// <summary>
+        /// The track wizard adds a track to the device picked in the track list.
+        /// </summary>
+        public ICommand AddTrack
+        {
+            get
+            {
+                return addTrack ?? (addTrack = new RelayCommand(p =>
+                {
+                    var wizard = new GraphTrackWizardViewModel();
+                    BeginWizard(wizard);
+                    if (new GraphTrackWizard { Owner = MainWindow, DataContext = wizard }.ShowDialog() == true)
+                        FinishWizard(activeWizard);
+                    activeWizard = null;
+                }, p => CurrentlySelectedSensorToGraphConfiguration != null));
             }
         }
 
