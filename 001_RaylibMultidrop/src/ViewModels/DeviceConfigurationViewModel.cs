@@ -928,8 +928,9 @@ namespace Raylib.Multidrop.ViewModels
                     }
 
                     // This always runs after a file was chosen, whether or not the restore
-                    // succeeded, so the list and polling are refreshed. It is not awaited, so the
-                    // lock is released before the reload finishes.
+                    // succeeded, so the list and polling are refreshed. The lock is released first,
+                    // as the reload is refused while it is held.
+                    loadDeviceConfigLocked = false;
                     handleTemperatureUnitChange(null, null);
                 }
             }
