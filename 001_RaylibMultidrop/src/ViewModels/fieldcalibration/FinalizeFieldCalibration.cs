@@ -207,7 +207,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         void twoPoint()
         {
             // The out arguments fill the backing fields directly, bypassing the Offset and Gain
-            // setters, so no change notification is raised here.
+            // setters; checkIfGainOrOffesetAreOutOfRange raises their change notification.
             iface.TwoPointCalibratioin(out offset, out gain);
             this.Point1 = iface.GetPointData(1);
             this.Point2 = iface.GetPointData(2);
@@ -223,6 +223,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             iface.CheckIfGainOrOffesetAreOutOfRange(this.Offset, this.Gain, ref _offsetOutOfRange, ref _GainOutOfRange);
             this.OffsetOutOfRange = this.OffsetOutOfRange;
                 this.GainOutOfRange = this.GainOutOfRange;
+            this.Offset = this.Offset;
+            this.Gain = this.Gain;
         }
 
         void onePoint()

@@ -361,6 +361,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                         ResetNeeded2C = false;
                     else
                         ResetNeeded1C = false;
+                    ResetNeeded = ResetNeeded1C || ResetNeeded2C;
                 }
             }
             finally
