@@ -190,21 +190,22 @@ namespace Multidrop.Tests
     }
 
     // A device on a pseudo-terminal: answers CR LF ended lines through the simulator, only at 9600
-    // baud and, with an address of 0 or more, only to lines prefixed with that multidrop address.
+    // baud and, with addresses of 0 or more (a multidrop bus), only to lines prefixed with one of them.
     // Mono opens the port only with LD_PRELOAD=stubs/DeviceStandIn/libptyshim.so.
     sealed class PtyDevice : IDisposable
     {
         const uint B9600 = 13;
         public readonly string PortName;
-        readonly int master, slave, address;
+        readonly int master, slave;
+        readonly int[] addresses;
         readonly Thread thread;
         volatile bool stop;
 
-        public PtyDevice(int address)
+        public PtyDevice(params int[] addresses)
         {
             if ((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").IndexOf("libptyshim.so") < 0)
                 throw new InvalidOperationException("Run the tests with LD_PRELOAD=<repo>/stubs/DeviceStandIn/libptyshim.so (Mono cannot open a pty without it).");
-            this.address = address;
+            this.addresses = addresses;
             master = posix_openpt(2 | 0x100);
             grantpt(master);
             unlockpt(master);
@@ -232,8 +233,8 @@ namespace Multidrop.Tests
                 line.Remove(0, end + 2);
                 text = text.Substring(0, end);
                 tcgetattr(slave, termios);
-                string prefix = address >= 0 ? address.ToString("000") : "";
-                if (cfgetospeed(termios) != B9600 || !text.StartsWith(prefix)) continue;
+                string prefix = addresses[0] < 0 ? "" : addresses.Select(a => a.ToString("000")).FirstOrDefault(text.StartsWith);
+                if (cfgetospeed(termios) != B9600 || prefix == null) continue;
                 simulator.WriteLine(text.Substring(prefix.Length));
                 byte[] reply = Encoding.ASCII.GetBytes(prefix + simulator.ReadLine() + "\r\n");
                 write(master, reply, reply.Length);

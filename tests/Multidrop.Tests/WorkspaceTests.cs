@@ -36,7 +36,7 @@ namespace Multidrop.Tests
             return device;
         }
 
-        static void cleanUp()
+        internal static void cleanUp()
         {
             Workspace.S.StopPolling.Execute(null);
             SpinWait.SpinUntil(() => !Workspace.S.IsPolling, 5000);
