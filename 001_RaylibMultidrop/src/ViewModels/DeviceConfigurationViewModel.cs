@@ -698,12 +698,10 @@ namespace Raylib.Multidrop.ViewModels
                 await doLoadDeviceSetup();
             }
 
+            // A restart: StopPolling returns before polling has stopped, so StartPolling would
+            // still be refused.
             if (Workspace.S.StopPolling.CanExecute(null))
-            {
-                Workspace.S.StopPolling.Execute(null);
-                if (Workspace.S.StartPolling.CanExecute(null))
-                    Workspace.S.StartPolling.Execute(null);
-            }
+                Workspace.S.RestartPolling.Execute(null);
 
             Mouse.OverrideCursor = Cursors.Arrow;
         }
