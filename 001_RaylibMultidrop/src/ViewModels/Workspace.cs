@@ -336,7 +336,12 @@ namespace Raylib.Multidrop.ViewModels
                     var wizard = new GraphTrackWizardViewModel();
                     BeginWizard(wizard);
                     if (new GraphTrackWizard { Owner = MainWindow, DataContext = wizard }.ShowDialog() == true)
+                    {
                         FinishWizard(activeWizard);
+                        // As after graph settings, a running poll restarts to take in the track.
+                        if (IsPolling)
+                            RestartPolling.Execute(null);
+                    }
                     activeWizard = null;
                 }, p => CurrentlySelectedSensorToGraphConfiguration != null));
             }
