@@ -29,8 +29,9 @@ namespace Multidrop.Tests
 
         /// <summary>
         /// A camera on 127.0.0.1: an MJPEG stream of the frames, 200 ms apart, then the end of the stream.
+        /// The second frame waits for the recording, so the recorder's frame rate limit drops none.
         /// </summary>
-        static void serve(TcpListener listener, byte[] frame, int count)
+        static void serve(TcpListener listener, byte[] frame, int count, Func<bool> recording)
         {
             using (TcpClient client = listener.AcceptTcpClient())
             using (NetworkStream stream = client.GetStream())
@@ -45,6 +46,7 @@ namespace Multidrop.Tests
                     stream.Write(part, 0, part.Length);
                     stream.Write(frame, 0, frame.Length);
                     stream.Write(new byte[] { 13, 10 }, 0, 2);
+                    SpinWait.SpinUntil(recording, 10000);
                     Thread.Sleep(200);
                 }
             }
@@ -63,8 +65,6 @@ namespace Multidrop.Tests
             }
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Task camera = Task.Run(() => serve(listener, frame, 5));
-
             // As VideoViewModel starts a stream with recording on: the recorder is made on the UI
             // thread and SegmentedVideoRecording asks it for the file before the first frame.
             var ui = new CountingContext();
@@ -73,6 +73,7 @@ namespace Multidrop.Tests
             var recorder = new MjpegRecorder(DataModel.S.DataRecorderConfiguration.MaxVideoFPS, FileMetaData.GetVideoComment(0.02, 0.4, 0.6));
             SynchronizationContext.SetSynchronizationContext(test);
             recorder.StartRecorder(video);
+            Task camera = Task.Run(() => serve(listener, frame, 5, () => recorder.IsRecording));
             recorder.Run(new MjpegRecorder.State { StreamUri = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/camera?action=stream"), CancelToken = CancellationToken.None });
 
             // Five frames, then the end of the stream.
