@@ -308,7 +308,8 @@ namespace Raylib.Multidrop.ViewModels
 
         /// <summary>
         /// Adds a view to the configuration and opens its pane: a digital value for the parameter
-        /// "digital", else a graph. Its device and value are picked in its settings.
+        /// "digital", a camera for "video", a video or log review for "videoreview" or "logreview",
+        /// else a graph. Its device and value are picked in its settings.
         /// </summary>
         public ICommand AddView
         {
@@ -317,6 +318,9 @@ namespace Raylib.Multidrop.ViewModels
                 return addView ?? (addView = new RelayCommand(p =>
                 {
                     IDGraphConfiguration config = "digital".Equals(p) ? new DigitalValueConfig { Title = Properties.Strings.MenuItemDigitalValue }
+                        : "video".Equals(p) ? new VideoViewConfig { Title = Properties.Strings.VideoViewTitle }
+                        : "videoreview".Equals(p) ? new VideoReviewConfiguration()
+                        : "logreview".Equals(p) ? new VideoReviewConfiguration { type = typeof(LogReviewViewModel) }
                         : new IDGraphConfiguration(typeof(GraphPlotViewModel)) { Title = Properties.Strings.GraphPlotTitle };
                     DataModel.S.ViewConfigurations.Add(config);
                     openPane(config);
