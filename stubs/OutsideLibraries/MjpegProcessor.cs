@@ -99,9 +99,11 @@ namespace MjpegProcessor
                         }
                         if (start < 0 && length > 1)
                         {
-                            // Nothing before a start marker is needed; keep a last 0xFF that may begin one.
+                            // Nothing before a start marker is needed; keep a last 0xFF that may begin one
+                            // and scan it again with the next read.
                             buffer[0] = buffer[length - 1];
-                            length = scanned = 1;
+                            length = 1;
+                            scanned = 0;
                         }
                     }
                 }
