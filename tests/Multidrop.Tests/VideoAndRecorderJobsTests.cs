@@ -28,10 +28,11 @@ namespace Multidrop.Tests
         }
 
         /// <summary>
-        /// A camera on 127.0.0.1: an MJPEG stream of the frames, 200 ms apart, then the end of the stream.
-        /// The second frame waits for the recording, so the recorder's frame rate limit drops none.
+        /// A camera on 127.0.0.1: an MJPEG stream of the frames, each sent 200 ms after the last one was
+        /// decoded, then the end of the stream. The second frame waits for the recording, so the
+        /// recorder's frame rate limit drops none.
         /// </summary>
-        static void serve(TcpListener listener, byte[] frame, int count, Func<bool> recording)
+        static void serve(TcpListener listener, byte[] frame, int count, Func<bool> recording, Func<int> decoded)
         {
             using (TcpClient client = listener.AcceptTcpClient())
             using (NetworkStream stream = client.GetStream())
@@ -47,6 +48,7 @@ namespace Multidrop.Tests
                     stream.Write(frame, 0, frame.Length);
                     stream.Write(new byte[] { 13, 10 }, 0, 2);
                     SpinWait.SpinUntil(recording, 10000);
+                    SpinWait.SpinUntil(() => decoded() > i, 10000);
                     Thread.Sleep(200);
                 }
             }
@@ -73,7 +75,7 @@ namespace Multidrop.Tests
             var recorder = new MjpegRecorder(DataModel.S.DataRecorderConfiguration.MaxVideoFPS, FileMetaData.GetVideoComment(0.02, 0.4, 0.6));
             SynchronizationContext.SetSynchronizationContext(test);
             recorder.StartRecorder(video);
-            Task camera = Task.Run(() => serve(listener, frame, 5, () => recorder.IsRecording));
+            Task camera = Task.Run(() => serve(listener, frame, 5, () => recorder.IsRecording, () => ui.Posts));
             recorder.Run(new MjpegRecorder.State { StreamUri = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/camera?action=stream"), CancelToken = CancellationToken.None });
 
             // Five frames, then the end of the stream.
