@@ -30,17 +30,6 @@ namespace Multidrop.Tests
             return sensor;
         }
 
-        static void cleanUp()
-        {
-            Workspace.S.StopPolling.Execute(null);
-            SpinWait.SpinUntil(() => !Workspace.S.IsPolling, 5000);
-            foreach (var device in DataModel.S.ConnectionConfigurations)
-                Workspace.S.ClearEstablishedDeviceCache(device);
-            DataModel.S.ConnectionConfigurations.Clear();
-            DataModel.S.ViewConfigurations.Clear();
-            DataModel.S.AlarmConfiguration.Clear();
-        }
-
         /// <summary>
         /// Reply readers read on a dispatcher timer; on a thread of their own, ticks queued under
         /// Mono after a reader is disposed end with that thread instead of reaching later tests.
@@ -97,7 +86,7 @@ namespace Multidrop.Tests
             {
                 Workspace.S.DataSessionsChanged -= buildFeed;
                 if (feed != null) feed.Dispose();
-                cleanUp();
+                WorkspaceTests.cleanUp();
             }
         }
 
@@ -130,7 +119,7 @@ namespace Multidrop.Tests
             }
             finally
             {
-                cleanUp();
+                WorkspaceTests.cleanUp();
             }
         }
 
@@ -174,7 +163,7 @@ namespace Multidrop.Tests
             finally
             {
                 Workspace.S.AlarmsSubsystem.Alarm -= handler;
-                cleanUp();
+                WorkspaceTests.cleanUp();
             }
         }
     }
