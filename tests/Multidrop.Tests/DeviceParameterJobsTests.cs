@@ -64,6 +64,27 @@ namespace Multidrop.Tests
         }
 
         [Fact]
+        public void DialogsGetAnOpenLinkToADeviceIdentifiedBefore()
+        {
+            using (var device = new PtyDevice(-1))
+            {
+                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
+                serial.PortName = device.PortName;
+                try
+                {
+                    // The first dialog identifies the device; the second gets it from the cache.
+                    for (int i = 0; i < 2; i++)
+                        Assert.Equal("!E0.95", Workspace.S.TryToStopPollAndInvokeFunction(serial, (com, established) =>
+                            System.Threading.Tasks.Task.FromResult<object>(new GenericDeviceInterface(com, established).Get(CommandName.Emissivity))).Result);
+                }
+                finally
+                {
+                    Workspace.S.ClearEstablishedDeviceCache(serial);
+                }
+            }
+        }
+
+        [Fact]
         public void FiberCodeWritesBothTransmissionsOverTheCalibrationReferences()
         {
             var device = new SimulatorConfiguration("Fiber sim");

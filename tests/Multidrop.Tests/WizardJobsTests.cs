@@ -101,6 +101,27 @@ namespace Multidrop.Tests
         }
 
         [Fact]
+        public void SimulatorEntryAddsNumberedSimulatorsThatArePolled()
+        {
+            try
+            {
+                Workspace.S.AddSimulator.Execute(null);
+                Workspace.S.AddSimulator.Execute(null);
+                Assert.Equal(new[] { "Simulator", "Simulator #2" }, DataModel.S.ConnectionConfigurations.Select(o => o.Name));
+
+                var sensor = new SensorToGraphConfiguration { DeviceIdentification = "Simulator #2" };
+                sensor.AddSeriesConfiguration("Simulator #2", CommandName.Targettemperature, System.Drawing.Color.Red);
+                DataModel.S.ViewConfigurations.Add(new IDGraphConfiguration { sensor });
+                Workspace.S.StartPollingAsync().Wait();
+                Assert.True(SpinWait.SpinUntil(() => DataModel.S.DataSessions.Single().Single().DataStream.Count > 0, 5000));
+            }
+            finally
+            {
+                WorkspaceTests.cleanUp();
+            }
+        }
+
+        [Fact]
         public void EthernetFormRejectsBadAddressPortAndNameAndFinishesWithTheChosenProtocol()
         {
             DataModel.S.ConnectionConfigurations.Add(new SimulatorConfiguration("Taken"));
@@ -115,8 +136,9 @@ namespace Multidrop.Tests
                 Assert.False(wizard.CanFinishConnectionSetup());
                 wizard.Port = "6364";
                 Assert.Throws<ApplicationException>(() => wizard.Name = " taken ");
+                Assert.False(wizard.TriggerWizardFinished.CanExecute(null));
                 wizard.Name = "Box";
-                Assert.True(wizard.FormValid && wizard.CanFinishConnectionSetup() && wizard.CanNavigateToDeviceConfigurationPage());
+                Assert.True(wizard.TriggerWizardFinished.CanExecute(null) && wizard.CanNavigateToDeviceConfigurationPage());
                 wizard.SelectedIPProtocol = wizard.IPProtocol[1];
                 Workspace.S.FinishWizard(wizard);
 
@@ -144,6 +166,11 @@ namespace Multidrop.Tests
             serial.PollInterval = 300;
             DataModel.S.ConnectionConfigurations.Add(ethernet);
             DataModel.S.ConnectionConfigurations.Add(serial);
+            var track = new SensorToGraphConfiguration { DeviceIdentification = "Bus 5" };
+            DataModel.S.ViewConfigurations.Add(new IDGraphConfiguration { track });
+            DataModel.S.AlarmConfiguration.Add(new AlarmSetting { DeviceName = "Bus 5" });
+            string shownName = null;
+            serial.PropertyChanged += (s, e) => shownName = serial.Name;
             try
             {
                 var wizard = new AddDeviceWizardViewModel();
@@ -166,7 +193,9 @@ namespace Multidrop.Tests
                 Assert.Equal(6400, ethernet.Port);
                 Assert.False(ethernet.UDP);
                 Assert.True(ethernet.MonitorDeviceStatus);
-                Assert.Equal("Bus 5 renamed", serial.Name);
+                Assert.Equal("Bus 5 renamed", shownName);
+                Assert.Equal("Bus 5 renamed", track.DeviceIdentification);
+                Assert.Equal("Bus 5 renamed", DataModel.S.AlarmConfiguration.Single().DeviceName);
                 Assert.Equal(300, serial.PollInterval);
             }
             finally

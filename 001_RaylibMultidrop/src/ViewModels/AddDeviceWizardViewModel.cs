@@ -810,7 +810,7 @@ namespace Raylib.Multidrop.ViewModels
             }
         }
 
-        private void setDeviceName(string deviceName)
+        internal void setDeviceName(string deviceName)
         {
             // Only saved configurations are checked here; a clashing name gets a numeric suffix
             // instead of throwing as the Name setter would.
@@ -989,7 +989,7 @@ namespace Raylib.Multidrop.ViewModels
 
         private bool _canWizardFinishedCommand(object p1, object p2)
         {
-            return this.FormValid;
+            return this.FormValid && CanFinishConnectionSetup();
         }
 
         public bool MonitorDeviceStatus

@@ -112,7 +112,7 @@ namespace Raylib.Multidrop.ViewModels
         private string busyContent;
         private ObservableCollection<SensorToGraphConfiguration> currentSensorToGraphConfigs;
         private SensorToGraphConfiguration currentlySelectedSensorToGraphConfiguration;
-        private ICommand startPolling, stopPolling, restartPolling, startRecording, stopRecording, openConfiguration, addDevice, editDevice, showDeviceConfiguration;
+        private ICommand startPolling, stopPolling, restartPolling, startRecording, stopRecording, openConfiguration, addDevice, addSimulator, editDevice, showDeviceConfiguration;
         private ICommand showFieldCalibration, showAnalogOutputCalibration, showFiberChange;
 
         private Workspace()
@@ -217,7 +217,11 @@ namespace Raylib.Multidrop.ViewModels
             if (file != null && File.Exists(file))
                 await openConfigurationFile(file);
             else
+            {
+                // A "-c" file that does not exist yet is a new configuration, stored under that name.
+                ConfigurationFile = file ?? ConfigurationFile;
                 openPanes();
+            }
             Documents.Add(new RecentlyUsedConfigurationsViewModel(recent));
             if (DataModel.S.ApplicationSettings.AutostartAfterAppStart)
                 await StartPollingAsync();
@@ -465,6 +469,25 @@ namespace Raylib.Multidrop.ViewModels
             activeWizard = wizard;
         }
 
+        /// <summary>
+        /// Adds the built-in simulator, numbered as the wizard names a device whose name is taken.
+        /// </summary>
+        public ICommand AddSimulator
+        {
+            get
+            {
+                return addSimulator ?? (addSimulator = new RelayCommand(p =>
+                {
+                    var wizard = new AddDeviceWizardViewModel();
+                    activeWizard = null;
+                    SimulatorConfiguration simulator = SimulatorConfiguration.DefaultConfiguration();
+                    wizard.setDeviceName(simulator.Name);
+                    simulator.Name = wizard.Name;
+                    DataModel.S.ConnectionConfigurations.Add(simulator);
+                }));
+            }
+        }
+
         public ICommand AddDevice
         {
             get
@@ -499,9 +522,13 @@ namespace Raylib.Multidrop.ViewModels
             object data = wizard.GetWizardData();
             if (data is AddDeviceWizardViewModel)
             {
+                var edited = (data as AddDeviceWizardViewModel).ConnectionConfiguration as IConnectionConfiguration;
+                string oldName = edited?.Name;
                 foreach (IConnectionConfiguration config in configurationsOf(data as AddDeviceWizardViewModel))
                     if (!DataModel.S.ConnectionConfigurations.Contains(config))
                         DataModel.S.ConnectionConfigurations.Add(config);
+                if (edited != null && edited.Name != oldName)
+                    renameDevice(oldName, edited.Name);
             }
             else if (data is GraphTrackWizardViewModel && CurrentlySelectedSensorToGraphConfiguration != null)
             {
@@ -511,6 +538,19 @@ namespace Raylib.Multidrop.ViewModels
                 config.HeadID = track.HeadID;
                 CurrentlySelectedSensorToGraphConfiguration.AddGraphTrackConfig(config);
             }
+        }
+
+        /// <summary>
+        /// Tracks, digital values, the camera choice and alarm settings hold their device by name.
+        /// </summary>
+        private static void renameDevice(string oldName, string newName)
+        {
+            foreach (SensorToGraphConfiguration sensor in DataModel.S.ViewConfigurations.SelectMany(o => o).Where(o => o.DeviceIdentification == oldName))
+                sensor.DeviceIdentification = newName;
+            foreach (VideoViewConfig video in DataModel.S.ViewConfigurations.OfType<VideoViewConfig>().Where(o => o.SelectedDeviceName == oldName))
+                video.SelectedDeviceName = newName;
+            foreach (AlarmSetting alarm in DataModel.S.AlarmConfiguration.Where(o => o.DeviceName == oldName))
+                alarm.DeviceName = newName;
         }
 
         private static IEnumerable<IConnectionConfiguration> configurationsOf(AddDeviceWizardViewModel wizard)
@@ -790,12 +830,13 @@ namespace Raylib.Multidrop.ViewModels
 
         private async Task<EstablishedDevice> establish(IConnectionConfiguration config, ICommunication com)
         {
+            // A dialog's new link is opened here too, also for a device already identified.
+            if (!com.IsOpen())
+                com.OpenConnection();
             EstablishedDevice device = GetEstablishedDeviceFromCache(config.Name);
             if (device != null && !(device is PreviouslyEstablishedDevice))
                 return device;
             device = new EstablishedDevice();
-            if (!com.IsOpen())
-                com.OpenConnection();
             if (!await device.EstablishConnection(com).ConfigureAwait(false))
                 return null;
             lock (establishedDevices)

@@ -11,10 +11,15 @@ namespace Raylib.Multidrop.model
     /// Serializable settings of one serial (RS232/RS485, optionally multidrop) device connection.
     /// </summary>
     [Serializable]
-    public class SerialPortConfiguration : ISerialPortConfiguration
+    public class SerialPortConfiguration : DataModelCommons, ISerialPortConfiguration
     {
+        private string name;
         public Guid ObjectID { get; set; }
-        public string Name { get; set; }
+        public string Name
+        {
+            get { return name; }
+            set { if (name != value) { name = value; TriggerPropertyChanged(nameof(Name)); } }
+        }
         public string Description { get; set; }
         /// <summary>
         /// The interface type, by which SessionFactory recognises serial configurations.
