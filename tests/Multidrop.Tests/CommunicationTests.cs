@@ -96,7 +96,8 @@ namespace Multidrop.Tests
             var other = new ProtocolCommands(Raylib.Multidrop.model.ProtocolType.@default);
             Assert.True(other.LoadBasicCommunicationCommands("FALLBACK", "0"));
             Assert.Equal("FALLBACK_DEVICE", other.DeviceDeclaration.device_id);
-            Assert.DoesNotContain(other.protocolCommands, c => c.cmd_id == CommandName.Emissivity);
+            // Every unit answers emissivity and the device adjustment gain and offset.
+            Assert.Equal(3, other.protocolCommands.Count(c => c.cmd_id == CommandName.Emissivity || c.cmd_id == CommandName.SensorGain || c.cmd_id == CommandName.SensorOffset));
 
             // Forced: the identified id stays in the configuration, the fallback commands are loaded.
             ICommunication com = SessionFactory.This.FabCommunication(SimulatorConfiguration.DefaultConfiguration());

@@ -32,8 +32,8 @@ namespace Multidrop.Tests
                 Assert.Equal("!E0.95", emissivity.DataStream.Last().Response);
 
                 Assert.True(new IParamWriterImplementation(Workspace.S).WriteParameter(emissivity, 0.9f).Result);
-                Assert.Equal("0.90", stored(device, "E"));
-                Assert.Equal("!E0.90", emissivity.DataStream.Last().Response);
+                Assert.Equal("0.900", stored(device, "E"));
+                Assert.Equal("!E0.900", emissivity.DataStream.Last().Response);
             }
             finally
             {
@@ -81,6 +81,38 @@ namespace Multidrop.Tests
                 {
                     Workspace.S.ClearEstablishedDeviceCache(serial);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The calibration dialogs' windows need WPF; here their device interface writes what they
+        /// write: the field calibration's offset and gain, the analog output's 4 and 20 mA, gain
+        /// and offset.
+        /// </summary>
+        [Fact]
+        public void CalibrationValuesAreWrittenToTheSimulator()
+        {
+            var device = new SimulatorConfiguration("Calibrated sim");
+            try
+            {
+                Workspace.S.TryToStopPollAndInvokeFunction(device, (com, established) =>
+                {
+                    var calibration = new GenericDeviceInterface(com, established);
+                    Assert.Equal(1.0, calibration.GetDoubleFromDevice(CommandName.SensorGain));
+                    calibration.Set(CommandName.SensorOffset, "2.500000");
+                    calibration.Set(CommandName.SensorGain, "1.010000");
+                    Assert.Equal("!SAC4", calibration.Set(CommandName.Currentoutput, "4"));
+                    Assert.Equal("!SAC20", calibration.Set(CommandName.Currentoutput, "20"));
+                    calibration.Set(CommandName.AnalogOutputOffset, "-0.307692");
+                    calibration.Set(CommandName.AnalogOutputGain, "1.025641");
+                    return System.Threading.Tasks.Task.FromResult<object>(null);
+                }).Wait();
+
+                Assert.Equal(new[] { "2.500000", "1.010000", "-0.307692", "1.025641" }, new[] { "DO", "DG", "SAO", "SAG" }.Select(o => stored(device, o)));
+            }
+            finally
+            {
+                Workspace.S.ClearEstablishedDeviceCache(device);
             }
         }
 

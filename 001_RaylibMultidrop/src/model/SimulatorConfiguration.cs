@@ -53,6 +53,13 @@ namespace Raylib.Multidrop.model
             ConnectedHeadFingerPrints = new List<Tuple<int, string, string>>();
             ResponseStorage = new List<Tuple<string, string>>();
             ResponseStorage.Add(new Tuple<string, string>("E", "0.95"));
+            ResponseStorage.Add(new Tuple<string, string>("DG", "1.0000"));
+            ResponseStorage.Add(new Tuple<string, string>("DO", "0"));
+            // The analog output calibration's commands, under the simulator's own letters.
+            ResponseStorage.Add(new Tuple<string, string>("SAG", "1.000000"));
+            ResponseStorage.Add(new Tuple<string, string>("SAO", "0.000000"));
+            ResponseStorage.Add(new Tuple<string, string>("SAC", "0"));
+            ResponseStorage.Add(new Tuple<string, string>("SAM", "0"));
             ResponseStorage.Add(new Tuple<string, string>("U", "C"));
             ResponseStorage.Add(new Tuple<string, string>("XB", "-50"));
             ResponseStorage.Add(new Tuple<string, string>("XH", "1800"));
