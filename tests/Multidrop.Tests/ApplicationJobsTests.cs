@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Raylib.Multidrop.engine;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.Properties;
@@ -29,11 +31,14 @@ namespace Multidrop.Tests
                 Assert.Same(Units.Fahrenheit, DataModel.S.ApplicationTemperatureUnit);
                 Assert.True(DataModel.S.ApplicationSettings.AutostartAfterAppStart);
 
+                // With an admin password the interface is locked: no device can be added or changed.
                 settings.AdminPassword = " secret ";
                 Assert.Equal("secret", Settings.Default.AdminPassword);
                 Assert.True(Workspace.S.LockButtonActive);
+                Assert.False(Workspace.S.UIPasswordUnLocked || Workspace.S.AddDevice.CanExecute(null) || Workspace.S.ShowFiberChange.CanExecute(new SimulatorConfiguration("sim")));
                 settings.AdminPassword = "";
                 Assert.False(Workspace.S.LockButtonActive);
+                Assert.True(Workspace.S.UIPasswordUnLocked && Workspace.S.AddDevice.CanExecute(null));
             }
             finally
             {
@@ -41,6 +46,23 @@ namespace Multidrop.Tests
                 Settings.Default.TemperatureUnit = unit;
                 Settings.Default.AdminPassword = password;
                 Settings.Default.Save();
+            }
+        }
+
+        [Fact]
+        public void TextsComeInTheDisplayLanguage()
+        {
+            CultureInfo language = Thread.CurrentThread.CurrentUICulture;
+            try
+            {
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("de");
+                Assert.Equal("Geräte", Strings.DevicesViewTitle);
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("en");
+                Assert.Equal("Devices", Strings.DevicesViewTitle);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = language;
             }
         }
 

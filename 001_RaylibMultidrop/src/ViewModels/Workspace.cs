@@ -179,12 +179,13 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// Set once an admin password exists, so the lock button is shown.
+        /// Set once an admin password exists, so the lock button is shown and the interface locked;
+        /// without one it is unlocked. Locked, the Settings menu and the device changes are disabled.
         /// </summary>
         public bool LockButtonActive
         {
             get { return lockButtonActive; }
-            set { lockButtonActive = value; TriggerPropertyChanged(nameof(LockButtonActive)); }
+            set { lockButtonActive = value; TriggerPropertyChanged(nameof(LockButtonActive)); UIPasswordUnLocked = !value; }
         }
 
         public bool BusyIndicator
@@ -387,7 +388,7 @@ namespace Raylib.Multidrop.ViewModels
                     if (pane == null)
                         Documents.Add(pane = new DeviceConfigurationViewModel(config, new IParamWriterImplementation(this)));
                     ActiveDocument = pane;
-                }, p => p is IConnectionConfiguration));
+                }, p => p is IConnectionConfiguration && UIPasswordUnLocked));
             }
         }
 
@@ -429,7 +430,7 @@ namespace Raylib.Multidrop.ViewModels
             {
                 show(new GenericDeviceInterface(com, device));
                 return Task.FromResult<object>(null);
-            }), p => p is IConnectionConfiguration);
+            }), p => p is IConnectionConfiguration && UIPasswordUnLocked);
         }
 
         public void ShowApplicationLogView()
@@ -484,7 +485,7 @@ namespace Raylib.Multidrop.ViewModels
                     wizard.setDeviceName(simulator.Name);
                     simulator.Name = wizard.Name;
                     DataModel.S.ConnectionConfigurations.Add(simulator);
-                }));
+                }, p => UIPasswordUnLocked));
             }
         }
 
@@ -501,7 +502,7 @@ namespace Raylib.Multidrop.ViewModels
                     if (window.ShowDialog() == true)
                         FinishWizard(activeWizard);
                     activeWizard = null;
-                }));
+                }, p => UIPasswordUnLocked));
             }
         }
 
@@ -510,7 +511,7 @@ namespace Raylib.Multidrop.ViewModels
         /// </summary>
         public ICommand EditDevice
         {
-            get { return editDevice ?? (editDevice = new RelayCommand(p => AddDevice.Execute(p), p => p is IConnectionConfiguration)); }
+            get { return editDevice ?? (editDevice = new RelayCommand(p => AddDevice.Execute(p), p => p is IConnectionConfiguration && UIPasswordUnLocked)); }
         }
 
         /// <summary>
