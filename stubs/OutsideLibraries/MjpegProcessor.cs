@@ -17,11 +17,7 @@ namespace MjpegProcessor
         public BitmapImage BitmapImage { get { return (BitmapImage)bitmapImage; } set { bitmapImage = value; } }
     }
 
-    public class ErrorEventArgs : EventArgs
-    {
-        public ErrorEventArgs(string message) { Message = message; }
-        public string Message { get; }
-    }
+    public class ErrorEventArgs : EventArgs { }
 
     public class MjpegDecoder
     {
@@ -107,11 +103,11 @@ namespace MjpegProcessor
                         }
                     }
                 }
-                if (streamActive) raiseError("The MJPEG stream ended.");
+                if (streamActive) raiseError();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                if (streamActive) raiseError(ex.Message);
+                if (streamActive) raiseError();
             }
             finally
             {
@@ -120,9 +116,10 @@ namespace MjpegProcessor
             }
         }
 
-        private void raiseError(string message)
+        /// <summary>The stream ended or failed.</summary>
+        private void raiseError()
         {
-            post(() => Error?.Invoke(this, new ErrorEventArgs(message)));
+            post(() => Error?.Invoke(this, new ErrorEventArgs()));
         }
 
         private void post(Action action)

@@ -1,8 +1,8 @@
-// Stand-in for SciChart WPF (charting, a renderer). Plain: ranges, axes, data series and series view
-// models hold their values and raise their change events; modifiers carry the members 001 uses;
+// Stand-in for SciChart WPF (charting, a renderer). Plain: ranges and data series hold their values,
+// axis and series view models also raise their change events; modifiers carry the members 001 uses;
 // nothing is drawn. WPF-typed values are kept in object fields so the non-visual types load under Mono.
-// SciChartSurface holds its series, axes, viewport manager, annotations and modifiers and attaches the
-// modifiers to itself (no RootGrid); SeriesBinding/AxesBinding bind those collections to a view model's.
+// SciChartSurface holds the series, axes, viewport manager and annotations bound to it and attaches its
+// modifiers to itself (no RootGrid); SeriesBinding/AxesBinding are plain bindings to a view model's.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -233,28 +233,12 @@ namespace SciChart.Charting.ViewportManagers
 
 namespace SciChart.Charting.Numerics.TickProviders
 {
-    /// <summary>Ticks at whole multiples of a step from 1 ms to 1 day, about 8 majors per range, 5 minors per major.</summary>
+    /// <summary>No ticks are computed: nothing is drawn.</summary>
     public class DateTimeTickProvider
     {
-        private static readonly long[] steps = { 1, 2, 5, 10, 20, 50, 100, 200, 500, 1000, 2000, 5000, 10000, 15000, 30000,
-            60000, 120000, 300000, 600000, 900000, 1800000, 3600000, 7200000, 10800000, 21600000, 43200000, 86400000 };
+        public virtual IList<IComparable> GetMajorTicks(IAxisParams axis) { return new List<IComparable>(); }
 
-        public virtual IList<IComparable> GetMajorTicks(IAxisParams axis) { return ticks((DateRange)axis.VisibleRange, 1); }
-
-        public virtual IList<IComparable> GetMinorTicks(IAxisParams axis) { return ticks((DateRange)axis.VisibleRange, 5); }
-
-        private static IList<IComparable> ticks(DateRange range, int divisions)
-        {
-            long span = range.Diff.Ticks / TimeSpan.TicksPerMillisecond, step = steps[steps.Length - 1];
-            foreach (long s in steps)
-                if (span / s <= 8) { step = s; break; }
-            long stepTicks = step * TimeSpan.TicksPerMillisecond / divisions;
-            var result = new List<IComparable>();
-            if (stepTicks <= 0) return result;
-            for (long t = (range.Min.Ticks + stepTicks - 1) / stepTicks * stepTicks; t <= range.Max.Ticks; t += stepTicks)
-                result.Add(new DateTime(t));
-            return result;
-        }
+        public virtual IList<IComparable> GetMinorTicks(IAxisParams axis) { return new List<IComparable>(); }
     }
 }
 
@@ -278,8 +262,6 @@ namespace SciChart.Charting.Model.DataSeries
         public string SeriesName { get; set; }
         public int? FifoCapacity { get; set; }
         public int Count { get { return xValues.Count; } }
-        public IList<TX> XValues { get { return xValues; } }
-        public IList<TY> YValues { get { return yValues; } }
         public IComparable LatestYValue { get { return yValues.Count > 0 ? (IComparable)yValues[yValues.Count - 1] : null; } }
 
         public void Append(TX x, TY y)

@@ -34,7 +34,6 @@ namespace WPFLocalizeExtension.Engine
     {
         public static readonly DependencyProperty UidProperty = DependencyProperty.RegisterAttached("Uid", typeof(string), typeof(Localize), new PropertyMetadata(null, uidChanged));
 
-        public static string GetUid(DependencyObject obj) { return (string)obj.GetValue(UidProperty); }
         public static void SetUid(DependencyObject obj, string value) { obj.SetValue(UidProperty, value); }
 
         private static void uidChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace FirmwareUpdate.Tests
 {
-    // The tool's talk jobs (issue 3) against the device stand-in: serial text, HART framing, model reading.
+    // The tool's talk jobs against the device stand-in: serial text, HART framing, model reading.
     public class DeviceLinkTests
     {
         static T40FWUpdate Open(string port)

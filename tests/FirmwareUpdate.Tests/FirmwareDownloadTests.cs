@@ -8,7 +8,7 @@ using Xunit;
 
 namespace FirmwareUpdate.Tests
 {
-    // The download job (issue 4) through FWupdateAPI, as the tool's "download" drives it, against the device stand-in.
+    // The download job through FWupdateAPI, as the tool's "download" drives it, against the device stand-in.
     public class FirmwareDownloadTests
     {
         static readonly string Hex = File.ReadAllText(StandIn.Data("T40_analog_v1.2.3.hex"));

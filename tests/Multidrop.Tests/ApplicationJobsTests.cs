@@ -11,7 +11,8 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 11: the jobs of the main window that run without WPF: application settings and the welcome page's list.
+    // The jobs of the main window that run without WPF: application settings, the lock, the display
+    // language and the welcome page's list.
     [Collection("Pipeline state")]
     public class ApplicationJobsTests
     {

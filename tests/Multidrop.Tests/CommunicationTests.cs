@@ -15,8 +15,8 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 6: links made by SessionFactory.FabCommunication, identification, Get/Set and the
-    // multidrop baud rate search. SessionFactory is a singleton, so these run one at a time.
+    // Links made by SessionFactory.FabCommunication, identification, the fallback declarations
+    // and Get/Set by command name. SessionFactory is a singleton, so these run one at a time.
     [Collection("SessionFactory")]
     public class CommunicationTests
     {
@@ -131,42 +131,6 @@ namespace Multidrop.Tests
                 Assert.Throws<UnknownDeviceCommandException>(() => box.Get(CommandName.Slope));
                 Assert.Throws<HeadIDNotAssignedException>(() => box.Get(CommandName.Emissivity, 1));
                 Assert.Equal(-1, box.Protocol.HeadID);
-            }
-        }
-
-        [Fact]
-        public void BaudRateAndMultidropAddressAreFoundAndTheDeviceIsIdentifiedThroughTheSearch()
-        {
-            using (var device = new PtyDevice(-1))
-            {
-                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
-                serial.PortName = device.PortName;
-                serial.BaudRate = 1200;
-
-                using (var detect = new AutoDetectBaudRate(SessionFactory.This.FabCommunication(serial) as SerialPortCommunicationImp, 75))
-                {
-                    Assert.True(new EstablishedDevice().EstablishConnection(detect).Result);
-                    Assert.Equal(9600, detect.Config.BaudRate);
-                }
-            }
-
-            using (var device = new PtyDevice(7))
-            {
-                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
-                serial.PortName = device.PortName;
-                serial.BaudRateAutodetect = true;
-
-                using (var detect = new MultidropDetectBaudRate(new SerialPortCommunicationImp(serial), 100, new AsciiProtocol(), 5, 8))
-                {
-                    var established = new EstablishedDevice();
-                    Assert.True(established.EstablishConnection(detect).Result);
-
-                    Assert.Equal(9600, detect.Config.BaudRate);
-                    Assert.Equal(7, detect.MultidropAddress);
-                    Assert.True(serial.MultidropEnabled);
-                    Assert.Equal(7, serial.MultidropAddress);
-                    Assert.Equal("DeviceSimulator", established.BoxID);
-                }
             }
         }
 

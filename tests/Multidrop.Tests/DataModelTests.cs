@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 9: the configuration the program stores on closing and opens on starting.
+    // The configuration the program stores on closing and opens on starting.
     [Collection("Pipeline state")]
     public class DataModelTests
     {

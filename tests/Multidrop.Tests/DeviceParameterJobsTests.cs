@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 11: the device parameter pane, loading a configuration and the fibre change, each
-    // ending in what the simulator stores.
+    // The device parameter pane, loading a configuration, the dialogs' link, the calibrations
+    // and the fibre change, each ending in what the device stores.
     [Collection("Pipeline state")]
     public class DeviceParameterJobsTests
     {

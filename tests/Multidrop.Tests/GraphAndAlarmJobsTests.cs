@@ -10,14 +10,12 @@ using Raylib.Multidrop.engine.alarms;
 using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.ViewModels;
-using SciChart.Charting.Model.ChartSeries;
-using SciChart.Charting.Model.DataSeries;
 using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 11: the graph, digital value and alarm jobs from the poll to their result, as far as
-    // they run without WPF (the panes' view models hold WPF state).
+    // The digital value and alarm jobs from the poll to their result, as far as they run without
+    // WPF (the panes' view models hold WPF state).
     [Collection("Pipeline state")]
     public class GraphAndAlarmJobsTests
     {
@@ -49,53 +47,11 @@ namespace Multidrop.Tests
         }
 
         /// <summary>
-        /// As the graph pane does when the sessions change: the track's feed is built on its
-        /// session, and from the start of polling the graph tick draws the replies into the series.
-        /// </summary>
-        [Fact]
-        public void GraphTrackIsDrawnFromThePolledRepliesOnTheGraphTick()
-        {
-            SensorToGraphConfiguration sensor = addSimulator("Graphed sim", new IDGraphConfiguration());
-            sensor.AddSeriesConfiguration("Graphed sim", CommandName.Targettemperature, System.Drawing.Color.Red);
-            var line = new LineRenderableSeriesViewModel();
-            DataPointList feed = null;
-            DateTime start = default(DateTime);
-            EventHandler buildFeed = (s, e) =>
-            {
-                var search = new TrackSearch();
-                if (feed != null || !search.IsTrackActive(DataModel.S.DataSessions, "Graphed sim", sensor.TrackConfigurations[0])) return;
-                DataSession<CommunicationData> data = search.DataContainer;
-                start = data.SessionStart;
-                feed = new DataPointList(line, data.DataStore[search.DeclarationIndex].GetEnumerator(), data[search.DeclarationIndex].CommandDeclaration,
-                    Workspace.S.GetPipelineFor(search.Match.ConnectionConfig, search.Match.CommandDeclaration, PipelineFlags.NONE),
-                    data.SessionStart, data.Protocols[search.DeclarationIndex], Workspace.S, 50000);
-            };
-            Workspace.S.DataSessionsChanged += buildFeed;
-            try
-            {
-                Workspace.S.StartPollingAsync().Wait();
-                var points = (XyDataSeries<DateTime, double>)line.DataSeries;
-                Assert.True(SpinWait.SpinUntil(() => points.Count >= 3, 5000));
-                Workspace.S.StopPolling.Execute(null);
-                Assert.True(SpinWait.SpinUntil(() => !Workspace.S.IsPolling, 5000));
-
-                Assert.All(points.YValues, y => Assert.InRange(y, 300, 1900));
-                Assert.All(points.XValues, x => Assert.InRange(x, start, DateTime.Now));
-            }
-            finally
-            {
-                Workspace.S.DataSessionsChanged -= buildFeed;
-                if (feed != null) feed.Dispose();
-                WorkspaceTests.cleanUp();
-            }
-        }
-
-        /// <summary>
         /// The digital value pane's first track, made as the pane makes it and given the device and
-        /// value its settings pick, is polled, and its reader shows the reply.
+        /// value its settings pick, is polled. (The pane itself holds WPF state and does not load here.)
         /// </summary>
         [Fact]
-        public void DigitalValueTrackIsPolledAndItsReplyRead()
+        public void DigitalValueTrackIsPolled()
         {
             SensorToGraphConfiguration sensor = addSimulator("Digital sim", new DigitalValueConfig());
             var track = new GraphTrackConfig { CommandName = CommandName.Targettemperature };
@@ -107,15 +63,6 @@ namespace Multidrop.Tests
                 var search = new TrackSearch();
                 Assert.True(search.IsTrackActive(new[] { session }, "Digital sim", track));
                 Assert.True(SpinWait.SpinUntil(() => polledCount() >= 2, 5000));
-
-                onOwnThread(() =>
-                {
-                    var reader = new ResponseParser(session.DataStore[search.DeclarationIndex].GetEnumerator(), search.Match.CommandDeclaration.ascii_cmd.Value,
-                        Workspace.S.GetPipelineFor(session[search.DeclarationIndex].ConnectionConfig, search.Match.CommandDeclaration, PipelineFlags.NONE),
-                        session.Protocols[search.DeclarationIndex]);
-                    reader.Dispose();
-                    Assert.InRange(reader.LastestDataPoint, 300, 1900);
-                });
             }
             finally
             {

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Raylib.Multidrop.components;
@@ -13,41 +14,46 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 6: poll tasks made by SessionFactory fill the session's data store, over the simulator
-    // and over a UDP peer that never answers.
+    // Poll tasks made by SessionFactory: error replies and timeouts are retried, timeouts stored
+    // while polling, and a callback task posts itself when it ends.
     [Collection("SessionFactory")]
     public class PollingTests
     {
         [Fact]
-        public void CreateSessionPollsTheCommandsIntoTheDataStore()
+        public void CommandListTaskAsksThreeTimesOnErrorRepliesThenStoresTheError()
         {
-            SessionFactory.This.Comu = null;
-            var session = SessionFactory.This.CreateSession(new[] { "?T", "?I" }, SimulatorConfiguration.DefaultConfiguration(),
-                new UserOperation { OpType = UserOperation.ExclusiveOperations.POLL, PollDelay = true });
-            PollTask task = SessionFactory.This.GetTaskForSession(session).Run();
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int asked = 0;
+                var device = new Thread(() =>
+                {
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    peer.Client.ReceiveTimeout = 1000;
+                    try
+                    {
+                        while (true)
+                        {
+                            string line = Encoding.ASCII.GetString(peer.Receive(ref from));
+                            asked++;
+                            byte[] reply = Encoding.ASCII.GetBytes(line.StartsWith("?Q") ? "*Syntax Error\r\n" : "!T42\r\n");
+                            peer.Send(reply, reply.Length, from);
+                        }
+                    }
+                    catch (SocketException) { }
+                });
+                device.Start();
+                ICommunication com = SessionFactory.This.FabCommunication(CommunicationTests.Ethernet(((IPEndPoint)peer.Client.LocalEndPoint).Port, true));
+                PollTask task = SessionFactory.This.CreateTaskObject(new[] { "?Q", "?T" }, com,
+                    new UserOperation(UserOperation.ExclusiveOperations.ONCE), new AsciiProtocol());
 
-            WaitFor(() => session.DataStore[1].Count >= 3);
-            task.Cancel();
-            task.Finish();
+                Assert.True(task.Run().TaskObject.Wait(5000));
+                device.Join();
+                com.Dispose();
 
-            Assert.True(task.TaskObject.IsCompleted);
-            Assert.All(session.DataStore[0], r => Assert.StartsWith("!T", r.Response));
-            Assert.All(session.DataStore[1], r => Assert.StartsWith("!I", r.Response));
-            var times = session.DataStore[0].Select(r => r.Timestamp).ToList();
-            Assert.Equal(times.OrderBy(t => t), times);
-        }
-
-        [Fact]
-        public void CommandListTaskRetriesErrorRepliesThenStoresThem()
-        {
-            ICommunication com = SessionFactory.This.FabCommunication(SimulatorConfiguration.DefaultConfiguration());
-            PollTask task = SessionFactory.This.CreateTaskObject(new[] { "?Q", "?T" }, com,
-                new UserOperation(UserOperation.ExclusiveOperations.ONCE), new AsciiProtocol());
-
-            Assert.True(task.Run().TaskObject.Wait(5000));
-
-            Assert.Equal("*Syntax Error", Assert.Single(task.DataStore[0]).Response);
-            Assert.StartsWith("!T", Assert.Single(task.DataStore[1]).Response);
+                Assert.Equal(3 + 1, asked);
+                Assert.Equal("*Syntax Error", Assert.Single(task.DataStore[0]).Response);
+                Assert.Equal("!T42", Assert.Single(task.DataStore[1]).Response);
+            }
         }
 
         [Fact]

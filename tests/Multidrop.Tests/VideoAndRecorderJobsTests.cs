@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 11: the video pane's recording (ffmpeg through the NReco stand-in; needs Debian's ffmpeg).
+    // The video pane's recording (ffmpeg through the NReco stand-in; needs Debian's ffmpeg).
     public class VideoAndRecorderJobsTests
     {
         /// <summary>

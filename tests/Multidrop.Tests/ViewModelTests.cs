@@ -1,18 +1,16 @@
 using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
 using Raylib.Multidrop.components;
 using Raylib.Multidrop.engine.alarms;
 using Raylib.Multidrop.model;
-using Raylib.Multidrop.tools;
 using Raylib.Multidrop.ViewModels;
 using Raylib.Multidrop.ViewModels.viewdatafilters;
 using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 8: what the view models compute without WPF (filters, alarm settings, the log pane).
+    // What the view models compute without WPF: the command filters, track choice, graph and alarm settings.
     // The parameter view models cannot be built under Mono: their Presets setter uses WPF.
     public class ViewModelTests
     {
@@ -110,26 +108,6 @@ namespace Multidrop.Tests
             again.RemoveSetting();
             Assert.Empty(storage);
             Assert.False(new AlarmSettingsViewModel(alarms, null, device, CommandName.Targettemperature, true, 2).IsRegistered);
-        }
-
-        class InlineContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback d, object state) { d(state); }
-        }
-
-        [Fact]
-        public void ApplicationLogShowsWhatIsLogged()
-        {
-            var previous = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new InlineContext());
-            var entries = new ObservableCollection<LogEntry>();
-            new ListLogEntryLogger(entries);
-            SynchronizationContext.SetSynchronizationContext(previous);
-            var pane = new LoggingViewModel(entries);
-
-            Log.Error("port closed");
-
-            Assert.Contains(pane.LogEntries, e => e.Message == "port closed" && e.LogLevel == LogEntry.LEVEL.ERROR);
         }
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 10: the pages the code knows only by URI are compiled into the program under those URIs.
+    // The pages the code knows only by URI are compiled into the program under those URIs.
     public class ViewTests
     {
         [Fact]

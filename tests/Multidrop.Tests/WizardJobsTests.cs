@@ -8,9 +8,9 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 11: the add-device wizard as its pages drive the view model, finished into the data
-    // model by the workspace, and editing a connection. The Ethernet connection test needs WPF
-    // (wait cursor, brushes), so only its form is tested here.
+    // The add-device wizard as its pages drive the view model, finished into the data model by the
+    // workspace, editing a connection, and the devices pane's simulator entry. The Ethernet
+    // connection test needs WPF (wait cursor, brushes), so only its form is tested here.
     [Collection("Pipeline state")]
     public class WizardJobsTests
     {

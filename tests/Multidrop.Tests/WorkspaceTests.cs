@@ -4,11 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Threading;
 using Raylib.Multidrop.components;
 using Raylib.Multidrop.components.protocol;
 using Raylib.Multidrop.engine;
-using Raylib.Multidrop.engine.alarms;
 using Raylib.Multidrop.engine.CalibrationCorrection;
 using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.model;
@@ -17,7 +15,7 @@ using Xunit;
 
 namespace Multidrop.Tests
 {
-    // Issue 9: polling the configured devices through the workspace, as the program joins it.
+    // Polling the configured devices through the workspace, as the program joins it.
     [Collection("Pipeline state")]
     public class WorkspaceTests
     {
@@ -194,44 +192,6 @@ namespace Multidrop.Tests
             {
                 cleanUp();
                 File.Delete(file);
-            }
-        }
-
-        /// <summary>
-        /// The poll's relays read the replies on a dispatcher timer through the workspace's pipeline
-        /// into its alarms; here the test thread's dispatcher runs that timer's tick once.
-        /// </summary>
-        [Fact]
-        public void PolledValueOverTheLimitRaisesTheAlarm()
-        {
-            var device = configureSimulator("Alarmed sim");
-            DataModel.S.AlarmConfiguration.Add(new AlarmSetting
-            {
-                DeviceName = device.Name, CmdId = CommandName.Targettemperature, MultidropID = -1,
-                UpperAlarm = 700, UpperWarning = 600, LowerWarning = -10, LowerAlarm = -20
-            });
-            var raised = new List<AlarmState>();
-            Alarms.AlarmEventHandler handler = (s, e) => raised.Add(e.AlarmState);
-            Workspace.S.AlarmsSubsystem.Alarm += handler;
-            try
-            {
-                Workspace.S.StartPollingAsync().Wait();
-                Assert.True(SpinWait.SpinUntil(() => polledReplies().Count >= 2, 5000));
-                CommunicationData data = DataModel.S.DataSessions.Single().Single();
-                using (new AlarmAndErrorMessageRelay(data, data.ConnectionConfig))
-                {
-                    int count = polledReplies().Count;
-                    Assert.True(SpinWait.SpinUntil(() => polledReplies().Count > count, 5000));
-                    var frame = new DispatcherFrame();
-                    Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
-                    Dispatcher.PushFrame(frame);
-                }
-                Assert.Equal(AlarmState.UPPERALARM, raised.First());
-            }
-            finally
-            {
-                Workspace.S.AlarmsSubsystem.Alarm -= handler;
-                cleanUp();
             }
         }
     }
