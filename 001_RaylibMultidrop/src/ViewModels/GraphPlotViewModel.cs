@@ -431,6 +431,9 @@ namespace Raylib.Multidrop.ViewModels
             {
                 foreach (GraphTrackConfig item in value.TrackConfigurations)
                 {
+                    // The Tracks pane's visibility box writes the track configuration; its series follows.
+                    item.PropertyChanged -= trackConfig_PropertyChanged;
+                    item.PropertyChanged += trackConfig_PropertyChanged;
                     if (item.IsActive)
                     {
                         // create line series
@@ -514,6 +517,15 @@ namespace Raylib.Multidrop.ViewModels
                     tag.TrackConfig.IsVisible = series.IsVisible;
                 }
                 
+            }
+        }
+
+        private void trackConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            foreach (var item in ActiveLineSeries)
+            {
+                if ((item.LS.Tag as Tag).TrackConfig == sender)
+                    item.LS.IsVisible = ((GraphTrackConfig)sender).IsVisible;
             }
         }
 
@@ -707,6 +719,9 @@ namespace Raylib.Multidrop.ViewModels
         public override void Dispose()
         {
             GraphConfiguration.CollectionChanged -= GraphConfiguration_CollectionChanged;
+            foreach (var value in GraphConfiguration)
+                foreach (GraphTrackConfig item in value.TrackConfigurations)
+                    item.PropertyChanged -= trackConfig_PropertyChanged;
             Workspace.S.DataSessionsChanged -= DataSessions_CollectionChanged;
             Workspace.S.PollingEvent -= This_PollEvent;
             stopGraphPlotPanUpdateTimer();

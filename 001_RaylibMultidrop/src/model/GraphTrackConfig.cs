@@ -13,7 +13,19 @@ namespace Raylib.Multidrop.model
         public Color TrackColor { get; set; }
         public string TrackName { get; set; }
         public bool IsActive { get; set; }
-        public bool IsVisible { get; set; }
+        public bool IsVisible
+        {
+            get { return _isVisible; }
+            set
+            {
+                if (_isVisible != value)
+                {
+                    _isVisible = value;
+                    TriggerPropertyChanged(GetPropertyName(() => IsVisible));
+                }
+            }
+        }
+        private bool _isVisible;
         public bool HeadIDEnabled { get; set; }
         public int HeadID { get; set; }
 
