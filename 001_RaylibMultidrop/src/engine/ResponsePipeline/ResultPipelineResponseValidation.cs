@@ -3,8 +3,9 @@ using Raylib.Multidrop.components.protocol;
 namespace Raylib.Multidrop.engine.ResponsePipeline
 {
     /// <summary>
-    /// Head of a live pipeline: a reply carrying an error code, or none for this command, goes to
-    /// the error receiver and stops the chain; otherwise its value is put into SResult.
+    /// Head of a live pipeline: a reply carrying an error code, or none for this command, is put
+    /// into SResult whole, goes to the error receiver and stops the chain; otherwise its value is
+    /// put into SResult.
     /// </summary>
     class ResultPipelineResponseValidation : ChainOfResponsibility<ResponsePipelineData>
     {
@@ -42,6 +43,7 @@ namespace Raylib.Multidrop.engine.ResponsePipeline
         protected virtual void handleError(ResponsePipelineData requestData, ResponseErrorType errorType)
         {
             requestData.Error = true;
+            requestData.SResult = requestData.Response.Response;
             if (errorReceiver != null)
             {
                 errorReceiver.MessageError(requestData, errorType);
