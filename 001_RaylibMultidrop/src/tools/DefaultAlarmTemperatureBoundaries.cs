@@ -12,6 +12,8 @@ namespace Raylib.Multidrop.tools
         /// </summary>
         public DefaultAlarmTemperatureBoundaries(EstablishedDevice device, AlarmSetting theSetting)
         {
+            // Alarm settings are kept in Celsius; the evaluation converts them to the application unit.
+            unit = engine.Units.Celcius;
             AddDeviceBoundaries(device);
             FallbackSafety(100, 0);
             theSetting.LowerAlarm = (float)this.low;

@@ -13,6 +13,10 @@ namespace Raylib.Multidrop.tools
     {
 	    public double low { get; set; }
 	    public double high { get; set; }
+        /// <summary>
+        /// The unit the boundaries are given in: the application's, unless a subclass sets another.
+        /// </summary>
+        protected model.Unit unit = model.DataModel.S.ApplicationSettings.ApplicationTemperatureUnit;
 
         public DeviceTemperatureBoundaries()
         {
@@ -26,8 +30,8 @@ namespace Raylib.Multidrop.tools
 				double convertedLow, convertedHigh;
 				foreach (var TemperatureBoundary in device.DeviceTemperatureBoundaries.Values)
 				{
-                    convertedLow = model.Unit.Convert(device.TemperatureUnit, model.DataModel.S.ApplicationSettings.ApplicationTemperatureUnit, TemperatureBoundary.Item1);
-                    convertedHigh = model.Unit.Convert(device.TemperatureUnit, model.DataModel.S.ApplicationSettings.ApplicationTemperatureUnit, TemperatureBoundary.Item2);
+                    convertedLow = model.Unit.Convert(device.TemperatureUnit, unit, TemperatureBoundary.Item1);
+                    convertedHigh = model.Unit.Convert(device.TemperatureUnit, unit, TemperatureBoundary.Item2);
 
 					// The extra comparisons against the opposite bound mean the first device
 					// boundary can only be taken once the other bound has been moved off its start
