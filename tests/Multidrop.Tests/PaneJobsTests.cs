@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Linq;
+using Raylib.Multidrop.components;
+using Raylib.Multidrop.components.protocol;
+using Raylib.Multidrop.engine;
+using Raylib.Multidrop.engine.alarms;
+using Raylib.Multidrop.engine.ResponsePipeline;
+using Raylib.Multidrop.model;
+using Raylib.Multidrop.ViewModels;
+using Xunit;
+
+namespace Multidrop.Tests
+{
+    // The panes' jobs as far as they run without WPF: the digital value and alarm panes' view models
+    // hold WPF brushes or views, so their pipelines are joined here as the panes join them.
+    [Collection("Pipeline state")]
+    public class PaneJobsTests
+    {
+        /// <summary>
+        /// What the digital value pane shows on an error reply.
+        /// </summary>
+        class ShownText : IErrorReceiver<ResponsePipelineData>
+        {
+            public string Text;
+            public void MessageError(ResponsePipelineData error, ResponseErrorType errorType) { Text = error.SResult; }
+        }
+
+        /// <summary>
+        /// An identified simulator (it measures -50..1800 °C) and its target temperature command.
+        /// </summary>
+        static CommandDeclaration identifiedSimulator(SimulatorConfiguration device)
+        {
+            DataModel.S.ConnectionConfigurations.Add(device);
+            EstablishedDevice established;
+            Assert.True(Workspace.S.GetEstablishedDevice(device, SessionFactory.This.FabCommunication(device), out established));
+            return established.GetCommandListBox().First(o => o.cmd_id == CommandName.Targettemperature);
+        }
+
+        static void reply(ChainOfResponsibility<ResponsePipelineData> pipeline, params string[] replies)
+        {
+            var request = new ResponsePipelineData { Protocol = new AsciiProtocol(), RawCommand = "T", TemperatureUnit = Units.Celcius };
+            foreach (string text in replies)
+            {
+                request.Response = new ResponseData(text, 0);
+                pipeline.HandleRequest(request);
+            }
+        }
+
+        [Fact]
+        public void DigitalValueShowsTheErrorReplyInsteadOfTheLastReading()
+        {
+            var device = new SimulatorConfiguration("Digital error sim");
+            try
+            {
+                var pipeline = Workspace.S.GetPipelineFor(device, identifiedSimulator(device), PipelineFlags.NONE);
+                var shown = new ShownText();
+                ResponsePipelineFactory.AddErrorReceiver(pipeline, shown);
+                reply(pipeline, "!T750.0", "!T<<");
+                Assert.Equal("!T<<", shown.Text);
+            }
+            finally
+            {
+                WorkspaceTests.cleanUp();
+            }
+        }
+
+        /// <summary>
+        /// In a Fahrenheit application the default limits of the simulator (-50..1800 °C) hold: a
+        /// reply of 1850 °C, 3362 °F, is over the upper alarm of 3272 °F.
+        /// </summary>
+        [Fact]
+        public void DefaultAlarmLimitsHoldInFahrenheit()
+        {
+            string unit = Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit;
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "F";
+            var device = new SimulatorConfiguration("Fahrenheit sim");
+            var raised = new List<AlarmState>();
+            Alarms.AlarmEventHandler handler = (s, e) => { if (e.Alarm.DeviceName == device.Name) raised.Add(e.AlarmState); };
+            Workspace.S.AlarmsSubsystem.Alarm += handler;
+            try
+            {
+                var pipeline = Workspace.S.GetPipelineFor(device, identifiedSimulator(device), PipelineFlags.NONE);
+                new AlarmSettingsViewModel(device, CommandName.Targettemperature, false, 0).Apply.Execute(null);
+                using (pipeline)
+                {
+                    Workspace.S.AlarmsSubsystem.AddAlarmFeed(ResponsePipelineFactory.AddAlarmFeed(pipeline), device.Name, CommandName.Targettemperature, 0, -1);
+                    reply(pipeline, "!T1850.0");
+                }
+                Assert.Equal(AlarmState.UPPERALARM, raised.First());
+            }
+            finally
+            {
+                Workspace.S.AlarmsSubsystem.Alarm -= handler;
+                Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = unit;
+                WorkspaceTests.cleanUp();
+            }
+        }
+    }
+}
