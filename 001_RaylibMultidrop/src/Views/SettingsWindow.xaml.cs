@@ -208,13 +208,14 @@ namespace Raylib.Multidrop.Views
         }
 
         /// <summary>
-        /// After graph, digital value or alarm settings close, polling is restarted if it was
+        /// After graph, digital value, video or alarm settings close, polling is restarted if it was
         /// running.
         /// </summary>
         private void handleClosing()
         {
             if (_viewModel is GraphPlotViewModel ||
                 _viewModel is DigitalValueViewModel ||
+                _viewModel is VideoViewModel ||
                 _viewModel is AlarmSettingsViewModel)
             {
                 if (Workspace.S.IsPolling)
