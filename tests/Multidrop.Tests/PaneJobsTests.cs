@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Raylib.Multidrop.components;
@@ -7,12 +8,14 @@ using Raylib.Multidrop.engine.alarms;
 using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.ViewModels;
+using Raylib.Multidrop.ViewModels.viewdatafilters;
 using Xunit;
 
 namespace Multidrop.Tests
 {
     // The panes' jobs as far as they run without WPF: the digital value and alarm panes' view models
-    // hold WPF brushes or views, so their pipelines are joined here as the panes join them.
+    // hold WPF brushes or views, and the camera picker a CollectionViewSource, so their pipelines and
+    // filter are joined here as the panes join them.
     [Collection("Pipeline state")]
     public class PaneJobsTests
     {
@@ -92,6 +95,35 @@ namespace Multidrop.Tests
             {
                 Workspace.S.AlarmsSubsystem.Alarm -= handler;
                 Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = unit;
+                WorkspaceTests.cleanUp();
+            }
+        }
+
+        /// <summary>
+        /// The video pane's camera picker offers, of the configured connections, the Ethernet one
+        /// whose device identifies as a video thermometer (here the simulator answers for it), and
+        /// not a thermometer on Ethernet; the camera has the temperature its overlay polls.
+        /// </summary>
+        [Fact]
+        public void CameraPickerOffersTheVideoThermometer()
+        {
+            EthernetConfiguration camera = EthernetConfiguration.DefaultConfiguration(), thermometer = EthernetConfiguration.DefaultConfiguration();
+            camera.Name = "Camera";
+            thermometer.Name = "Thermometer";
+            thermometer.DeviceUID = "T40-LT-10C-F1-2";
+            DataModel.S.ConnectionConfigurations.Add(camera);
+            DataModel.S.ConnectionConfigurations.Add(thermometer);
+            var link = new SimulatorConfiguration("Camera link");
+            link.ResponseStorage[link.ResponseStorage.FindIndex(o => o.Item1 == "XU")] = Tuple.Create("XU", "ETHERNET_MJPEG_VIDEO_THERMOMETER");
+            try
+            {
+                EstablishedDevice established;
+                Assert.True(Workspace.S.GetEstablishedDevice(camera, new DeviceSimulatorCommunicationImp(link), out established));
+                Assert.Equal(new[] { camera }, DataModel.S.ConnectionConfigurations.Where(new OnlyVideoDevices().Filter));
+                Assert.Contains(established.GetCommandListBox(), c => c.cmd_id == CommandName.Targettemperature);
+            }
+            finally
+            {
                 WorkspaceTests.cleanUp();
             }
         }
