@@ -282,6 +282,7 @@ namespace Raylib.Multidrop.ViewModels
                 // the left margin is 320 - 3.2 = 316.8, which centres the circle on the offset
                 // point.
                 double DiameterInPixel = this.player.NaturalVideoWidth * SpotDiameter;
+                Crosshair.Visibility = Visibility.Visible;
                 Crosshair.Height = Crosshair.Width = DiameterInPixel;
                 Crosshair.Margin = new Thickness(this.player.NaturalVideoWidth * CrosshairOffsetX - DiameterInPixel * 0.5,
                                                  this.player.NaturalVideoHeight * CrosshairOffsetY - DiameterInPixel * 0.5,
@@ -877,6 +878,7 @@ namespace Raylib.Multidrop.ViewModels
                         StrokeThickness = 2,
                         DrawNaNAs = LineDrawMode.ClosedLines,
                         StyleKey = this.LineSeriesStyle,
+                        Tag = dataStream.ConnectionConfig.Name,
                     };
                     var lsg = lineSeries;
                     _dataGroupList.Add(lsg);
@@ -939,9 +941,8 @@ namespace Raylib.Multidrop.ViewModels
         {
             foreach (var rs in RenderableSeriesViewModels)
             {
-                // Compares the series name, which is set to "<connection name> <command>". It will
-                // equal a bare device name only if the command string is empty.
-                rs.IsVisible = matchesVideoDevice(rs.DataSeries.SeriesName, trackName);
+                // Compares the series' connection name, kept in its Tag, as the load does.
+                rs.IsVisible = matchesVideoDevice((string)((LineRenderableSeriesViewModel)rs).Tag, trackName);
             }
         }
 
@@ -1288,10 +1289,9 @@ namespace Raylib.Multidrop.ViewModels
                 this.player.Clock.Controller.Resume();
                 this.VideoPaused = false;
             }
-
             // At the end it restarts from the beginning. While running, Play acts as a stop
             // toggle. When stopped, it begins playback.
-            if (this.CurrentVideoPosition == this.VideoDuration)
+            else if (this.CurrentVideoPosition == this.VideoDuration)
             {
                 this.player.Clock.Controller.Stop();
                 this.player.Clock.Controller.Begin();
