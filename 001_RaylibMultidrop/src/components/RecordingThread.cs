@@ -138,13 +138,11 @@ namespace Raylib.Multidrop.components
                             }
 
                             // Channels that are not temperature, percent or energy have no header
-                            // column, yet the index still advances here to keep the same counting
-                            // as the loop below.
+                            // column, so they take no place in the row.
                             if (actualSession[j].CommandDeclaration.ascii_cmd.return_type_physical != type_physical.Temperature
                                 && actualSession[j].CommandDeclaration.ascii_cmd.return_type_physical != type_physical.Percent
                                 && actualSession[j].CommandDeclaration.ascii_cmd.return_type_physical != type_physical.Energy)
                             {
-                                _dataIndexPointer++;
                                 continue;
                             }
 
@@ -519,7 +517,7 @@ namespace Raylib.Multidrop.components
 
             Task cancel = cancelRecording();
             await cancel;
-            dr.Dispose();
+            dr?.Dispose();
             return this;
         }
 
