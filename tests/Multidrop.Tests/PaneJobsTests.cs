@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using Raylib.Multidrop.components;
 using Raylib.Multidrop.components.protocol;
 using Raylib.Multidrop.engine;
@@ -74,7 +76,6 @@ namespace Multidrop.Tests
         [Fact]
         public void DefaultAlarmLimitsHoldInFahrenheit()
         {
-            string unit = Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit;
             Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "F";
             var device = new SimulatorConfiguration("Fahrenheit sim");
             var raised = new List<AlarmState>();
@@ -94,7 +95,6 @@ namespace Multidrop.Tests
             finally
             {
                 Workspace.S.AlarmsSubsystem.Alarm -= handler;
-                Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = unit;
                 WorkspaceTests.cleanUp();
             }
         }
@@ -125,6 +125,42 @@ namespace Multidrop.Tests
             finally
             {
                 WorkspaceTests.cleanUp();
+            }
+        }
+
+        /// <summary>
+        /// A graph's emissivity track, polled before its temperature track, has no column in the
+        /// recording, and the temperature is still written row by row.
+        /// </summary>
+        [Fact]
+        public void RecorderWritesTheTemperatureBehindANonTemperatureTrack()
+        {
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
+            var graph = new IDGraphConfiguration();
+            var sensor = new SensorToGraphConfiguration { DeviceIdentification = "Recorded sim" };
+            sensor.AddSeriesConfiguration("Recorded sim", CommandName.Emissivity, System.Drawing.Color.Blue);
+            sensor.AddSeriesConfiguration("Recorded sim", CommandName.Targettemperature, System.Drawing.Color.Red);
+            graph.Add(sensor);
+            DataModel.S.ConnectionConfigurations.Add(new SimulatorConfiguration("Recorded sim") { PollInterval = 20 });
+            DataModel.S.ViewConfigurations.Add(graph);
+            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".txt");
+            DataModel.S.DataRecorderConfiguration.RecordFileName = file;
+            try
+            {
+                Workspace.S.StartPollingAsync().Wait();
+                Workspace.S.StartRecording.Execute(null);
+                Thread.Sleep(1000);
+                Workspace.S.StopRecording.Execute(null);
+                Assert.True(SpinWait.SpinUntil(() => !Workspace.S.IsRecording, 5000));
+
+                string[] rows = File.ReadAllLines(file).Skip(3).ToArray();
+                Assert.NotEmpty(rows);
+                Assert.All(rows, row => Assert.InRange(double.Parse(row.Split('\t')[1], System.Globalization.CultureInfo.InvariantCulture), 700, 1100));
+            }
+            finally
+            {
+                WorkspaceTests.cleanUp();
+                File.Delete(file);
             }
         }
     }
