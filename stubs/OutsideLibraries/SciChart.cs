@@ -113,7 +113,6 @@ namespace SciChart.Data.Model
 {
     public interface IRange
     {
-        IComparable Min { get; }
         IComparable Max { get; }
     }
 
@@ -123,7 +122,6 @@ namespace SciChart.Data.Model
         public DateTime Min { get; set; }
         public DateTime Max { get; set; }
         public TimeSpan Diff { get { return Max - Min; } }
-        IComparable IRange.Min { get { return Min; } }
         IComparable IRange.Max { get { return Max; } }
     }
 
@@ -132,7 +130,6 @@ namespace SciChart.Data.Model
         public DoubleRange(double min, double max) { Min = min; Max = max; }
         public double Min { get; set; }
         public double Max { get; set; }
-        IComparable IRange.Min { get { return Min; } }
         IComparable IRange.Max { get { return Max; } }
     }
 
@@ -248,8 +245,6 @@ namespace SciChart.Charting.Model.DataSeries
 
     public interface IDataSeries
     {
-        string SeriesName { get; set; }
-        int Count { get; }
         void InvalidateParentSurface(RangeMode rangeMode, bool useAnimation);
     }
 
@@ -307,11 +302,7 @@ namespace SciChart.Charting.Model.ChartSeries
         }
     }
 
-    public interface IAxisViewModel
-    {
-        string Id { get; set; }
-        IRange VisibleRange { get; set; }
-    }
+    public interface IAxisViewModel { }
 
     public abstract class AxisBaseViewModel : BindableObject, IAxisViewModel
     {

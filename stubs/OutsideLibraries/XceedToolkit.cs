@@ -65,9 +65,8 @@ namespace Xceed.Wpf.Toolkit
         // Color lives in PresentationCore: kept as object so the list loads without it.
         private readonly object color;
 
-        public ColorItem(Color? color, string name) { this.color = color; Name = name; }
+        public ColorItem(Color? color, string name) { this.color = color; }
 
         public Color? Color { get { return (Color?)color; } }
-        public string Name { get; }
     }
 }
