@@ -122,6 +122,22 @@ namespace FirmwareUpdate.Tests
         }
 
         [Fact]
+        public void ModelIsReadOverHartOnThePortChosenAfterOneThatDoesNotAnswer()
+        {
+            using (new StandIn("4wire", "/dev/ttyUSB48", "--silent"))
+            using (new StandIn("hart", "/dev/ttyUSB49"))
+            {
+                var form = Open("/dev/ttyUSB48");
+                Call(form, "InitFWUpdate", "/dev/ttyUSB48");
+                Assert.Equal("nown", Private.Get<Label>(form, "modelnameShow").Text); // "unknown" less its first three letters
+                Private.Get<ComboBox>(form, "comm").SelectedItem = "/dev/ttyUSB49";
+                Call(form, "InitFWUpdate", "/dev/ttyUSB49");
+                Assert.Equal("T40-LT-10C-F1-6", Private.Get<Label>(form, "modelnameShow").Text);
+                form.Dispose();
+            }
+        }
+
+        [Fact]
         public void HartFramesCarryLengthAndXorChecksumAndTheFlashAnswerIsRead()
         {
             Assert.Equal("FF FF FF FF FF 02 80 A1 03 3F 58 55 12 ", StingrayHartPort.Translate_to_hart_cmd("?XU"));

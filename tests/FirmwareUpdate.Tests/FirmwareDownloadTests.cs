@@ -73,6 +73,40 @@ namespace FirmwareUpdate.Tests
             }
         }
 
+        // A unit's analog image: 163 lines of 16 bytes at 0x3000, a count that is no multiple of 85, and the version.
+        static string UnitSizedHex()
+        {
+            var lines = Enumerable.Range(0, 163).Select(n =>
+            {
+                var b = new List<byte> { 16, (byte)((0x3000 + 16 * n) >> 8), (byte)(16 * n), 0 };
+                b.AddRange(Enumerable.Range(0, 16).Select(k => (byte)(n + k)));
+                b.Add((byte)-b.Sum(x => x));
+                return ":" + string.Concat(b.Select(x => x.ToString("X2"))) + "\r\n";
+            });
+            return string.Concat(lines) + Hex.Substring(Hex.IndexOf(":02")); // the version record and the end
+        }
+
+        [Fact]
+        public void ProgressOfUnitSizedImagesStaysInTheBarDownloadAfterDownload()
+        {
+            using (var unit = new StandIn("612wire", "/dev/ttyUSB57"))
+            {
+                var api = new FWupdateAPI();
+                var progress = new List<int>();
+                api.ProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
+                string hex = UnitSizedHex(), package = Package(hex);
+                api.Init("/dev/ttyUSB57");
+                api.FirmwareUpdate("/dev/ttyUSB57", package);
+                var first = progress.ToList();
+                progress.Clear();
+                api.FirmwareUpdate("/dev/ttyUSB57", package);
+                Assert.Equal(100, first.Max());
+                Assert.Equal(first, progress); // the main board's bar moves again in the second download
+                Assert.Equal(Image(hex, 0x20000, 0), unit.Analog);
+                File.Delete(package);
+            }
+        }
+
         [Fact]
         public void UpdateFailsOnABadChecksumAMissingAcknowledgeAndAFailedSync()
         {

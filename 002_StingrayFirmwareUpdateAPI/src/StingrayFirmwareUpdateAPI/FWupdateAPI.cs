@@ -29,7 +29,7 @@ namespace StingrayFirmwareUpdateAPI
         private string fileName;
         private string analogFile;
         private string mainFile;
-        int progressMax, progressStep, progressValue, progresslastValue;
+        int progressMax, progressValue, progresslastValue;
 
         public enum FT_STATUS
         {
@@ -1056,7 +1056,6 @@ namespace StingrayFirmwareUpdateAPI
                 }
 
                 progressMax = validline_no;
-                progressStep = progressMax / 85;
                 for (j = 0; j < validline_no; j++)
                 {
                     bytes_per_line = Convert.ToInt32(line_valid[j].Substring(0, 2), 16);
@@ -1073,7 +1072,7 @@ namespace StingrayFirmwareUpdateAPI
                     if (validline_no <= 85)
                         progressValue = 85;
                     else
-                        progressValue = j / progressStep;
+                        progressValue = (j + 1) * 85 / progressMax;
                     if (progressValue > progresslastValue)
                     {
                         progresslastValue = progressValue;
@@ -1532,7 +1531,6 @@ namespace StingrayFirmwareUpdateAPI
             }
 
             progressMax = (int)((end_address - start_address + 1) / KLChip_writeBlockSize);
-            progressStep = progressMax / 90;
 
             line_read_data = new byte[KLChip_writeBlockSize];
             for (i = 0; i < (end_address - start_address + 1) / KLChip_writeBlockSize; i++)
@@ -1564,7 +1562,7 @@ namespace StingrayFirmwareUpdateAPI
                     if (progressMax <= 90)
                         progressValue = 90;
                     else
-                        progressValue = i / progressStep;
+                        progressValue = (i + 1) * 90 / progressMax;
                     if (progressValue > progresslastValue)
                     {
                         progresslastValue = progressValue;
@@ -1581,6 +1579,7 @@ namespace StingrayFirmwareUpdateAPI
                         break;
                 }
             }
+            progresslastValue = 0;
 
             if (i == (end_address - start_address + 1) / KLChip_writeBlockSize && communicate_well)
             {
@@ -2099,14 +2098,13 @@ namespace StingrayFirmwareUpdateAPI
             }
             block_txstr[0] = cmd1 + "000000000000" + sendtimes.ToString("X4");
             progressMax = sendtimes;
-            progressStep = progressMax / 90;
             UInt32 due = 0;
             for (j_local = 0; j_local <= sendtimes; j_local++)
             {
                 if (sendtimes <= 90)
                     progressValue = 90;
                 else
-                    progressValue = j_local / progressStep;
+                    progressValue = j_local * 90 / progressMax;
                 temp_string2 = block_txstr[j_local];
                 duecntr = Convert.ToInt32(temp_string2.Substring(2, 4), 16);
                 while (true)
@@ -2149,6 +2147,7 @@ namespace StingrayFirmwareUpdateAPI
                     }
                 }
             }
+            progresslastValue = 0;
             if (j_local == sendtimes + 1)
             {
                 info = "  Program " + last_datalength.ToString() + "B flash is successful.\n";

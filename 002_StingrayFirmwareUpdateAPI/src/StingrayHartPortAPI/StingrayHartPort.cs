@@ -149,13 +149,6 @@ namespace StingrayHartPortAPI
         /// <param name="portName">Name of the port.</param>
         public void ConfigHartPort(string portName)
         {
-            // Runs once per instance. A second call with another port name returns early, and the
-            // port keeps its first name and settings.
-            if (isconfigured)
-            {
-                return;
-            }
-            isconfigured = true;
             if (HartPort.IsOpen == true)
             {
                 HartPort.Close();
@@ -177,8 +170,12 @@ namespace StingrayHartPortAPI
             HartPort.ReadTimeout = 3000;
             HartPort.WriteTimeout = 3000;
             HartPort.NewLine = "\r\n";
-            // The handler is added only here. The isconfigured guard keeps it from being added
-            // twice, which would read each reply twice.
+            // The handler is added on the first call only; added twice, it would read each reply twice.
+            if (isconfigured)
+            {
+                return;
+            }
+            isconfigured = true;
             HartPort.DataReceived += new SerialDataReceivedEventHandler(HartPort_DataReceived);
         }
 
