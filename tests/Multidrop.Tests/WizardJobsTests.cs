@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.tools;
@@ -50,8 +51,9 @@ namespace Multidrop.Tests
         [Fact]
         public void BusScanFindsBothDevicesWhichAreNamedEachAndPolledOnOneLink()
         {
-            using (var device = new PtyDevice(1, 2))
+            using (var device = new PtyDevice(1, 3))
             {
+                DataModel.S.ConnectionConfigurations.Add(new SimulatorConfiguration("DeviceSimulator Multidrop:3"));
                 var wizard = new AddDeviceWizardViewModel();
                 wizard.SetMultidropConnectionMode();
                 var port = new COMPortInfo { Name = device.PortName };
@@ -60,24 +62,23 @@ namespace Multidrop.Tests
                     // The port page tries a plain device first, then scans the bus.
                     Assert.False(wizard.SetComPortConnectionAsync(port, CancellationToken.None).Result);
                     Assert.True(wizard.SetMultidropConnectionAsync(port, CancellationToken.None).Result);
-                    Assert.Equal(new[] { 1, 2 }, wizard.MultidropDevices.Select(o => o.Key));
+                    Assert.Equal(new[] { 1, 3 }, wizard.MultidropDevices.Select(o => o.Key));
+                    Assert.Equal(new[] { "1", "3" }, Regex.Matches(wizard.DeviceSelectionResult, "Multidrop address: (\\d+)").Cast<Match>().Select(o => o.Groups[1].Value));
                     Assert.True(wizard.CanNavigateMultidropSelectionPage());
 
-                    // Selection page, then the configuration page one device after the other.
+                    // Selection page, then the configuration page one device after the other: the
+                    // first is renamed, the second keeps its scanned name, numbered as it is taken.
                     wizard.SelectedMultidropDevices.AddRange(wizard.MultidropDevices);
-                    for (int i = 0; i < 2; i++)
-                    {
-                        wizard.ConfigureMultidropDevice(i);
-                        Assert.Equal(i + 1, wizard.MultidropAddress);
-                        if (i == 1)
-                            Assert.Throws<ApplicationException>(() => wizard.Name = "bus 1");
-                        wizard.Name = "Bus " + wizard.MultidropAddress;
-                    }
+                    wizard.ConfigureMultidropDevice(0);
+                    Assert.Throws<ApplicationException>(() => wizard.Name = "devicesimulator multidrop:3");
+                    wizard.Name = "Bus 1";
+                    wizard.ConfigureMultidropDevice(1);
+                    Assert.Equal(3, wizard.MultidropAddress);
                     Workspace.S.FinishWizard(wizard);
 
-                    var added = DataModel.S.ConnectionConfigurations.Cast<SerialPortConfiguration>().ToList();
-                    Assert.Equal(new[] { "Bus 1", "Bus 2" }, added.Select(o => o.Name));
-                    Assert.Equal(new[] { 1, 2 }, added.Select(o => o.MultidropAddress));
+                    var added = DataModel.S.ConnectionConfigurations.OfType<SerialPortConfiguration>().ToList();
+                    Assert.Equal(new[] { "Bus 1", "DeviceSimulator Multidrop:3 #2" }, added.Select(o => o.Name));
+                    Assert.Equal(new[] { 1, 3 }, added.Select(o => o.MultidropAddress));
                     Assert.All(added, o => Assert.True(o.MultidropEnabled && o.BaudRate == 9600 && o.PortName == device.PortName));
 
                     var graph = new IDGraphConfiguration();
@@ -169,8 +170,11 @@ namespace Multidrop.Tests
             var track = new SensorToGraphConfiguration { DeviceIdentification = "Bus 5" };
             DataModel.S.ViewConfigurations.Add(new IDGraphConfiguration { track });
             DataModel.S.AlarmConfiguration.Add(new AlarmSetting { DeviceName = "Bus 5" });
-            string shownName = null;
+            var simulator = new SimulatorConfiguration("Sim");
+            DataModel.S.ConnectionConfigurations.Add(simulator);
+            string shownName = null, shownSimulatorName = null;
             serial.PropertyChanged += (s, e) => shownName = serial.Name;
+            simulator.PropertyChanged += (s, e) => shownSimulatorName = simulator.Name;
             try
             {
                 var wizard = new AddDeviceWizardViewModel();
@@ -189,7 +193,13 @@ namespace Multidrop.Tests
                 wizard.Name = "Bus 5 renamed";
                 Workspace.S.FinishWizard(wizard);
 
-                Assert.Equal(new IConnectionConfiguration[] { ethernet, serial }, DataModel.S.ConnectionConfigurations);
+                wizard = new AddDeviceWizardViewModel();
+                wizard.ReadyForEdit(simulator);
+                wizard.Name = "Sim renamed";
+                Workspace.S.FinishWizard(wizard);
+
+                Assert.Equal(new IConnectionConfiguration[] { ethernet, serial, simulator }, DataModel.S.ConnectionConfigurations);
+                Assert.Equal("Sim renamed", shownSimulatorName);
                 Assert.Equal(6400, ethernet.Port);
                 Assert.False(ethernet.UDP);
                 Assert.True(ethernet.MonitorDeviceStatus);

@@ -655,7 +655,7 @@ namespace Raylib.Multidrop.ViewModels
 
                     if (result.Result == true)
                     {
-                        infoText += formatMultidropConnectionInformation(serialConfiguration, communication);
+                        infoText += formatMultidropConnectionInformation(mdBaudRateDetect.Config, communication);
                         this.SelectedBaudRate = mdBaudRateDetect.Config.BaudRate;
                         this.SelectedComPort = mdBaudRateDetect.Config.PortName;
                         this.MultidropEnabled = true;
@@ -723,7 +723,7 @@ namespace Raylib.Multidrop.ViewModels
                                 // Devices are keyed by the address held in the detector
                                 // configuration at the time they answered.
                                 this.MultidropDevices.Add(new KeyValuePair<int, ExtendedEstablishedDevice>(mdBaudRateDetect.Config.MultidropAddress, communication));
-                                infoText += formatMultidropConnectionInformation(serialConfiguration, communication);
+                                infoText += formatMultidropConnectionInformation(mdBaudRateDetect.Config, communication);
                             }
                         }
                     }
@@ -776,7 +776,7 @@ namespace Raylib.Multidrop.ViewModels
             sb.AppendLine();
         }
 
-        private static string formatMultidropConnectionInformation(SerialPortConfiguration serialConfiguration, EstablishedDevice communication)
+        private static string formatMultidropConnectionInformation(ISerialPortConfiguration serialConfiguration, EstablishedDevice communication)
         {
             string result;
 
@@ -826,6 +826,9 @@ namespace Raylib.Multidrop.ViewModels
                 this.UncheckedName = "";
                 this.UncheckedName = deviceName.Trim();
             }
+            // As in the Name setter, the bus device being configured keeps the name it is saved under.
+            if (_currentMultidropDevice.Value != null)
+                _currentMultidropDevice.Value.Name = this._name;
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Raylib.Multidrop.model
         public string Name
         {
             get { return _name; }
-            set { _name = value; }
+            set { if (_name != value) { _name = value; TriggerPropertyChanged(nameof(Name)); } }
         }
 
         public string Description { get; set; }
