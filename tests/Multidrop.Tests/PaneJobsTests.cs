@@ -7,6 +7,7 @@ using Raylib.Multidrop.components;
 using Raylib.Multidrop.components.protocol;
 using Raylib.Multidrop.engine;
 using Raylib.Multidrop.engine.alarms;
+using Raylib.Multidrop.engine.CalibrationCorrection;
 using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.ViewModels;
@@ -129,17 +130,19 @@ namespace Multidrop.Tests
         }
 
         /// <summary>
-        /// A graph's emissivity track, polled before its temperature track, has no column in the
-        /// recording, and the temperature is still written row by row.
+        /// A graph's emissivity track, polled before its temperature tracks, has no column in the
+        /// recording, and the temperatures are still written row by row, each through its own
+        /// pipeline: the target temperature's correction table corrects only its column.
         /// </summary>
         [Fact]
-        public void RecorderWritesTheTemperatureBehindANonTemperatureTrack()
+        public void RecorderWritesEachTemperatureWithItsOwnCorrectionBehindANonTemperatureTrack()
         {
             Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
             var graph = new IDGraphConfiguration();
             var sensor = new SensorToGraphConfiguration { DeviceIdentification = "Recorded sim" };
             sensor.AddSeriesConfiguration("Recorded sim", CommandName.Emissivity, System.Drawing.Color.Blue);
             sensor.AddSeriesConfiguration("Recorded sim", CommandName.Targettemperature, System.Drawing.Color.Red);
+            sensor.AddSeriesConfiguration("Recorded sim", CommandName.DeviceInternalTemperature, System.Drawing.Color.Green);
             graph.Add(sensor);
             DataModel.S.ConnectionConfigurations.Add(new SimulatorConfiguration("Recorded sim") { PollInterval = 20 });
             DataModel.S.ViewConfigurations.Add(graph);
@@ -148,17 +151,24 @@ namespace Multidrop.Tests
             try
             {
                 Workspace.S.StartPollingAsync().Wait();
+                EstablishedDevice established = Workspace.S.GetEstablishedDevice("Recorded sim");
+                DataModel.S.CorrectionTables[established.BoxID + established.BoxSerialnumber + CommandName.Targettemperature + 0] =
+                    new List<CorrectionDataPoint> { new CorrectionDataPoint { Temperature = 0, Correction = 1000 }, new CorrectionDataPoint { Temperature = 2000, Correction = 1000 } };
                 Workspace.S.StartRecording.Execute(null);
                 Thread.Sleep(1000);
                 Workspace.S.StopRecording.Execute(null);
                 Assert.True(SpinWait.SpinUntil(() => !Workspace.S.IsRecording, 5000));
 
-                string[] rows = File.ReadAllLines(file).Skip(3).ToArray();
+                string[] lines = File.ReadAllLines(file), rows = lines.Skip(3).ToArray();
+                Assert.Equal(new[] { "?T", "?I" }, lines[1].Split('\t').Skip(1));
                 Assert.NotEmpty(rows);
-                Assert.All(rows, row => Assert.InRange(double.Parse(row.Split('\t')[1], System.Globalization.CultureInfo.InvariantCulture), 700, 1100));
+                Func<string, int, double> column = (row, i) => double.Parse(row.Split('\t')[i], System.Globalization.CultureInfo.InvariantCulture);
+                Assert.All(rows, row => Assert.InRange(column(row, 1), 1700, 2100));
+                Assert.All(rows, row => Assert.InRange(column(row, 2), 20, 40));
             }
             finally
             {
+                DataModel.S.CorrectionTables.Clear();
                 WorkspaceTests.cleanUp();
                 File.Delete(file);
             }

@@ -550,17 +550,19 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// Neither flag is cleared here or in any method shown. Once set, every later save repeats
-        /// the reload or the unit handling.
+        /// Each flag is cleared as it is acted on, so only the save that set it reloads or handles
+        /// the unit.
         /// </summary>
         private void returnValue_ValueChangeEnd(object sender, EventArgs e)
         {
             if (temperatureUnitChanged)
             {
+                temperatureUnitChanged = false;
                 handleTemperatureUnitChange(null, null);
             }
             else if (scheduleReloadList)
             {
+                scheduleReloadList = false;
                 reloadList(null, null);
             }
         }

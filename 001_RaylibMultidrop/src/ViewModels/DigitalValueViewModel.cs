@@ -76,8 +76,8 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// ViewValue is reformatted only when the number actually changes. A repeated identical
-        /// reading leaves an error text shown by MessageError in place.
+        /// ViewValue is reformatted when the number changes; after an error text, the next data
+        /// update reformats it too.
         /// </summary>
         public double DoubleValue {
             get {
@@ -404,11 +404,13 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// A successful data update clears the remembered error text.
+        /// A successful data update replaces a shown error text and clears it.
         /// </summary>
         void _parser_DataUpdated(object sender, ResponseDataEventArgs e)
         {
             DoubleValue = _parser.LastestDataPoint;
+            if (lastError != String.Empty)
+                ViewValue = doubleValue.ToString(doubleFormatString);
             lastError = String.Empty;
         }
 

@@ -32,13 +32,5 @@ namespace Raylib.Multidrop.ViewModels
             // again later.
             config.type = typeof(LogReviewViewModel);
         }
-
-        protected override async Task doOpenLogFile()
-        {
-            await base.doOpenLogFile();
-            // Set only after the base open completes, so the title shows the loaded log file's
-            // name instead of the generic caption.
-            Title = LogFileName;
-        }
    }
 }

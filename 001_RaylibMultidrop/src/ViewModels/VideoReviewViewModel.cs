@@ -1464,7 +1464,6 @@ namespace Raylib.Multidrop.ViewModels
         {
             this.cts = new CancellationTokenSource();
 
-            LogFileName = string.Empty;
             RecorderConfiguration dump = RecorderConfiguration.Default();
 
             OpenFileDialog d = new OpenFileDialog();
@@ -1518,12 +1517,11 @@ namespace Raylib.Multidrop.ViewModels
                 {
                     this.BusyIndicator = false;
                 }
-            }
 
-            // Takes the title from the last file processed. If the dialog was cancelled,
-            // dump.RecordFileName is whatever RecorderConfiguration.Default supplied.
-            this.LogFileName = new FileInfo(dump.RecordFileName).Name;
-            Title = LogFileName;
+                // Takes the title from the last file processed; a cancelled dialog leaves both.
+                this.LogFileName = new FileInfo(dump.RecordFileName).Name;
+                Title = LogFileName;
+            }
         }
 
 

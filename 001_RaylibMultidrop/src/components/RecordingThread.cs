@@ -59,7 +59,7 @@ namespace Raylib.Multidrop.components
             {
                 this.rotateFileTime = DateTime.Now.Date;
                 setLogRotationTime(ref rotateFileTime);
-                Dictionary<IConnectionConfiguration, ChainOfResponsibility<ResponsePipelineData>> pipelines = new Dictionary<IConnectionConfiguration, ChainOfResponsibility<ResponsePipelineData>>();
+                Dictionary<CommunicationData, ChainOfResponsibility<ResponsePipelineData>> pipelines = new Dictionary<CommunicationData, ChainOfResponsibility<ResponsePipelineData>>();
 
                 IPipelineProvider pp = (context as ThreadDataContext).pipelineProvider;
 
@@ -147,18 +147,17 @@ namespace Raylib.Multidrop.components
                             }
 
                             ChainOfResponsibility<ResponsePipelineData> cor = null;
-                            // One pipeline is built per connection and kept for the whole run, so
-                            // device ranges are set only once; channels sharing a connection share
-                            // the same pipeline.
-                            if (pipelines.ContainsKey(actualSession[j].ConnectionConfig))
+                            // One pipeline is built per channel and kept for the whole run, so its
+                            // device ranges are set only once and its correction is the channel's own.
+                            if (pipelines.ContainsKey(actualSession[j]))
                             {
-                                cor = pipelines[actualSession[j].ConnectionConfig];
+                                cor = pipelines[actualSession[j]];
                             }
                             else
                             {
                                 cor = pp.GetPipelineFor(actualSession[j].ConnectionConfig, actualSession[j].CommandDeclaration, PipelineFlags.USE_EXTREMES_FOR_ERRORS);
                                 ResponsePipelineFactory.SetDeviceRanges(cor, actualSession[j]);
-                                pipelines.Add(actualSession[j].ConnectionConfig, cor);
+                                pipelines.Add(actualSession[j], cor);
                             }
 
                             ResponsePipelineData cmd = null;

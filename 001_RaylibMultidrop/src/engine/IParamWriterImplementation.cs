@@ -129,11 +129,11 @@ namespace Raylib.Multidrop.engine
 						{
 							if (data.Protocol.IsOutOfRange(result))
 							{
-								Raylib.Multidrop.tools.Log.Error(string.Format(Raylib.Multidrop.Properties.Strings.LogLineErrorWritingParameterToDevice, completeCmd));
+								Raylib.Multidrop.tools.Log.Error(string.Format(Raylib.Multidrop.Properties.Strings.LogLineParameterOutOfRange, cmd.Item2));
 							}
 							else
 							{
-								Raylib.Multidrop.tools.Log.Error(string.Format(Raylib.Multidrop.Properties.Strings.LogLineParameterOutOfRange, cmd.Item2));
+								Raylib.Multidrop.tools.Log.Error(string.Format(Raylib.Multidrop.Properties.Strings.LogLineErrorWritingParameterToDevice, completeCmd));
 							}
 						}
 					}
