@@ -63,6 +63,52 @@ namespace Multidrop.Tests
             }
         }
 
+        /// <summary>
+        /// The pane's integer parameters need WPF for their presets; this one holds the same
+        /// unset integer limits and builds on the same base, which reads the device's reply.
+        /// </summary>
+        class IntegerParameter : ConfigurableParameterViewModel
+        {
+            public IntegerParameter(CommunicationData data) : base(data, null, null)
+            {
+                SetMinMax(data.CommandDeclaration);
+            }
+
+            public override void SetMinMax(CommandDeclaration cmdDec)
+            {
+                MinValue = int.MinValue;
+                MaxValue = int.MaxValue;
+            }
+        }
+
+        [Fact]
+        public void ParameterLimitsFollowTheNewestReplyOfTheParameterTheyAreBoundTo()
+        {
+            Func<CommandName, string, default_value_choice, ICollection<ResponseData>, IntegerParameter> parameter = (id, command, choice, stream) =>
+                new IntegerParameter(new CommunicationData {
+                    CommandDeclaration = new CommandDeclaration { cmd_id = id, set = true, setSpecified = true, @default = choice == null ? null : new[] { choice },
+                        ascii_cmd = new CommandDeclarationAscii_cmd { Value = command, return_type = type_list.integer } },
+                    Protocol = new AsciiProtocol(), DataStream = stream });
+            Func<float, object[]> scaled = factor => new object[] { new complex_bindCommand { Value = CommandName.Averagetime, factor = factor } };
+            // The source's replies come as a plain list; a parameter read before any reply has an empty stream.
+            var source = parameter(CommandName.Averagetime, "AV", null, new List<ResponseData> { new ResponseData("!AV2", 1), new ResponseData("!AV4", 2) });
+            var unread = parameter(CommandName.Burststringformat, "B", null, new List<ResponseData>());
+            var min = parameter(CommandName.Peakholdtime, "P", new default_value_choice { min_bind = CommandName.Averagetime, min_bindSpecified = true }, new List<ResponseData>());
+            var max = parameter(CommandName.Valleyholdtime, "F", new default_value_choice { max_bind = CommandName.Averagetime, max_bindSpecified = true }, new List<ResponseData>());
+            var complexMin = parameter(CommandName.Advancedholdtreshold, "C", new default_value_choice { complex_min_bind = scaled(2.5f) }, new List<ResponseData>());
+            var complexMax = parameter(CommandName.Advancedholdhysterese, "D", new default_value_choice { complex_max_bind = scaled(2.5f) }, new List<ResponseData>());
+
+            ParameterBindingResolver.Run(new List<ConfigurableParameterViewModel> { source, unread, min, max, complexMin, complexMax });
+
+            Assert.Equal("4", source.Value);
+            Assert.Equal("", unread.Value);
+            Assert.Equal(4, min.MinValue);
+            Assert.Equal(4, max.MaxValue);
+            // A complex binding scales the reply by its factor.
+            Assert.Equal(10f, complexMin.MinValue);
+            Assert.Equal(10f, complexMax.MaxValue);
+        }
+
         [Fact]
         public void DialogsGetAnOpenLinkToADeviceIdentifiedBefore()
         {

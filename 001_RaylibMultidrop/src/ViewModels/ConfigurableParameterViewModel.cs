@@ -457,12 +457,13 @@ namespace Raylib.Multidrop.ViewModels
 		protected void ReadDeviceResponseFromStream(CommunicationData communicationData)
 		{
 			IEnumerator<ResponseData> enumerator = communicationData.DataStream.GetEnumerator();
+			string response = string.Empty;
 			while (enumerator.MoveNext())
 			{
+				response = enumerator.Current.Response;
 			}
-			string response = enumerator.Current.Response;
-			// The loop drains DataStream so Current holds the last response; an empty stream
-			// leaves Current unset and the read below fails.
+			// The loop keeps the last response of DataStream, as an enumerator's Current is not
+			// kept after the end; an empty stream reads as an empty response.
 			communicationData.Protocol.ExtractResult(ref response, communicationData.CommandDeclaration.ascii_cmd.Value);
 			// Value and NewValue are both set from the same reply, then CanSave is reset because
 			// setting NewValue marks the view model as changed.

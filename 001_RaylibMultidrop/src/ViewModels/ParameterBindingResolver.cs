@@ -50,15 +50,15 @@ namespace Raylib.Multidrop.ViewModels
                 {
                     if (cmdId == viewModel.CommunicationData.CommandDeclaration.cmd_id)
                     {
-                        // The loop walks to the last item of the data stream so that the newest
-                        // response is used. If the stream is empty, Current is not valid, and that
-                        // case is not checked here.
+                        // The loop keeps the last item of the data stream so that the newest
+                        // response is used; Current is not kept after the end. An empty stream
+                        // gives an empty response, which leaves the limit as it is.
                         var x = viewModel.CommunicationData.DataStream.GetEnumerator();
+                        string response = string.Empty;
                         while (x.MoveNext()) //take latest value
                         {
-                            ;
+                            response = x.Current.Response;
                         }
-                        string response = x.Current.Response;
 
                         // ExtractResult cuts the response down to the result text in place. If it
                         // fails, the limit stays as it was.
@@ -111,11 +111,11 @@ namespace Raylib.Multidrop.ViewModels
                     if (cmdId == viewModel.CommunicationData.CommandDeclaration.cmd_id)
                     {
                         var x = viewModel.CommunicationData.DataStream.GetEnumerator();
+                        string response = string.Empty;
                         while (x.MoveNext())
                         {
-                            ;
+                            response = x.Current.Response;
                         }
-                        string response = x.Current.Response;
 
                         if (viewModel.CommunicationData.Protocol.ExtractResult(ref response, viewModel.CommunicationData.CommandDeclaration.ascii_cmd.Value))
                         {
@@ -227,11 +227,11 @@ namespace Raylib.Multidrop.ViewModels
                         if (bd.Value == viewModel.CommunicationData.CommandDeclaration.cmd_id)
                         {
                             var x = viewModel.CommunicationData.DataStream.GetEnumerator();
+                            string response = string.Empty;
                             while (x.MoveNext()) //take latest value
                             {
-                                ;
+                                response = x.Current.Response;
                             }
-                            string response = x.Current.Response;
 
                             if (viewModel.CommunicationData.Protocol.ExtractResult(ref response, viewModel.CommunicationData.CommandDeclaration.ascii_cmd.Value))
                             {
@@ -248,10 +248,10 @@ namespace Raylib.Multidrop.ViewModels
                                 else if (visited.MinValue is int && (int)visited.MinValue == int.MinValue)
                                 {
                                     int i;
-                                    // Unlike the float path, the unset int limit here is not
-                                    // scaled by the factor.
+                                    // As in the float path, the unset int limit becomes the scaled
+                                    // response.
                                     if (int.TryParse(response, NumberStyles.Any, ci, out i))
-                                        visited.MinValue = i;
+                                        visited.MinValue = i * bd.factor;
                                 }
                                 else if (visited.MinValue is float)
                                 {
@@ -338,11 +338,11 @@ namespace Raylib.Multidrop.ViewModels
                         if (bd.Value == viewModel.CommunicationData.CommandDeclaration.cmd_id)
                         {
                             var x = viewModel.CommunicationData.DataStream.GetEnumerator();
+                            string response = string.Empty;
                             while (x.MoveNext()) //take latest value
                             {
-                                ;
+                                response = x.Current.Response;
                             }
-                            string response = x.Current.Response;
 
                             if (viewModel.CommunicationData.Protocol.ExtractResult(ref response, viewModel.CommunicationData.CommandDeclaration.ascii_cmd.Value))
                             {
@@ -359,7 +359,7 @@ namespace Raylib.Multidrop.ViewModels
                                 {
                                     int i;
                                     if (int.TryParse(response, NumberStyles.Any, ci, out i))
-                                        visited.MaxValue = i;
+                                        visited.MaxValue = i * bd.factor;
                                 }
                                 else if (visited.MaxValue is float)
                                 {
