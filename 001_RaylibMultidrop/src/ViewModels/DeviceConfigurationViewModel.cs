@@ -280,6 +280,8 @@ namespace Raylib.Multidrop.ViewModels
                 List<ConfigurableParameterViewModel> vms = new List<ConfigurableParameterViewModel>();
                 EstablishedDevice estDevice = null;
                 Workspace.S.GetEstablishedDevice(this.config, out estDevice);
+                if (estDevice == null)
+                    estDevice = deviceConfig.EstablishedDevice;
                 bool anyMultidropData = false;
                 foreach (CommunicationData data in CommunicationData)
                 {
@@ -392,7 +394,7 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// The enumerator is run to the end so that Current holds the last reply. Returns true,
+        /// The stream is walked to its end, keeping the last reply. Returns true,
         /// meaning the parameter is excluded, when that reply is an error or contains the timeout
         /// marker, or when it is a relative crosshair or spot size command. For an empty stream
         /// only the command check applies.
@@ -400,12 +402,14 @@ namespace Raylib.Multidrop.ViewModels
         private static bool filterUnWantedCommunicationData(CommunicationData data)
         {
             var querrySet = data.DataStream.GetEnumerator();
+            string response = string.Empty;
             while (querrySet.MoveNext())
             {
+                response = querrySet.Current.Response;
             }
             if (data.DataStream.Count > 0 &&
-                (data.Protocol.IsError(querrySet.Current.Response) ||
-                 querrySet.Current.Response.Contains(PollTask.RESPONSE_TIMEOUT)))
+                (data.Protocol.IsError(response) ||
+                 response.Contains(PollTask.RESPONSE_TIMEOUT)))
             {
                 return true;
             }
@@ -431,12 +435,14 @@ namespace Raylib.Multidrop.ViewModels
         private static bool filterUnWantedCommunicationDataSaveMode(CommunicationData data)
         {
             var querrySet = data.DataStream.GetEnumerator();
+            string response = string.Empty;
             while (querrySet.MoveNext())
             {
+                response = querrySet.Current.Response;
             }
             if (data.DataStream.Count > 0 &&
-                (data.Protocol.IsError(querrySet.Current.Response) &&
-                 querrySet.Current.Response.Contains(PollTask.RESPONSE_TIMEOUT)))
+                (data.Protocol.IsError(response) &&
+                 response.Contains(PollTask.RESPONSE_TIMEOUT)))
             {
                 return true;
             }
@@ -766,11 +772,11 @@ namespace Raylib.Multidrop.ViewModels
                 {
                     // The last reply in the stream is taken as the current value.
                     var querrySet = commDat.DataStream.GetEnumerator();
+                    string response = string.Empty;
                     while (querrySet.MoveNext())
                     {
+                        response = querrySet.Current.Response;
                     }
-
-                    string response = querrySet.Current.Response;
 
                     if (commDat.Protocol.ExtractResult(ref response,
                         commDat.CommandDeclaration.ascii_cmd.Value))
@@ -1056,10 +1062,11 @@ namespace Raylib.Multidrop.ViewModels
                 if (com.CommandDeclaration.cmd_id == commandName)
                 {
                     var querrySet = com.DataStream.GetEnumerator();
+                    string response = string.Empty;
                     while (querrySet.MoveNext())
                     {
+                        response = querrySet.Current.Response;
                     }
-                    string response = querrySet.Current.Response;
                     com.Protocol.ExtractResult(ref response, com.CommandString);
                     return response;
                 }
