@@ -3,6 +3,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.Properties;
 using Raylib.Multidrop.tools;
@@ -127,9 +128,12 @@ namespace Raylib.Multidrop.ViewModels
 
         public override void DoSave()
         {
-            // Runs the async save on the thread pool and blocks until it ends, so the caller waits
-            // for the device write.
-            var task = Task.Run(async () => { await doSave(new object(), null); });
+            // Runs the async save on the calling UI thread and dispatches its messages until it
+            // ends, so the caller waits for the device write.
+            var task = doSave(new object(), null);
+            var frame = new DispatcherFrame();
+            task.ContinueWith(t => frame.Continue = false);
+            Dispatcher.PushFrame(frame);
             task.Wait();
         }
        
@@ -190,9 +194,8 @@ namespace Raylib.Multidrop.ViewModels
                 if (res || CommunicationData.CommandDeclaration.ascii_cmd.no_response)
                 {
                     CanSave = false;
-                    // Stores the display text of NewValue, which is an empty string when a preset
-                    // is selected.
-                    Value = NewValue.ToString();
+                    // Stores the written text; a preset's value is shown as the preset.
+                    Value = str;
     
                     await base.doSave(p1, p2);
                 }
