@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Threading;
 using OxyPlot.Annotations;
 using OxyPlot.Axes;
 using Raylib.Multidrop.model;
@@ -247,12 +248,15 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// Runs the save on the thread pool and blocks until it finishes, so callers see the save
-        /// as complete when DoSave returns.
+        /// Runs the save on the calling UI thread and dispatches its messages until the save
+        /// finishes, so callers see the save as complete when DoSave returns.
         /// </summary>
         public override void DoSave()
         {
-            Task task = Task.Run(async () => await this.doSave(new object(), null));
+            Task task = this.doSave(new object(), null);
+            DispatcherFrame frame = new DispatcherFrame();
+            task.ContinueWith(t => frame.Continue = false);
+            Dispatcher.PushFrame(frame);
             task.Wait();
         }
         protected override async Task doSave(object p1, object p2)

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.Properties;
 using Raylib.Multidrop.tools;
@@ -164,11 +165,15 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// Blocks the caller until the async save on the thread pool has finished.
+        /// Runs the save on the calling UI thread and blocks the caller, while dispatching its
+        /// messages, until the save has finished.
         /// </summary>
         public override void DoSave()
         {
-            Task task = Task.Run(async () => await this.doSave(new object(), null));
+            Task task = this.doSave(new object(), null);
+            DispatcherFrame frame = new DispatcherFrame();
+            task.ContinueWith(t => frame.Continue = false);
+            Dispatcher.PushFrame(frame);
             task.Wait();
         }
         protected override async Task doSave(object p1, object p2)
