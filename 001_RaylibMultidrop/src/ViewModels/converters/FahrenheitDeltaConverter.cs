@@ -52,7 +52,7 @@ namespace Raylib.Multidrop.ViewModels.converters
         {
             if (DataModel.S.ApplicationSettings.ApplicationTemperatureUnit == Units.Fahrenheit)
                 if (value is string)
-                    return Convert(Double.Parse(value as string), Units.Fahrenheit, Units.Celcius);
+                    return Convert(Double.Parse(value as string, culture), Units.Fahrenheit, Units.Celcius);
                 else
                     return Convert(value, Units.Fahrenheit, Units.Celcius);
             else

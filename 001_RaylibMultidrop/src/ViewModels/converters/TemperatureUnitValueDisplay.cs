@@ -58,7 +58,7 @@ namespace Raylib.Multidrop.ViewModels.converters
                 if (value is string)
                 {
                     //editing only seems to happen in a string context
-                    return Convert(Double.Parse(value as string), engine.Units.Fahrenheit, engine.Units.Celcius);
+                    return Convert(Double.Parse(value as string, culture), engine.Units.Fahrenheit, engine.Units.Celcius);
                 }
 
                 return Convert(value, engine.Units.Fahrenheit, engine.Units.Celcius);
