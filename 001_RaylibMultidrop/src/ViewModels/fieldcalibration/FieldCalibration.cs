@@ -73,7 +73,9 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         {
             get
             {
-                return TemperatureCommandDec.cmd_id;
+                // With no temperature command on the device the target temperature is named; no
+                // measurement is taken then, so nothing reads it.
+                return TemperatureCommandDec ? TemperatureCommandDec.cmd_id : CommandName.Targettemperature;
             }
             set
             {
@@ -112,7 +114,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             // elsewhere also use.
             hasOneColorModeCommands = commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorGainWideband) != null && commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorOffsetWideband) != null && (bool)commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.OneColorTempTopBand);
             TemperatureCommandDec = commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.Targettemperature || obj.cmd_id == CommandName.TwoColorTemperature);
-            TemperatureCommand = TemperatureCommandDec.cmd_id;
+            if (TemperatureCommandDec)
+                TemperatureCommand = TemperatureCommandDec.cmd_id;
             GainCommand = CommandName.SensorGain;
             OffsetCommand = CommandName.SensorOffset;
             init(owner);
@@ -186,8 +189,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             string res;
             bool comSuccessful = true;
 
-            // Only timeouts use up one of the three attempts. Any other exception leaves the
-            // method.
+            // Timeouts and replies that do not parse use up one of the three attempts. Any other
+            // exception leaves the method.
             while (!token.IsCancellationRequested && error > 0)
             {
                 try
@@ -197,6 +200,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     res = com.Set(CommandName.Emissivity, emissivity.ToString("N3", ci));
                     if (com.Protocol.ExtractResult(ref res, com.GetCommandString(CommandName.Emissivity)))
                         return res.Contains(emissivity.ToString("N3", ci));
+                    error--;
                 }
                 catch (TimeoutException)
                 {
@@ -316,10 +320,11 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     await Task.Delay(com.CommunicationConfiguration.PollPause);
                     response2 = com.Set(GainCommandDec.cmd_id, gain.ToString("N6", ci));
                     // Both replies must parse before the write counts as done. If either fails,
-                    // both values are sent again.
+                    // both values are sent again, up to three attempts in all.
                     if (com.Protocol.ExtractResult(ref response, com.GetCommandString(OffsetCommandDec.cmd_id))
                         && com.Protocol.ExtractResult(ref response2, com.GetCommandString(GainCommandDec.cmd_id)))
                         return true;
+                    error--;
                 }
                 catch (TimeoutException)
                 {
