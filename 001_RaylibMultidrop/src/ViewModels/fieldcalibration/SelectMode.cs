@@ -364,6 +364,10 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     ResetNeeded = ResetNeeded1C || ResetNeeded2C;
                 }
             }
+            catch (Exception)
+            {
+                iface.ExceptionHappens();
+            }
             finally
             {
                 UILocked = false;
