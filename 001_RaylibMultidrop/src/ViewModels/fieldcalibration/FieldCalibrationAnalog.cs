@@ -303,6 +303,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                         success = await SetCurrent(HIGH_CURRENT, token);
                         updateCurrent = HIGH_CURRENT;
                     }
+                    if (!success)
+                        ExceptionHappens();
                 }
             }
             catch (Exception)
@@ -393,10 +395,12 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     }
 
                     // Offset and gain are written before the output is driven again. updateCurrent
-                    // is 0 after a calibration or reset, so the output is then set to 0.
+                    // is 0 after a calibration or reset, so the output is then set to 0. A write the
+                    // device rejects is reported.
                     if (success)
                     {
-                        await WriteFieldCalibration(Offset, Gain, token);
+                        if (!await WriteFieldCalibration(Offset, Gain, token))
+                            ExceptionHappens();
                         await SetCurrent(updateCurrent, token);
                     }
                 }
