@@ -418,7 +418,15 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             this.keepAliveTaskCancellationTokenSource = new System.Threading.CancellationTokenSource();
             token = cts.Token;
 
-            this.Emissivity = fieldCalibration.GetEmissivity();
+            try
+            {
+                this.Emissivity = fieldCalibration.GetEmissivity();
+            }
+            catch (Exception)
+            {
+                fieldCalibration.ExceptionHappens();
+                return;
+            }
 
             // Polling starts on entry and runs until Apply or Leave cancels it.
             keepAliveTask = fieldCalibration.SendKeepAlivePolls(this.keepAliveTaskCancellationTokenSource.Token);
