@@ -107,12 +107,11 @@ namespace Raylib.Multidrop.engine.alarms
             dataSessions.CollectionChanged -= new System.Collections.Specialized.NotifyCollectionChangedEventHandler(dataSessions_CollectionChanged);
         }
         /// <summary>
-        /// For Replace the first block and the third block both run, so new items get parsers
-        /// twice.
+        /// For Replace the old items' evaluations are released before the new items get parsers.
         /// </summary>
         protected virtual void dataSessions_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
+            if (e.Action == NotifyCollectionChangedAction.Add)
             {
                 if (e.NewItems != null)
                 {
@@ -226,8 +225,11 @@ namespace Raylib.Multidrop.engine.alarms
                     {
                         foreach (AlarmEvaluation alarmEvaluation in alarmEvals)
                         {
-                            if (alarmEvaluation.Setting == alarm)
+                            // Evaluations on an alarm feed belong to the feed, which releases them.
+                            if ((alarmEvaluation.Setting == alarm || (alarmEvaluation as TemperatureUnitAwareAlarmEvaluation)?.Original == alarm) && !(alarmEvaluation.ResponseParser is AlarmFeed))
                             {
+                                alarmEvaluation.Dispose();
+                                alarmEvals.Remove(alarmEvaluation);
                                 break;
                             }
                         }

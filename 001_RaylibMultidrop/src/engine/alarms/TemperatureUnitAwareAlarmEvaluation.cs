@@ -6,7 +6,8 @@ namespace Raylib.Multidrop.engine.alarms
 {
     /// <summary>
     /// Runs the base evaluation against a cloned setting whose limits are converted from Celsius
-    /// into the target unit. The caller's setting stays in Celsius.
+    /// into the target unit, or against the caller's setting itself when the target is Celsius.
+    /// The caller's setting stays in Celsius.
     /// </summary>
     internal class TemperatureUnitAwareAlarmEvaluation : AlarmEvaluation
     {
@@ -14,12 +15,17 @@ namespace Raylib.Multidrop.engine.alarms
         private AlarmSetting changeDetection;
         private readonly Unit temperatureUnit;
 
+        /// <summary>
+        /// The caller's setting, in Celsius.
+        /// </summary>
+        internal AlarmSetting Original { get { return original; } }
+
         public TemperatureUnitAwareAlarmEvaluation(IAlarmEventDispatcher alarmDispatcher, IResponseParser parser, AlarmSetting setting,Unit temperatureUnit) : 
             base(alarmDispatcher, parser, setting)
         {
             this.temperatureUnit = temperatureUnit;
             this.original = setting;
-            this.Setting = setting.Clone() as AlarmSetting;
+            this.Setting = this.temperatureUnit != Units.Celcius ? setting.Clone() as AlarmSetting : setting;
             // A second clone keeps the last seen Celsius values so edits to the original can be
             // spotted on each update.
             this.changeDetection = setting.Clone() as AlarmSetting;
