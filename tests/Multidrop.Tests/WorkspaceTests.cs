@@ -10,6 +10,7 @@ using Raylib.Multidrop.engine;
 using Raylib.Multidrop.engine.CalibrationCorrection;
 using Raylib.Multidrop.engine.ResponsePipeline;
 using Raylib.Multidrop.model;
+using Raylib.Multidrop.tools;
 using Raylib.Multidrop.ViewModels;
 using Xunit;
 
@@ -159,6 +160,43 @@ namespace Multidrop.Tests
                 Assert.True(pausedDuringCall);
                 int count = polledReplies().Count;
                 Assert.True(SpinWait.SpinUntil(() => polledReplies().Count > count, 5000));
+            }
+            finally
+            {
+                cleanUp();
+            }
+        }
+
+        /// <summary>
+        /// The error lines the program logs.
+        /// </summary>
+        class ErrorLog : Log
+        {
+            public readonly List<string> Lines = new List<string>();
+            protected override void WriteLine(LogEntry e) { lock (Lines) Lines.Add(e.Message); }
+        }
+
+        static readonly ErrorLog log = new ErrorLog();
+
+        /// <summary>
+        /// An out-of-order reply restarts the polling, and the error replies after it are still
+        /// logged, each type once until good data comes.
+        /// </summary>
+        [Fact]
+        public void ErrorRelayRestartsPollingOnOutOfOrderRepliesAndLogsTheOtherErrors()
+        {
+            var device = new SimulatorConfiguration("Relayed sim");
+            var cmd = new CommandDeclaration { cmd_id = CommandName.Targettemperature, ascii_cmd = new CommandDeclarationAscii_cmd { Value = "T" } };
+            var replies = new CommunicationData().DataStream;
+            foreach (string reply in new[] { "!E0.95", "!E0.95", "!T--", "!T--", "*Syntax error" })
+                replies.Add(new ResponseData(reply, 0));
+            try
+            {
+                using (new ErrorMessageRelay(replies.GetEnumerator(), cmd, new AsciiProtocol(), device)) { }
+                List<string> lines;
+                lock (log.Lines)
+                    lines = log.Lines.Where(l => l.StartsWith(device.Name) || l == ResponseErrorType.DEVICE_RESPONSES_OUT_OF_ORDER.ToString()).ToList();
+                Assert.Equal(new[] { "DEVICE_RESPONSES_OUT_OF_ORDER", "Relayed sim: Targettemperature HEAD_LOST", "Relayed sim: Targettemperature SYNTAX_ERROR" }, lines);
             }
             finally
             {

@@ -40,11 +40,13 @@ namespace Raylib.Multidrop.engine
 
         public virtual void MessageError(ResponsePipelineData error, ResponseErrorType errorType)
         {
-            // Out-of-order responses are checked against the stored error, not the incoming one,
-            // and are not reset by a new error type.
-            if (errorReceived == ResponseErrorType.DEVICE_RESPONSES_OUT_OF_ORDER)
+            // Out-of-order responses restart the polling once until good data clears them; other
+            // error types are reported.
+            if (errorType == ResponseErrorType.DEVICE_RESPONSES_OUT_OF_ORDER)
             {
-                Workspace.S.HandleMessagesOutOfOrder();
+                if (errorReceived != errorType)
+                    Workspace.S.HandleMessagesOutOfOrder();
+                errorReceived = errorType;
             }
             else if (errorReceived == ResponseErrorType.NULL || (errorReceived != ResponseErrorType.NULL && errorReceived != errorType))
             {
