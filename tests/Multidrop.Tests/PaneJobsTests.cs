@@ -101,6 +101,28 @@ namespace Multidrop.Tests
         }
 
         /// <summary>
+        /// The default limits span every measuring range of the device: a second range reaching
+        /// lower than the first lowers the lower alarm.
+        /// </summary>
+        [Fact]
+        public void DefaultAlarmLimitsSpanAllRangesOfTheDevice()
+        {
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
+            var device = new SimulatorConfiguration("Two range sim");
+            try
+            {
+                identifiedSimulator(device);
+                Workspace.S.GetEstablishedDevice(device.Name).DeviceTemperatureBoundaries[1] = Tuple.Create(-100.0, 500.0);
+                var setting = new AlarmSettingsViewModel(device, CommandName.Targettemperature, false, 0).Setting;
+                Assert.Equal(new[] { -100f, 1800f }, new[] { setting.LowerAlarm, setting.UpperAlarm });
+            }
+            finally
+            {
+                WorkspaceTests.cleanUp();
+            }
+        }
+
+        /// <summary>
         /// The video pane's camera picker offers, of the configured connections, the Ethernet one
         /// whose device identifies as a video thermometer (here the simulator answers for it), and
         /// not a thermometer on Ethernet; the camera has the temperature its overlay polls.

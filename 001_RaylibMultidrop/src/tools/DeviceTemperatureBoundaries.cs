@@ -33,10 +33,9 @@ namespace Raylib.Multidrop.tools
                     convertedLow = model.Unit.Convert(device.TemperatureUnit, unit, TemperatureBoundary.Item1);
                     convertedHigh = model.Unit.Convert(device.TemperatureUnit, unit, TemperatureBoundary.Item2);
 
-					// The extra comparisons against the opposite bound mean the first device
-					// boundary can only be taken once the other bound has been moved off its start
-					// value.
-					if (low > convertedLow && convertedLow>high)
+					// Each bound takes the widest value of all boundaries; a high is taken only
+					// above the low.
+					if (low > convertedLow)
                         low = convertedLow;
                     if (high < convertedHigh && convertedHigh > low)
                         high = convertedHigh;
