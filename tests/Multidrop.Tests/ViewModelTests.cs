@@ -71,6 +71,29 @@ namespace Multidrop.Tests
             }
         }
 
+        /// <summary>
+        /// The track list of a device follows its tracks through moves, replacements, clearing and
+        /// removal.
+        /// </summary>
+        [Fact]
+        public void TrackListFollowsItsTracks()
+        {
+            var tracks = new ObservableCollection<GraphTrackConfig>();
+            var list = new ObservableTrackconfigurationViewModelCollection(tracks, new SensorToGraphConfiguration());
+            for (int i = 0; i < 3; i++)
+                tracks.Add(new GraphTrackConfig());
+            tracks.Move(0, 2);
+            Assert.Equal(tracks, list.Select(o => o.Configuration));
+            tracks[1] = new GraphTrackConfig();
+            Assert.Equal(tracks, list.Select(o => o.Configuration));
+            tracks.Clear();
+            Assert.Empty(list);
+            tracks.Add(new GraphTrackConfig());
+            tracks.Add(new GraphTrackConfig());
+            tracks.RemoveAt(0);
+            Assert.Equal(tracks, list.Select(o => o.Configuration));
+        }
+
         [Fact]
         public void GraphSettingsAddEachDeviceOnce()
         {

@@ -49,9 +49,15 @@ namespace Raylib.Multidrop.ViewModels
                         this.RemoveAt(e.OldStartingIndex);
                     }
                     break;
-                // Replace, Move and Reset are ignored, so after any of them the two lists can
-                // drift apart.
+                // Replace, Move and Reset rebuild the list from the source, so both stay in step.
                 default:
+                    this.Clear();
+                    foreach (var item in linkage)
+                    {
+                        TrackConfigurationViewModel tmp = new TrackConfigurationViewModel(item, config);
+                        tmp.CommandFilter = new viewdatafilters.DigitalViewCommandFilter(tmp);
+                        this.Add(tmp);
+                    }
                     break;
             }
         }
