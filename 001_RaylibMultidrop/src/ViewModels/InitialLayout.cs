@@ -34,8 +34,8 @@ namespace Raylib.Multidrop.ViewModels
             LayoutPanel mypanel = null;
             mypanel = layout.RootPanel;
             // Walks down the first child of each nested LayoutPanel until it finds document groups
-            // or panes, and returns false when a panel has no children so AvalonDock falls back to
-            // its own placement.
+            // or panes, and returns false when a panel has no children, or its first child is no
+            // panel, so AvalonDock falls back to its own placement.
             while (!execute)
             {
                 int docPaneCount = mypanel.Children.Count(o => o is LayoutDocumentPane);
@@ -107,6 +107,10 @@ namespace Raylib.Multidrop.ViewModels
                     {
                         mypanel = mypanel.Children[0] as LayoutPanel;
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 else
                 {
@@ -177,7 +181,7 @@ namespace Raylib.Multidrop.ViewModels
                         }
                         break;
                 }
-                docPaneCountInTargetGrp++;
+                docPaneCountInTargetGrp = target.Children.Count(o => o is LayoutDocumentPane);
             }
         }
 
