@@ -220,6 +220,8 @@ namespace Raylib.Multidrop.ViewModels
 
         public DigitalValueViewModel(DigitalValueConfig config, IPipelineProvider pipeProvider) : this(config) {
             this.pipeProvider = pipeProvider;
+            // The chained constructor built the parser before the provider was known.
+            StartParser();
         }
 
         /// <summary>
@@ -479,11 +481,12 @@ namespace Raylib.Multidrop.ViewModels
         }
 
         /// <summary>
-        /// Unhooks the configuration, polling and alarm events and releases the parser before the
-        /// base class cleans up.
+        /// Unhooks the configuration, data session, polling and alarm events and releases the
+        /// parser before the base class cleans up.
         /// </summary>
         public override void Dispose() {
             _configuration.CollectionChanged -= configuration_CollectionChanged;
+            Workspace.S.DataSessionsChanged -= DataSessions_CollectionChanged;
             disposeParser();
             Workspace.S.PollingEvent -= This_PollingEvent;
             Workspace.S.AlarmsSubsystem.Alarm -= AlarmsSubsystem_Alarm;

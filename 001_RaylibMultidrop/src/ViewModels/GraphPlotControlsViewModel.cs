@@ -96,6 +96,10 @@ namespace Raylib.Multidrop.ViewModels
 				populateTrackConfigs();
 				populateDeviceConfigs();
 			}
+			else if (e.PropertyName == DataModelCommons.GetPropertyName((() => Workspace.S.CurrentlySelectedSensorToGraphConfiguration)))
+			{
+				populateTrackConfigs();
+			}
 		}
 
 		/// <summary>
@@ -115,14 +119,15 @@ namespace Raylib.Multidrop.ViewModels
 
 		private void populateTrackConfigs()
 		{
-			// Track view is created once, and only once a selected configuration exists; later
-			// selection changes keep the first configuration's tracks.
-			if (TrackConfigsViewSource == null && Workspace.S.CurrentlySelectedSensorToGraphConfiguration != null)
+			// The track view source is created once and shows the tracks of the selected
+			// configuration, or none.
+			if (TrackConfigsViewSource == null)
 			{
 				TrackConfigsViewSource = new CollectionViewSource();
-				TrackConfigsViewSource.Source = Workspace.S.CurrentlySelectedSensorToGraphConfiguration.TrackConfigurations;
-				TrackConfigs = TrackConfigsViewSource.View;
 			}
+			TrackConfigsViewSource.Source = Workspace.S.CurrentlySelectedSensorToGraphConfiguration?.TrackConfigurations;
+			TrackConfigs = TrackConfigsViewSource.View;
+			TriggerPropertyChanged("TrackConfigs");
 		}
 
 		public override void Dispose()

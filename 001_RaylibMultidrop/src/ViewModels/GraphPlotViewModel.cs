@@ -187,6 +187,7 @@ namespace Raylib.Multidrop.ViewModels
 
         public GraphPlotViewModel() : base(Strings.GraphPlotTitle)
         {
+            GraphConfiguration = new GraphConfiguration();
             init();
         }
         private DateTimeAxisViewModel xDateTimeAxis;

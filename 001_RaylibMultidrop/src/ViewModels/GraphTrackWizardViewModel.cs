@@ -93,11 +93,12 @@ namespace Raylib.Multidrop.ViewModels
             }
             set
             {
-                if (_selectedLocItem != value)
+                // Compared with the item of the current command, which a new TrackConfig may have
+                // changed; a cleared selection keeps the command.
+                if (value != null && SelectedLocItem != value)
                 {
                     _selectedLocItem = value;
                     TriggerPropertyChanged(GetPropertyName(() => this.SelectedLocItem));
-                    // A null value gets past the inequality check and then throws here.
                     TrackCommandAssociation = _selectedLocItem.Content;
                 }
             }

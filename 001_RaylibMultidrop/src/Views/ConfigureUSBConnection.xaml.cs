@@ -25,8 +25,8 @@ namespace Raylib.Multidrop.Views
 
 		private void Page_Loaded(Object sender, RoutedEventArgs e)
 		{
-			updatePageNavigation();
             multidropCounter = 0;
+			updatePageNavigation();
             // The form shows the first selected bus device, not the first one the scan found.
             (DataContext as AddDeviceWizardViewModel).ConfigureMultidropDevice(multidropCounter);
 
