@@ -25,7 +25,7 @@ namespace Raylib.Multidrop.tools
                 {
                     if(item.Content == commandItem.Content)
                     {
-                        return commandItem.Content;
+                        return commandItem;
                     }
                 }
             }

@@ -29,9 +29,9 @@ namespace Raylib.Multidrop.tools
                     // so "a.b.cfg" gives "a.lnk", and an existing link of that name is
                     // overwritten.
                     IWshShortcut shortCut = shell.CreateShortcut(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + string.Format("\\{0}.lnk", configuration.Name.Split('.')[0])) as IWshShortcut;
-                    // The path is not quoted, so a configuration path with spaces reaches the
-                    // program as several arguments.
-                    shortCut.Arguments = string.Format("-c {0}", configuration.FullName);
+                    // The path is quoted, so a configuration path with spaces reaches the program as
+                    // one argument.
+                    shortCut.Arguments = string.Format("-c \"{0}\"", configuration.FullName);
                     shortCut.TargetPath = ExePath;
                     shortCut.IconLocation = ExePath;
                     shortCut.WorkingDirectory = Path.GetDirectoryName(ExePath);
