@@ -36,8 +36,8 @@ namespace Raylib.Multidrop
         }
 
         /// <summary>
-        /// Everything after "-c", joined by blanks: the shortcut passes the path unquoted, so a
-        /// path with blanks arrives as several arguments.
+        /// Everything after "-c", joined by blanks, so a path given unquoted, which arrives as
+        /// several arguments, is read whole too.
         /// </summary>
         internal static string GetConfigurationFile(string[] args)
         {
