@@ -12,6 +12,9 @@
    <image>-main.bin (mapped files, kept between runs, erased = FF).
    Usage: devsim --kind 2wire|612wire|4wire|hart [--link PATH]... [--image PREFIX] [--ftdi N]
           [--model TEXT] [--analog-rev R] [--main-rev R] [--chip NAME] [--ack-limit N] [--silent]
+          [--hart-gap MS] [--refuse-every N]
+   --hart-gap MS sends each HART answer MS ms late and its last three bytes MS ms after the rest;
+   --refuse-every N answers every Nth HART program block that arrives with counter 0000, unwritten.
    --ftdi N writes ./FTD2XX.pins ("COM<N>") for the FTD2XX.dll stand-in (libFTD2XX.so) and follows
    the pin changes it appends there. Prints "ready <pty>" when it listens. */
 #define _XOPEN_SOURCE 600
@@ -44,6 +47,7 @@ static int nlinks;
 static char model[64], analog_rev[32] = "1.00.00.01", main_rev[32] = "2.00.00.01", chip[32] = "ADuCM361";
 static const char *pin_path;
 static long ack_limit = -1;
+static long hart_gap, refuse_every, blocks;
 static int silent;
 static int master = -1;
 static unsigned char *analog, *mainflash;
@@ -291,7 +295,16 @@ static void hart_reply(unsigned char cmd, const unsigned char *data, size_t n, i
         x ^= f[i];
     f[9 + n] = x;
     memcpy(f + 10 + n, "\r\n", 2);
-    reply(f, 10 + n + (text ? 2 : 0));
+    size_t total = 10 + n + (text ? 2 : 0);
+    if (hart_gap > 0)
+    {
+        usleep(hart_gap * 1000);
+        reply(f, total - 3);
+        usleep(hart_gap * 1000);
+        reply(f + total - 3, 3);
+        return;
+    }
+    reply(f, total);
 }
 
 static void hart_flash(const unsigned char *d, size_t n)
@@ -305,6 +318,12 @@ static void hart_flash(const unsigned char *d, size_t n)
         r[1] = d[2];
         if (d[1] || d[2])
         {
+            if (refuse_every > 0 && ++blocks % refuse_every == 0)
+            {
+                r[0] = r[1] = 0;
+                hart_reply(0xA2, r, 3, 0);
+                return;
+            }
             if (!ack_allowed())
                 return;
             write_flash(analog, ANALOG_SIZE, be32(d + 3), d + 7, n - 7);
@@ -425,11 +444,14 @@ int main(int argc, char **argv)
         else if (!strcmp(o, "--main-rev")) snprintf(main_rev, sizeof main_rev, "%s", v);
         else if (!strcmp(o, "--chip")) snprintf(chip, sizeof chip, "%s", v);
         else if (!strcmp(o, "--ack-limit")) ack_limit = atol(v);
+        else if (!strcmp(o, "--hart-gap")) hart_gap = atol(v);
+        else if (!strcmp(o, "--refuse-every")) refuse_every = atol(v);
     }
     if (k < 0)
     {
         fprintf(stderr, "usage: devsim --kind 2wire|612wire|4wire|hart [--link PATH]... [--image PREFIX]\n"
-                        "  [--ftdi N] [--model TEXT] [--analog-rev R] [--main-rev R] [--chip NAME] [--ack-limit N] [--silent]\n");
+                        "  [--ftdi N] [--model TEXT] [--analog-rev R] [--main-rev R] [--chip NAME] [--ack-limit N] [--silent]\n"
+                        "  [--hart-gap MS] [--refuse-every N]\n");
         return 2;
     }
     kind = (enum kind)k;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using StingrayFirmwareUpdateAPI;
 using StingrayHartPortAPI;
@@ -152,6 +153,55 @@ namespace FirmwareUpdate.Tests
                 double ms;
                 Assert.Equal(StingrayHartPort.COM_RX_STATUS.OK, hart.Com_Send("03", true, out answer, out ms));
                 Assert.Equal("FFFFFFFFFF0680A20300000324", answer); // 13 bytes: counter 0000, step 03, XOR
+                hart.Close();
+            }
+        }
+
+        [Fact]
+        public void HartCommandsCheckTheAnswerAndAreNotEndedOrFilledByAnotherCommandsReply()
+        {
+            using (new StandIn("hart", "/dev/ttyUSB61", "--hart-gap 300")) // answers come 300 ms late, their last 3 bytes 300 ms later
+            using (new StandIn("hart", "/dev/ttyUSB62", "--silent"))
+            {
+                var hart = new StingrayHartPort();
+                hart.ConfigHartPort("/dev/ttyUSB61");
+                hart.Open();
+                string answer;
+                double ms;
+                // The expected answer is compared on every try.
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.ANSWER_ERR, hart.Com_Send("?XU", "!XRA", 3000, 2, out answer, out ms));
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.OK, hart.Com_Send("?XU", "!XU", 3000, 1, out answer, out ms));
+                Assert.Equal("!XUT40-LT-10C-F1-6", answer);
+                // A line that completes after its command timed out does not end the next command's wait.
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.TIME_OUT, hart.Com_Send("?XU", false, 450, out answer, out ms));
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.OK, hart.Com_Send("?XU", false, 3000, out answer, out ms));
+                Assert.Equal("!XUT40-LT-10C-F1-6", answer);
+                // A timeout on another port does not end this port's wait.
+                var other = new StingrayHartPort();
+                other.ConfigHartPort("/dev/ttyUSB62");
+                other.Open();
+                string result = null;
+                var waiting = new Thread(() =>
+                {
+                    string a;
+                    double t;
+                    result = hart.Com_Send("?XU", false, 3000, out a, out t) + " " + a;
+                });
+                waiting.Start();
+                Thread.Sleep(100);
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.TIME_OUT, other.Com_Send("?XU", false, 100, out answer, out ms));
+                waiting.Join();
+                Assert.Equal("OK !XUT40-LT-10C-F1-6", result);
+                other.Close();
+                // A hex reply that came after its command timed out is not read as the next command's reply.
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.TIME_OUT, hart.Com_Send("00", true, 150, out answer, out ms));
+                Thread.Sleep(700);
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.OK, hart.Com_Send("03", true, 3000, out answer, out ms));
+                Assert.Equal("FFFFFFFFFF0680A20300000324", answer);
+                // The tail of a late line, shorter than a frame, is a wrong answer.
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.TIME_OUT, hart.Com_Send("?XU", false, 150, out answer, out ms));
+                Thread.Sleep(300);
+                Assert.Equal(StingrayHartPort.COM_RX_STATUS.ANSWER_ERR, hart.Com_Send("?XU", false, 3000, out answer, out ms));
                 hart.Close();
             }
         }

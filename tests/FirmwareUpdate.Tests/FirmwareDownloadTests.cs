@@ -108,6 +108,20 @@ namespace FirmwareUpdate.Tests
         }
 
         [Fact]
+        public void AHartUnitThatRefusesSeveralBlocksOnceEachIsStillFlashed()
+        {
+            using (var unit = new StandIn("hart", "/dev/ttyUSB58", "--refuse-every 4"))
+            {
+                var api = new FWupdateAPI();
+                string hex = UnitSizedHex(), package = Package(hex);
+                api.Init("/dev/ttyUSB58");
+                api.FirmwareUpdate("/dev/ttyUSB58", package);
+                Assert.Equal(Image(hex, 0x20000, 0), unit.Analog);
+                File.Delete(package);
+            }
+        }
+
+        [Fact]
         public void UpdateFailsOnABadChecksumAMissingAcknowledgeAndAFailedSync()
         {
             using (new StandIn("hart", "/dev/ttyUSB54"))

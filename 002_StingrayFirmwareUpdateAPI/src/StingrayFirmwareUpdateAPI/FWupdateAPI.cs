@@ -311,11 +311,11 @@ namespace StingrayFirmwareUpdateAPI
                     for (int i = 0; i < readdataLength; i++) SerialIn += (char)readdata[i];
                     RxStringProcess(SerialIn);
                 }
-                StingrayCommport.DiscardInBuffer();
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                throw new Exception("error:" + exc.Message);
+                // A failed read ends the wait of the command as not answered.
+                communicate_well = false;
             }
         }
 
@@ -2107,6 +2107,7 @@ namespace StingrayFirmwareUpdateAPI
                     progressValue = j_local * 90 / progressMax;
                 temp_string2 = block_txstr[j_local];
                 duecntr = Convert.ToInt32(temp_string2.Substring(2, 4), 16);
+                due = 0;
                 while (true)
                 {
                     hart_status = StingrayHartport.Com_Send(temp_string2, true, out hart_portdata, out hart_timeout);

@@ -22,16 +22,15 @@ namespace StingrayHartPortAPI
         int ansOffset = 0;
         int ansReadCount = 0;
         /// <summary>
-        /// Static, so every instance shares one receive status. A timeout on one port can end the
-        /// wait of a Com_Send on another.
+        /// Receive status of this port's Com_Send; each instance has its own.
         /// </summary>
-        static COM_RX_STATUS com_rx_status = COM_RX_STATUS.NACK;
+        COM_RX_STATUS com_rx_status = COM_RX_STATUS.NACK;
         bool isconfigured = false;
 
-        public static COM_RX_STATUS Com_rx_status
+        public COM_RX_STATUS Com_rx_status
         {
-            get { return StingrayHartPort.com_rx_status; }
-            set { StingrayHartPort.com_rx_status = value; }
+            get { return com_rx_status; }
+            set { com_rx_status = value; }
         }
         public bool Connect()
         {
@@ -474,7 +473,7 @@ namespace StingrayHartPortAPI
         /// <returns>接收狀態</returns>
         public COM_RX_STATUS Com_Send(string cmd, string answer_check, int timeOut, out string answer, out double time_ms)
         {
-            // Hex command. answer_check is passed on but never compared with the reply.
+            // Hex command. A reply that does not contain answer_check gives ANSWER_ERR.
             return Com_Send(cmd, true, answer_check, timeOut, out answer, out time_ms);
         }
 
@@ -490,10 +489,16 @@ namespace StingrayHartPortAPI
         /// <returns>接收狀態</returns>
         public COM_RX_STATUS Com_Send(string cmd, bool isHex, string answer_check, int timeOut, out string answer, out double time_ms)
         {
-            // Core send-and-wait. Status and answer are reset before sending so a stale OK cannot
-            // end the wait early.
+            // Core send-and-wait. Status, answer and receive state are reset and bytes still
+            // waiting from an earlier reply are dropped before sending, so a stale OK, line or
+            // reply cannot end the wait early or become part of this answer.
             com_rx_status = COM_RX_STATUS.NACK;
             current_answer = "";
+            ReadLineCompelet = false;
+            ansOffset = 0;
+            ansReadCount = 0;
+            if (HartPort.IsOpen)
+                HartPort.DiscardInBuffer();
             tmr_time_out.Enabled = true;
             tmr_time_out.Interval = timeOut;
             tmr_time_out.AutoReset = false;
@@ -526,12 +531,13 @@ namespace StingrayHartPortAPI
             if (isHex == true)
             {
                 // Busy-waits on fields that the serial and timer threads change. It relies on
-                // those fields being re-read on each pass.
+                // those fields being re-read on each pass. The frame is complete at 13 bytes and
+                // at its length byte (index 8) plus the 10 bytes of preamble, header and checksum.
                 do
                 {
                     PollReceived();
                 }
-                while (!(ansReadCount >= 13 || com_rx_status == COM_RX_STATUS.TIME_OUT));
+                while (!(ansReadCount >= 13 && ansReadCount >= 10 + ansByte[8] || com_rx_status == COM_RX_STATUS.TIME_OUT));
 
                 if (com_rx_status != COM_RX_STATUS.TIME_OUT)
                 {
@@ -573,11 +579,18 @@ namespace StingrayHartPortAPI
                     }
                     ReadLineCompelet = false;
                     // Drops the first 9 characters and the last one. A line shorter than 10
-                    // characters makes Remove throw.
-                    current_answer = current_answer.Remove(0, 9);//remove preamble
-                    current_answer = current_answer.Remove(current_answer.Length - 1, 1);//remove checksum
+                    // characters is no frame and gives ANSWER_ERR.
+                    if (current_answer.Length < 10)
+                        com_rx_status = COM_RX_STATUS.ANSWER_ERR;
+                    else
+                    {
+                        current_answer = current_answer.Remove(0, 9);//remove preamble
+                        current_answer = current_answer.Remove(current_answer.Length - 1, 1);//remove checksum
+                    }
                 }
             }
+            if (com_rx_status == COM_RX_STATUS.OK && !string.IsNullOrEmpty(answer_check) && current_answer.IndexOf(answer_check) < 0)
+                com_rx_status = COM_RX_STATUS.ANSWER_ERR;
             // The timer is stopped only after the wait. If it fires in between, it can set
             // TIME_OUT for the next call after that call has reset the status.
             tmr_time_out.Enabled = false;
@@ -585,8 +598,8 @@ namespace StingrayHartPortAPI
             TimeSpan ts = ed - dtTimeOut;
             time_ms = ts.TotalMilliseconds;
             answer = current_answer;
-            // Clears the receive state for the next command. Bytes that arrive after this point
-            // are kept and counted toward the next reply.
+            // Clears the receive state. Bytes that arrive after this point are dropped when the
+            // next command starts.
             ansOffset = 0;
             ansReadCount = 0;
             Array.Clear(ansByte, 0, ansByte.Length);
@@ -608,26 +621,33 @@ namespace StingrayHartPortAPI
         {
             if (ReceiveEnabled == true)
             {
-                if (ReceiveDataFormat_Char == true)
+                // A failed read leaves the reply unread, and the wait ends on its timeout.
+                try
                 {
-                    current_answer = HartPort.ReadLine();
-                    ReadLineCompelet = true;
+                    if (ReceiveDataFormat_Char == true)
+                    {
+                        current_answer = HartPort.ReadLine();
+                        ReadLineCompelet = true;
+                    }
+                    else
+                    {
+                        int readCount = HartPort.Read(ansByte, ansOffset, ansByte.Length - ansOffset);
+                        ansOffset += readCount;
+                        ansReadCount += readCount;
+                        // The sleep gives the rest of the frame time to arrive, since a 13-byte reply
+                        // at 1200 baud takes about 110 ms.
+                        Thread.Sleep(150);
+                    }
                 }
-                else
+                catch (Exception)
                 {
-                    int readCount = HartPort.Read(ansByte, ansOffset, ansByte.Length - ansOffset);
-                    ansOffset += readCount;
-                    ansReadCount += readCount;
-                    // The sleep gives the rest of the frame time to arrive, since a 13-byte reply
-                    // at 1200 baud takes about 110 ms.
-                    Thread.Sleep(150);
                 }
             }
         }
         /// <summary>
         /// Strips every character that is not a digit, '-', '?' or '.'. Example: "12.5mA" gives
-        /// 12.5. Input with no digits returns 0. A leftover '?' fails the pattern, which also
-        /// returns 0.
+        /// 12.5. Input with no digits, such as a lone sign or dot, returns 0. A leftover '?' fails
+        /// the pattern, which also returns 0.
         /// </summary>
         public static double GetNumberDouble(String str)
         {
@@ -635,7 +655,7 @@ namespace StingrayHartPortAPI
             if (str != null && str != string.Empty)
             {
                 str = Regex.Replace(str, @"[^-?\d.\d]", "");
-                if (Regex.IsMatch(str, @"^[+-]?\d*[.]?\d*$"))
+                if (Regex.IsMatch(str, @"^[+-]?(?=[.]?\d)\d*[.]?\d*$"))
                 {
                     if (str != null && str != string.Empty)
                     {
@@ -646,8 +666,8 @@ namespace StingrayHartPortAPI
             return result;
         }
         /// <summary>
-        /// Keeps digits, '-', '?' and '*'. Example: "ID-42" gives -42. A value out of int range
-        /// makes int.Parse throw.
+        /// Keeps digits, '-', '?' and '*'. Example: "ID-42" gives -42; input with no digits gives 0.
+        /// A value out of int range makes int.Parse throw.
         /// </summary>
         public static int GetNumberInt32(String str)
         {
@@ -655,7 +675,7 @@ namespace StingrayHartPortAPI
             if (str != null && str != string.Empty)
             {
                 str = Regex.Replace(str, @"[^-?\d*]", "");
-                if (Regex.IsMatch(str, @"^[+-]?\d*$"))
+                if (Regex.IsMatch(str, @"^[+-]?\d+$"))
                 {
                     if (str != null && str != string.Empty)
                     {
