@@ -424,7 +424,7 @@ namespace StingrayFirmwareUpdateAPI
         {
             if (strReceiveType == STRTORECEIVE_TYPE.HEX_DISPLAY)
             {
-                string rx_hex = DataPacketTrans.StringToHexString(rx);
+                string rx_hex = DataPacketTrans.BytesToString(Array.ConvertAll(rx.ToCharArray(), c => (byte)c));
                 if (desired_answer_bytes_length == 0)//receive mode immediately
                 {
                     current_cmd_answer += rx_hex;

@@ -35,16 +35,16 @@ namespace UTIL
         }
 
         /// byte数组转结构体
-        public static Object BytesToStruct(byte[] buf, out string temp)
+        public static Object BytesToStruct(byte[] buf, Type type, out string temp)
         {
             Object rtn;
 
-            int size = Marshal.SizeOf(typeof(Object));
+            int size = Marshal.SizeOf(type);
             IntPtr buffer = Marshal.AllocCoTaskMem(size);
             try
             {
                 Marshal.Copy(buf, 0, buffer, size);
-                rtn = Marshal.PtrToStructure(buffer, typeof(Object));
+                rtn = Marshal.PtrToStructure(buffer, type);
 
                 int ii = buf.Length - size;
                 byte[] tempbytes = new byte[ii];
@@ -145,10 +145,10 @@ namespace UTIL
         public static string StringToHexString(string input)
         {
             string output = "";
-            char[] array = input.ToCharArray();
+            byte[] array = UTF8Encoding.UTF8.GetBytes(input);
             for (int i = 0; i < array.Length; i++)
             {
-                output += Convert.ToInt16(array[i]).ToString("X2").ToUpper();
+                output += array[i].ToString("X2").ToUpper();
             }
             return output;
         }

@@ -294,7 +294,7 @@ namespace UTIL
             if (str != null && !str.Equals(string.Empty))
             {
                 str = Regex.Replace(str, @"[^-?\d.\d]", "");
-                if (Regex.IsMatch(str, @"^[+-]?\d*[.]?\d*$") && str != null && !str.Equals(string.Empty))
+                if (Regex.IsMatch(str, @"^[+-]?(?=[.]?\d)\d*[.]?\d*$") && str != null && !str.Equals(string.Empty))
                 {
                     d = Double.Parse(str);
                 }
@@ -312,7 +312,7 @@ namespace UTIL
             if (str != null && !str.Equals(string.Empty))
             {
                 str = Regex.Replace(str, @"[^-?\d*]", "");
-                if (Regex.IsMatch(str, @"^[+-]?\d*$") && str != null && !str.Equals(string.Empty))
+                if (Regex.IsMatch(str, @"^[+-]?\d+$") && str != null && !str.Equals(string.Empty))
                 {
                     d = Int32.Parse(str);
                 }
