@@ -138,6 +138,121 @@ namespace Multidrop.Tests
             Assert.Equal(new[] { "100.5@0", "99.5@1500000", "98.5@3000000" }, values[1]);
             Directory.Delete(dir, true);
         }
+
+        /// <summary>
+        /// The application log's entries.
+        /// </summary>
+        class LogEntries : Log
+        {
+            public readonly List<LogEntry> Entries = new List<LogEntry>();
+            protected override void WriteLine(LogEntry e) { lock (Entries) { Entries.Add(e); } }
+        }
+
+        static List<DataSession<CommunicationData>> import(string file, bool resolver)
+        {
+            var sessions = new List<DataSession<CommunicationData>>();
+            var importer = ImportThread.ImportDataLog(new RecorderConfiguration { RecordFileName = file });
+            if (resolver)
+            {
+                // A resolver that knows none of the columns.
+                importer.ResolveCommandEnum += (o, e) => { };
+            }
+            using (importer.Start(sessions))
+            {
+                importer.Wait();
+            }
+            return sessions;
+        }
+
+        [Fact]
+        public void ImportKeepsTheLaterBlocksAfterALineItCannotReadAndTheColumnsNoResolverKnows()
+        {
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
+            string dir = newFolder();
+            string file = Path.Combine(dir, "log.txt");
+            var log = new LogEntries();
+            var start = DateTime.Now.Date.AddHours(10);
+            // Two recordings appended to one file; the first has a line whose time cannot be read.
+            using (var recorder = new DataRecorder(File.Create(file)))
+            {
+                foreach (var block in new[] { new[] { "10:00:00.000", "--:--", "10:00:01.000" }, new[] { "11:00:00.000", "11:00:01.000" } })
+                {
+                    recorder.FileHeaders = new DataRecorder.Headers { DeviceNameHeaders = new[] { "dev" }, CommandHeaders = new[] { "?T" }, Unit = new[] { "°C" }, StartTime = start.AddHours(block[0].StartsWith("11") ? 1 : 0) };
+                    recorder.WriteFileHeaders();
+                    foreach (string time in block)
+                    {
+                        recorder.WriteData(new DataRecorder.LineData { TimeString = time.Replace(".", CultureTools.GetDecimalSeperator()), Values = new[] { 20.5 }, Formatting = new[] { DataRecorder.LineData.DEFAULT } });
+                    }
+                }
+            }
+
+            foreach (bool resolver in new[] { false, true })
+            {
+                var sessions = import(file, resolver);
+                Assert.Equal(new[] { start, start.AddHours(1) }, sessions.Select(s => s.SessionStart));
+                Assert.Equal(new[] { 1, 2 }, sessions.Select(s => s[0].DataStream.Count));
+                Assert.All(sessions, s => Assert.Equal("?T", s[0].CommandDeclaration.ascii_cmd.Value));
+            }
+            lock (log.Entries)
+            {
+                Assert.Contains(log.Entries, e => e.Message == string.Format(Raylib.Multidrop.Properties.Strings.LogLineErrorReadingLogFile, file));
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public async Task ExportedFileHoldsTheValueClosestToEachRowTime()
+        {
+            Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
+            string dir = newFolder();
+            var rc = new RecorderConfiguration { RecordFileName = Path.Combine(dir, "export.txt"), RecordingInterval = 20 };
+            var stream = new CircularBuffer<ResponseData>(1000, true);
+            var session = temperatureSession(stream);
+            // An emissivity track has no column in the file.
+            session.Insert(0, new CommunicationData {
+                CommandDeclaration = new CommandDeclaration { ascii_cmd = new CommandDeclarationAscii_cmd { Value = "E" } },
+                ConnectionConfig = session[0].ConnectionConfig, CommandString = "?E", Protocol = new AsciiProtocol(), DataStream = new CircularBuffer<ResponseData>(1000, true) });
+            session[0].DataStream.Add(new ResponseData("!E0.95", 0));
+            // Samples every 10 ms, exported every 20 ms.
+            for (int i = 0; i < 5; i++)
+            {
+                stream.Add(new ResponseData(FormattableString.Invariant($"!T{20.5 + i}"), 10000 * i));
+            }
+            var export = ExportThread.ExportDataSession(rc).Start(new[] { session });
+            Assert.True(Task.Run(() => export.Wait()).Wait(10000), "export did not end");
+            await export.Stop();
+            export.Dispose();
+
+            var sessions = import(rc.RecordFileName, false);
+            var exported = Assert.Single(Assert.Single(sessions));
+            Assert.Equal("dev", exported.ConnectionConfig.Name);
+            ResponsePipelineFactory.PipelineFlags = PipelineFlags.IMPORT_MODE;
+            var pipeline = ResponsePipelineFactory.CreateSimpleParserPipeline();
+            ResponsePipelineFactory.PipelineFlags = PipelineFlags.NONE;
+            var request = new ResponsePipelineData { Protocol = exported.Protocol, RawCommand = exported.CommandDeclaration.ascii_cmd.Value };
+            var rows = exported.DataStream.Select(r => { request.Response = r; pipeline.HandleRequest(request); return Tuple.Create(r.Timestamp, request.DResult); }).ToArray();
+            Assert.Equal(new[] { 20.5, 22.5, 24.5 }, rows.Select(r => r.Item2));
+            Assert.Equal(new[] { 20000.0, 20000.0 }, rows.Skip(1).Select((r, i) => r.Item1 - rows[i].Item1));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ARecordingWhoseLastWriteFailsIsReportedInTheLog()
+        {
+            var log = new LogEntries();
+            string file = Path.GetTempFileName();
+            var stream = File.Open(file, FileMode.Create, FileAccess.Write, FileShare.Read);
+            var recorder = new DataRecorder(stream);
+            recorder.WriteData(new DataRecorder.LineData { TimeString = "10:00:00.000", Values = new[] { 20.5 }, Formatting = new[] { DataRecorder.LineData.DEFAULT } });
+            // The file is gone before the buffered line reaches it.
+            stream.Dispose();
+            recorder.Dispose();
+            lock (log.Entries)
+            {
+                Assert.Contains(log.Entries, e => e.LogLevel == LogEntry.LEVEL.ERROR && e.Message == Raylib.Multidrop.Properties.Strings.LogLineErrorWritingLogfile);
+            }
+            File.Delete(file);
+        }
     }
 
     public class DeviceParameterSaveFileTests

@@ -59,9 +59,9 @@ namespace Raylib.Multidrop.components
                     builder.Append(header);
                 }
                 builder.AppendLine();
-                // The current culture's general format, which DataReader parses with
-                // CultureTools.GetDateTimePatternForHeader.
-                builder.Append(FileHeaders.StartTime.ToString());
+                // Written with CultureTools.GetDateTimePatternForHeader, the exact pattern DataReader
+                // parses it with.
+                builder.Append(FileHeaders.StartTime.ToString(tools.CultureTools.GetDateTimePatternForHeader()));
                 foreach (String header in FileHeaders.CommandHeaders)
                 {
                     builder.Append('\t');
@@ -105,7 +105,8 @@ namespace Raylib.Multidrop.components
             }
             catch (Exception)
             {
-                // in this case we don't care: this error can be ignored!
+                // The buffered lines could not be written, so the file misses them.
+                tools.Log.Error(Properties.Strings.LogLineErrorWritingLogfile);
             }
         }
 

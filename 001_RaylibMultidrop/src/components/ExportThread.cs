@@ -1,7 +1,10 @@
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.components;
+using Raylib.Multidrop.components.collections;
+using Raylib.Multidrop.engine.ResponsePipeline;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Raylib.Multidrop.components
 {
@@ -27,13 +30,14 @@ namespace Raylib.Multidrop.components
             DateTime starttime = DateTime.Now;
 
             // WriteHeader must run first, because it returns the column count and sets
-            // _dataIndexPointer to the total number of channels, which sizes indexarray.
+            // _dataIndexPointer to the number of temperature, percent and energy channels, which
+            // sizes indexarray.
             int linedatacounter = WriteHeader(starttime, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
 
             //line data for speed optimization
             DataRecorder.LineData ld = new DataRecorder.LineData();
-            // One slot per channel, counting session by session and then DataStore by DataStore;
-            // both passes below must walk that same order.
+            // One slot per channel with a column, counting session by session and then DataStore
+            // by DataStore; both passes below must walk that same order.
             int[] indexarray = new int[_dataIndexPointer];
             for (int index = 0; index < indexarray.Length; index++) { indexarray[index] = 0; } //default closest index should be the first one
 
@@ -48,6 +52,9 @@ namespace Raylib.Multidrop.components
                 {
                     for (int dataIndex = 0; dataIndex < tmpSession.DataStore.Length; dataIndex++)
                     {
+                        // Channels that are not temperature, percent or energy have no header
+                        // column, so they take no slot.
+                        if (!hasColumn(tmpSession[dataIndex])) { continue; }
                         ICollection<ResponseData> tmpRDList = tmpSession.DataStore[dataIndex];
                         int currentIndex = indexarray[_dataIndexPointer];
                         if (tmpRDList.Count > 0)
@@ -62,13 +69,18 @@ namespace Raylib.Multidrop.components
                 _dataIndexPointer = 0;
                 //then we export it to the dataline
                 ld.Values = new double[linedatacounter];
+                ld.Formatting = new string[linedatacounter];
                 foreach (DataSession<CommunicationData> tmpSession in _sessions)
                 {
                     double tmpmaxscantime = double.MaxValue;
                     for (int dataIndex = 0; dataIndex < tmpSession.DataStore.Length; dataIndex++)
                     {
+                        if (!hasColumn(tmpSession[dataIndex])) { continue; }
                         int closestIndex = indexarray[_dataIndexPointer];
                         ICollection<ResponseData> tmpRDList = tmpSession.DataStore[dataIndex];
+                        // Temperature and percent get two decimals, energy the default formatting,
+                        // as in a recording.
+                        ld.Formatting[_dataIndexPointer] = tmpSession[dataIndex].CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Energy ? DataRecorder.LineData.UNFORMATTED : DataRecorder.LineData.DEFAULT;
                         if (tmpRDList.Count == 0)
                         {
                             // An empty channel still fills its column, with 0, so later columns
@@ -76,13 +88,22 @@ namespace Raylib.Multidrop.components
                             ld.Values[_dataIndexPointer++] = 0;
                             continue;
                         }
-                        lock (tmpSession)
+                        // The row's time is the export step's time, and the column gets the
+                        // recorded value closest to it, in the application unit.
+                        ResponsePipelineData cmd;
+                        lock (tmpRDList)
                         {
-                            if (timeindex == 0)
+                            tmpmaxscantime = timeindex;
+                            cmd = new ResponsePipelineData
                             {
-                                tmpmaxscantime = timeindex;
-                            }
+                                Protocol = tmpSession.Protocols[dataIndex],
+                                RawCommand = tmpSession.CommandDeclarations[dataIndex].ascii_cmd.Value,
+                                Response = tmpRDList.ElementAt(closestIndex),
+                                TemperatureUnit = ICollectionExtension.GetUnitForCollection(tmpRDList)
+                            };
                         }
+                        ResponsePipelineFactory.CreateUnitCorrectedPipeline().HandleRequest(cmd);
+                        ld.Values[_dataIndexPointer] = cmd.DResult;
                         if (RecorderConfiguration.IncludeDateInTimeColumn)
                         {
                             DateTime currenttime = starttime.AddMilliseconds(tmpmaxscantime / 1000);
@@ -101,9 +122,29 @@ namespace Raylib.Multidrop.components
             }
         }
 
+        private static bool hasColumn(CommunicationData data)
+        {
+            return data.CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Temperature
+                || data.CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Percent
+                || data.CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Energy;
+        }
+
+        /// <summary>
+        /// Timestamps rise through the list, so the search goes on from the last closest entry
+        /// while the next entry is no farther from timeindex.
+        /// </summary>
         private int findClosestResponseData(ICollection<ResponseData> responseList, int currentIndex, double timeindex)
         {
-            return 0;
+            int closestIndex = currentIndex;
+            double closestDistance = double.MaxValue;
+            foreach (ResponseData responseData in responseList.Skip(currentIndex))
+            {
+                double distance = Math.Abs(responseData.Timestamp - timeindex);
+                if (distance > closestDistance) { break; }
+                closestDistance = distance;
+                closestIndex++;
+            }
+            return closestIndex - 1;
         }
     }
 }

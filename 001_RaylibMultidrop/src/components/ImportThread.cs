@@ -79,7 +79,8 @@ namespace Raylib.Multidrop.components
 
         /// <summary>
         /// Each header line starts a block; data lines after it belong to that block until the next
-        /// non-data line. A header parse failure is logged and stops reading the rest of the file.
+        /// non-data line. A header parse failure is logged and stops reading the rest of the file;
+        /// a data line that cannot be read is logged and drops the rest of its block.
         /// </summary>
         protected virtual void doWork() //Task state
         {
@@ -138,10 +139,8 @@ namespace Raylib.Multidrop.components
                         CommandDeclaration cdecl = null;
 
                         var importEvent = new ImportEvent() { Data = headers.CommandHeaders[ii], Result = null };
-                        // With a resolver attached, a column the resolver cannot map gets no
-                        // declaration in the declarations list but still gets a data stream.
-                        // Without one, every column becomes an UNKNOWN command that keeps its raw
-                        // text.
+                        // A column that no resolver is attached for, or that the resolver cannot
+                        // map, becomes an UNKNOWN command that keeps its raw text.
                         if (ResolveCommandEnum != null)
                         {
                             ResolveCommandEnum(this, importEvent); //try to resolve imported command into in app command
@@ -152,7 +151,7 @@ namespace Raylib.Multidrop.components
                                 declarations.Add(cdecl);
                             }
                         }
-                        else
+                        if (cdecl == null)
                         {
                             cdecl = new CommandDeclaration
                             {
@@ -263,6 +262,13 @@ namespace Raylib.Multidrop.components
                     }
                     catch (Exception)
                     {
+                        // A line that cannot be read ends its block, and the import goes on at
+                        // the next header.
+                        myLogger.Info(string.Format(p.Strings.LogLineErrorReadingLogFile, _rc.RecordFileName));
+                        while (_dr.IsDataLine(nextLine))
+                        {
+                            nextLine = _dr.ReadLine();
+                        }
                     }
                     #endregion read data through the file and push them into collections
             }

@@ -167,21 +167,6 @@ namespace Raylib.Multidrop.components
                             var current = actualSession.DataStore[j];
                             var collection = current;
 
-                            // Enumerators are cached per session and channel, so each pass resumes
-                            // where the last one stopped; moving to the end yields the newest
-                            // sample added since the previous row.
-                            var currentIterator = getIterator(i, j, collection);
-                            var firstInIterator = currentIterator.Current;
-                            var lastInEnumerator = moveIteratorToEnd(currentIterator).Current;
-
-                            //So we use the temperature on screen and in the log.
-                            var unit = ICollectionExtension.GetUnitForCollection(collection);
-
-                            //schedule whole batch
-                            IEnumerator<ResponseData> cachedCurrentIterator = currentIterator;
-
-                            ResponseData currentLastInEnumerator = lastInEnumerator;
-
                             // The store is locked only while the latest sample is read and
                             // wrapped; the pipeline runs outside the lock so producers are not
                             // held up.
@@ -191,6 +176,21 @@ namespace Raylib.Multidrop.components
                             {
                                 //lock dataStore[j] - prevents potential InvalidCastException (source is not IList)
                                 Monitor.Enter(@lock, ref lockTaken);
+
+                                // Enumerators are cached per session and channel, so each pass
+                                // resumes where the last one stopped; moving to the end yields the
+                                // newest sample added since the previous row.
+                                var currentIterator = getIterator(i, j, collection);
+                                var firstInIterator = currentIterator.Current;
+                                var lastInEnumerator = moveIteratorToEnd(currentIterator).Current;
+
+                                //So we use the temperature on screen and in the log.
+                                var unit = ICollectionExtension.GetUnitForCollection(collection);
+
+                                //schedule whole batch
+                                IEnumerator<ResponseData> cachedCurrentIterator = currentIterator;
+
+                                ResponseData currentLastInEnumerator = lastInEnumerator;
 
                                 // Session timestamps and the offsets are scaled differently: the
                                 // offset in ms is multiplied by 1000 to match the timestamp unit,
