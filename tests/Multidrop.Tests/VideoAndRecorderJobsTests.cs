@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -9,13 +10,20 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Raylib.Multidrop.components;
+using Raylib.Multidrop.components.protocol;
+using Raylib.Multidrop.engine.ResponsePipeline;
+using Raylib.Multidrop.events;
 using Raylib.Multidrop.model;
 using Raylib.Multidrop.tools;
+using SciChart.Charting.Model.ChartSeries;
+using SciChart.Charting.Model.DataSeries;
 using Xunit;
 
 namespace Multidrop.Tests
 {
-    // The video pane's recording (ffmpeg through the NReco stand-in; needs Debian's ffmpeg).
+    // The video pane's recording (ffmpeg through the NReco stand-in; needs Debian's ffmpeg) and the
+    // chart tracks that video and log review draw.
+    [Collection("Pipeline state")]
     public class VideoAndRecorderJobsTests
     {
         /// <summary>
@@ -54,33 +62,55 @@ namespace Multidrop.Tests
             }
         }
 
-        [Fact]
-        public void StreamIsRecordedFromItsFirstFrameWithTheCrosshairComment()
+        static byte[] jpegFrame()
         {
-            string video = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".avi");
-            byte[] frame;
             using (var image = new Bitmap(32, 24))
             using (var jpeg = new MemoryStream())
             {
                 image.Save(jpeg, ImageFormat.Jpeg);
-                frame = jpeg.ToArray();
+                return jpeg.ToArray();
             }
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            // As VideoViewModel starts a stream with recording on: the recorder is made on the UI
-            // thread and SegmentedVideoRecording asks it for the file before the first frame.
-            var ui = new CountingContext();
+        }
+
+        /// <summary>
+        /// As VideoViewModel starts a stream with recording on: the recorder is made on the UI
+        /// thread and SegmentedVideoRecording asks it for the file before the first frame.
+        /// </summary>
+        static MjpegRecorder recorderOnTheUiThread(CountingContext ui)
+        {
             SynchronizationContext test = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(ui);
             var recorder = new MjpegRecorder(DataModel.S.DataRecorderConfiguration.MaxVideoFPS, FileMetaData.GetVideoComment(0.02, 0.4, 0.6));
             SynchronizationContext.SetSynchronizationContext(test);
+            return recorder;
+        }
+
+        static MjpegRecorder.State stream(TcpListener listener)
+        {
+            return new MjpegRecorder.State { StreamUri = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/camera?action=stream"), CancelToken = CancellationToken.None };
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void StreamIsRecordedFromItsFirstFrameWithTheCrosshairComment(bool disposeRecorder)
+        {
+            string video = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".avi");
+            byte[] frame = jpegFrame();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var ui = new CountingContext();
+            var recorder = recorderOnTheUiThread(ui);
             recorder.StartRecorder(video);
             Task camera = Task.Run(() => serve(listener, frame, 5, () => recorder.IsRecording, () => ui.Posts));
-            recorder.Run(new MjpegRecorder.State { StreamUri = new Uri("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/camera?action=stream"), CancelToken = CancellationToken.None });
+            recorder.Run(stream(listener));
 
             // Five frames, then the end of the stream.
             Assert.True(SpinWait.SpinUntil(() => ui.Posts == 6, 10000));
-            recorder.StopRecoder();
+            // Closing the camera pane disposes its recorder, which ends the recording too.
+            if (disposeRecorder) recorder.Dispose();
+            else recorder.StopRecoder();
+            Assert.False(recorder.IsRecording);
             camera.Wait();
             listener.Stop();
 
@@ -88,6 +118,43 @@ namespace Multidrop.Tests
             Assert.Equal(5, Enumerable.Range(0, avi.Length - 2).Count(i => avi[i] == 0xFF && avi[i + 1] == 0xD8 && avi[i + 2] == 0xFF));
             Assert.Contains("RC0.020RX0.400RY0.600", Encoding.ASCII.GetString(avi));
             File.Delete(video);
+        }
+
+        [Fact]
+        public void RecordingStoppedBeforeTheFirstFrameIsNotStartedByIt()
+        {
+            string video = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".avi");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var ui = new CountingContext();
+            var recorder = recorderOnTheUiThread(ui);
+            recorder.StartRecorder(video);
+            recorder.StopRecoder();
+            Task camera = Task.Run(() => serve(listener, jpegFrame(), 2, () => true, () => ui.Posts));
+            recorder.Run(stream(listener));
+
+            Assert.True(SpinWait.SpinUntil(() => ui.Posts == 3, 10000));
+            bool recording = recorder.IsRecording;
+            recorder.StopRecoder();
+            camera.Wait();
+            listener.Stop();
+            Assert.False(recording);
+            Assert.False(File.Exists(video));
+        }
+
+        [Fact]
+        public void ChartTrackLeavesAGapForAnOverRangeReply()
+        {
+            // A log review or graph track built on its chart series, without error values of its own.
+            ResponsePipelineFactory.PipelineFlags = PipelineFlags.NONE;
+            var replies = new List<ResponseData> { new ResponseData("!T23.4", 1000000), new ResponseData("!T>>", 2000000) };
+            var series = new LineRenderableSeriesViewModel();
+            var track = new DataPointList(series, replies.GetEnumerator(), new CommandDeclaration { ascii_cmd = new CommandDeclarationAscii_cmd { Value = "T" } },
+                ResponsePipelineFactory.CreateSimpleParserPipeline(), DateTime.Now.Date, new AsciiProtocol(), new GlobalEventsDummy(), 0);
+            track.ReadAvailableData();
+            var points = (XyDataSeries<DateTime, double>)series.DataSeries;
+            Assert.Equal(2, points.Count);
+            Assert.Equal(double.NaN, (double)points.LatestYValue);
         }
     }
 }

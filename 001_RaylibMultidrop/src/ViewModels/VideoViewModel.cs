@@ -1001,6 +1001,20 @@ namespace Raylib.Multidrop.ViewModels
 					// Finish the recording!
 					_recordingBehavior.StopRecording();
 				}
+
+				// Stop a running stream as stopping the video does, so neither its frames nor
+				// the timeouts reach the closed view.
+				frameReadTimeout.Stop();
+				videoRecordingStopTimer.Stop();
+				if (_mjpeg != null)
+				{
+					tokenSource.Cancel();
+					_mjpeg.FrameReady -= mjpeg_FrameReady;
+					_mjpeg.ErrorRecording -= VideoViewModel_ErrorRecording;
+					_mjpeg.Error -= _mjpeg_Error;
+					_mjpeg.Dispose();
+					_mjpeg = null;
+				}
 			}
 			catch (Exception)
 			{

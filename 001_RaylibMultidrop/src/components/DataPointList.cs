@@ -22,12 +22,13 @@ namespace Raylib.Multidrop.components {
 
         /// <summary>
         /// Value given to an OverRange error.  Defaults to double.MaxValue (meaning, we don't draw OverRange errors on graph.)
+        /// On a chart series it defaults to NaN, a gap.
         /// </summary>
         public double OverRangeErrorValue { get; set; }
 
         /// <summary>
         /// Double.MinValue means under-range and attenuation errors are not drawn on the OxyPlot
-        /// series.
+        /// series; on a chart series it defaults to NaN, a gap.
         /// </summary>
         public double UnderRangeErrorValue { get; set; }
 
@@ -102,6 +103,9 @@ namespace Raylib.Multidrop.components {
         IGlobalEvents events,
         int MAX_DATAPOINTS = 50000) {
             this.events = events;
+            // A chart series shows an error as a gap (NaN), as the OxyPlot defaults leave one.
+            OverRangeErrorValue = Double.NaN;
+            UnderRangeErrorValue = Double.NaN;
 
             this.MAX_DATAPOINTS = MAX_DATAPOINTS;
 

@@ -223,19 +223,21 @@ namespace Raylib.Multidrop.components
 
         /// <summary>
         /// Fields are cleared under the lock before stopping, so ProcessFrame stops writing before
-        /// the task shuts down.
+        /// the task shuts down; a stop during the frame rate measurement clears the file name, so
+        /// the measurement's end starts no ffmpeg.
         /// </summary>
         public virtual void StopRecoder()
         {
-            if (lifeEncoder == null) return;
-            var task = lifeEncoder;
+            ConvertLiveMediaTask task;
             lock(SyncLock)
             {
+                task = lifeEncoder;
                 lifeEncoder = null;
                 converter = null;
                 recordingFilename = String.Empty;
                 IsRecording = false;
             }
+            if (task == null) return;
             try
             {
                 task.Stop();
@@ -294,6 +296,7 @@ namespace Raylib.Multidrop.components
             if (passed.CancelToken.IsCancellationRequested)
             {
                 StopStream();
+                StopRecoder();
                 return;
             }
 
@@ -331,9 +334,13 @@ namespace Raylib.Multidrop.components
         }
 
 
+        /// <summary>
+        /// Stops the stream and finishes any recording, so ffmpeg closes its file.
+        /// </summary>
         public void Dispose()
         {
             StopStream();
+            StopRecoder();
         }
 
         internal class State
