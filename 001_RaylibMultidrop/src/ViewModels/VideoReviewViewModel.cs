@@ -971,9 +971,8 @@ namespace Raylib.Multidrop.ViewModels
             VideoOpened = true;
             BusyIndicator = true;
 
-            // The rectangle uses NaturalVideoWidth for both width and height. The DrawingBrush
-            // stretches it to fit the view.
-            this.drawing.Rect = new Rect(0, 0, this.player.NaturalVideoWidth, this.player.NaturalVideoWidth);
+            // The rectangle has the video's own size. The DrawingBrush stretches it to fit the view.
+            this.drawing.Rect = new Rect(0, 0, this.player.NaturalVideoWidth, this.player.NaturalVideoHeight);
             this.VideoHeight = this.player.NaturalVideoHeight;
             this.VideoWidth = this.player.NaturalVideoWidth;
 
@@ -1485,8 +1484,8 @@ namespace Raylib.Multidrop.ViewModels
                         this.ProgressValue = 100;
                         importer = ImportThread.ImportDataLog(dump, false);
                         importer.Start(this.goodDataSessions);
-                        // Wait blocks the calling thread until that file's import finishes.
-                        importer.Wait();
+                        // Awaited, so the window stays responsive while that file is imported.
+                        await importer.Task;
                     }
                     catch (Exception) { }
                     finally {
