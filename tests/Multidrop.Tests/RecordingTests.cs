@@ -35,13 +35,13 @@ namespace Multidrop.Tests
             }
         }
 
-        static DataSession<CommunicationData> temperatureSession(ICollection<ResponseData> stream)
+        static DataSession<CommunicationData> temperatureSession(ICollection<ResponseData> stream, string device = "dev")
         {
             stream.SetUnitForCollection(Units.Celcius);
             return new DataSession<CommunicationData> {
                 new CommunicationData {
                     CommandDeclaration = new CommandDeclaration { ascii_cmd = new CommandDeclarationAscii_cmd { Value = "T", return_typeSpecified = true, return_type_physical = type_physical.Temperature } },
-                    ConnectionConfig = new ImportedDeviceConfiguration { Name = "dev" },
+                    ConnectionConfig = new ImportedDeviceConfiguration { Name = device },
                     CommandString = "?T",
                     Protocol = new AsciiProtocol(),
                     DataStream = stream
@@ -206,8 +206,14 @@ namespace Multidrop.Tests
             Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
             string dir = newFolder();
             var rc = new RecorderConfiguration { RecordFileName = Path.Combine(dir, "export.txt"), RecordingInterval = 20 };
+            var start = DateTime.Now.Date.AddHours(10);
             var stream = new CircularBuffer<ResponseData>(1000, true);
             var session = temperatureSession(stream);
+            session.SessionStart = start;
+            // A second device whose session started 20 ms later.
+            var later = new CircularBuffer<ResponseData>(1000, true);
+            var laterSession = temperatureSession(later, "dev2");
+            laterSession.SessionStart = start.AddMilliseconds(20);
             // An emissivity track has no column in the file.
             session.Insert(0, new CommunicationData {
                 CommandDeclaration = new CommandDeclaration { ascii_cmd = new CommandDeclarationAscii_cmd { Value = "E" } },
@@ -217,22 +223,26 @@ namespace Multidrop.Tests
             for (int i = 0; i < 5; i++)
             {
                 stream.Add(new ResponseData(FormattableString.Invariant($"!T{20.5 + i}"), 10000 * i));
+                later.Add(new ResponseData(FormattableString.Invariant($"!T{30.5 + i}"), 10000 * i));
             }
-            var export = ExportThread.ExportDataSession(rc).Start(new[] { session });
+            var export = ExportThread.ExportDataSession(rc).Start(new[] { session, laterSession });
             Assert.True(Task.Run(() => export.Wait()).Wait(10000), "export did not end");
             await export.Stop();
             export.Dispose();
 
             var sessions = import(rc.RecordFileName, false);
-            var exported = Assert.Single(Assert.Single(sessions));
-            Assert.Equal("dev", exported.ConnectionConfig.Name);
+            var exported = Assert.Single(sessions);
+            Assert.Equal(start, exported.SessionStart);
+            Assert.Equal(new[] { "dev", "dev2" }, exported.Select(d => d.ConnectionConfig.Name));
             ResponsePipelineFactory.PipelineFlags = PipelineFlags.IMPORT_MODE;
             var pipeline = ResponsePipelineFactory.CreateSimpleParserPipeline();
             ResponsePipelineFactory.PipelineFlags = PipelineFlags.NONE;
-            var request = new ResponsePipelineData { Protocol = exported.Protocol, RawCommand = exported.CommandDeclaration.ascii_cmd.Value };
-            var rows = exported.DataStream.Select(r => { request.Response = r; pipeline.HandleRequest(request); return Tuple.Create(r.Timestamp, request.DResult); }).ToArray();
-            Assert.Equal(new[] { 20.5, 22.5, 24.5 }, rows.Select(r => r.Item2));
-            Assert.Equal(new[] { 20000.0, 20000.0 }, rows.Skip(1).Select((r, i) => r.Item1 - rows[i].Item1));
+            var columns = exported.Select(data => {
+                var request = new ResponsePipelineData { Protocol = data.Protocol, RawCommand = data.CommandDeclaration.ascii_cmd.Value };
+                return data.DataStream.Select(r => { request.Response = r; pipeline.HandleRequest(request); return FormattableString.Invariant($"{request.DResult}@{r.Timestamp}"); }).ToArray();
+            }).ToArray();
+            Assert.Equal(new[] { "20.5@0", "22.5@20000", "24.5@40000", "24.5@60000" }, columns[0]);
+            Assert.Equal(new[] { "30.5@0", "30.5@20000", "32.5@40000", "34.5@60000" }, columns[1]);
             Directory.Delete(dir, true);
         }
 

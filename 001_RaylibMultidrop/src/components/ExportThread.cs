@@ -27,7 +27,10 @@ namespace Raylib.Multidrop.components
             // row.
             int inc = RecorderConfiguration.RecordingInterval * 1000;
    // for recalculating the date time for each data element
-            DateTime starttime = DateTime.Now;
+            // Row times count from the earliest session's start, and each session's samples are
+            // moved by its start's offset to it, as in a recording.
+            DateTime starttime = _sessions.Count > 0 ? sessionWithEarliestStartTime(_sessions).SessionStart : DateTime.Now;
+            List<double> offsetToEarliestSession = getTimeoffsetsToEarliest(_sessions);
 
             // WriteHeader must run first, because it returns the column count and sets
             // _dataIndexPointer to the number of temperature, percent and energy channels, which
@@ -59,7 +62,7 @@ namespace Raylib.Multidrop.components
                         int currentIndex = indexarray[_dataIndexPointer];
                         if (tmpRDList.Count > 0)
                         {
-                            indexarray[_dataIndexPointer] = findClosestResponseData(tmpRDList, currentIndex, timeindex);
+                            indexarray[_dataIndexPointer] = findClosestResponseData(tmpRDList, currentIndex, timeindex - offsetToEarliestSession[_sessions.IndexOf(tmpSession)] * 1000);
                         }
                         iscomming |= (indexarray[_dataIndexPointer] < tmpRDList.Count - 1);
                         _dataIndexPointer++;

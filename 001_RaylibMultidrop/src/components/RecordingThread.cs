@@ -309,7 +309,7 @@ namespace Raylib.Multidrop.components
             }
         }
 
-        private List<double> getTimeoffsetsToEarliest(List<DataSession<CommunicationData>> _sessions)
+        protected List<double> getTimeoffsetsToEarliest(List<DataSession<CommunicationData>> _sessions)
         {
             List<double> offsetToEarliest = new List<double>();
             DataSession<CommunicationData> earliest = null;
