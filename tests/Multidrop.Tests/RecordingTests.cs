@@ -200,30 +200,33 @@ namespace Multidrop.Tests
             Directory.Delete(dir, true);
         }
 
-        [Fact]
-        public async Task ExportedFileHoldsTheValueClosestToEachRowTime()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task ExportedFileHoldsTheValueClosestToEachRowTime(bool includeDate)
         {
             Raylib.Multidrop.Properties.Settings.Default.TemperatureUnit = "C";
             string dir = newFolder();
-            var rc = new RecorderConfiguration { RecordFileName = Path.Combine(dir, "export.txt"), RecordingInterval = 20 };
-            var start = DateTime.Now.Date.AddHours(10);
+            var rc = new RecorderConfiguration { RecordFileName = Path.Combine(dir, "export.txt"), RecordingInterval = 500, IncludeDateInTimeColumn = includeDate };
+            // With the date in the time column, the rows run past midnight.
+            var start = includeDate ? DateTime.Now.Date.AddDays(1).AddSeconds(-1) : DateTime.Now.Date.AddHours(10);
             var stream = new CircularBuffer<ResponseData>(1000, true);
             var session = temperatureSession(stream);
             session.SessionStart = start;
-            // A second device whose session started 20 ms later.
+            // A second device whose session started 500 ms later.
             var later = new CircularBuffer<ResponseData>(1000, true);
             var laterSession = temperatureSession(later, "dev2");
-            laterSession.SessionStart = start.AddMilliseconds(20);
+            laterSession.SessionStart = start.AddMilliseconds(500);
             // An emissivity track has no column in the file.
             session.Insert(0, new CommunicationData {
                 CommandDeclaration = new CommandDeclaration { ascii_cmd = new CommandDeclarationAscii_cmd { Value = "E" } },
                 ConnectionConfig = session[0].ConnectionConfig, CommandString = "?E", Protocol = new AsciiProtocol(), DataStream = new CircularBuffer<ResponseData>(1000, true) });
             session[0].DataStream.Add(new ResponseData("!E0.95", 0));
-            // Samples every 10 ms, exported every 20 ms.
+            // Samples every 250 ms, exported every 500 ms.
             for (int i = 0; i < 5; i++)
             {
-                stream.Add(new ResponseData(FormattableString.Invariant($"!T{20.5 + i}"), 10000 * i));
-                later.Add(new ResponseData(FormattableString.Invariant($"!T{30.5 + i}"), 10000 * i));
+                stream.Add(new ResponseData(FormattableString.Invariant($"!T{20.5 + i}"), 250000 * i));
+                later.Add(new ResponseData(FormattableString.Invariant($"!T{30.5 + i}"), 250000 * i));
             }
             var export = ExportThread.ExportDataSession(rc).Start(new[] { session, laterSession });
             Assert.True(Task.Run(() => export.Wait()).Wait(10000), "export did not end");
@@ -241,8 +244,8 @@ namespace Multidrop.Tests
                 var request = new ResponsePipelineData { Protocol = data.Protocol, RawCommand = data.CommandDeclaration.ascii_cmd.Value };
                 return data.DataStream.Select(r => { request.Response = r; pipeline.HandleRequest(request); return FormattableString.Invariant($"{request.DResult}@{r.Timestamp}"); }).ToArray();
             }).ToArray();
-            Assert.Equal(new[] { "20.5@0", "22.5@20000", "24.5@40000", "24.5@60000" }, columns[0]);
-            Assert.Equal(new[] { "30.5@0", "30.5@20000", "32.5@40000", "34.5@60000" }, columns[1]);
+            Assert.Equal(new[] { "20.5@0", "22.5@500000", "24.5@1000000", "24.5@1500000" }, columns[0]);
+            Assert.Equal(new[] { "30.5@0", "30.5@500000", "32.5@1000000", "34.5@1500000" }, columns[1]);
             Directory.Delete(dir, true);
         }
 

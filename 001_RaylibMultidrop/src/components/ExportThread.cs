@@ -110,7 +110,7 @@ namespace Raylib.Multidrop.components
                         if (RecorderConfiguration.IncludeDateInTimeColumn)
                         {
                             DateTime currenttime = starttime.AddMilliseconds(tmpmaxscantime / 1000);
-                            ld.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0} {1:HH:mm:ss.fff}"), starttime.ToShortDateString(), currenttime);
+                            ld.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0} {1:HH:mm:ss.fff}"), currenttime.ToShortDateString(), currenttime);
                         }
                         else
                         {
