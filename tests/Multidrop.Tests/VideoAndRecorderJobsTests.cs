@@ -121,6 +121,33 @@ namespace Multidrop.Tests
         }
 
         [Fact]
+        public void CancellingTheStreamFinishesTheRecording()
+        {
+            string video = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".avi");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var ui = new CountingContext();
+            var recorder = recorderOnTheUiThread(ui);
+            recorder.StartRecorder(video);
+            var cancel = new CancellationTokenSource();
+            // The stream is cancelled once the first frame is decoded; the second frame meets the
+            // cancellation.
+            Task camera = Task.Run(() => serve(listener, jpegFrame(), 2, () => recorder.IsRecording, () => {
+                if (ui.Posts > 0) cancel.Cancel();
+                return cancel.IsCancellationRequested ? int.MaxValue : ui.Posts;
+            }));
+            recorder.Run(new MjpegRecorder.State { StreamUri = stream(listener).StreamUri, CancelToken = cancel.Token });
+
+            camera.Wait();
+            listener.Stop();
+            bool stopped = SpinWait.SpinUntil(() => !recorder.IsRecording, 10000);
+            recorder.StopRecoder();
+            Assert.True(stopped);
+            SpinWait.SpinUntil(() => File.Exists(video), 10000);
+            File.Delete(video);
+        }
+
+        [Fact]
         public void RecordingStoppedBeforeTheFirstFrameIsNotStartedByIt()
         {
             string video = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".avi");
