@@ -180,23 +180,28 @@ namespace Multidrop.Tests
 
         /// <summary>
         /// An out-of-order reply restarts the polling, and the error replies after it are still
-        /// logged, each type once until good data comes.
+        /// logged, each type once until good data comes; polling relays its commands' errors so.
         /// </summary>
-        [Fact]
-        public void ErrorRelayRestartsPollingOnOutOfOrderRepliesAndLogsTheOtherErrors()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ErrorRelayRestartsPollingOnOutOfOrderRepliesAndLogsTheOtherErrors(bool polled)
         {
-            var device = new SimulatorConfiguration("Relayed sim");
+            var device = new SimulatorConfiguration(polled ? "Polled relay sim" : "Relayed sim");
             var cmd = new CommandDeclaration { cmd_id = CommandName.Targettemperature, ascii_cmd = new CommandDeclarationAscii_cmd { Value = "T" } };
-            var replies = new CommunicationData().DataStream;
+            var data = new CommunicationData { CommandDeclaration = cmd, ConnectionConfig = device, Protocol = new AsciiProtocol() };
             foreach (string reply in new[] { "!E0.95", "!E0.95", "!T--", "!T--", "*Syntax error" })
-                replies.Add(new ResponseData(reply, 0));
+                data.DataStream.Add(new ResponseData(reply, 0));
             try
             {
-                using (new ErrorMessageRelay(replies.GetEnumerator(), cmd, new AsciiProtocol(), device)) { }
+                int before;
+                lock (log.Lines)
+                    before = log.Lines.Count;
+                using (polled ? new AlarmAndErrorMessageRelay(data, device) : new ErrorMessageRelay(data.DataStream.GetEnumerator(), cmd, data.Protocol, device)) { }
                 List<string> lines;
                 lock (log.Lines)
-                    lines = log.Lines.Where(l => l.StartsWith(device.Name) || l == ResponseErrorType.DEVICE_RESPONSES_OUT_OF_ORDER.ToString()).ToList();
-                Assert.Equal(new[] { "DEVICE_RESPONSES_OUT_OF_ORDER", "Relayed sim: Targettemperature HEAD_LOST", "Relayed sim: Targettemperature SYNTAX_ERROR" }, lines);
+                    lines = log.Lines.Skip(before).Where(l => l.StartsWith(device.Name) || l == ResponseErrorType.DEVICE_RESPONSES_OUT_OF_ORDER.ToString()).ToList();
+                Assert.Equal(new[] { "DEVICE_RESPONSES_OUT_OF_ORDER", device.Name + ": Targettemperature HEAD_LOST", device.Name + ": Targettemperature SYNTAX_ERROR" }, lines);
             }
             finally
             {

@@ -91,6 +91,7 @@ namespace Raylib.Multidrop.engine
             this.connection = connection;
 
             pipeline = Workspace.S.GetPipelineFor(connection, data.CommandDeclaration, PipelineFlags.NONE);
+            ResponsePipelineFactory.AddErrorReceiver(pipeline, this);
             rp = new ResponseParser(data.DataStream.GetEnumerator(), cmd.ascii_cmd.Value, pipeline, data.Protocol);
             rp.DataUpdated += rp_DataUpdated;
 
