@@ -37,6 +37,12 @@ namespace Raylib.Multidrop.components
 
 		public bool Established { get; set; }
 
+		/// <summary>
+		/// The result of the last box and head identification, kept for a stepped call that
+		/// resumes past it.
+		/// </summary>
+		private bool identified;
+
 		public ProtocolCommands[] HeadProtocol { get { return this.headProtocol; } protected set { this.headProtocol = value; } }
 		public ProtocolCommands BoxProtocol { get { return this.boxProtocol; } protected set { this.boxProtocol = value; } }
 
@@ -131,7 +137,7 @@ namespace Raylib.Multidrop.components
 
 			return Task.Run(() =>
 			{
-				bool bah_established = false;
+				bool bah_established = identified;
 				DeviceIdentification bdi = new DeviceIdentification(com);
 
 				// Runs the steps one at a time until NextState reaches DONE or equals the
@@ -150,7 +156,7 @@ namespace Raylib.Multidrop.components
 							Established = false;
 							// When establishBox fails, boxProtocol is null, and the head and
 							// poll-pause steps below are skipped. MORE_DEVICE_PARAMETERS is still
-							// set as the next step.
+							// set as the next step, where no parameters are read without a box.
 							bah_established = establishBox(com, bdi, out boxProtocol, out boxID, out boxSerial, out boxFW);
 							if (bah_established)
 							{
@@ -174,16 +180,16 @@ namespace Raylib.Multidrop.components
 								}
 							}		
 							
+							identified = bah_established;
 							NextState = StateControl.MORE_DEVICE_PARAMETERS;
 							break;
 						case StateControl.MORE_DEVICE_PARAMETERS:
-							getDeviceParameters(com);
+							if (boxProtocol != null) getDeviceParameters(com);
 							NextState = StateControl.ESTABLISHED_DEVICE;
 							break;
 						case StateControl.ESTABLISHED_DEVICE:
 							// Established takes the result of the box and head identification from
-							// an earlier pass. It depends on bah_established staying in this task,
-							// so a resumed call whose loop starts past DEVICE_IDENT reports false.
+							// an earlier pass, also when this call resumed past DEVICE_IDENT.
 							Established = bah_established;
 							// The identification object is disposed only when the loop runs
 							// through this step. A call that stops at an earlier behavior leaves
@@ -268,9 +274,8 @@ namespace Raylib.Multidrop.components
 
 		public bool IsHeadIDAssigned(int headID)
 		{
-			// Accepts IDs 1 to 9 regardless of the array length. An array shorter than 9 would
-			// throw for the higher IDs.
-			return ((headID >= 1) && (headID <= 9) && (headProtocol != null) && (headProtocol[headID - 1] != null));
+			// Accepts IDs 1 to 9 that have a slot in the head array.
+			return ((headID >= 1) && (headID <= 9) && (headProtocol != null) && (headID <= headProtocol.Length) && (headProtocol[headID - 1] != null));
 		}
 
 		public IEnumerable<CommandDeclaration> GetCommandListHead(int headID, bool poll, bool set, bool burst, bool notification)

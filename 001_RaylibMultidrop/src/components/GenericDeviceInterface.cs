@@ -209,15 +209,13 @@ namespace Raylib.Multidrop.components
                 this._device = new EstablishedDevice();
                 var result = this._device.EstablishConnection(_comInterface);
 
-                // Waits at most 5 seconds, but reading Result afterwards still blocks until the
-                // establish task finishes.
-                result.Wait(5000);
-
-                if (!result.Result)
+                // Waits at most 5 seconds; a handshake still running then counts as failed.
+                if (!result.Wait(5000) || !result.Result)
                 {
-                    // On a failed handshake the device is cleared, so later Get and Set calls that
-                    // use _device cannot go on.
+                    // On a failed handshake the device is cleared and the link closed, so the next
+                    // Connect establishes the device again.
                     _device = null;
+                    _comInterface.CloseConnection();
                     return false;
                 }
                
@@ -240,7 +238,8 @@ namespace Raylib.Multidrop.components
             // pervent opening  an already open port.
             if (_comInterface != null && !_comInterface.IsOpen())
             {
-                return _comInterface.OpenConnection();
+                // A link whose handshake failed is established again when it is reopened.
+                return _device != null ? _comInterface.OpenConnection() : establishDevice() && setHeadID();
             }
              else if(_comInterface != null)
             {
@@ -334,7 +333,7 @@ namespace Raylib.Multidrop.components
             // Get(CommandName) calls reuse it.
             Protocol.HeadID = headID;
 
-            if (headID != -1 && !_device.IsHeadIDAssigned(headID))
+            if (headID != -1 && _device != null && !_device.IsHeadIDAssigned(headID))
             {
                 // An unassigned head resets the protocol to -1 before throwing, so later calls do
                 // not go on with the rejected ID.
@@ -400,7 +399,7 @@ namespace Raylib.Multidrop.components
         {
             Protocol.HeadID = headID;
 
-            if (headID != -1 && !_device.IsHeadIDAssigned(headID))
+            if (headID != -1 && _device != null && !_device.IsHeadIDAssigned(headID))
             {
                 Protocol.HeadID = -1;
                 throw new HeadIDNotAssignedException("Head id:" + headID + " is not assigned");

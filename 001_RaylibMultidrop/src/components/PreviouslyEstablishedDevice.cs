@@ -52,6 +52,7 @@ namespace Raylib.Multidrop.components
                     head++;
                 } while (!HeadData[head - 2].connected);
             }
+            Established = true;
         }
     }
 }

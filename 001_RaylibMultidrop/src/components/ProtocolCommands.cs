@@ -236,9 +236,8 @@ namespace Raylib.Multidrop.components
             {
                 if(!protocol.typeSpecified || protocol.type == ProtocolType.@default || protocol.type == this.type)
                 {
-                    // An ordinal string comparison, not a numeric one, so "10" sorts before "9".
-                    // It keeps protocols whose minimum version is not above the device version.
-                    if(protocol.min_fw_version.CompareTo(fwVersion) <= 0)
+                    // Keeps protocols whose minimum version is not above the device version.
+                    if(compareFirmwareVersions(protocol.min_fw_version, fwVersion) <= 0)
                     {
                         CopyCommandDeclarations( protocol);
                     }                    
@@ -257,13 +256,34 @@ namespace Raylib.Multidrop.components
             {
                 if(!protocol.typeSpecified || protocol.type == ProtocolType.@default || protocol.type == this.type)
                 {
-                    // Same test as CompareTo <= 0, written differently.
-                    if(protocol.min_fw_version.CompareTo(fwVersion) < 1)
+                    // Same test as compareFirmwareVersions <= 0, written differently.
+                    if(compareFirmwareVersions(protocol.min_fw_version, fwVersion) < 1)
                     {
                         CopyCommandDeclarations(protocol);
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// 	Compares two firmware versions piece by piece, runs of digits by their value, so "1.10"
+        /// is above "1.9" and "10" above "9".
+        /// </summary>
+        private static int compareFirmwareVersions(string left, string right)
+        {
+            // The capturing group keeps the digit runs, at the odd positions.
+            string[] l = Regex.Split(left ?? string.Empty, "([0-9]+)");
+            string[] r = Regex.Split(right ?? string.Empty, "([0-9]+)");
+            for(int i = 0; i < l.Length && i < r.Length; i++)
+            {
+                long a, b;
+                int c = (i % 2 == 1 && long.TryParse(l[i], out a) && long.TryParse(r[i], out b)) ? a.CompareTo(b) : l[i].CompareTo(r[i]);
+                if(c != 0)
+                {
+                    return c;
+                }
+            }
+            return l.Length.CompareTo(r.Length);
         }
 
         private void CopyCommandDeclarations(CommunicationModel proto)

@@ -113,10 +113,10 @@ namespace Raylib.Multidrop.components
             {
                 CommandDeclaration firstmatch = null;
 
-                // Each protocol model overwrites firstmatch, so the match from the last model in
-                // devDecl.protocol decides the result, even when an earlier model had one.
+                // The first protocol model in devDecl.protocol that declares the command decides
+                // the result.
                 foreach (CommunicationModel mod in devDecl.protocol)
-                    firstmatch = mod.cmd.FirstOrDefault(c => c.cmd_id == commands[i]);
+                    firstmatch = firstmatch ?? mod.cmd.FirstOrDefault(c => c.cmd_id == commands[i]);
 
                 if (firstmatch != null)
                 {
