@@ -83,11 +83,11 @@ namespace Raylib.Multidrop.engine
                                     Thread.Sleep(PollPause);
                                 }
                                 // Skips unrelated lines until an error reply or one containing
-                                // this command's raw text. A null reply reaching the inner loop
-                                // throws on Contains.
+                                // this command's raw text. A null reply ends the wait and is not
+                                // stored.
                                 answer = ReadLineWithRepeatOnFirstTimeout();
 
-                                while (!proto.IsError(answer) && (answer == null || answer.Length == 0 || !answer.Contains(rawCommands[currentCommandIndex]) || !proto.IsNotification(answer)))
+                                while (answer != null && !proto.IsError(answer) && (answer.Length == 0 || !answer.Contains(rawCommands[currentCommandIndex]) || !proto.IsNotification(answer)))
                                 {
                                     if (answer.Contains(rawCommands[currentCommandIndex]))
                                     {
@@ -95,7 +95,7 @@ namespace Raylib.Multidrop.engine
                                     }
                                     answer = CommunicationInterface.ReadLine();
                                 }
-                            } while (proto.IsError(answer) && checkErrorLoopCounter(errors, currentCommandIndex));
+                            } while (answer != null && proto.IsError(answer) && checkErrorLoopCounter(errors, currentCommandIndex));
 
                             // Locked because readers may access the same list from other threads.
                             lock (DataStore[currentCommandIndex])

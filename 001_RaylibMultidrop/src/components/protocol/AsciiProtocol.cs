@@ -116,6 +116,7 @@ namespace Raylib.Multidrop.components.protocol
         public virtual string PadMultidropID(int multidropID)
         {
             if (multidropID >= 1000) throw new ArgumentOutOfRangeException("only three digits for multidrop id allowed");
+            else if (multidropID >= 100) return multidropID.ToString();
             else if (multidropID >= 10) return "0" + multidropID;
             else if (multidropID >= 0) return "00" + multidropID;
             else if (multidropID < 0) throw new ArgumentOutOfRangeException("multidrop address must be greater or equal to zero");
@@ -129,8 +130,8 @@ namespace Raylib.Multidrop.components.protocol
 
         public virtual string SetCommand(int headID, string ascii_command, float value)
         {
-            // float.ToString uses the current culture, so the decimal separator may be a comma.
-            return SetCommand(headID, ascii_command, value.ToString());
+            // The invariant culture keeps the decimal separator a dot whatever the machine's culture.
+            return SetCommand(headID, ascii_command, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
         public virtual string SetCommand(int headID, string ascii_command, string value)
         {
@@ -158,10 +159,10 @@ namespace Raylib.Multidrop.components.protocol
         {
             if (isMultidrop)
             {
-                // The length check uses the trimmed string, but Substring(3) uses the untrimmed
-                // value. The first three characters are taken as the padded multidrop address.
+                // Leading NUL characters are trimmed first. The first three characters are taken as
+                // the padded multidrop address.
                 if (value.TrimStart(nullTrim).Length < 3) return false;
-                else return (value.Substring(3).StartsWith(errorPrefix));
+                else return (value.TrimStart(nullTrim).Substring(3).StartsWith(errorPrefix));
             }
             return _isError(value);
 
