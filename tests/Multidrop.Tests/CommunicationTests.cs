@@ -134,6 +134,155 @@ namespace Multidrop.Tests
             }
         }
 
+        [Fact]
+        public void ConnectGivesUpOnASilentHandshakeAndEstablishesOnTheNextConnect()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var clients = new System.Collections.Concurrent.ConcurrentBag<TcpClient>();
+            // The first connection answers identification only and then stays silent; later ones
+            // answer everything.
+            var peer = new Thread(() =>
+            {
+                try
+                {
+                    for (int connection = 0; ; connection++)
+                    {
+                        var client = listener.AcceptTcpClient();
+                        clients.Add(client);
+                        int served = connection;
+                        new Thread(() =>
+                        {
+                            var simulator = new DeviceSimulatorCommunicationImp();
+                            try
+                            {
+                                var reader = new StreamReader(client.GetStream());
+                                for (string line; (line = reader.ReadLine()) != null;)
+                                {
+                                    if (served == 0 && !line.StartsWith("?X")) continue;
+                                    simulator.WriteLine(line);
+                                    byte[] reply = Encoding.ASCII.GetBytes(simulator.ReadLine() + "\r\n");
+                                    client.GetStream().Write(reply, 0, reply.Length);
+                                }
+                            }
+                            catch (Exception) { }
+                        }).Start();
+                    }
+                }
+                catch (SocketException) { }
+            });
+            peer.Start();
+            EthernetConfiguration config = Ethernet(((IPEndPoint)listener.LocalEndpoint).Port, false);
+            config.ReadTimeout = 0;
+            try
+            {
+                using (var device = new GenericDeviceInterface(config))
+                {
+                    var first = System.Threading.Tasks.Task.Run(() => device.Connect());
+                    Assert.True(first.Wait(10000));
+                    Assert.False(first.Result);
+                    Assert.Null(device.EstablishedDevice);
+                    Assert.Equal("Device not connected exception.", Assert.Throws<Exception>(() => device.Get(CommandName.Emissivity, 1)).Message);
+
+                    Thread.Sleep(500);
+                    Assert.True(device.Connect());
+                    Assert.True(device.EstablishedDevice.Established);
+                    Assert.Equal("!E0.95", device.Get(CommandName.Emissivity, -1));
+                }
+            }
+            finally
+            {
+                listener.Stop();
+                foreach (var client in clients) client.Close();
+                peer.Join();
+            }
+        }
+
+        [Fact]
+        public void MultidropAddressesUpTo999AreSentWithThreeDigits()
+        {
+            using (var bus = new PtyDevice(123))
+            {
+                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
+                serial.PortName = bus.PortName;
+                serial.MultidropEnabled = true;
+                serial.MultidropAddress = 123;
+                using (var device = new GenericDeviceInterface(serial))
+                {
+                    Assert.True(device.Connect());
+                    Assert.Equal("123?E", device.Protocol.PollString("E"));
+                    Assert.Equal("123!E0.95", device.Get(CommandName.Emissivity));
+                }
+            }
+            // A bus reply with leading NUL characters still shows its error prefix.
+            Assert.True(new AsciiProtocol(123, -1).IsError("\0\0123*Syntax error"));
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("1E=0.9", new AsciiProtocol().SetCommand(1, "E", 0.9f));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void SteppedAndRebuiltDevicesReportTheirIdentification()
+        {
+            // Stopped before the parameters and resumed: the identification still counts.
+            ICommunication com = SessionFactory.This.FabCommunication(SimulatorConfiguration.DefaultConfiguration());
+            var device = new EstablishedDevice();
+            Assert.True(device.EstablishConnection(com, EstablishedDevice.StateControl.MORE_DEVICE_PARAMETERS).Result);
+            Assert.True(device.EstablishConnection(com, EstablishedDevice.StateControl.DONE).Result);
+            Assert.True(device.Established);
+            Assert.Equal(Tuple.Create(-50.0, 1800.0), device.DeviceTemperatureBoundaries[0]);
+
+            // A unit that does not identify itself ends the steps as not established.
+            var silent = new SimulatorConfiguration("Unnamed sim");
+            silent.ResponseStorage.RemoveAll(o => o.Item1 == "XU");
+            var unknown = new EstablishedDevice();
+            Assert.False(unknown.EstablishConnection(SessionFactory.This.FabCommunication(silent), EstablishedDevice.StateControl.DONE).Result);
+            Assert.False(unknown.Established);
+
+            // Rebuilt from stored fingerprints: established, and a head it does not have is refused.
+            var rebuilt = new PreviouslyEstablishedDevice("DeviceSimulator", "0", Raylib.Multidrop.model.ProtocolType.@default, new System.Collections.Generic.List<Tuple<int, string, string>>());
+            Assert.True(rebuilt.Established);
+            using (var box = new GenericDeviceInterface(com, rebuilt))
+            {
+                Assert.Equal("!E0.95", box.Get(CommandName.Emissivity));
+                Assert.Throws<HeadIDNotAssignedException>(() => box.Get(CommandName.Emissivity, 2));
+            }
+        }
+
+        [Fact]
+        public void ReadConfigurationIsWrittenBackOverTheReadLink()
+        {
+            var device = new SimulatorConfiguration("Written sim");
+            try
+            {
+                var read = (DeviceConfiguration)Raylib.Multidrop.ViewModels.Workspace.S.TryToStopPollAndInvokeFunction(device, Raylib.Multidrop.ViewModels.Workspace.S.LoadDeviceConfig).Result;
+                device.ResponseStorage[device.ResponseStorage.FindIndex(o => o.Item1 == "E")] = Tuple.Create("E", "0.50");
+                SessionFactory.This.Comu = null;
+
+                Assert.True(read.WriteDeviceConfiguration().Wait(5000));
+
+                Assert.Equal("0.95", device.ResponseStorage.Single(o => o.Item1 == "E").Item2);
+                Assert.Equal("C", device.ResponseStorage.Single(o => o.Item1 == "U").Item2);
+
+                // No value sends the plain Set command, and the reply decides the result.
+                CommunicationData emissivity = read.DeviceData.Single(o => o.CommandDeclaration.cmd_id == CommandName.Emissivity);
+                Assert.False(new IParamWriterImplementation(Raylib.Multidrop.ViewModels.Workspace.S).WriteParameter(emissivity, (string)null).Result);
+            }
+            finally
+            {
+                SessionFactory.This.Comu = null;
+                Raylib.Multidrop.ViewModels.Workspace.S.ClearEstablishedDeviceCache(device);
+            }
+        }
+
         static string Exchange(IConnectionConfiguration config, string line)
         {
             using (ICommunication com = SessionFactory.This.FabCommunication(config))

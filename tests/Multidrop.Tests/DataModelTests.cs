@@ -61,5 +61,26 @@ namespace Multidrop.Tests
                 model.CorrectionTables.Clear();
             }
         }
+
+        [Fact]
+        public void EthernetKeysAndCommandNamesReadBackAsWritten()
+        {
+            // The default Ethernet configuration has no port yet and still has an interface key.
+            EthernetConfiguration ethernet = EthernetConfiguration.DefaultConfiguration();
+            Assert.Equal("127.0.0.1:0TCP", ethernet.PhysicalInterfaceKey);
+
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(AlarmSetting));
+            foreach (CommandName name in new[] { CommandName.PreselectedEmissivityValue, CommandName.PreselectedEmissivityValue1 })
+            {
+                var text = new StringWriter();
+                serializer.Serialize(text, new AlarmSetting { CmdId = name });
+                Assert.Equal(name, ((AlarmSetting)serializer.Deserialize(new StringReader(text.ToString()))).CmdId);
+            }
+            // Text saved for the first of the two members still reads as that member.
+            var saved = new StringWriter();
+            serializer.Serialize(saved, new AlarmSetting { CmdId = CommandName.Emissivity });
+            Assert.Equal(CommandName.PreselectedEmissivityValue, ((AlarmSetting)serializer.Deserialize(new StringReader(
+                saved.ToString().Replace(">Emissivity<", ">Preselected Emissivity Value<")))).CmdId);
+        }
     }
 }

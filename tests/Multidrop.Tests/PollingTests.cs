@@ -105,6 +105,29 @@ namespace Multidrop.Tests
             Assert.Same(task, posted.Task.Result);
         }
 
+        [Fact]
+        public void CommandListTaskEndsWithoutAnAnswerWhenTheDeviceClosesTheLink()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var device = new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                    new System.IO.StreamReader(client.GetStream()).ReadLine();
+            });
+            device.Start();
+            ICommunication com = SessionFactory.This.FabCommunication(CommunicationTests.Ethernet(((IPEndPoint)listener.LocalEndpoint).Port, false));
+            PollTask task = SessionFactory.This.CreateTaskObject(new[] { "?T" }, com,
+                new UserOperation(UserOperation.ExclusiveOperations.ONCE), new AsciiProtocol());
+
+            Assert.True(task.Run().TaskObject.Wait(5000));
+            device.Join();
+            listener.Stop();
+            com.Dispose();
+
+            Assert.Empty(task.DataStore[0]);
+        }
+
         static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();

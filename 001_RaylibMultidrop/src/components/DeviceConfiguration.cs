@@ -161,9 +161,9 @@ namespace Raylib.Multidrop.components {
         /// </summary>
         private Task WriteCommandListToDevice(List<string> processedCommands) {
             SessionFactory tsf = SessionFactory.This;
-            tsf.Comu = sf.Comu;
+            tsf.Comu = this._icom;
             WriteData = tsf.CreateSession(processedCommands.ToArray(),
-                this._ic, this._uo);
+                this._icom.CommunicationConfiguration, this._uo);
             return tsf.GetTaskForSession(WriteData).Run().TaskObject;
         }
         internal async Task WriteBoxConfiguration() {
@@ -178,16 +178,17 @@ namespace Raylib.Multidrop.components {
         /// </summary>
         private void TransformAnswersIntoCommands(List<string> processedCommands, IEnumerable<CommandDeclaration> deviceCommands, int headID) {
             foreach (CommandDeclaration command in deviceCommands) {
-                // Only the first poll string containing the command text is used. A shorter
-                // command text can match inside a longer one.
+                // The entry read for this command and head (-1 for the general part) is used.
                 for (int i = 0; i < DeviceData.Commands.Length; i++) {
-                    if (DeviceData.Commands[i].Contains(command.ascii_cmd.Value)) {
+                    if (DeviceData[i].CommandDeclaration.cmd_id == command.cmd_id && DeviceData[i].HeadID == (headID > 0 ? headID : -1)) {
                         IEnumerator<ResponseData> iret = DeviceData.DataStore[i].GetEnumerator();
-                        // Runs to the end so the most recent answer is used; an empty store leaves
-                        // Current without a valid value.
-                        while (iret.MoveNext()) { }
+                        // Runs to the end so the most recent answer is used; an empty store has
+                        // nothing to write back.
+                        ResponseData? last = null;
+                        while (iret.MoveNext()) { last = iret.Current; }
+                        if (last == null) { break; }
                         var r = string.Empty;
-                        r = iret.Current.Response;
+                        r = last.Value.Response;
                         // Error answers produce no write command, and the search for this command
                         // stops there.
                         if (DeviceData[i].Protocol.IsError(r)) { break; }//can't be for an error result

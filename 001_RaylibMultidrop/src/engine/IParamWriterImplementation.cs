@@ -28,7 +28,8 @@ namespace Raylib.Multidrop.engine
 		public async System.Threading.Tasks.Task<bool> WriteParameter(Raylib.Multidrop.model.CommunicationData data, string value)
 		{
 			this.data = data;
-			this.value = value;
+			// No value is written as an empty one, which sends the plain Set command.
+			this.value = value ?? string.Empty;
 			// A null result from the workspace call counts as failure.
 			var result = await workspace.TryToStopPollAndInvokeFunction(data.ConnectionConfig, this.writeString);
 			return result != null ? (bool)result : false;
@@ -195,8 +196,8 @@ namespace Raylib.Multidrop.engine
 						// when the stream is empty.
 						data.DataStream.Add(new Multidrop.model.ResponseData(result, nextTimestamp + 1.0));
 
-						// value is null when the Set branch was taken, so this comparison needs a
-						// non-empty value.
+						// An empty value, sent as the plain Set command, is confirmed by any
+						// notification.
 						if (t1.TrimStart('-').Contains(value.TrimStart('-')))
 						{
 							return true;

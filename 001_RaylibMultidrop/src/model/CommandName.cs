@@ -101,7 +101,7 @@ namespace Raylib.Multidrop.model
         [System.Xml.Serialization.XmlEnumAttribute("Preselected Emissivity Value")]
         PreselectedEmissivityValue,
 
-        [System.Xml.Serialization.XmlEnumAttribute("Preselected Emissivity Value")]
+        [System.Xml.Serialization.XmlEnumAttribute("Preselected Emissivity Value 1")]
         PreselectedEmissivityValue1,
 
         [System.Xml.Serialization.XmlEnumAttribute("Presel. Emissivity Pointer")]

@@ -112,9 +112,9 @@ namespace Raylib.Multidrop.model {
         /// </summary>
         public string PhysicalInterfaceKey
         {
-            // Target can be null when the address is unset or the port is zero, which makes this
-            // throw a NullReferenceException.
-            get { return this.Target.ToString() + (this.UDP ? "UDP" : "TCP"); }
+            // Without a Target (address unset or port zero) the key is built from the stored
+            // address and port in the same form.
+            get { return (this.Target != null ? this.Target.ToString() : this.IPv4Address + ":" + this.Port) + (this.UDP ? "UDP" : "TCP"); }
         }
 
         /// <summary>

@@ -94,13 +94,12 @@ namespace Raylib.Multidrop.model
         }
 
         /// <summary>
-        /// Deserialise runs twice here, once in the constructor and again explicitly, so the second
-        /// read starts wherever the first left the stream.
+        /// The constructor reads the configuration from the stream once; its result is returned.
         /// </summary>
         internal static IConnectionConfiguration DeserialiseStatic(Object o)
         {
             var x = new XMLSerialisableConnectionConfigurationImp(o);
-            return x.Deserialise(o);
+            return x.Ic;
         }
 
         #region IConnectionConfiguration Member
