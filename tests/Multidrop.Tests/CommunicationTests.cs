@@ -265,7 +265,8 @@ namespace Multidrop.Tests
             {
                 var read = (DeviceConfiguration)Raylib.Multidrop.ViewModels.Workspace.S.TryToStopPollAndInvokeFunction(device, Raylib.Multidrop.ViewModels.Workspace.S.LoadDeviceConfig).Result;
                 device.ResponseStorage[device.ResponseStorage.FindIndex(o => o.Item1 == "E")] = Tuple.Create("E", "0.50");
-                SessionFactory.This.Comu = null;
+                // A link left from an earlier session of another device.
+                SessionFactory.This.Comu = SessionFactory.This.FabCommunication(new SimulatorConfiguration("Other sim"));
 
                 Assert.True(read.WriteDeviceConfiguration().Wait(5000));
 
