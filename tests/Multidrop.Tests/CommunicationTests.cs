@@ -284,6 +284,31 @@ namespace Multidrop.Tests
             }
         }
 
+        [Fact]
+        public void ConfigurationOfABusDeviceIsWrittenBackToItsAddress()
+        {
+            using (var bus = new PtyDevice(7))
+            {
+                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
+                serial.PortName = bus.PortName;
+                serial.MultidropEnabled = true;
+                serial.MultidropAddress = 7;
+                try
+                {
+                    var read = (DeviceConfiguration)Raylib.Multidrop.ViewModels.Workspace.S.TryToStopPollAndInvokeFunction(serial, Raylib.Multidrop.ViewModels.Workspace.S.LoadDeviceConfig).Result;
+                    Assert.True(read.WriteBoxConfiguration().Wait(30000));
+
+                    Assert.Contains("007!E0.95", read.WriteData.DataStore.SelectMany(d => d).Select(d => d.Response));
+                }
+                finally
+                {
+                    SessionFactory.This.Comu.Dispose();
+                    SessionFactory.This.Comu = null;
+                    Raylib.Multidrop.ViewModels.Workspace.S.ClearEstablishedDeviceCache(serial);
+                }
+            }
+        }
+
         static string Exchange(IConnectionConfiguration config, string line)
         {
             using (ICommunication com = SessionFactory.This.FabCommunication(config))

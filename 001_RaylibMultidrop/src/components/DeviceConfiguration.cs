@@ -193,9 +193,11 @@ namespace Raylib.Multidrop.components {
                         // stops there.
                         if (DeviceData[i].Protocol.IsError(r)) { break; }//can't be for an error result
                         DeviceData[i].Protocol.ExtractResult(ref r, command.ascii_cmd.Value);
-                        if (headID == 0) { r = DeviceData[i].Protocol.SetCommand(command.ascii_cmd.Value, r); }
+                        // The entry's address part (multidrop address, and the head for a head
+                        // entry) goes in front, as in the poll string.
+                        if (headID == 0) { r = DeviceData[i].Protocol.EmptyString() + DeviceData[i].Protocol.SetCommand(command.ascii_cmd.Value, r); }
                         else if ((headID > 0) && (headID <= this._establishedDevice.HeadCount)) {
-                            r = DeviceData[i].Protocol.SetCommand(headID, command.ascii_cmd.Value, r);
+                            r = DeviceData[i].Protocol.EmptyString() + DeviceData[i].Protocol.SetCommand(command.ascii_cmd.Value, r);
                         }
                         processedCommands.Add(r);
                         break;
