@@ -81,6 +81,7 @@ namespace Raylib.Multidrop.components
             if (passed.CancelToken.IsCancellationRequested)
             {
                 StopStream();
+                StopRecoder();
                 return;
             }
 
