@@ -77,7 +77,9 @@ namespace Multidrop.Tests
             var recording = RecordingThread.New(rc, new PipelineProvider()).Start(new[] { session });
 
             var rotated = new string[0];
-            for (int i = 0; rotated.Length == 0 || i % 20 != 0; i++)
+            // Twenty more replies after the rotation, so the new file gets rows too.
+            int afterRotation = 0;
+            for (int i = 0; rotated.Length == 0 || afterRotation++ < 20; i++)
             {
                 lock (stream)
                 {
