@@ -203,10 +203,7 @@ namespace Multidrop.Tests
         {
             using (var bus = new PtyDevice(123))
             {
-                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
-                serial.PortName = bus.PortName;
-                serial.MultidropEnabled = true;
-                serial.MultidropAddress = 123;
+                SerialPortConfiguration serial = bus.BusPort(123);
                 using (var device = new GenericDeviceInterface(serial))
                 {
                     Assert.True(device.Connect());
@@ -289,10 +286,7 @@ namespace Multidrop.Tests
         {
             using (var bus = new PtyDevice(7))
             {
-                SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
-                serial.PortName = bus.PortName;
-                serial.MultidropEnabled = true;
-                serial.MultidropAddress = 7;
+                SerialPortConfiguration serial = bus.BusPort(7);
                 try
                 {
                     var read = (DeviceConfiguration)Raylib.Multidrop.ViewModels.Workspace.S.TryToStopPollAndInvokeFunction(serial, Raylib.Multidrop.ViewModels.Workspace.S.LoadDeviceConfig).Result;
@@ -353,6 +347,18 @@ namespace Multidrop.Tests
             slave = open(PortName, 2 | 0x100); // keeps the terminal and its settings while ports come and go
             thread = new Thread(Serve);
             thread.Start();
+        }
+
+        /// <summary>
+        /// The port's configuration for the bus device at this address.
+        /// </summary>
+        public SerialPortConfiguration BusPort(int address)
+        {
+            SerialPortConfiguration serial = SerialPortConfiguration.DefaultConfiguration();
+            serial.PortName = PortName;
+            serial.MultidropEnabled = true;
+            serial.MultidropAddress = address;
+            return serial;
         }
 
         void Serve()
