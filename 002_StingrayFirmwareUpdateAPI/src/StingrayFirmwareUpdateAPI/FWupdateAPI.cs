@@ -193,9 +193,8 @@ namespace StingrayFirmwareUpdateAPI
         private UInt32[] KLChip_memStart, KLChip_memEnd;
         private UInt32 KLChip_eraseBlockSize, KLChip_writeBlockSize;
 
-        public void FwVersionToUpdateReading(string zipfile, out string analogVision, out string mainVision)
+        public void FwVersionToUpdateReading(string zipfile, out string analogVersion, out string mainVersion)
         {
-            string zipPath = zipfile;
             string createFilePath = zipfile.Remove(zipfile.Length - 3, 3);
             createFilePath = createFilePath.Substring(createFilePath.LastIndexOf(@"\") + 1);
 
@@ -210,14 +209,14 @@ namespace StingrayFirmwareUpdateAPI
                 DeleteFolder(rootPath);
             }
 
-            ZipFile.ExtractToDirectory(zipPath, rootPath);
+            ZipFile.ExtractToDirectory(zipfile, rootPath);
 
             System.IO.DirectoryInfo root = new DirectoryInfo(rootPath);
             foreach (System.IO.FileInfo file in root.GetFiles("*.hex"))
             {
                 fileName = file.Name;
             }
-            analogVision = fileName.Substring(fileName.LastIndexOf("v") + 1, fileName.IndexOf(".hex") - fileName.LastIndexOf("v") - 1);
+            analogVersion = fileName.Substring(fileName.LastIndexOf("v") + 1, fileName.IndexOf(".hex") - fileName.LastIndexOf("v") - 1);
 
             foreach (System.IO.FileInfo file in root.GetFiles("*.srec"))
             {
@@ -225,9 +224,9 @@ namespace StingrayFirmwareUpdateAPI
             }
 
             if (wireType == WIRE_TYPE.SIXTWELVEWIRE)
-                mainVision = fileName.Substring(fileName.LastIndexOf("v") + 1, fileName.IndexOf(".srec") - fileName.LastIndexOf("v") - 1);
+                mainVersion = fileName.Substring(fileName.LastIndexOf("v") + 1, fileName.IndexOf(".srec") - fileName.LastIndexOf("v") - 1);
             else
-                mainVision = string.Empty;
+                mainVersion = string.Empty;
 
             DeleteFolder(rootPath);
             Directory.Delete(rootPath);
@@ -350,7 +349,6 @@ namespace StingrayFirmwareUpdateAPI
 
         public void FirmwareUpdate(string Commport, string zipFile)
         {
-            string zipPath = zipFile;
             string createFilePath = zipFile.Remove(zipFile.Length - 3, 3);
             createFilePath = createFilePath.Substring(createFilePath.LastIndexOf(@"\") + 1);
 
@@ -365,7 +363,7 @@ namespace StingrayFirmwareUpdateAPI
                 DeleteFolder(rootPath);
             }
 
-            ZipFile.ExtractToDirectory(zipPath, rootPath);
+            ZipFile.ExtractToDirectory(zipFile, rootPath);
 
             System.IO.DirectoryInfo root = new DirectoryInfo(rootPath);
             foreach (System.IO.FileInfo file in root.GetFiles("*.hex"))
@@ -699,7 +697,7 @@ namespace StingrayFirmwareUpdateAPI
             info = "";
 
             byte[] manu = new byte[32];
-            byte[] manuld = new byte[16];
+            byte[] manuId = new byte[16];
             byte[] desc = new byte[64];
             byte[] serl = new byte[16];
 
@@ -712,7 +710,7 @@ namespace StingrayFirmwareUpdateAPI
             IntPtr addr = Marshal.AllocHGlobal(size);
             Marshal.StructureToPtr(inEep, addr, false);
 
-            ftS = FT_EEPROM_Read(ftHandle, addr, (UInt32)size, manu, manuld, desc, serl);
+            ftS = FT_EEPROM_Read(ftHandle, addr, (UInt32)size, manu, manuId, desc, serl);
             if (ftS != FT_STATUS.FT_OK)
             {
                 info = "  Read FTDI chip EEPROM is failed.\n";
@@ -734,7 +732,7 @@ namespace StingrayFirmwareUpdateAPI
             info = info + "  New: CBUS0=0x" + inEep.Cbus0.ToString("X2") + "; CBUS1=0x" + inEep.Cbus1.ToString("X2") + "; CBUS2=0x" + inEep.Cbus2.ToString("X2") + "; CBUS3=0x" + inEep.Cbus3.ToString("X2") + ".\n";
 
             Marshal.StructureToPtr(inEep, addr, false);
-            ftS = FT_EEPROM_Program(ftHandle, addr, (UInt32)size, manu, manuld, desc, serl);
+            ftS = FT_EEPROM_Program(ftHandle, addr, (UInt32)size, manu, manuId, desc, serl);
             if (ftS != FT_STATUS.FT_OK)
             {
                 info = info + "  Program FTDI chip EEPROM is failed.\n";
@@ -1238,26 +1236,20 @@ namespace StingrayFirmwareUpdateAPI
                     int i = 0;
                     for (; i < KLChip_memBlock; i++)
                     {
-                        byte current_cmd_answer_data = (byte)KLChipInfo[7 + i * 8];
-                        tmp_str = current_cmd_answer_data.ToString("X2") + ((byte)KLChipInfo[8 + i * 8]).ToString("X2") + ((byte)KLChipInfo[9 + i * 8]).ToString("X2") + ((byte)KLChipInfo[10 + i * 8]).ToString("X2");
+                        tmp_str = ((byte)KLChipInfo[7 + i * 8]).ToString("X2") + ((byte)KLChipInfo[8 + i * 8]).ToString("X2") + ((byte)KLChipInfo[9 + i * 8]).ToString("X2") + ((byte)KLChipInfo[10 + i * 8]).ToString("X2");
                         KLChip_memStart[i] = Convert.ToUInt32(tmp_str, 16);
-                        current_cmd_answer_data = (byte)KLChipInfo[11 + i * 8];
-                        tmp_str = current_cmd_answer_data.ToString("X2") + ((byte)KLChipInfo[12 + i * 8]).ToString("X2") + ((byte)KLChipInfo[13 + i * 8]).ToString("X2") + ((byte)KLChipInfo[14 + i * 8]).ToString("X2");
+                        tmp_str = ((byte)KLChipInfo[11 + i * 8]).ToString("X2") + ((byte)KLChipInfo[12 + i * 8]).ToString("X2") + ((byte)KLChipInfo[13 + i * 8]).ToString("X2") + ((byte)KLChipInfo[14 + i * 8]).ToString("X2");
                         KLChip_memEnd[i] = Convert.ToUInt32(tmp_str, 16);
                         info = info + "  Memory block #" + (i + 1).ToString() + ": 0x" + KLChip_memStart[i].ToString("X8") + " - 0x" + KLChip_memEnd[i].ToString("X8") + "\n";
                     }
 
-                    byte cmd_re_info = (byte)KLChipInfo[7 + i * 8];
-                    tmp_str = cmd_re_info.ToString("X2") + ((byte)KLChipInfo[8 + i * 8]).ToString("X2") + ((byte)KLChipInfo[9 + i * 8]).ToString("X2") + ((byte)KLChipInfo[10 + i * 8]).ToString("X2");
+                    tmp_str = ((byte)KLChipInfo[7 + i * 8]).ToString("X2") + ((byte)KLChipInfo[8 + i * 8]).ToString("X2") + ((byte)KLChipInfo[9 + i * 8]).ToString("X2") + ((byte)KLChipInfo[10 + i * 8]).ToString("X2");
                     KLChip_NewVectTblStart = Convert.ToUInt32(tmp_str, 16);
-                    cmd_re_info = (byte)KLChipInfo[11 + i * 8];
-                    tmp_str = cmd_re_info.ToString("X2") + ((byte)KLChipInfo[12 + i * 8]).ToString("X2") + ((byte)KLChipInfo[13 + i * 8]).ToString("X2") + ((byte)KLChipInfo[14 + i * 8]).ToString("X2");
+                    tmp_str = ((byte)KLChipInfo[11 + i * 8]).ToString("X2") + ((byte)KLChipInfo[12 + i * 8]).ToString("X2") + ((byte)KLChipInfo[13 + i * 8]).ToString("X2") + ((byte)KLChipInfo[14 + i * 8]).ToString("X2");
                     KLChip_OrgVectTblStart = Convert.ToUInt32(tmp_str, 16);
-                    cmd_re_info = (byte)KLChipInfo[15 + i * 8];
-                    tmp_str = cmd_re_info.ToString("X2") + ((byte)KLChipInfo[16 + i * 8]).ToString("X2") + ((byte)KLChipInfo[17 + i * 8]).ToString("X2") + ((byte)KLChipInfo[18 + i * 8]).ToString("X2");
+                    tmp_str = ((byte)KLChipInfo[15 + i * 8]).ToString("X2") + ((byte)KLChipInfo[16 + i * 8]).ToString("X2") + ((byte)KLChipInfo[17 + i * 8]).ToString("X2") + ((byte)KLChipInfo[18 + i * 8]).ToString("X2");
                     KLChip_eraseBlockSize = Convert.ToUInt32(tmp_str, 16);
-                    cmd_re_info = (byte)KLChipInfo[19 + i * 8];
-                    tmp_str = cmd_re_info.ToString("X2") + ((byte)KLChipInfo[20 + i * 8]).ToString("X2") + ((byte)KLChipInfo[21 + i * 8]).ToString("X2") + ((byte)KLChipInfo[22 + i * 8]).ToString("X2");
+                    tmp_str = ((byte)KLChipInfo[19 + i * 8]).ToString("X2") + ((byte)KLChipInfo[20 + i * 8]).ToString("X2") + ((byte)KLChipInfo[21 + i * 8]).ToString("X2") + ((byte)KLChipInfo[22 + i * 8]).ToString("X2");
                     KLChip_writeBlockSize = Convert.ToUInt32(tmp_str, 16);
                     ret = true;
                 }
@@ -1651,7 +1643,7 @@ namespace StingrayFirmwareUpdateAPI
 
         private void CRC_ResetCRC(ref UInt16 pCrc, UInt16 seed)
         {
-            pCrc = (UInt16)seed;
+            pCrc = seed;
         }
 
         private UInt16 CRC_GetCRC(ref UInt16 pCrc)
@@ -1665,9 +1657,8 @@ namespace StingrayFirmwareUpdateAPI
             string info = "";
             try
             {
-                string f = file;
-                if (f != "")
-                    File_Lines = UTIL.UTIL.ReadTextDataFile(f);
+                if (file != "")
+                    File_Lines = UTIL.UTIL.ReadTextDataFile(file);
                 else
                     File_Lines = new string[] { "" };
 
@@ -1792,9 +1783,8 @@ namespace StingrayFirmwareUpdateAPI
             try
             {
                 CurrentProgressValue(0, true);
-                string f = file;
-                if (f != "")
-                    FileMain_Lines = UTIL.UTIL.ReadTextDataFile(f);
+                if (file != "")
+                    FileMain_Lines = UTIL.UTIL.ReadTextDataFile(file);
                 else
                     FileMain_Lines = new string[] { "" };
                 CurrentProgressValue(2, true);
@@ -1840,7 +1830,7 @@ namespace StingrayFirmwareUpdateAPI
             }
             finally
             {
-                bool ret = unhook_KLchip(out info);
+                unhook_KLchip(out info);
                 if (StingrayCommport.IsOpen)
                     StingrayCommport.Close();
                 StingrayCommport.BaudRate = 9600;
@@ -1856,9 +1846,8 @@ namespace StingrayFirmwareUpdateAPI
         {
             try
             {
-                string f = file;
-                if (f != "")
-                    File_Lines = UTIL.UTIL.ReadTextDataFile(f);
+                if (file != "")
+                    File_Lines = UTIL.UTIL.ReadTextDataFile(file);
                 else
                     File_Lines = new string[] { "" };
 
@@ -1904,12 +1893,10 @@ namespace StingrayFirmwareUpdateAPI
         {
             bool ret = false;
             byte[] hart_re_targ;
-            string cmd;
-            string cmd_re = "00";
+            string cmd = "00";
             uint errcounter=0;
 
             info = "";
-            cmd = cmd_re;
             while (true)
             {
                 hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_timeout);
@@ -2005,8 +1992,8 @@ namespace StingrayFirmwareUpdateAPI
         private bool HART_ProgramFlash(UInt32 start_address, UInt32 end_address, out string info)
         {
             bool ret = false;
-            int j, line_count = 0, j_local, j_local1, duecntr=0;
-            int last_datalength = 0;
+            int j, line_count = 0, block_index, block_number=0;
+            int bytes_programmed = 0;
             int sendtimes = 0;
             int bytes_local = 0;
             byte[] hart_re_targ;
@@ -2076,8 +2063,8 @@ namespace StingrayFirmwareUpdateAPI
                 {
                     if (i == 0)
                     {
-                        duecntr++;
-                        temp_string2 = cmd1 + duecntr.ToString("X4") + line_valid[j].Remove(0, 2);
+                        block_number++;
+                        temp_string2 = cmd1 + block_number.ToString("X4") + line_valid[j].Remove(0, 2);
                         batchsize++;
                         if (j == line_count-1)
                             break;
@@ -2098,16 +2085,16 @@ namespace StingrayFirmwareUpdateAPI
             }
             block_txstr[0] = cmd1 + "000000000000" + sendtimes.ToString("X4");
             progressMax = sendtimes;
-            UInt32 due = 0;
-            for (j_local = 0; j_local <= sendtimes; j_local++)
+            UInt32 errcounter = 0;
+            for (block_index = 0; block_index <= sendtimes; block_index++)
             {
                 if (sendtimes <= 90)
                     progressValue = 90;
                 else
-                    progressValue = j_local * 90 / progressMax;
-                temp_string2 = block_txstr[j_local];
-                duecntr = Convert.ToInt32(temp_string2.Substring(2, 4), 16);
-                due = 0;
+                    progressValue = block_index * 90 / progressMax;
+                temp_string2 = block_txstr[block_index];
+                block_number = Convert.ToInt32(temp_string2.Substring(2, 4), 16);
+                errcounter = 0;
                 while (true)
                 {
                     hart_status = StingrayHartport.Com_Send(temp_string2, true, out hart_portdata, out hart_timeout);
@@ -2119,11 +2106,10 @@ namespace StingrayFirmwareUpdateAPI
                         hart_re_targ = new byte[hart_re.Count];
                         for (int i = 0; i < hart_re_targ.Length; i++)
                             hart_re_targ[i] = Convert.ToByte(hart_re[i], 16);
-                        duecntr = (hart_re_targ[9] << 8) + hart_re_targ[10];
-                        if (hart_re_targ[11] == 2 && duecntr == (Convert.ToInt32(block_txstr[j_local].Substring(2, 4), 16)))
+                        block_number = (hart_re_targ[9] << 8) + hart_re_targ[10];
+                        if (hart_re_targ[11] == 2 && block_number == (Convert.ToInt32(block_txstr[block_index].Substring(2, 4), 16)))
                         {
-                            j_local1 = temp_string2.Length / 2;
-                            last_datalength += j_local1;
+                            bytes_programmed += temp_string2.Length / 2;
                             if (progressValue > progresslastValue)
                             {
                                 progresslastValue = progressValue;
@@ -2133,30 +2119,30 @@ namespace StingrayFirmwareUpdateAPI
                         }
                         else
                         {
-                            due++;
+                            errcounter++;
                             Thread.Sleep(1000);
-                            if (due >= 5)
+                            if (errcounter >= 5)
                                 throw new Exception("Unit no response in upgrade process, please restart the firmware upgrade process!\n");
                         }
                     }
                     else
                     {
-                        due++;
+                        errcounter++;
                         Thread.Sleep(1000);
-                        if(due>=5)
+                        if (errcounter >= 5)
                             throw new Exception("Unit no response in upgrade process, please restart the firmware upgrade process!\n");
                     }
                 }
             }
             progresslastValue = 0;
-            if (j_local == sendtimes + 1)
+            if (block_index == sendtimes + 1)
             {
-                info = "  Program " + last_datalength.ToString() + "B flash is successful.\n";
+                info = "  Program " + bytes_programmed.ToString() + "B flash is successful.\n";
                 ret = true;
             }
             else
             {
-                info = "  Program flash is failed: Flash address 0x" + block_txstr[j_local].Substring(2, 8) + " can't be programmed.\n";
+                info = "  Program flash is failed: Flash address 0x" + block_txstr[block_index].Substring(2, 8) + " can't be programmed.\n";
                 return ret;
             }
 
@@ -2167,13 +2153,11 @@ namespace StingrayFirmwareUpdateAPI
         {
             bool ret = false;
             byte[] hart_re_targ;
-            string cmd;
-            string cmd_re = "03";
+            string cmd = "03";
 
             info = "";
-            cmd = cmd_re;
             hart_status = StingrayHartPort.COM_RX_STATUS.NACK;
-            uint due= 0;
+            uint errcounter = 0;
             while (true)
             {
                 hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_timeout);
@@ -2193,17 +2177,17 @@ namespace StingrayFirmwareUpdateAPI
                     }
                     else
                     {
-                        due++;
+                        errcounter++;
                         Thread.Sleep(1000);
-                        if (due >= 5)
+                        if (errcounter >= 5)
                             throw new Exception("Unit no response in upgrade process, please restart the firmware upgrade process!\n");
                     }
                 }
                 else
                 {
-                    due++;
+                    errcounter++;
                     Thread.Sleep(1000);
-                    if (due >= 5)
+                    if (errcounter >= 5)
                         throw new Exception("Unit no response in upgrade process, please restart the firmware upgrade process!\n");
                 }
             }

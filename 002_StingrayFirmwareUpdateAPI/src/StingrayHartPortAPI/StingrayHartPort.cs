@@ -18,7 +18,7 @@ namespace StingrayHartPortAPI
     {
         bool ReceiveEnabled = false;
         bool ReceiveDataFormat_Char = false;
-        bool ReadLineCompelet = false;
+        bool ReadLineComplete = false;
         int ansOffset = 0;
         int ansReadCount = 0;
         /// <summary>
@@ -103,9 +103,9 @@ namespace StingrayHartPortAPI
         public List<string> GetStopBits()
         {
             List<string> strList = new List<string>();
-            foreach (string str2 in Enum.GetNames(typeof(StopBits)))
+            foreach (string str in Enum.GetNames(typeof(StopBits)))
             {
-                strList.Add(str2);
+                strList.Add(str);
             }
             return strList;
         }
@@ -365,18 +365,18 @@ namespace StingrayHartPortAPI
         {
             // Retry wrapper for text (non-hex) commands. It stops at the first OK. With tx_times
             // of 0 or less it sends nothing and returns NACK.
-            COM_RX_STATUS COM_RX_STATUS = COM_RX_STATUS.NACK;
+            COM_RX_STATUS status = COM_RX_STATUS.NACK;
             answer = "";
             time_ms = 0;
             for (int i = 0; i < tx_times; i++)
             {
-                COM_RX_STATUS = Com_Send(cmd, false, answer_check, timeOut, out answer, out time_ms);
-                if (COM_RX_STATUS == COM_RX_STATUS.OK)
+                status = Com_Send(cmd, false, answer_check, timeOut, out answer, out time_ms);
+                if (status == COM_RX_STATUS.OK)
                 {
                     break;
                 }
             }
-            return COM_RX_STATUS;
+            return status;
         }
 
         /// <summary>
@@ -393,18 +393,18 @@ namespace StingrayHartPortAPI
         {
             // Retry wrapper with a selectable format. answer and time_ms come from the last
             // attempt only.
-            COM_RX_STATUS COM_RX_STATUS = COM_RX_STATUS.NACK;
+            COM_RX_STATUS status = COM_RX_STATUS.NACK;
             answer = "";
             time_ms = 0;
             for (int i = 0; i < tx_times; i++)
             {
-                COM_RX_STATUS = Com_Send(cmd, isHex, answer_check, timeOut, out answer, out time_ms);
-                if (COM_RX_STATUS == COM_RX_STATUS.OK)
+                status = Com_Send(cmd, isHex, answer_check, timeOut, out answer, out time_ms);
+                if (status == COM_RX_STATUS.OK)
                 {
                     break;
                 }
             }
-            return COM_RX_STATUS;
+            return status;
         }
 
         /// <summary>
@@ -494,7 +494,7 @@ namespace StingrayHartPortAPI
             // reply cannot end the wait early or become part of this answer.
             com_rx_status = COM_RX_STATUS.NACK;
             current_answer = "";
-            ReadLineCompelet = false;
+            ReadLineComplete = false;
             ansOffset = 0;
             ansReadCount = 0;
             if (HartPort.IsOpen)
@@ -567,7 +567,7 @@ namespace StingrayHartPortAPI
                 {
                     PollReceived();
                 }
-                while (!(ReadLineCompelet == true || com_rx_status == COM_RX_STATUS.TIME_OUT));
+                while (!(ReadLineComplete == true || com_rx_status == COM_RX_STATUS.TIME_OUT));
 
                 if (com_rx_status != COM_RX_STATUS.TIME_OUT)
                 {
@@ -577,7 +577,7 @@ namespace StingrayHartPortAPI
                         ansChar[i] = (char)ansByte[i];
                         current_answer += ansChar[i];
                     }
-                    ReadLineCompelet = false;
+                    ReadLineComplete = false;
                     // Drops the first 9 characters and the last one. A line shorter than 10
                     // characters is no frame and gives ANSWER_ERR.
                     if (current_answer.Length < 10)
@@ -627,7 +627,7 @@ namespace StingrayHartPortAPI
                     if (ReceiveDataFormat_Char == true)
                     {
                         current_answer = HartPort.ReadLine();
-                        ReadLineCompelet = true;
+                        ReadLineComplete = true;
                     }
                     else
                     {

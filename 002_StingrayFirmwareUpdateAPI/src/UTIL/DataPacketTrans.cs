@@ -10,18 +10,18 @@ namespace UTIL
     public class DataPacketTrans
     {
         /// 将结构或类转到byte数组
-        public static byte[] StructToBytes(Object obj, string temp)
+        public static byte[] StructToBytes(Object obj, string text)
         {
-            byte[] tempbytes = UTF8Encoding.UTF8.GetBytes(temp);
+            byte[] textBytes = UTF8Encoding.UTF8.GetBytes(text);
 
             int structsize = Marshal.SizeOf(obj);
-            int bufsize = tempbytes.Length + structsize;
+            int bufsize = textBytes.Length + structsize;
 
             IntPtr buffer = Marshal.AllocCoTaskMem(bufsize);
             try
             {
                 Marshal.StructureToPtr(obj, buffer, false);
-                Marshal.Copy(tempbytes, 0, (buffer + structsize), tempbytes.Length);
+                Marshal.Copy(textBytes, 0, (buffer + structsize), textBytes.Length);
 
                 byte[] bytes = new byte[bufsize];
                 Marshal.Copy(buffer, bytes, 0, bufsize);
@@ -35,7 +35,7 @@ namespace UTIL
         }
 
         /// byte数组转结构体
-        public static Object BytesToStruct(byte[] buf, Type type, out string temp)
+        public static Object BytesToStruct(byte[] buf, Type type, out string text)
         {
             Object rtn;
 
@@ -46,11 +46,11 @@ namespace UTIL
                 Marshal.Copy(buf, 0, buffer, size);
                 rtn = Marshal.PtrToStructure(buffer, type);
 
-                int ii = buf.Length - size;
-                byte[] tempbytes = new byte[ii];
-                Array.Copy(buf, size, tempbytes, 0, ii);
+                int textLength = buf.Length - size;
+                byte[] textBytes = new byte[textLength];
+                Array.Copy(buf, size, textBytes, 0, textLength);
 
-                temp = UTF8Encoding.UTF8.GetString(tempbytes);
+                text = UTF8Encoding.UTF8.GetString(textBytes);
 
                 return rtn;
             }
@@ -87,8 +87,7 @@ namespace UTIL
             try
             {
                 Marshal.Copy(buf, 0, buffer, size);
-                Object rtn = Marshal.PtrToStructure(buffer, type);
-                return rtn;
+                return Marshal.PtrToStructure(buffer, type);
             }
             finally
             {
@@ -131,10 +130,8 @@ namespace UTIL
         /// <returns></returns>
         public static string HexStringToString(string input)
         {
-            string output = "";
             byte[] bytes = StringToBytes(input);
-            output = UTF8Encoding.UTF8.GetString(bytes);
-            return output;
+            return UTF8Encoding.UTF8.GetString(bytes);
         }
 
         /// <summary>

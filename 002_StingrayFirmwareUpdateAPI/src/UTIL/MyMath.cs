@@ -122,7 +122,7 @@ namespace UTIL
             int idx;
             for (idx = 0; idx < xarray.Length; idx++)
             {
-                xint[idx] = (double)xarray[idx]; //FWxx对应的温度
+                xint[idx] = xarray[idx]; //FWxx对应的温度
             }
 
             return linterp(xint, yarray, xvalue);
@@ -134,7 +134,7 @@ namespace UTIL
             int idx;
             for (idx = 0; idx < xarray.Length; idx++)
             {
-                yint[idx] = (double)yarray[idx];
+                yint[idx] = yarray[idx];
             }
 
             return linterp(xarray, yint, xvalue);
@@ -147,8 +147,8 @@ namespace UTIL
             int idx;
             for (idx = 0; idx < xarray.Length; idx++)
             {
-                xint[idx] = (double)xarray[idx]; //FWxx对应的数字量
-                yint[idx] = (double)yarray[idx];
+                xint[idx] = xarray[idx]; //FWxx对应的数字量
+                yint[idx] = yarray[idx];
             }
 
             return linterp(xint, yint, xvalue);
@@ -207,8 +207,7 @@ namespace UTIL
                 sum += data[i];
             }
 
-            double avg = sum / data.Length;
-            return avg;
+            return sum / data.Length;
         }
 
         public static double GetStdev(double[] data)
@@ -228,9 +227,7 @@ namespace UTIL
                 sum += Math.Pow(data[i] - avg, 2);
             }
 
-            double var = Math.Sqrt(sum / (data.Length - 1));
-
-            return var;
+            return Math.Sqrt(sum / (data.Length - 1));
         }
 
         public static double GetMax(double[] data)
@@ -277,8 +274,8 @@ namespace UTIL
             double[] YTT = { 0, 0, 0 };            //滤波器查分方程所用数据，分别存放当前值和上两次值
 
             YTT[0] = old_data * 16;                     //同样的，平稳性与K值相关，而K与采样率相关
-            YTT[1] = (double)(YTT[0]) * 15.0 / 16.0 + new_data;
-            YTT[2] = (double)(YTT[1]) / 16.0;
+            YTT[1] = YTT[0] * 15.0 / 16.0 + new_data;
+            YTT[2] = YTT[1] / 16.0;
 
             return YTT[2];
         }

@@ -371,7 +371,7 @@ namespace UTIL
             for (i = 0; i < datas.Length; i++)
             {
                 datas[i] = (byte)(((tablestr.IndexOf(str[j++]) * 16) & 0xFF));
-                if (j == str.Length) break; ;
+                if (j == str.Length) break;
                 datas[i] += (byte)(((tablestr.IndexOf(str[j++])) & 0xFF));
             }
             return datas;
@@ -397,7 +397,7 @@ namespace UTIL
             for (i = 0, j=0; i < datas.Length; i++)
             {
                 datas[i] = (byte)(((tablestr.IndexOf(str[j++]) * 16) & 0xFF));
-                if (j == str.Length) break; ;
+                if (j == str.Length) break;
                 datas[i] += (byte)(((tablestr.IndexOf(str[j++])) & 0xFF));
             }
             return datas;
@@ -409,8 +409,7 @@ namespace UTIL
         /// <returns></returns>
         public static string Byte2Str(byte data)
         {
-            string str = data.ToString("X2");
-            return str;
+            return data.ToString("X2");
         }
         /// <summary>
         /// Convert bytes to string array
@@ -447,9 +446,7 @@ namespace UTIL
         }
         public static string Bytes2Str(ref byte[] data, int index, int count)
         {
-            string[] strs;
-            strs = Bytes2Strs(ref data, index, count);
-            return string.Join(" ", strs);
+            return string.Join(" ", Bytes2Strs(ref data, index, count));
         }
         public static string Bytes2Str(ref byte[] data)
         {
@@ -536,7 +533,7 @@ namespace UTIL
             double[] tmpxarray = new double[xarray.Length];
             for (i = 0; i < xarray.Length; i++)
             {
-                tmpxarray[i] = (double)xarray[i];
+                tmpxarray[i] = xarray[i];
             }
             return linterp(tmpxarray, yarray, xvalue);
         }
@@ -561,7 +558,7 @@ namespace UTIL
             double[] tmpyarray = new double[xarray.Length];
             for (i = 0; i < xarray.Length; i++)
             {
-                tmpyarray[i] = (double)yarray[i];
+                tmpyarray[i] = yarray[i];
             }
             return linterp(xarray, tmpyarray, xvalue);
         }
@@ -586,8 +583,8 @@ namespace UTIL
             double[] tmpyarray = new double[xarray.Length];
             for (i = 0; i < xarray.Length; i++)
             {
-                tmpxarray[i] = (double)xarray[i];
-                tmpyarray[i] = (double)yarray[i];
+                tmpxarray[i] = xarray[i];
+                tmpyarray[i] = yarray[i];
             }
             return linterp(tmpxarray, tmpyarray, xvalue); 
         }
@@ -658,8 +655,7 @@ namespace UTIL
             // A negative delay means wait with no real limit: the end time is one year ahead.
             if (delay_ms < 0)
             {   //Set end time 1 year later
-                DateTime tmpDT = DateTime.Now;
-                return tmpDT.AddYears(1);
+                return DateTime.Now.AddYears(1);
             }
             else
             {   //Use current time add delay_ms
