@@ -316,8 +316,8 @@ namespace ThermalertFWUpdate
             this.Margin = new System.Windows.Forms.Padding(2);
             this.Name = "T40FWUpdate";
             this.Text = "T4.0 firmware update";
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_Close);
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.T40FWUpdate_FormClosed);
+            this.Load += new System.EventHandler(this.T40FWUpdate_Load);
             this.statusShow.ResumeLayout(false);
             this.statusShow.PerformLayout();
             this.ResumeLayout(false);

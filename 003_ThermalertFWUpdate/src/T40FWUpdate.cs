@@ -12,7 +12,7 @@ namespace ThermalertFWUpdate
     {
         //defined construct
         private String comport;
-        private string __file;   
+        private string firmwareFile;   
         private StingrayFirmwareUpdateAPI.FWupdateAPI fwupAPI = new FWupdateAPI();
         private string zipfile;
         //serial 
@@ -64,11 +64,11 @@ namespace ThermalertFWUpdate
             string[] PortList = SerialPort.GetPortNames();
             // Each port overwrites the selection, so the last port listed becomes comport. With no
             // ports, comport stays unset and the box stays empty.
-            foreach (string comm_prot in PortList)
+            foreach (string portName in PortList)
             {
-                comm.Items.Add(comm_prot);
-                comm.Text = comm_prot;
-                this.comport = comm_prot;
+                comm.Items.Add(portName);
+                comm.Text = portName;
+                this.comport = portName;
             }
         }
         //FW update initial
@@ -129,14 +129,14 @@ namespace ThermalertFWUpdate
         }
 
         //Close form
-        private void Form1_Close(object sender, FormClosedEventArgs e)
+        private void T40FWUpdate_FormClosed(object sender, FormClosedEventArgs e)
         {
             Environment.Exit(Environment.ExitCode);
             this.Dispose();
             base.Close();
         }
         //input information
-        private void Form1_Load(object sender, EventArgs e)
+        private void T40FWUpdate_Load(object sender, EventArgs e)
         {
             // The single-file update controls are hidden in the designer and also disabled here.
             // CloseCOM stays off until a link is opened.
@@ -285,7 +285,7 @@ namespace ThermalertFWUpdate
             OpenFileDialog fileDlg = new OpenFileDialog();
             fileDlg.Title = "Main Firmware Select";
             // The dialog opens in the folder of the last chosen file.
-            fileDlg.InitialDirectory = Path.GetDirectoryName(mainlink.Text); ;
+            fileDlg.InitialDirectory = Path.GetDirectoryName(mainlink.Text);
              fileDlg.Filter = "Srec Files (*.srec)|*.srec|All Files (*.*)|*.*|Hex Files (*.hex)|*.hex";
             fileDlg.FilterIndex = 1;
             fileDlg.RestoreDirectory = true;
@@ -293,7 +293,7 @@ namespace ThermalertFWUpdate
             {
                 mainlink.Text = fileDlg.FileName;
                 Properties.Settings.Default.LastPathMain = fileDlg.FileName;
-                __file = fileDlg.FileName;
+                firmwareFile = fileDlg.FileName;
                 Properties.Settings.Default.Save();
             }
 
@@ -311,7 +311,7 @@ namespace ThermalertFWUpdate
             {
                 analoglink.Text = fileDlg.FileName;
                 Properties.Settings.Default.LastPathAnalog = fileDlg.FileName;
-                __file = fileDlg.FileName;
+                firmwareFile = fileDlg.FileName;
                 Properties.Settings.Default.Save();
             }
         }
@@ -338,8 +338,8 @@ namespace ThermalertFWUpdate
             {
                 // The model and wire type are re-read before flashing.
                 InitFWUpdate(this.comport);
-                __file = analoglink.Text;
-                fwupAPI.UpdateAnalogboardFW(this.comport, __file);
+                firmwareFile = analoglink.Text;
+                fwupAPI.UpdateAnalogboardFW(this.comport, firmwareFile);
             }
             catch (Exception ex)
             {
@@ -358,8 +358,8 @@ namespace ThermalertFWUpdate
             try
             {
                 InitFWUpdate(this.comport);
-                __file = mainlink.Text;
-                fwupAPI.UpdateMainboardFW(this.comport, __file);
+                firmwareFile = mainlink.Text;
+                fwupAPI.UpdateMainboardFW(this.comport, firmwareFile);
             }
             catch (Exception ex)
             {
