@@ -1159,7 +1159,7 @@ namespace Raylib.Multidrop.ViewModels
                             new TemperatureCorrectionDataProviderImp(fi);
                         dataProvider.LoadData();
                         EstablishedDevice estDevice = null;
-                        Workspace.S.GetEstablishedDevice(config: this.config, ecommands: null, estDev: out estDevice);
+                        Workspace.S.GetEstablishedDevice(config: this.config, com: null, estDev: out estDevice);
                         if (estDevice != null)
                         {
                             // The key joins box ID, box serial number, command name and head ID
@@ -1218,7 +1218,7 @@ namespace Raylib.Multidrop.ViewModels
                     }
 
                     EstablishedDevice estDevice = null;
-                    Workspace.S.GetEstablishedDevice(config: this.config, ecommands: null, estDev: out estDevice);
+                    Workspace.S.GetEstablishedDevice(config: this.config, com: null, estDev: out estDevice);
                     if (estDevice != null)
                     {
                         if (DataModel.S.CorrectionTables.ContainsKey(estDevice.BoxID +

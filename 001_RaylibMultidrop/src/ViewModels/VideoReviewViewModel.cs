@@ -754,9 +754,7 @@ namespace Raylib.Multidrop.ViewModels
             this.BusyContent = Raylib.Multidrop.Properties.Strings.BusyStringReadingLogfiles;
             this.drawing = new VideoDrawing();
             this.drawing.Player = this.player;
-            DrawingBrush db = new DrawingBrush(drawing);
-
-            this.video = db;
+            this.video = new DrawingBrush(drawing);
             this.player.ScrubbingEnabled = true;
 
             this.player.Changed             += new EventHandler(this.player_Changed);
@@ -856,10 +854,9 @@ namespace Raylib.Multidrop.ViewModels
             // One report is shared by every reader task. Each task's Progress<int> callback adds
             // its processed count to the same total before reporting.
             ImportProgress ip = new ImportProgress { token = token, progressNews = progressNews, report = new TaskProgressReport() };
-            CancellationTokenSource loadCancellTokenSource = new CancellationTokenSource();
 
             var _tasks = new List<System.Threading.Tasks.Task>();
-            var _dataGroupList = new List<LineRenderableSeriesViewModel>();
+            var pendingSeries = new List<LineRenderableSeriesViewModel>();
 
             this.colorTools.Reset();
             foreach (DataSession<CommunicationData> eds in importedData)
@@ -880,8 +877,7 @@ namespace Raylib.Multidrop.ViewModels
                         StyleKey = this.LineSeriesStyle,
                         Tag = dataStream.ConnectionConfig.Name,
                     };
-                    var lsg = lineSeries;
-                    _dataGroupList.Add(lsg);
+                    pendingSeries.Add(lineSeries);
 
                     // A null filter shows every series. Otherwise only streams whose connection
                     // name matches the device name stay visible.
@@ -924,7 +920,7 @@ namespace Raylib.Multidrop.ViewModels
                 }
             }
 
-            // _tasks and _dataGroupList are kept index-aligned. Removing from both at the same
+            // _tasks and pendingSeries are kept index-aligned. Removing from both at the same
             // index keeps each finished task paired with its series. Series are added in
             // completion order, not file order.
             while (_tasks.Count > 0 && !ip.token.IsCancellationRequested)
@@ -932,8 +928,8 @@ namespace Raylib.Multidrop.ViewModels
                 System.Threading.Tasks.Task finishedTask = await System.Threading.Tasks.Task.WhenAny(_tasks);
                 int finishedTaskIndex = _tasks.IndexOf(finishedTask);
                 _tasks.RemoveAt(finishedTaskIndex);
-                newSeries.Add(_dataGroupList[finishedTaskIndex]);
-                _dataGroupList.RemoveAt(finishedTaskIndex);
+                newSeries.Add(pendingSeries[finishedTaskIndex]);
+                pendingSeries.RemoveAt(finishedTaskIndex);
             }
         }
 
@@ -961,9 +957,7 @@ namespace Raylib.Multidrop.ViewModels
             // A fresh token source for each opened video. An earlier cancel would otherwise leave
             // the new import cancelled from the start.
             this.cts = new CancellationTokenSource();
-            string devicename = probableDeviceNameFromVideo;
-
-            this.VideoStartTime = $"{devicename} {this.VideoStart.ToString(this.videoStartDateTimeFormatString)}";
+            this.VideoStartTime = $"{probableDeviceNameFromVideo} {this.VideoStart.ToString(this.videoStartDateTimeFormatString)}";
             this.VideoDuration = this.player.NaturalDuration.TimeSpan.TotalSeconds;
 
             this.VideoEnd = this.VideoStart.Add(this.player.NaturalDuration.TimeSpan);
@@ -1027,11 +1021,11 @@ namespace Raylib.Multidrop.ViewModels
                     continue;
                 }
 
-                RecorderConfiguration dump = new RecorderConfiguration();
-                dump.RecordFileName = f.FullName;
+                RecorderConfiguration importConfig = new RecorderConfiguration();
+                importConfig.RecordFileName = f.FullName;
 
                 /// ImportDataLog does not work if we add the read from UserInput in between here
-                using (ImportThread importer = new ImportThread(dump, false))
+                using (ImportThread importer = new ImportThread(importConfig, false))
                 {
                     try
                     {
@@ -1062,8 +1056,8 @@ namespace Raylib.Multidrop.ViewModels
             this.ProgressValue = 0;
 
             this.lastBuildGraphParameter = this.videoOpened;
-            ObservableCollection<IRenderableSeriesViewModel> t = new ObservableCollection<IRenderableSeriesViewModel>();
-            this.RenderableSeriesViewModels = t;
+            ObservableCollection<IRenderableSeriesViewModel> newSeries = new ObservableCollection<IRenderableSeriesViewModel>();
+            this.RenderableSeriesViewModels = newSeries;
             //Add the vertical line that indicates the time the video currently is at
             if (vla == null)
             {
@@ -1075,7 +1069,7 @@ namespace Raylib.Multidrop.ViewModels
             // the collection more than once.
             this.AnnotationCollection.Add(vla);
 
-            await this.tracksToSeries(t, this.goodDataSessions, this.FilterDeviceName ? this.probableDeviceNameFromVideo : null, this.cts.Token, this.taskProgressNewsChannel);
+            await this.tracksToSeries(newSeries, this.goodDataSessions, this.FilterDeviceName ? this.probableDeviceNameFromVideo : null, this.cts.Token, this.taskProgressNewsChannel);
 
             // ZoomExtents runs on the UI context about 100 ms after the series are added. This
             // gives the chart time to take in the new data before it fits the view.
@@ -1201,7 +1195,7 @@ namespace Raylib.Multidrop.ViewModels
 
                             // mod -> do not parse the sb produced already prepended with a space
                             if (DateTime.TryParseExact(fn_sb.ToString(), this.timeFormatStrings,
-                                                (IFormatProvider)null,
+                                                null,
                                                 System.Globalization.DateTimeStyles.AllowLeadingWhite |
                                                 System.Globalization.DateTimeStyles.AllowTrailingWhite |
                                                 System.Globalization.DateTimeStyles.AllowInnerWhite |
@@ -1410,33 +1404,33 @@ namespace Raylib.Multidrop.ViewModels
         /// </summary>
         private bool allDataStreamsAreEmpty(List<DataSession<CommunicationData>> importedData)
         {
-            bool result = false;
+            bool anyStreamHasData = false;
             foreach (DataSession<CommunicationData> eds in importedData)
             {
                 foreach (CommunicationData commData in eds)
                 {
-                    // result becomes true as soon as any stream has data. The method returns true
+                    // anyStreamHasData becomes true as soon as any stream has data. The method returns true
                     // only when every stream is empty, or when there are no sessions.
-                    result |= commData.DataStream.Count > 0;
+                    anyStreamHasData |= commData.DataStream.Count > 0;
                 }
             }
-            return !result;
+            return !anyStreamHasData;
         }
 
 
         /// <summary>
-        /// Checks if a comparator matches the probableDeviceNameFromVideo.
+        /// Checks if a comparator matches the device name.
         /// Also replaces a : with _ as another check we might wanna work on
         /// </summary>
         /// <param name="comparator"> the comparator to match the device name with</param>
-        /// <param name="probableDeviceNameFromVideo"> the devicename to match</param>
+        /// <param name="deviceName"> the devicename to match</param>
         /// <returns> bool result wether the trackname matches the comparator or not</returns>
-        private bool matchesVideoDevice(string comparator, string probableDeviceNameFromVideo)
+        private bool matchesVideoDevice(string comparator, string deviceName)
         {
             // Matches ignoring case. It also accepts the name with '_' turned into ':', since ':'
             // cannot appear in a file name.
-            return comparator.Equals(probableDeviceNameFromVideo, StringComparison.InvariantCultureIgnoreCase)
-                || comparator.Equals(probableDeviceNameFromVideo.Replace('_', ':'), StringComparison.InvariantCultureIgnoreCase);
+            return comparator.Equals(deviceName, StringComparison.InvariantCultureIgnoreCase)
+                || comparator.Equals(deviceName.Replace('_', ':'), StringComparison.InvariantCultureIgnoreCase);
         }
 
         public override void Dispose()
@@ -1463,7 +1457,7 @@ namespace Raylib.Multidrop.ViewModels
         {
             this.cts = new CancellationTokenSource();
 
-            RecorderConfiguration dump = RecorderConfiguration.Default();
+            RecorderConfiguration importConfig = RecorderConfiguration.Default();
 
             OpenFileDialog d = new OpenFileDialog();
             d.Multiselect = true;
@@ -1479,10 +1473,10 @@ namespace Raylib.Multidrop.ViewModels
                 {
                     try
                     {
-                        dump.RecordFileName = fn;
+                        importConfig.RecordFileName = fn;
                         this.ProgressText = new FileInfo(fn).Name;
                         this.ProgressValue = 100;
-                        importer = ImportThread.ImportDataLog(dump, false);
+                        importer = ImportThread.ImportDataLog(importConfig, false);
                         importer.Start(this.goodDataSessions);
                         // Awaited, so the window stays responsive while that file is imported.
                         await importer.Task;
@@ -1498,15 +1492,15 @@ namespace Raylib.Multidrop.ViewModels
                 try
                 {
                     this.lastBuildGraphParameter = false;
-                    ObservableCollection<IRenderableSeriesViewModel> t = new ObservableCollection<IRenderableSeriesViewModel>();
-                    this.RenderableSeriesViewModels = t;
+                    ObservableCollection<IRenderableSeriesViewModel> newSeries = new ObservableCollection<IRenderableSeriesViewModel>();
+                    this.RenderableSeriesViewModels = newSeries;
 
-                    await this.tracksToSeries(t, this.goodDataSessions, null, this.cts.Token, this.taskProgressNewsChannel);
+                    await this.tracksToSeries(newSeries, this.goodDataSessions, null, this.cts.Token, this.taskProgressNewsChannel);
                     System.Threading.Tasks.Task.Delay(100).ContinueWith(t1 => this.ViewPortManager.ZoomExtents()
                                                                 , default(CancellationToken)
                                                                 , TaskContinuationOptions.ExecuteSynchronously
                                                                 , TaskScheduler.FromCurrentSynchronizationContext());
-                    foreach (var timeSeries in t)
+                    foreach (var timeSeries in newSeries)
                     {
                         timeSeries.DataSeries.InvalidateParentSurface(SciChart.Charting.Model.DataSeries.RangeMode.ZoomToFit, false);
                     }
@@ -1518,7 +1512,7 @@ namespace Raylib.Multidrop.ViewModels
                 }
 
                 // Takes the title from the last file processed; a cancelled dialog leaves both.
-                this.LogFileName = new FileInfo(dump.RecordFileName).Name;
+                this.LogFileName = new FileInfo(importConfig.RecordFileName).Name;
                 Title = LogFileName;
             }
         }
@@ -1534,9 +1528,9 @@ namespace Raylib.Multidrop.ViewModels
         {
             TriggerPropertyChanged(GetPropertyName(() => PlayVideo));
         }
-        private void doFrameStepVideo(object p1)
+        private void doFrameStepVideo(object mode)
         {
-            if (p1 is FrameStepMode && (FrameStepMode)p1 == FrameStepMode.BACKWARDS)
+            if (mode is FrameStepMode && (FrameStepMode)mode == FrameStepMode.BACKWARDS)
             {
                 TimeSpan? currentTime = this.player.Clock.CurrentTime;
                 if (currentTime != null)
@@ -1550,7 +1544,7 @@ namespace Raylib.Multidrop.ViewModels
                     }
                 }
             }
-            else if (p1 is FrameStepMode && (FrameStepMode)p1 == FrameStepMode.FORWARDS)
+            else if (mode is FrameStepMode && (FrameStepMode)mode == FrameStepMode.FORWARDS)
             {
                 if (this.player.Clock.CurrentTime != null)
                 {
@@ -1562,7 +1556,7 @@ namespace Raylib.Multidrop.ViewModels
             this.seekScheduled = true;
             this.player.Clock.Controller.Resume();
         }
-        private bool canDoFrameStepVideo(object p1)
+        private bool canDoFrameStepVideo(object mode)
         {
             // Frame stepping is only allowed while paused, matching the pause-after-seek step
             // logic.

@@ -131,14 +131,14 @@ namespace Raylib.Multidrop.ViewModels
 				if (value != _SelectedDevice)
 				{
 					if (_SelectedDevice != null)
-						_SelectedDevice.PropertyChanged -= value_PropertyChanged;
+						_SelectedDevice.PropertyChanged -= SelectedDevice_PropertyChanged;
 					_SelectedDevice = value;
 					InformationText = " " + SelectedDevice.Name;
 					_videoViewConfig.SelectedDeviceNameNew = SelectedDevice.Name;
 					
 					Workspace.S.UpdateVideoViewConfigWithDeviceSpecificData(value, _videoViewConfig);
 					
-					value.PropertyChanged += value_PropertyChanged;
+					value.PropertyChanged += SelectedDevice_PropertyChanged;
 					
 					regenerateOverlay(value);
 					
@@ -329,7 +329,7 @@ namespace Raylib.Multidrop.ViewModels
 		private async void doSnapShot()
 		{
 			// stop all output and save last image
-			FileStream tw = null;
+			FileStream imageStream = null;
 			FileInfo fi = null;
 			try
 			{
@@ -352,11 +352,11 @@ namespace Raylib.Multidrop.ViewModels
 					".jpg");
 
 				fi = new FileInfo(actualFileName);
-				tw = fi.Open(FileMode.Create);
+				imageStream = fi.Open(FileMode.Create);
 				// rawData is the last frame that arrived before the pause, and canDoSnapShot makes
 				// sure it is not null.
-				await tw.WriteAsync(rawData, 0, rawData.Length);
-				await tw.FlushAsync();
+				await imageStream.WriteAsync(rawData, 0, rawData.Length);
+				await imageStream.FlushAsync();
 				Log.Info(string.Format(Strings.LogLineImageCaptured, fi));
 			}
 			catch (Exception)
@@ -371,7 +371,7 @@ namespace Raylib.Multidrop.ViewModels
 			{
 				try
 				{
-					if (tw != null) tw.Close();
+					if (imageStream != null) imageStream.Close();
 				}
 				catch (Exception)
 				{ }
@@ -574,7 +574,7 @@ namespace Raylib.Multidrop.ViewModels
 			ValueOverlay = new DigitalValueViewModel(dvc);
 
 		}
-		private void value_PropertyChanged(object sender, PropertyChangedEventArgs e)
+		private void SelectedDevice_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			//listening to name change of this datastructure
 			if (e.PropertyName == "Name")
@@ -609,7 +609,7 @@ namespace Raylib.Multidrop.ViewModels
 					// in flight do not reach a view that is stopping.
 					tokenSource.Cancel();
 					_mjpeg.FrameReady -= mjpeg_FrameReady;
-					_mjpeg.ErrorRecording -= VideoViewModel_ErrorRecording;
+					_mjpeg.ErrorRecording -= mjpeg_ErrorRecording;
 					_mjpeg.Error -= _mjpeg_Error;
 					// Any recording is finished before the recorder reference is dropped.
 					stopRecording();
@@ -708,7 +708,7 @@ namespace Raylib.Multidrop.ViewModels
 									CrosshairOffsetX, CrosshairOffsetY));
 
 						_mjpeg.FrameReady += mjpeg_FrameReady;
-						_mjpeg.ErrorRecording += VideoViewModel_ErrorRecording;
+						_mjpeg.ErrorRecording += mjpeg_ErrorRecording;
 						_mjpeg.Error += _mjpeg_Error;
 
 						mjpegTask = new Task(o => _mjpeg.Run(o),
@@ -759,7 +759,7 @@ namespace Raylib.Multidrop.ViewModels
 				UILocked == false &&
 				VideoPaused == false;
 		}
-		private void VideoViewModel_ErrorRecording(object sender, EventArgs e)
+		private void mjpeg_ErrorRecording(object sender, EventArgs e)
 		{
 			// Raised from the recorder's side, so the work is posted to the UI context before
 			// recording state is changed.
@@ -967,17 +967,16 @@ namespace Raylib.Multidrop.ViewModels
 			// of the source image. Example: source 1280 wide shown at 640 gives ratio 0.5, and a
 			// spot of 0.01 gives 1280*0.01*0.5 = 6.4 px.
 			double sizeRatio = ImageContainer.ActualWidth / ImageContainer.Source.Width;
-			double circleRadius = (ImageContainer.Source.Width * SpotDiameter) * sizeRatio;
-			// The value named circleRadius is used as the full width and height of the ellipse, so
-			// the spot size from the device is treated as a diameter.
-			Crosshair.Height = Crosshair.Width = circleRadius;
+			double circleDiameter = (ImageContainer.Source.Width * SpotDiameter) * sizeRatio;
+			// The spot size from the device is a diameter: the full width and height of the ellipse.
+			Crosshair.Height = Crosshair.Width = circleDiameter;
 			// Offsets are fractions of the shown image, minus half the ellipse size so that the
 			// centre of the ellipse lands on the crosshair point. Example: width 640, offset 0.5,
 			// size 6.4 gives a left margin of 316.8.
 			Crosshair.Margin =
 				 new Thickness
-				(ImageContainer.ActualWidth * CrosshairOffsetX - circleRadius * 0.5, 
-				ImageContainer.ActualHeight * CrosshairOffsetY - circleRadius * 0.5,
+				(ImageContainer.ActualWidth * CrosshairOffsetX - circleDiameter * 0.5, 
+				ImageContainer.ActualHeight * CrosshairOffsetY - circleDiameter * 0.5,
 				0, 0);
 		}
 
@@ -1010,7 +1009,7 @@ namespace Raylib.Multidrop.ViewModels
 				{
 					tokenSource.Cancel();
 					_mjpeg.FrameReady -= mjpeg_FrameReady;
-					_mjpeg.ErrorRecording -= VideoViewModel_ErrorRecording;
+					_mjpeg.ErrorRecording -= mjpeg_ErrorRecording;
 					_mjpeg.Error -= _mjpeg_Error;
 					_mjpeg.Dispose();
 					_mjpeg = null;

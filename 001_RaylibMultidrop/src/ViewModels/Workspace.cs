@@ -880,9 +880,9 @@ namespace Raylib.Multidrop.ViewModels
         /// <summary>
         /// With a link given, a device not yet identified is identified over it.
         /// </summary>
-        public bool GetEstablishedDevice(IConnectionConfiguration config, ICommunication ecommands, out EstablishedDevice estDev)
+        public bool GetEstablishedDevice(IConnectionConfiguration config, ICommunication com, out EstablishedDevice estDev)
         {
-            estDev = ecommands != null ? establish(config, ecommands).Result : GetEstablishedDevice(config.Name);
+            estDev = com != null ? establish(config, com).Result : GetEstablishedDevice(config.Name);
             return estDev != null;
         }
 
