@@ -72,7 +72,7 @@ namespace Raylib.Multidrop
 			Workspace.S.DevicesViewModel.IsVisible = true;
 		}
 
-		private void MenuItem_Click_1(object sender, RoutedEventArgs e)
+		private void Exit_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
@@ -83,12 +83,12 @@ namespace Raylib.Multidrop
 			Workspace.S.HandleMainWindowClosing(e);
 		}
 
-		private void MenuItem_Click(object sender, RoutedEventArgs e)
+		private void ShowApplicationLog_Click(object sender, RoutedEventArgs e)
 		{
 			Workspace.S.ShowApplicationLogView();
 		}
 
-		private void Button_Click(object sender, RoutedEventArgs e)
+		private void ToggleUILock_Click(object sender, RoutedEventArgs e)
 		{
 			if (!Workspace.S.UIPasswordUnLocked)
 			{

@@ -42,19 +42,19 @@ namespace Raylib.Multidrop.Views
 			// When leaving backwards, the host page gets its saved forward override back.
 			if (e.NavigationMode == NavigationMode.Back)
 			{
-				AdvancedDeviceConnection devicePage = Parent as AdvancedDeviceConnection;
+				AdvancedDeviceConnection parentWindow = Parent as AdvancedDeviceConnection;
 
-				if (devicePage != null)
-					devicePage.NavigateForwardCommand = devicePage.ForwardNavigationOverride;
+				if (parentWindow != null)
+					parentWindow.NavigateForwardCommand = parentWindow.ForwardNavigationOverride;
 			}
             NavigationService.Navigating -= this.NavigationService_Navigating;
 		}
 
 		private void updatePageNavigation()
 		{
-			AdvancedDeviceConnection devicePage = Parent as AdvancedDeviceConnection;
+			AdvancedDeviceConnection parentWindow = Parent as AdvancedDeviceConnection;
 
-			if (devicePage != null)
+			if (parentWindow != null)
 			{
 				AddDeviceWizardViewModel data = DataContext as AddDeviceWizardViewModel;
 				data.ForwardNavigation = null;
@@ -64,18 +64,18 @@ namespace Raylib.Multidrop.Views
 				if (data.SelectedMultidropDevices.Count > (multidropCounter + 1))
 				{
 					data.NextPageName = Strings.ButtonLabelForward;
-					devicePage.NavigateForwardCommand = ShowNextMultidropDeviceInConfiguration;
+					parentWindow.NavigateForwardCommand = ShowNextMultidropDeviceInConfiguration;
 				}
 				else
 				{
 					data.NextPageName = Strings.ConnectionWizard_FinishConnectionConfiguration;
-					devicePage.NavigateForwardCommand = devicePage.FinishDeviceConfigurationCommand;
+					parentWindow.NavigateForwardCommand = parentWindow.FinishDeviceConfigurationCommand;
 				}
 
 				// Back steps to the previous device; on the first device it leaves the page.
 				if (multidropCounter > 0)
-					devicePage.NavigateBackCommand = ShowPreviousMultidropDeviceInConfiguration;
-				else devicePage.NavigateBackCommand = NavigationCommands.BrowseBack;
+					parentWindow.NavigateBackCommand = ShowPreviousMultidropDeviceInConfiguration;
+				else parentWindow.NavigateBackCommand = NavigationCommands.BrowseBack;
 			}
 		}
 		#endregion

@@ -71,7 +71,7 @@ namespace Raylib.Multidrop.Views
         
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void btnSelectImageFolder_Click(object sender, RoutedEventArgs e)
         {
             // On platforms without the common dialogs, the button does nothing.
             if (CommonFileDialog.IsPlatformSupported)

@@ -33,12 +33,12 @@ namespace Raylib.Multidrop.Views
             // The handler cancels any pending port search when the page is left, then unsubscribes
             // itself, so each load adds it only once.
             NavigationService.Navigating += NavigationService_Navigating;
-            AdvancedDeviceConnection sindowParent = this.Parent as AdvancedDeviceConnection;
-            if(sindowParent!=null)
+            AdvancedDeviceConnection parentWindow = this.Parent as AdvancedDeviceConnection;
+            if(parentWindow!=null)
             {
                 // While this page is shown, the parent uses its forward override instead of the
                 // plain browse command.
-                sindowParent.NavigateForwardCommand = sindowParent.ForwardNavigationOverride;
+                parentWindow.NavigateForwardCommand = parentWindow.ForwardNavigationOverride;
             }
             await dataContext.FindAttachedDevices();
             busyIndicator.IsBusy = false;
@@ -74,10 +74,10 @@ namespace Raylib.Multidrop.Views
         {
             ListBox listBox = sender as ListBox;
             AddDeviceWizardViewModel dataContext = this.DataContext as AddDeviceWizardViewModel;
-            AdvancedDeviceConnection superParent = this.Parent as AdvancedDeviceConnection;
-            if (listBox.SelectedItem != null && superParent!=null)
+            AdvancedDeviceConnection parentWindow = this.Parent as AdvancedDeviceConnection;
+            if (listBox.SelectedItem != null && parentWindow!=null)
             {
-                superParent.CancelTokenSource = new System.Threading.CancellationTokenSource();
+                parentWindow.CancelTokenSource = new System.Threading.CancellationTokenSource();
                 e.Handled = true;
                 busyIndicator.IsBusy = true;
                 bool confirmComPortResult = false;
@@ -88,14 +88,14 @@ namespace Raylib.Multidrop.Views
                     if ((listBox.SelectedItem is COMPortInfo && dataContext.Mode == AddDeviceWizardViewModel.ConnectionTypes.USB) || dataContext.Mode == AddDeviceWizardViewModel.ConnectionTypes.MULTIDROP || dataContext.Mode == AddDeviceWizardViewModel.ConnectionTypes.HART)
                     {
                         dataContext.DeviceSelectionResult = Multidrop.Properties.Strings.InfoLine_SerialPortSearch + " " + Multidrop.Properties.Strings.InfoLine_CancelByNavBackwards;
-                        confirmComPortResult = await dataContext.SetComPortConnectionAsync(listBox.SelectedItem as COMPortInfo, superParent.CancelTokenSource.Token);
+                        confirmComPortResult = await dataContext.SetComPortConnectionAsync(listBox.SelectedItem as COMPortInfo, parentWindow.CancelTokenSource.Token);
                     }
                     // Only multidrop falls back to a bus search, and only when the serial
                     // connection was not confirmed.
                     if (listBox.SelectedItem is COMPortInfo && confirmComPortResult==false && dataContext.Mode== AddDeviceWizardViewModel.ConnectionTypes.MULTIDROP)
                     {
                         dataContext.DeviceSelectionResult = Multidrop.Properties.Strings.InfoLine_SerialPortSearchMultidrop + " " + Multidrop.Properties.Strings.InfoLine_CancelByNavBackwards;
-                        confirmComPortResult = await dataContext.SetMultidropConnectionAsync(listBox.SelectedItem as COMPortInfo, superParent.CancelTokenSource.Token);
+                        confirmComPortResult = await dataContext.SetMultidropConnectionAsync(listBox.SelectedItem as COMPortInfo, parentWindow.CancelTokenSource.Token);
                     }
                 }
                 catch (Exception)//Hier hat etwas beim Connecten nicht geklappt

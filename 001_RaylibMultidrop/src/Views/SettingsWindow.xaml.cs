@@ -135,12 +135,12 @@ namespace Raylib.Multidrop.Views
             }
             else if (this.DataContext is Raylib.Multidrop.ViewModels.fieldcalibration.FieldCalibrationAnalog)
             {
-                FieldCalibrationMainAnalog fd = new FieldCalibrationMainAnalog();
-                fd.DataContext = this.DataContext;
+                FieldCalibrationMainAnalog calibrationView = new FieldCalibrationMainAnalog();
+                calibrationView.DataContext = this.DataContext;
                 // Field calibration shows no cancel button.
                 cancelButton.Visibility = Visibility.Collapsed;
                 Title = Strings.MenuItemFieldCalibrationAnalogOutput;
-                settingsContent.Content = fd;
+                settingsContent.Content = calibrationView;
             }
             else if (this.DataContext is ApplicationSettingsViewModel)
             {
@@ -152,18 +152,18 @@ namespace Raylib.Multidrop.Views
                 // Unmatched types are shown as raw content; WPF renders them via a data template
                 // or ToString.
                 settingsContent.Content = dataContext;
-                getViewRequirement();
+                applyViewMinimumSize();
                 return false;
             }
 
-            getViewRequirement();
+            applyViewMinimumSize();
             return true;
         }
 
         /// <summary>
         /// Keeps the window and its host from shrinking below the view's minimum size.
         /// </summary>
-        private void getViewRequirement()
+        private void applyViewMinimumSize()
         {
             if (view != null)
             {
@@ -211,7 +211,7 @@ namespace Raylib.Multidrop.Views
         /// After graph, digital value, video or alarm settings close, polling is restarted if it was
         /// running.
         /// </summary>
-        private void handleClosing()
+        private void restartPollingIfRunning()
         {
             if (_viewModel is GraphPlotViewModel ||
                 _viewModel is DigitalValueViewModel ||
@@ -228,14 +228,14 @@ namespace Raylib.Multidrop.Views
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void cancelButton_Click(object sender, RoutedEventArgs e)
         {
             Close();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            handleClosing();
+            restartPollingIfRunning();
         }
 
         private void Window_LocationChanged(object sender, EventArgs e)

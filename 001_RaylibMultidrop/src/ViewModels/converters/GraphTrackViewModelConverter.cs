@@ -52,8 +52,7 @@ namespace Raylib.Multidrop.ViewModels.converters
 
         internal static GraphTrackViewModelConverter New()
         {
-            var r = new GraphTrackViewModelConverter();
-            return r;
+            return new GraphTrackViewModelConverter();
         }
     }
 }

@@ -110,9 +110,9 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         {
             commandList = com.EstablishedDevice.GetCommandListBoxAndHead(com.EstablishedDevice.GetFirstAvailableHeadId());
             hasDefaultOffsetGain = commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorGain) != null && commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorOffset) != null;
-            // The cast relies on CommandDeclaration converting to bool, which the null checks
-            // elsewhere also use.
-            hasOneColorModeCommands = commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorGainWideband) != null && commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorOffsetWideband) != null && (bool)commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.OneColorTempTopBand);
+            // Relies on CommandDeclaration converting to bool, which the null checks elsewhere
+            // also use.
+            hasOneColorModeCommands = commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorGainWideband) != null && commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.SensorOffsetWideband) != null && commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.OneColorTempTopBand);
             TemperatureCommandDec = commandList.FirstOrDefault(obj => obj.cmd_id == CommandName.Targettemperature || obj.cmd_id == CommandName.TwoColorTemperature);
             if (TemperatureCommandDec)
                 TemperatureCommand = TemperatureCommandDec.cmd_id;
@@ -148,8 +148,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         public void ShowDialog()
         {
             // The window opens only if there is a first page to show.
-            var work = NavTool.Next();
-            if (work != null)
+            var firstPage = NavTool.Next();
+            if (firstPage != null)
             {
                 view.NavigateForwardCommand = ForwardCommand;
                 view.NavigateBackCommand = BrowseBackCommand;
@@ -185,13 +185,12 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         private static CultureInfo ci = CultureInfo.InvariantCulture.Clone() as CultureInfo;
         public override async Task<bool> SetEmissivity(double emissivity, CancellationToken token)
         {
-            int error = 3;
+            int attemptsLeft = 3;
             string res;
-            bool comSuccessful = true;
 
             // Timeouts and replies that do not parse use up one of the three attempts. Any other
             // exception leaves the method.
-            while (!token.IsCancellationRequested && error > 0)
+            while (!token.IsCancellationRequested && attemptsLeft > 0)
             {
                 try
                 {
@@ -200,11 +199,11 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     res = com.Set(CommandName.Emissivity, emissivity.ToString("N3", ci));
                     if (com.Protocol.ExtractResult(ref res, com.GetCommandString(CommandName.Emissivity)))
                         return res.Contains(emissivity.ToString("N3", ci));
-                    error--;
+                    attemptsLeft--;
                 }
                 catch (TimeoutException)
                 {
-                    error--;
+                    attemptsLeft--;
                 }
             }
             return false;
@@ -307,10 +306,10 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         }
         public async override Task<bool> WriteFieldCalibration(double offset, double gain, CancellationToken token)
         {
-            int error = 3;
+            int attemptsLeft = 3;
             string response, response2;
 
-            while (!token.IsCancellationRequested && error > 0)
+            while (!token.IsCancellationRequested && attemptsLeft > 0)
             {
                 try
                 {
@@ -324,11 +323,11 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     if (com.Protocol.ExtractResult(ref response, com.GetCommandString(OffsetCommandDec.cmd_id))
                         && com.Protocol.ExtractResult(ref response2, com.GetCommandString(GainCommandDec.cmd_id)))
                         return true;
-                    error--;
+                    attemptsLeft--;
                 }
                 catch (TimeoutException)
                 {
-                    error--;
+                    attemptsLeft--;
                 }
             }
             return false;
@@ -400,8 +399,8 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         public async override Task<bool> HasFieldCalibrationData(CancellationToken token)
         {
             deviceQuery.token = token;
-            int error = 3;
-            while (!token.IsCancellationRequested && error > 0)
+            int attemptsLeft = 3;
+            while (!token.IsCancellationRequested && attemptsLeft > 0)
             {
                 try
                 {
@@ -413,7 +412,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     // formulas.
                     return deviceQuery.gain != 1.0 || deviceQuery.offset != 0.0;
                 }
-                catch (TimeoutException) { error--; }
+                catch (TimeoutException) { attemptsLeft--; }
             }
             if (token.IsCancellationRequested)
                 return false;
@@ -489,11 +488,11 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                     await Task.Delay(1000, token);
                     failedResponses = 3;//reset counter if previous commands failed but a communication was retrieved successfully again
                 }
-                catch (TimeoutException x)
+                catch (TimeoutException)
                 {
                     failedResponses--;
                 }
-                catch (Exception z)
+                catch (Exception)
                 {
                     // Any other exception, including cancellation of the delay, stops polling
                     // quietly without throwing.

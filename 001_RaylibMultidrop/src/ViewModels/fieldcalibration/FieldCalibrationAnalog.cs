@@ -126,9 +126,9 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             {
                 // The user's configuration is cloned so that Dispose can restore the untouched
                 // original. Only the working copy gets the 1000 ms read timeout.
-                SerialPortConfiguration remember = (connectionConfig as SerialPortConfiguration).DeepClone() as SerialPortConfiguration;
-                remember.ReadTimeOut = 1000;
-                com.UpdateConfiguration(remember);
+                SerialPortConfiguration workingCopy = (connectionConfig as SerialPortConfiguration).DeepClone() as SerialPortConfiguration;
+                workingCopy.ReadTimeOut = 1000;
+                com.UpdateConfiguration(workingCopy);
             }
             pipeline = pipelineProvider;
 
@@ -249,12 +249,12 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             return (OffsetOutOfRange || GainOutOfRange);
         }
 
-        private bool onePoint(double currentbase, double currentset)
+        private bool onePoint(double nominalCurrent, double measuredCurrent)
         {
             // The offset moves by the difference between nominal and measured current. Example:
             // the low point measured 4.3 mA at offset 0 gives an offset of -0.3. Gain is left
             // unchanged.
-            Offset = Offset + (currentbase - currentset);
+            Offset = Offset + (nominalCurrent - measuredCurrent);
 
             return !checkIfGainOrOffesetAreOutOfRange();
         }
@@ -511,12 +511,12 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         {
             return Task.Factory.StartNew( o=>{
 
-                double Gain = com.GetDoubleFromDevice(CommandName.AnalogOutputGain);
-                double Offset = com.GetDoubleFromDevice(CommandName.AnalogOutputOffset);
+                double storedGain = com.GetDoubleFromDevice(CommandName.AnalogOutputGain);
+                double storedOffset = com.GetDoubleFromDevice(CommandName.AnalogOutputOffset);
 
                 // Default calibration is gain 1 and offset 0. Any other value counts as existing
                 // field calibration. This is an exact floating-point comparison.
-                return Gain != 1.0 || Offset != 0.0;
+                return storedGain != 1.0 || storedOffset != 0.0;
             }, new TaskMeta { token = token }, token);
         }
 
@@ -533,7 +533,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             sensorToGraphConfig.DeviceIdentification = com.CommunicationConfiguration.Name;
             SessionFactory.This.TranslateTrackConfigurationForPolling(sensorToGraphConfig.TrackConfigurations, com, com.EstablishedDevice, session);
             UserOperation operation = new UserOperation() { OpType = UserOperation.ExclusiveOperations.POLL };
-            PollTask task = SessionFactory.This.CreateTaskObject(session.Commands, (ICommunication)com, operation, SendOrPostCallback, new AsciiProtocol());
+            PollTask task = SessionFactory.This.CreateTaskObject(session.Commands, com, operation, SendOrPostCallback, new AsciiProtocol());
             task.DataStore = session.DataStore;
             session.Task = task;
 

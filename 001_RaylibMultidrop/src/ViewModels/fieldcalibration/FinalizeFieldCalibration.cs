@@ -266,7 +266,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
         }
         private async void doWriteFieldCalibration(object p1, object p2)
         {
-            bool ret;
+            bool writeSucceeded;
             try
             {
                 // Keeps the write command disabled while the write runs, so a second write cannot
@@ -274,12 +274,12 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                 UILocked = true;
                 using (new tools.WaitCursor())
                 {
-                    ret = await iface.WriteFieldCalibration(Offset, Gain, token);
+                    writeSucceeded = await iface.WriteFieldCalibration(Offset, Gain, token);
                     // A failed write leaves WriteSuccess false, which keeps forward navigation
                     // blocked.
-                    WriteSuccess = ret;
+                    WriteSuccess = writeSucceeded;
 
-                    if (ret == false) { return; }
+                    if (writeSucceeded == false) { return; }
                 }
             }
             catch (Exception ex)

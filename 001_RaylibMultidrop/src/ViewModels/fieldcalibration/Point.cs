@@ -313,20 +313,20 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
                         }
                         this.keepAliveTask = null;
                     }
-                    var ret =  await fieldCalibration.SetEmissivity(Emissivity, token);
+                    var emissivitySet =  await fieldCalibration.SetEmissivity(Emissivity, token);
 
                     // A failed emissivity write ends the apply without measuring. The finally
                     // block still unlocks the UI and restarts polling.
-                    if (ret == false) { return; }
+                    if (emissivitySet == false) { return; }
 
-                    double data = await fieldCalibration.GetAverage(token, this, SampleCount);
+                    double average = await fieldCalibration.GetAverage(token, this, SampleCount);
 
                     // An average of 0 or NaN counts as a failed measurement. Done stays false, so
                     // the point cannot be confirmed.
-                    if (data == 0 || double.IsNaN(data)) {
+                    if (average == 0 || double.IsNaN(average)) {
                         return;
                     }
-                    MeasuredAverage = data;
+                    MeasuredAverage = average;
 
                     fieldCalibration.SetPointData(point, Emissivity, MeasuredAverage, TargetTemp);
 
@@ -462,7 +462,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             {
                 // Cancellation surfaces here as an AggregateException. Whatever the check returns
                 // is not acted on, so leaving never fails because of the poll task.
-                var exception = tools.ExceptionHandling.CheckForTaskCanceledException(ex);
+                tools.ExceptionHandling.CheckForTaskCanceledException(ex);
             }
 
             this.keepAliveTask = null;

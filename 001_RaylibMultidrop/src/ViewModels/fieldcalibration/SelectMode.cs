@@ -22,16 +22,16 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
 		FieldCalibrationBase iface;
 
 
-        bool _calibrationNeeded = false;
+        bool _resetNeeded = false;
         public bool ResetNeeded
         {
             get
             {
-                return _calibrationNeeded;
+                return _resetNeeded;
             }
             set
             {
-                _calibrationNeeded = value;
+                _resetNeeded = value;
                 TriggerPropertyChanged(GetPropertyName<bool>(() => ResetNeeded));
             }
         }
@@ -125,7 +125,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
             try
             {
                 UILocked = true;
-                using (var wc = new WaitCursor())
+                using (new WaitCursor())
                 {
                     // Leave and Dispose cancel this source and doReset reuses its token, so Enter
                     // must run before either of them.
@@ -210,10 +210,10 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
 
             // Entry 0 is kept and every later page is replaced, so choosing again after going back
             // rebuilds the sequence instead of appending to it.
-            var store = iface.NavTool[0];
+            var firstPage = iface.NavTool[0];
 
             iface.NavTool.Clear();
-            iface.NavTool.Add(store);
+            iface.NavTool.Add(firstPage);
             iface.NavTool.Add(new Point(1, 1, iface));
             iface.NavTool.Add(new FinalizeFieldCalibration(iface, CalibrationMode.ONE_POINT));
             iface.NavTool.Add(getValidationViewModel());
@@ -249,9 +249,7 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
 
             // This page is passed as pipeline provider, so readings taken during validation go
             // through the pipeline without temperature compensation.
-            var viewmodel = new Validation(iface, cfg, this);
-
-            return viewmodel;
+            return new Validation(iface, cfg, this);
         }
 
         private bool canDoOnePointSelected(object p1)
@@ -288,10 +286,10 @@ namespace Raylib.Multidrop.ViewModels.fieldcalibration
 
             // Entry 0 is kept and every later page is replaced, so choosing again after going back
             // rebuilds the sequence instead of appending to it.
-            var store = iface.NavTool[0];
+            var firstPage = iface.NavTool[0];
 
             iface.NavTool.Clear();
-            iface.NavTool.Add(store);
+            iface.NavTool.Add(firstPage);
 
             var points = new List<Point>
             {

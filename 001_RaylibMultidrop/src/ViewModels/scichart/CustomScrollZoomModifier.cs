@@ -44,8 +44,7 @@ namespace Raylib.Multidrop.ViewModels.scichart
         public bool IsPointWithinBounds(Point point, IHitTestable element)
         {
             Point relativePos = ParentSurface.RootGrid.TranslatePoint(point, element);
-            var isMouseWithinXAxis = relativePos.X <= ((FrameworkElement)(element as FrameworkElement)).ActualWidth && relativePos.X >= 0 && relativePos.Y <= ((FrameworkElement)(element as FrameworkElement)).ActualHeight && relativePos.Y >= 0;
-            return isMouseWithinXAxis;
+            return relativePos.X <= (element as FrameworkElement).ActualWidth && relativePos.X >= 0 && relativePos.Y <= (element as FrameworkElement).ActualHeight && relativePos.Y >= 0;
         }
 
     }
