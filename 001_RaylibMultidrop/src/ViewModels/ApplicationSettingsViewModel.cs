@@ -279,8 +279,7 @@ namespace Raylib.Multidrop.ViewModels
                 var result = dialog.ShowDialog();
                 if (result == CommonFileDialogResult.Ok)
                 {
-                    var path = Directory.Exists(dialog.FileName) ? dialog.FileName : Path.GetDirectoryName(dialog.FileName);
-                    DefaultDataPath = path;
+                    DefaultDataPath = Directory.Exists(dialog.FileName) ? dialog.FileName : Path.GetDirectoryName(dialog.FileName);
                 }
             }
         }

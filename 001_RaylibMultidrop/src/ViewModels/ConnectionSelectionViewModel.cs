@@ -36,7 +36,7 @@ namespace Raylib.Multidrop.ViewModels
 
         #region DeviceConfigurations
 
-        CollectionViewSource _deviceConfiguration;
+        CollectionViewSource _deviceConfigurationsSource;
         ICollectionView _deviceConfigurations;
 
         public ICollectionView DeviceConfigurations
@@ -86,17 +86,17 @@ namespace Raylib.Multidrop.ViewModels
 
         private void populateDeviceConfigs(ObservableCollection<IConnectionConfiguration> connections)
         {
-            if (_deviceConfiguration == null)
+            if (_deviceConfigurationsSource == null)
             {
-                _deviceConfiguration = new CollectionViewSource();
+                _deviceConfigurationsSource = new CollectionViewSource();
             }
             
             // The view follows the observable collection, so added or removed connections appear
             // without rebuilding.
-            _deviceConfiguration.Source = connections;
+            _deviceConfigurationsSource.Source = connections;
 
             //Note, below must be used to set the collectionview
-            DeviceConfigurations = _deviceConfiguration.View;
+            DeviceConfigurations = _deviceConfigurationsSource.View;
         }
 
         public override void Dispose()

@@ -23,11 +23,10 @@ namespace Raylib.Multidrop.ViewModels
 			ContentId = DevicesViewContentID;
 			// An empty bitmap is set as the icon for this panel.
 			IconSource = new BitmapImage();
-			DataModel dataModel = DataModel.S;
 			// The adapter wraps the shared data model's connection list, so devices added or
 			// removed there appear here without reloading.
 			DeviceViewModels = new ObvervableViewAdapterCollection<ObservableCollection<IConnectionConfiguration>, DeviceEntryViewModel, IConnectionConfiguration>(
-				dataModel.ConnectionConfigurations
+				DataModel.S.ConnectionConfigurations
 				);
 			// Both properties refer to the same adapter instance, so bindings to either see
 			// identical entries.

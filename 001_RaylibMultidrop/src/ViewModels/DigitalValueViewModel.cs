@@ -183,10 +183,10 @@ namespace Raylib.Multidrop.ViewModels
         public string FinishButtonText { get; set; }
 
         /// <summary>
-        /// getFirstSensorConfig runs before the base constructor. It can add an empty sensor entry
+        /// getFirstTrackConfig runs before the base constructor. It can add an empty sensor entry
         /// and track to the passed configuration, so index 0 is valid from here on.
         /// </summary>
-        public DigitalValueViewModel (DigitalValueConfig configuration) : base(getFirstSensorConfig(configuration), (IDeviceNameConfiguration)configuration[0]) {
+        public DigitalValueViewModel (DigitalValueConfig configuration) : base(getFirstTrackConfig(configuration), configuration[0]) {
             FinishButtonText = Properties.Strings.FinishButton;
             this.Title = configuration.Title;
             this.ContentId = Guid.NewGuid().ToString("N");
@@ -322,7 +322,7 @@ namespace Raylib.Multidrop.ViewModels
         /// Static because it runs inside the base constructor call. It ensures one sensor entry
         /// with one track exists and returns that track.
         /// </summary>
-        private static GraphTrackConfig getFirstSensorConfig(DigitalValueConfig configuration) {
+        private static GraphTrackConfig getFirstTrackConfig(DigitalValueConfig configuration) {
             if (configuration.Count == 0) {
                 configuration.Add(new SensorToGraphConfiguration());
             }
@@ -345,10 +345,10 @@ namespace Raylib.Multidrop.ViewModels
             // parser stays as it is.
             if (DataModel.S.DataSessions.Count > 0 && _configuration.Count > 0 && _configuration[0].TrackConfigurations.Count > 0) {
                 var firstConfiguration = _configuration[0];
-                var ds = from o in DataModel.S.DataSessions
+                var matchingSessions = from o in DataModel.S.DataSessions
                          where o.PhysicalInterfaceKey.Equals(DataModel.S.GetPhysicalInterfaceKeyFromDevice(firstConfiguration.DeviceIdentification))
                          select o;
-                foreach (DataSession<CommunicationData> session in ds) {
+                foreach (DataSession<CommunicationData> session in matchingSessions) {
                     TrackSearch ts = new TrackSearch();
                     foreach (GraphTrackConfig gtc in firstConfiguration.TrackConfigurations) {
                         // A session only qualifies if the track is active in it and a declaration

@@ -54,7 +54,7 @@ namespace Raylib.Multidrop.ViewModels
                 if (_FiberCode.Equals(value) == false)
                 {
                     _FiberCode = value;
-                    this.TriggerPropertyChanged(GetPropertyName<string>((Expression<Func<string>>)(() => FiberCode)));
+                    this.TriggerPropertyChanged(GetPropertyName(() => FiberCode));
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace Raylib.Multidrop.ViewModels
                 if (_Instruction.Equals(value) == false)
                 {
                     _Instruction = value;
-                    this.TriggerPropertyChanged(GetPropertyName<string>((Expression<Func<string>>)(() => Instruction)));
+                    this.TriggerPropertyChanged(GetPropertyName(() => Instruction));
                 }
             }
         }
@@ -80,7 +80,7 @@ namespace Raylib.Multidrop.ViewModels
                 if (_ActualFiberTransmissionTop.Equals(value) == false)
                 {
                     _ActualFiberTransmissionTop = value;
-                    this.TriggerPropertyChanged(GetPropertyName<string>((Expression<Func<string>>)(() => ActualFiberTransmissionTop)));
+                    this.TriggerPropertyChanged(GetPropertyName(() => ActualFiberTransmissionTop));
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace Raylib.Multidrop.ViewModels
                 if (_ActualFiberTransmissionBottom.Equals(value) == false)
                 {
                     _ActualFiberTransmissionBottom = value;
-                    this.TriggerPropertyChanged(GetPropertyName<string>((Expression<Func<string>>)(() => ActualFiberTransmissionBottom)));
+                    this.TriggerPropertyChanged(GetPropertyName(() => ActualFiberTransmissionBottom));
                 }
             }
         }
@@ -114,9 +114,9 @@ namespace Raylib.Multidrop.ViewModels
             private set { }
         }
 
-        private void doTransfer(object p1)
+        private void doTransfer(object mode)
         {
-            switch (p1 as string)
+            switch (mode as string)
             {
                 case "new":
                     setNewTransmissions();
@@ -242,9 +242,9 @@ namespace Raylib.Multidrop.ViewModels
             }
         }
 
-        private bool canDoTransfer(object p1)
+        private bool canDoTransfer(object mode)
         {
-            switch (p1 as string)
+            switch (mode as string)
             {
                 case "new":
                     // "new" is enabled only once the fiber code parses.

@@ -16,7 +16,7 @@ namespace Raylib.Multidrop.ViewModels
 
 		public System.ComponentModel.ICollectionView TrackConfigs { get; set; }
 
-		CollectionViewSource _deviceConfiguration;
+		CollectionViewSource _deviceConfigurationsSource;
 		ICollectionView _deviceConfigurations;
 		public ICollectionView DeviceConfigurations
 		{
@@ -69,7 +69,7 @@ namespace Raylib.Multidrop.ViewModels
 			IconSource = icon;
 
 			// register for property change handling
-			Workspace.S.PropertyChanged += This_PropertyChanged;
+			Workspace.S.PropertyChanged += Workspace_PropertyChanged;
 
 			// Init ui and data
 			populateTrackConfigs();
@@ -84,10 +84,10 @@ namespace Raylib.Multidrop.ViewModels
 		/// </summary>
 		~GraphPlotControlsViewModel()
 		{
-			Workspace.S.PropertyChanged -= This_PropertyChanged;
+			Workspace.S.PropertyChanged -= Workspace_PropertyChanged;
 		}
 
-		private void This_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+		private void Workspace_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
 			// Both views are rebuilt when the set of sensor graph configurations on the workspace
 			// changes.
@@ -107,14 +107,14 @@ namespace Raylib.Multidrop.ViewModels
 		/// </summary>
 		private void populateDeviceConfigs()
 		{
-			if (_deviceConfiguration == null)
+			if (_deviceConfigurationsSource == null)
 			{
-				_deviceConfiguration = new CollectionViewSource();
+				_deviceConfigurationsSource = new CollectionViewSource();
 			}
 			// The view source is reused and only its Source swapped; reassigning the View raises
 			// DeviceConfigurations changes only when the view object differs.
-			_deviceConfiguration.Source = Workspace.S.CurrentSensorToGraphConfigs;
-			DeviceConfigurations = _deviceConfiguration.View;
+			_deviceConfigurationsSource.Source = Workspace.S.CurrentSensorToGraphConfigs;
+			DeviceConfigurations = _deviceConfigurationsSource.View;
 		}
 
 		private void populateTrackConfigs()

@@ -151,12 +151,11 @@ namespace Raylib.Multidrop.ViewModels
             /// </summary>
             public override bool Equals(object obj)
             {
-                var result = false;
                 if (obj is BaseRenderableSeriesViewModel)
                     return LS == (obj as BaseRenderableSeriesViewModel);
                 if (obj is TrackSearch)
                     return Ident == (obj as TrackSearch);
-                if (!base.Equals(obj)) return result;
+                if (!base.Equals(obj)) return false;
 
                 return true;
             }
@@ -438,10 +437,8 @@ namespace Raylib.Multidrop.ViewModels
                     if (item.IsActive)
                     {
                         // create line series
-                        var commandDeclaration = item.CommandName;
                         search = new TrackSearch();
-                        var result = search.IsTrackActive(DataModel.S.DataSessions, value.DeviceIdentification, item);
-                        if (result)
+                        if (search.IsTrackActive(DataModel.S.DataSessions, value.DeviceIdentification, item))
                         {
                             Workspace.S.GetEstablishedDevice(value.DeviceIdentification);
 
@@ -651,16 +648,16 @@ namespace Raylib.Multidrop.ViewModels
         {
             // Unsubscribing first means repeated start or restart events never attach the tick
             // handler twice.
-            Workspace.S.UpdateGraphViewTick -= _plotModelUpdateTimer_Tick;
-            Workspace.S.UpdateGraphViewTick += _plotModelUpdateTimer_Tick;
+            Workspace.S.UpdateGraphViewTick -= Workspace_UpdateGraphViewTick;
+            Workspace.S.UpdateGraphViewTick += Workspace_UpdateGraphViewTick;
         }
 
         private void stopGraphPlotPanUpdateTimer()
         {
-            Workspace.S.UpdateGraphViewTick -= _plotModelUpdateTimer_Tick;
+            Workspace.S.UpdateGraphViewTick -= Workspace_UpdateGraphViewTick;
         }
 
-        private void _plotModelUpdateTimer_Tick(object sender, EventArgs e)
+        private void Workspace_UpdateGraphViewTick(object sender, EventArgs e)
         {
             panToCurrentTime();
         }
@@ -710,9 +707,9 @@ namespace Raylib.Multidrop.ViewModels
             // The window ends at the current time and starts one stored width earlier; with a ten
             // second width at 12:00:10 it shows 12:00:00 to 12:00:10, and both ends are then
             // shifted by UserOffset.
-            DateTime timespanValueForTimeFrame = new DateTime(currentTime.Ticks - this.currentVisibleRangeXInTicks);
+            DateTime windowStart = new DateTime(currentTime.Ticks - this.currentVisibleRangeXInTicks);
 
-            xDateTimeAxis.VisibleRange = new DateRange(timespanValueForTimeFrame.AddTicks(UserOffset), currentTime.AddTicks(UserOffset));
+            xDateTimeAxis.VisibleRange = new DateRange(windowStart.AddTicks(UserOffset), currentTime.AddTicks(UserOffset));
         }
 
         #endregion

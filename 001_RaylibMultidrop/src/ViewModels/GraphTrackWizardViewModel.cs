@@ -227,7 +227,7 @@ namespace Raylib.Multidrop.ViewModels
         /// </summary>
         private static uint[] ColorValues =
         {
-            #region Exceed Colors
+            #region Xceed Colors
 	            0x00ff00ff,0x0000ffff,0x00000000,0x00800000,0x00008000,0x00000080,0x00808000,
 	            0x00800080,0x00008080,0x00808080,0x00c00000,0x0000c000,0x000000c0,0x00c0c000,
 	            0x00c000c0,0x0000c0c0,0x00a00000,0x0000a000,0x000000a0,0x00a0a000,0x00a000a0,
@@ -236,21 +236,18 @@ namespace Raylib.Multidrop.ViewModels
             #endregion
         };
 
-        private byte getB(uint colorValues)
+        private byte getB(uint colorValue)
         {
-            byte b = (byte)(colorValues & 0x000000FF);
-            return b;
+            return (byte)(colorValue & 0x000000FF);
         }
-        private byte getR(uint colorValues)
+        private byte getR(uint colorValue)
         {
             // Keeps bits 16 to 23. For example, 0x00800000 gives 0x80.
-            byte b = (byte)((colorValues & 0x00FF0000) >> 16);
-            return b;
+            return (byte)((colorValue & 0x00FF0000) >> 16);
         }
-        private byte getG(uint colorValues)
+        private byte getG(uint colorValue)
         {
-            byte b = (byte)((colorValues & 0x0000FF00) >> 8);
-            return b;
+            return (byte)((colorValue & 0x0000FF00) >> 8);
         }
 
         public override void Dispose()

@@ -27,25 +27,24 @@ namespace Raylib.Multidrop.ViewModels
         
         public bool BeforeInsertDocument(LayoutRoot layout, LayoutDocument anchorableToShow, ILayoutContainer destinationContainer)
         {
-            bool execute = false;
+            bool groupsReady = false;
             vertical.Orientation = Orientation.Vertical;
             horizontal.Orientation = Orientation.Horizontal;
             
-            LayoutPanel mypanel = null;
-            mypanel = layout.RootPanel;
+            LayoutPanel panel = layout.RootPanel;
             // Walks down the first child of each nested LayoutPanel until it finds document groups
             // or panes, and returns false when a panel has no children, or its first child is no
             // panel, so AvalonDock falls back to its own placement.
-            while (!execute)
+            while (!groupsReady)
             {
-                int docPaneCount = mypanel.Children.Count(o => o is LayoutDocumentPane);
-                int docPaneGrpCount = mypanel.Children.Count(o => o is LayoutDocumentPaneGroup);
+                int docPaneCount = panel.Children.Count(o => o is LayoutDocumentPane);
+                int docPaneGrpCount = panel.Children.Count(o => o is LayoutDocumentPaneGroup);
                 if (docPaneGrpCount > 0)
                 {
-                    bool bvertical = false;
-                    bool bhorizontal = false;
+                    bool hasVerticalGroup = false;
+                    bool hasHorizontalGroup = false;
                     
-                    foreach (var item in mypanel.Children)
+                    foreach (var item in panel.Children)
                     {
                         if(item as LayoutDocumentPaneGroup != null)
                         {
@@ -54,58 +53,58 @@ namespace Raylib.Multidrop.ViewModels
                                 // Adopts the groups already in the layout, so later inserts reuse
                                 // them instead of the fresh instances created with this object.
                                 vertical = item as LayoutDocumentPaneGroup;
-                                bvertical = true;
+                                hasVerticalGroup = true;
                             }
                             else if ((item as LayoutDocumentPaneGroup).Orientation == Orientation.Horizontal)
                             {
                                 horizontal = item as LayoutDocumentPaneGroup;
-                                bhorizontal = true;
+                                hasHorizontalGroup = true;
                             }
                         }
-                        if (bvertical)
+                        if (hasVerticalGroup)
                         {
-                            if (bhorizontal)
+                            if (hasHorizontalGroup)
                             {
                                 break;
                             }
                         }
 
                     }
-                    if (!bvertical)
+                    if (!hasVerticalGroup)
                     {
                         // The vertical group goes first and the horizontal group last, which fixes
                         // the order of the two groups on screen.
-                        mypanel.Children.Insert(0, vertical);
+                        panel.Children.Insert(0, vertical);
                     }
-                    if (!bhorizontal)
+                    if (!hasHorizontalGroup)
                     {
-                        mypanel.Children.Add(horizontal);
+                        panel.Children.Add(horizontal);
                     }
-                    execute = true;
+                    groupsReady = true;
                 }
                 else if (docPaneCount > 0)
                 {
                     // Always reads index 0 and steps i back after each move, so a loose document
                     // pane at the front is moved into the horizontal group and the loop scans
                     // again.
-                    for (int i = 0; i < mypanel.Children.Count; i++)
+                    for (int i = 0; i < panel.Children.Count; i++)
                     {
-                        if(mypanel.Children[0] as LayoutDocumentPane != null)
+                        if(panel.Children[0] as LayoutDocumentPane != null)
                         {
-                            horizontal.Children.Add(mypanel.Children[0] as LayoutDocumentPane);
+                            horizontal.Children.Add(panel.Children[0] as LayoutDocumentPane);
                             i--;
                         }
                     }
                     // The loop has no exit on this path, so the next pass sees the groups just
                     // added and takes the first branch.
-                    mypanel.Children.Add(horizontal);
-                    mypanel.Children.Add(vertical);
+                    panel.Children.Add(horizontal);
+                    panel.Children.Add(vertical);
                 }
-                else if (mypanel.Children.Count > 0)
+                else if (panel.Children.Count > 0)
                 {
-                    if(mypanel.Children[0] as LayoutPanel != null)
+                    if(panel.Children[0] as LayoutPanel != null)
                     {
-                        mypanel = mypanel.Children[0] as LayoutPanel;
+                        panel = panel.Children[0] as LayoutPanel;
                     }
                     else
                     {
@@ -149,10 +148,10 @@ namespace Raylib.Multidrop.ViewModels
             return true;
         }
 
-        private LayoutDocumentPane checkPaneCountAndReturnTargetPane(LayoutDocumentPaneGroup target, int p1, int p2)
+        private LayoutDocumentPane checkPaneCountAndReturnTargetPane(LayoutDocumentPaneGroup target, int paneCount, int paneIndex)
         {
-            // A group with fewer than two panes gets more; then the pane at index p2 is returned. p1 is
-            // not read.
+            // A group with fewer than two panes gets more; then the pane at index paneIndex is
+            // returned. paneCount is not read.
             int docPaneCountInTargetGrp = target.Children.Count(o => o is LayoutDocumentPane);
             while (true)
             {
@@ -167,15 +166,15 @@ namespace Raylib.Multidrop.ViewModels
                         break;
                     case 2:
                         // With the count at 2 the index goes straight into the group's children,
-                        // so p2 must be 0 or 1.
-                        return target.Children[p2] as LayoutDocumentPane;
+                        // so paneIndex must be 0 or 1.
+                        return target.Children[paneIndex] as LayoutDocumentPane;
                     default:
                         docPaneCountInTargetGrp = 0;
                         foreach (var item in target.Children)
                         {
                             if(item as LayoutDocumentPane != null)
                             {
-                                if(docPaneCountInTargetGrp++ == p2)
+                                if(docPaneCountInTargetGrp++ == paneIndex)
                                 return item as LayoutDocumentPane;
                             }
                         }

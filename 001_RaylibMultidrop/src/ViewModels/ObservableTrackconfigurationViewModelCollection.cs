@@ -36,9 +36,9 @@ namespace Raylib.Multidrop.ViewModels
                 case NotifyCollectionChangedAction.Add:
                     foreach (var item in e.NewItems)
                     {
-                        TrackConfigurationViewModel tmp = new TrackConfigurationViewModel(item as Raylib.Multidrop.model.GraphTrackConfig, config);
-                        tmp.CommandFilter = new viewdatafilters.DigitalViewCommandFilter(tmp);
-                        this.Add(tmp);
+                        TrackConfigurationViewModel trackViewModel = new TrackConfigurationViewModel(item as Raylib.Multidrop.model.GraphTrackConfig, config);
+                        trackViewModel.CommandFilter = new viewdatafilters.DigitalViewCommandFilter(trackViewModel);
+                        this.Add(trackViewModel);
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
@@ -54,9 +54,9 @@ namespace Raylib.Multidrop.ViewModels
                     this.Clear();
                     foreach (var item in linkage)
                     {
-                        TrackConfigurationViewModel tmp = new TrackConfigurationViewModel(item, config);
-                        tmp.CommandFilter = new viewdatafilters.DigitalViewCommandFilter(tmp);
-                        this.Add(tmp);
+                        TrackConfigurationViewModel trackViewModel = new TrackConfigurationViewModel(item, config);
+                        trackViewModel.CommandFilter = new viewdatafilters.DigitalViewCommandFilter(trackViewModel);
+                        this.Add(trackViewModel);
                     }
                     break;
             }

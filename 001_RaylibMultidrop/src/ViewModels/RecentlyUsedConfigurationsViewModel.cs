@@ -29,12 +29,12 @@ namespace Raylib.Multidrop.ViewModels
             DirectoryInfo d = new DirectoryInfo(path);
 
             Configurations = new List<FileInfo>();
-            // Only the top level is searched, despite the name, and only for files ending in the
+            // Only the top level is searched, and only for files ending in the
             // data-model extension.
-            FullDirList(d, "*" + Workspace.dataModelTypeAppendix);
+            AddConfigurationFiles(d, "*" + Workspace.dataModelTypeAppendix);
         }
 
-        private void FullDirList(DirectoryInfo dir, string searchPattern)
+        private void AddConfigurationFiles(DirectoryInfo dir, string searchPattern)
         {
             try
             {

@@ -23,7 +23,7 @@ namespace Raylib.Multidrop.ViewModels {
                 base.NewValue = value;
             }
         }
-        public StatusValueViewModel(CommunicationData communicationData, Unit valueUnit) : base(communicationData, (IParameterWrite)null, valueUnit) {
+        public StatusValueViewModel(CommunicationData communicationData, Unit valueUnit) : base(communicationData, null, valueUnit) {
 
             Presets = getDefaults(communicationData.CommandDeclaration);
             Value = Value;
@@ -45,8 +45,7 @@ namespace Raylib.Multidrop.ViewModels {
             if (defaults != null) {
                 return defaults;
             }
-            defaults = getDefaultsFloat(cmdDec);
-            return defaults;
+            return getDefaultsFloat(cmdDec);
         }
 
         /// <summary>
