@@ -457,7 +457,7 @@ namespace Raylib.Multidrop.ViewModels
             // The default name goes through setDeviceName, so an existing device with the same
             // name yields a numbered variant instead of an exception from the constructor.
             setDeviceName(Properties.Strings.UnNamed);
-            this._currentMultidropDevice = new KeyValuePair<int, ExtendedEstablishedDevice>(); ;
+            this._currentMultidropDevice = new KeyValuePair<int, ExtendedEstablishedDevice>();
         }
 
         public object GetWizardData()
@@ -550,7 +550,7 @@ namespace Raylib.Multidrop.ViewModels
             return result;
         }
 
-        internal async Task<bool> SetComPortConnectionAsync(COMPortInfo cOMPortInfo, CancellationToken cancellationToken)
+        internal async Task<bool> SetComPortConnectionAsync(COMPortInfo comPortInfo, CancellationToken cancellationToken)
         {
             this.MultidropEnabled = false;
             this._deviceIdentificationSuccessful = false;
@@ -560,17 +560,17 @@ namespace Raylib.Multidrop.ViewModels
                 serialConfiguration = HartPortConfiguration.DefaultConfiguration();
 
             serialConfiguration.BaudRateAutodetect = true;
-            serialConfiguration.PortName = cOMPortInfo.Name;
+            serialConfiguration.PortName = comPortInfo.Name;
             serialConfiguration.PollPause = 100;
-            string infoText = string.Empty, oldDisplayedInformationString = string.Empty, deviceName = string.Empty;
+            string infoText = string.Empty, deviceName = string.Empty;
 
             await Task.Factory.StartNew(() =>
             {
                 using (AutoDetectBaudRate detectBaudRate =
                     new AutoDetectBaudRate(SessionFactory.This.FabCommunication(serialConfiguration) as SerialPortCommunicationImp, 75))
                 {
-                    EstablishedDevice communication = new EstablishedDevice();
-                    var result = communication.EstablishConnection(detectBaudRate);
+                    EstablishedDevice device = new EstablishedDevice();
+                    var result = device.EstablishConnection(detectBaudRate);
                     // The wait is bounded, and cancellation is checked before the result is read,
                     // so a cancelled scan leaves the properties untouched.
                     result.Wait(3333);
@@ -579,24 +579,24 @@ namespace Raylib.Multidrop.ViewModels
                     if (result.Result == true)
                     {
                         StringBuilder infoTextSb = new StringBuilder();
-                        infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_DeviceName, communication.BoxID);
+                        infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_DeviceName, device.BoxID);
                         infoTextSb.Append(" - ");
-                        infoTextSb.AppendFormat("{0}", communication.BoxSerialnumber);
+                        infoTextSb.AppendFormat("{0}", device.BoxSerialnumber);
                         infoTextSb.Append(" - ");
-                        infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_Firmware, communication.BoxFirmware);
+                        infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_Firmware, device.BoxFirmware);
                         infoTextSb.Append(" - ");
                         infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_Baudrate, serialConfiguration.BaudRate);
                         infoTextSb.AppendLine();
 
-                        getHeadInformationString(communication, infoTextSb);
+                        appendHeadInformation(device, infoTextSb);
                         infoText = infoTextSb.ToString();
-                        deviceName = communication.BoxID;
+                        deviceName = device.BoxID;
                         // These are set from the worker thread, with the values the detector
                         // actually settled on rather than the defaults above.
                         this.SelectedBaudRate = detectBaudRate.Config.BaudRate;
                         this.SelectedComPort = detectBaudRate.Config.PortName;
-                        this.PollInterval = communication.PollInterval;
-                        this.PollPause = communication.PollPause;
+                        this.PollInterval = device.PollInterval;
+                        this.PollPause = device.PollPause;
                         this._deviceIdentificationSuccessful = true;
                     }
                 }
@@ -628,7 +628,7 @@ namespace Raylib.Multidrop.ViewModels
             this.MultidropDevices.Clear();
         }
 
-        internal async Task<bool> SetMultidropConnectionAsync(COMPortInfo cOMPortInfo, CancellationToken cancellationToken)
+        internal async Task<bool> SetMultidropConnectionAsync(COMPortInfo comPortInfo, CancellationToken cancellationToken)
         {
             this.MultidropEnabled = true;
             this._deviceIdentificationSuccessful = false;
@@ -638,7 +638,7 @@ namespace Raylib.Multidrop.ViewModels
 
             SerialPortConfiguration serialConfiguration = SerialPortConfiguration.DefaultConfiguration();
             serialConfiguration.BaudRateAutodetect = true;
-            serialConfiguration.PortName = cOMPortInfo.Name;
+            serialConfiguration.PortName = comPortInfo.Name;
             serialConfiguration.PollPause = 25;
             string infoText = string.Empty, oldDisplayedInformationString = string.Empty, deviceName = string.Empty;
 
@@ -647,25 +647,25 @@ namespace Raylib.Multidrop.ViewModels
                 // Detection searches bus addresses 1 to 32 for the first device that answers.
                 using (MultidropDetectBaudRate mdBaudRateDetect = new MultidropDetectBaudRate(SessionFactory.This.FabCommunication(serialConfiguration) as SerialPortCommunicationImp, 75, new AsciiProtocol(), 1, 32, cancellationToken))
                 {
-                    ExtendedEstablishedDevice communication = new ExtendedEstablishedDevice();
-                    var result = communication.EstablishConnection(mdBaudRateDetect, EstablishedDevice.StateControl.MORE_DEVICE_PARAMETERS);
+                    ExtendedEstablishedDevice device = new ExtendedEstablishedDevice();
+                    var result = device.EstablishConnection(mdBaudRateDetect, EstablishedDevice.StateControl.MORE_DEVICE_PARAMETERS);
                     result.Wait(5000);
                     if (cancellationToken.IsCancellationRequested)
                         return;
 
                     if (result.Result == true)
                     {
-                        infoText += formatMultidropConnectionInformation(mdBaudRateDetect.Config, communication);
+                        infoText += formatMultidropConnectionInformation(mdBaudRateDetect.Config, device);
                         this.SelectedBaudRate = mdBaudRateDetect.Config.BaudRate;
                         this.SelectedComPort = mdBaudRateDetect.Config.PortName;
                         this.MultidropEnabled = true;
                         this.MultidropAddress = mdBaudRateDetect.MultidropAddress;
-                        this.PollInterval = communication.PollInterval;
-                        this.PollPause = communication.PollPause;
+                        this.PollInterval = device.PollInterval;
+                        this.PollPause = device.PollPause;
                         this._deviceIdentificationSuccessful = true;
-                        communication.Name = communication.BoxID + " " + Properties.Strings.ConnectionWizard_Multidrop + ":" + mdBaudRateDetect.MultidropAddress;
-                        deviceName = communication.Name;
-                        this.MultidropDevices.Add(new KeyValuePair<int, ExtendedEstablishedDevice>(mdBaudRateDetect.Config.MultidropAddress, communication));
+                        device.Name = device.BoxID + " " + Properties.Strings.ConnectionWizard_Multidrop + ":" + mdBaudRateDetect.MultidropAddress;
+                        deviceName = device.Name;
+                        this.MultidropDevices.Add(new KeyValuePair<int, ExtendedEstablishedDevice>(mdBaudRateDetect.Config.MultidropAddress, device));
                     }
 
                     oldDisplayedInformationString = this.DeviceSelectionResult;
@@ -674,7 +674,7 @@ namespace Raylib.Multidrop.ViewModels
                         // The first device found becomes the current one, and later ones are
                         // probed from the address after it.
                         _currentMultidropDevice = this.MultidropDevices[0];
-                        AsciiProtocol p = new AsciiProtocol();
+                        AsciiProtocol probeProtocol = new AsciiProtocol();
 
                         // The loop walks up to address 32 inclusive; when the first device is at
                         // address 5, the first progress line shows 32 - 6 = 26 remaining.
@@ -689,7 +689,7 @@ namespace Raylib.Multidrop.ViewModels
 
                             (mdBaudRateDetect.CommunicationConfiguration as IMultidrop).MultidropEnabled = true;
                             (mdBaudRateDetect.CommunicationConfiguration as IMultidrop).MultidropAddress = multidropAddress;
-                            p.MultidropAddress = multidropAddress;
+                            probeProtocol.MultidropAddress = multidropAddress;
 
                             //flush the serial buffer to ensure that a new command is send
                             IConnectionConfiguration clone = mdBaudRateDetect.Config.DeepClone() as IConnectionConfiguration;
@@ -697,11 +697,11 @@ namespace Raylib.Multidrop.ViewModels
                             {
                                 mdBaudRateDetect.Config.ReadTimeOut = 1;
                                 mdBaudRateDetect.UpdateConfiguration(mdBaudRateDetect.Config);
-                                string smth = mdBaudRateDetect.ReadLine();
-                                while (smth != null || smth.Length > 0)
+                                string pendingLine = mdBaudRateDetect.ReadLine();
+                                while (pendingLine != null || pendingLine.Length > 0)
                                 {
-                                    smth = String.Empty;
-                                    smth = mdBaudRateDetect.ReadLine();
+                                    pendingLine = String.Empty;
+                                    pendingLine = mdBaudRateDetect.ReadLine();
                                 }
                             }
                             catch (Exception) { }
@@ -710,20 +710,20 @@ namespace Raylib.Multidrop.ViewModels
                                 mdBaudRateDetect.UpdateConfiguration(clone);
                             }
 
-                            communication = new ExtendedEstablishedDevice();
-                            result = communication.EstablishConnection(mdBaudRateDetect, EstablishedDevice.StateControl.MORE_DEVICE_PARAMETERS);
+                            device = new ExtendedEstablishedDevice();
+                            result = device.EstablishConnection(mdBaudRateDetect, EstablishedDevice.StateControl.MORE_DEVICE_PARAMETERS);
                             result.Wait(5000);
                             if (cancellationToken.IsCancellationRequested)
                                 return;
 
                             if (result.Result == true)
                             {
-                                communication.Name = communication.BoxID + " " + Properties.Strings.ConnectionWizard_Multidrop + ":" + p.MultidropAddress;
+                                device.Name = device.BoxID + " " + Properties.Strings.ConnectionWizard_Multidrop + ":" + probeProtocol.MultidropAddress;
 
                                 // Devices are keyed by the address held in the detector
                                 // configuration at the time they answered.
-                                this.MultidropDevices.Add(new KeyValuePair<int, ExtendedEstablishedDevice>(mdBaudRateDetect.Config.MultidropAddress, communication));
-                                infoText += formatMultidropConnectionInformation(mdBaudRateDetect.Config, communication);
+                                this.MultidropDevices.Add(new KeyValuePair<int, ExtendedEstablishedDevice>(mdBaudRateDetect.Config.MultidropAddress, device));
+                                infoText += formatMultidropConnectionInformation(mdBaudRateDetect.Config, device);
                             }
                         }
                     }
@@ -776,33 +776,30 @@ namespace Raylib.Multidrop.ViewModels
             sb.AppendLine();
         }
 
-        private static string formatMultidropConnectionInformation(ISerialPortConfiguration serialConfiguration, EstablishedDevice communication)
+        private static string formatMultidropConnectionInformation(ISerialPortConfiguration serialConfiguration, EstablishedDevice device)
         {
-            string result;
-
             StringBuilder infoTextSb = new StringBuilder();
-            infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_DeviceName, communication.BoxID);
+            infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_DeviceName, device.BoxID);
             infoTextSb.Append(" - ");
-            infoTextSb.AppendFormat("{0}", communication.BoxSerialnumber);
+            infoTextSb.AppendFormat("{0}", device.BoxSerialnumber);
             infoTextSb.Append(" - ");
-            infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_Firmware, communication.BoxFirmware);
+            infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_Firmware, device.BoxFirmware);
             infoTextSb.Append(" - ");
             infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_Baudrate, serialConfiguration.BaudRate);
             infoTextSb.Append(" - ");
             infoTextSb.AppendFormat(Properties.Strings.ConnectionWizard_MultidropID, serialConfiguration.MultidropAddress);
             infoTextSb.AppendLine();
 
-            getHeadInformationString(communication, infoTextSb);
+            appendHeadInformation(device, infoTextSb);
 
-            result = infoTextSb.ToString();
-            return result;
+            return infoTextSb.ToString();
         }
 
-        private static void getHeadInformationString(EstablishedDevice communication, StringBuilder sb)
+        private static void appendHeadInformation(EstablishedDevice device, StringBuilder sb)
         {
-            if (communication.HeadData != null)
+            if (device.HeadData != null)
             {
-                EstablishedDevice.HeadEnumerator he = communication.GetHeadEnumerator();
+                EstablishedDevice.HeadEnumerator he = device.GetHeadEnumerator();
                 while (he.MoveNext())
                 {
                     formatHeadInformationString(sb, he);
@@ -898,8 +895,7 @@ namespace Raylib.Multidrop.ViewModels
 
                                 using (GenericDeviceInterface genericClient = new GenericDeviceInterface(ecs, false))
                                 {
-                                    bool b = genericClient.Connect();
-                                    if (b)
+                                    if (genericClient.Connect())
                                     {
                                         name = genericClient.EstablishedDevice.BoxID;
                                         PollInterval = genericClient.EstablishedDevice.PollInterval;

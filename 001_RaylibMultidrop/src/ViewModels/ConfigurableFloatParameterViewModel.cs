@@ -89,7 +89,6 @@ namespace Raylib.Multidrop.ViewModels
         /// </summary>
         private void setUpDownStepSize(CommandDeclaration commandDeclaration)
         {
-            string v = Value.ToString();
             // Both '.' and ',' are split on so the decimals are counted whatever separator the
             // text uses.
             string[] vSplit = Value.Split(new char[] { '.', ',' });
@@ -272,7 +271,7 @@ namespace Raylib.Multidrop.ViewModels
 
                 if (NewValue is LocItem<object>)
                 {
-                    val = (float)((presets_fPreset)((LocItem<object>)NewValue).Content).Value;
+                    val = ((presets_fPreset)((LocItem<object>)NewValue).Content).Value;
                 }
                 else if (NewValue is float)
                     val = (float)Math.Round((float)NewValue, 6);

@@ -186,7 +186,7 @@ namespace Raylib.Multidrop.ViewModels
 
                 if (NewValue is LocItem<object>)
                 {
-                    val = (int)((presets_iPreset)((LocItem<object>)NewValue).Content).Value;
+                    val = ((presets_iPreset)((LocItem<object>)NewValue).Content).Value;
                 }
                 else if (NewValue is int)
                     val = (int)NewValue;

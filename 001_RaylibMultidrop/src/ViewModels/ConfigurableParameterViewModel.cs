@@ -373,10 +373,10 @@ namespace Raylib.Multidrop.ViewModels
 				newValueRentryLock = 1;
 				if (NewValue != null)
 				{
-					object obj = CheckPresets(NewValue.ToString());
-					if (obj is LocItem<object>)
+					object checkedValue = CheckPresets(NewValue.ToString());
+					if (checkedValue is LocItem<object>)
 					{
-						NewPresetValue = obj;
+						NewPresetValue = checkedValue;
 					}
 					else
 					{
@@ -432,14 +432,14 @@ namespace Raylib.Multidrop.ViewModels
 
 		private string removeLeadingZero(string p)
 		{
-			bool flag = true;
+			bool inLeadingZeros = true;
 			StringBuilder stringBuilder = new StringBuilder();
 			for (int i = 0; i < p.Length; i++)
 			{
 				// A '0' is skipped only while no other character has been kept and the next
 				// character is a digit, so "007" becomes "7", "0.5" and a single "0" stay as they
 				// are, and "-05" becomes "-5" because the sign does not end the leading run.
-				if (p[i] == '0' && i != p.Length - 1 && int.TryParse(p.Substring(i + 1, 1), out var result) && flag)
+				if (p[i] == '0' && i != p.Length - 1 && int.TryParse(p.Substring(i + 1, 1), out var result) && inLeadingZeros)
 				{
 					continue;
 				}
@@ -449,7 +449,7 @@ namespace Raylib.Multidrop.ViewModels
 					continue;
 				}
 				stringBuilder.Append(p[i]);
-				flag = false;
+				inLeadingZeros = false;
 			}
 			return stringBuilder.ToString();
 		}
@@ -582,18 +582,18 @@ namespace Raylib.Multidrop.ViewModels
 			{
 				return null;
 			}
-			LocItem<object>[] array = null;
+			LocItem<object>[] presets = null;
 			// Only the first default entry supplies presets; a missing or empty list returns null
 			// and leaves Presets unset, with no filter applied.
 			if (cmdDec.@default != null && cmdDec.@default.Length > 0 && cmdDec.@default[0].presets_i != null && cmdDec.@default[0].presets_i.Length > 0)
 			{
-				array = new LocItem<object>[cmdDec.@default[0].presets_i.Length];
+				presets = new LocItem<object>[cmdDec.@default[0].presets_i.Length];
 				for (int i = 0; i < cmdDec.@default[0].presets_i.Length; i++)
 				{
-					array[i] = new LocItem<object>(cmdDec.@default[0].presets_i[i].id, cmdDec.@default[0].presets_i[i]);
+					presets[i] = new LocItem<object>(cmdDec.@default[0].presets_i[i].id, cmdDec.@default[0].presets_i[i]);
 				}
 			}
-			return array;
+			return presets;
 		}
 
 		protected LocItem<object>[] getDefaultsFloat(CommandDeclaration cmdDec)
@@ -602,16 +602,16 @@ namespace Raylib.Multidrop.ViewModels
 			{
 				return null;
 			}
-			LocItem<object>[] array = null;
+			LocItem<object>[] presets = null;
 			if (cmdDec.@default != null && cmdDec.@default.Length > 0 && cmdDec.@default[0].presets_f != null && cmdDec.@default[0].presets_f.Length > 0)
 			{
-				array = new LocItem<object>[cmdDec.@default[0].presets_f.Length];
+				presets = new LocItem<object>[cmdDec.@default[0].presets_f.Length];
 				for (int i = 0; i < cmdDec.@default[0].presets_f.Length; i++)
 				{
-					array[i] = new LocItem<object>(cmdDec.@default[0].presets_f[i].id, cmdDec.@default[0].presets_f[i]);
+					presets[i] = new LocItem<object>(cmdDec.@default[0].presets_f[i].id, cmdDec.@default[0].presets_f[i]);
 				}
 			}
-			return array;
+			return presets;
 		}
 
 		protected LocItem<object>[] getDefaultsString(CommandDeclaration cmdDec)
@@ -620,78 +620,78 @@ namespace Raylib.Multidrop.ViewModels
 			{
 				return null;
 			}
-			LocItem<object>[] array = null;
+			LocItem<object>[] presets = null;
 			if (cmdDec.@default != null && cmdDec.@default.Length > 0 && cmdDec.@default[0].presets != null && cmdDec.@default[0].presets.Length > 0)
 			{
-				array = new LocItem<object>[cmdDec.@default[0].presets.Length];
+				presets = new LocItem<object>[cmdDec.@default[0].presets.Length];
 				for (int i = 0; i < cmdDec.@default[0].presets.Length; i++)
 				{
-					array[i] = new LocItem<object>(cmdDec.@default[0].presets[i].id, cmdDec.@default[0].presets[i]);
+					presets[i] = new LocItem<object>(cmdDec.@default[0].presets[i].id, cmdDec.@default[0].presets[i]);
 				}
 			}
-			return array;
+			return presets;
 		}
 
 		protected string formatTooltip()
 		{
-			default_value_choice default_value_choice = null;
+			default_value_choice defaultChoice = null;
 			if (CommunicationData.CommandDeclaration.@default != null && CommunicationData.CommandDeclaration.@default.Length > 0)
 			{
-				default_value_choice = CommunicationData.CommandDeclaration.@default[0];
+				defaultChoice = CommunicationData.CommandDeclaration.@default[0];
 			}
-			StringBuilder stringBuilder = new StringBuilder();
-			StringBuilder stringBuilder2 = new StringBuilder();
-			stringBuilder.AppendFormat("{0} : {1,0}", Strings.ascii, CommunicationData.CommandDeclaration.ascii_cmd.Value);
-			stringBuilder.AppendLine();
-			stringBuilder.AppendFormat("{0} : {1,0}", Strings.burst, CommunicationData.CommandDeclaration.burst ? Strings.Yes : Strings.No);
+			StringBuilder tooltip = new StringBuilder();
+			StringBuilder dependencies = new StringBuilder();
+			tooltip.AppendFormat(TOOLTIP_COLUMN_FORMAT, Strings.ascii, CommunicationData.CommandDeclaration.ascii_cmd.Value);
+			tooltip.AppendLine();
+			tooltip.AppendFormat(TOOLTIP_COLUMN_FORMAT, Strings.burst, CommunicationData.CommandDeclaration.burst ? Strings.Yes : Strings.No);
 			// The range line is left out when either bound is missing, equals the MinValue or
 			// MaxValue of float, double or int used as "unbounded", or both bounds are equal.
 			if (MinValue != null && MaxValue != null && !minMaxValues(MinValue) && !minMaxValues(MaxValue) && !MinValue.Equals(MaxValue))
 			{
-				stringBuilder.AppendLine();
-				stringBuilder.AppendFormat("{0} : {1,0}", Strings.Range, string.Format("{0}{2} <-> {1}{2}", MinValue, MaxValue, ValueUnit.Abbreviation));
+				tooltip.AppendLine();
+				tooltip.AppendFormat(TOOLTIP_COLUMN_FORMAT, Strings.Range, string.Format("{0}{2} <-> {1}{2}", MinValue, MaxValue, ValueUnit.Abbreviation));
 			}
 			// The mark records the builder length so a line break is added only after a section
 			// that actually wrote text.
-			stringBuilder2.MarkLength();
-			if (default_value_choice != null)
+			dependencies.MarkLength();
+			if (defaultChoice != null)
 			{
-				if (default_value_choice.min_bindSpecified)
+				if (defaultChoice.min_bindSpecified)
 				{
-					stringBuilder2.Append("  ");
-					stringBuilder2.Append(new LocItem<object>($"{default_value_choice.min_bind}", null).LocText);
+					dependencies.Append(DEPENDENCIES_FORMAT);
+					dependencies.Append(new LocItem<object>($"{defaultChoice.min_bind}", null).LocText);
 				}
-				if (!stringBuilder2.IsLengthMarkStillValid())
+				if (!dependencies.IsLengthMarkStillValid())
 				{
-					stringBuilder2.AppendLine().MarkLength();
+					dependencies.AppendLine().MarkLength();
 				}
-				formatComplexBind(default_value_choice.complex_min_bind, stringBuilder2, ValueUnit.Abbreviation, IsFahrenheit);
-				if (!stringBuilder2.IsLengthMarkStillValid())
+				formatComplexBind(defaultChoice.complex_min_bind, dependencies, ValueUnit.Abbreviation, IsFahrenheit);
+				if (!dependencies.IsLengthMarkStillValid())
 				{
-					stringBuilder2.AppendLine().MarkLength();
+					dependencies.AppendLine().MarkLength();
 				}
-				if (default_value_choice.max_bindSpecified)
+				if (defaultChoice.max_bindSpecified)
 				{
-					stringBuilder2.Append("  ");
-					stringBuilder2.Append(new LocItem<object>($"{default_value_choice.max_bind}", null).LocText);
+					dependencies.Append(DEPENDENCIES_FORMAT);
+					dependencies.Append(new LocItem<object>($"{defaultChoice.max_bind}", null).LocText);
 				}
-				if (!stringBuilder2.IsLengthMarkStillValid())
+				if (!dependencies.IsLengthMarkStillValid())
 				{
-					stringBuilder2.AppendLine().MarkLength();
+					dependencies.AppendLine().MarkLength();
 				}
-				formatComplexBind(default_value_choice.complex_max_bind, stringBuilder2, ValueUnit.Abbreviation, IsFahrenheit);
+				formatComplexBind(defaultChoice.complex_max_bind, dependencies, ValueUnit.Abbreviation, IsFahrenheit);
 				// Empty sections can leave repeated line breaks; these collapse to one, and edge
 				// breaks are trimmed so an all-empty result adds no Dependencies header.
-				string input = Regex.Replace(stringBuilder2.ToString(), "(\\r\\n){2,}", "\r\n");
-				input = input.Trim('\n', '\r');
-				if (input.Length > 0)
+				string dependencyText = Regex.Replace(dependencies.ToString(), "(\\r\\n){2,}", "\r\n");
+				dependencyText = dependencyText.Trim('\n', '\r');
+				if (dependencyText.Length > 0)
 				{
-					stringBuilder.AppendLine();
-					stringBuilder.AppendFormat("{0}:\n", Strings.Dependencies);
-					stringBuilder.Append(input);
+					tooltip.AppendLine();
+					tooltip.AppendFormat(DEPENDENCIES_HEADER_FORMAT, Strings.Dependencies);
+					tooltip.Append(dependencyText);
 				}
 			}
-			return stringBuilder.ToString();
+			return tooltip.ToString();
 		}
 
 		private static void formatComplexBind(object[] binding, StringBuilder ssb, string suffix, bool isFahrenheit)
@@ -702,10 +702,9 @@ namespace Raylib.Multidrop.ViewModels
 			}
 			if (binding.Length > 0)
 			{
-				ssb.Append("  ");
+				ssb.Append(DEPENDENCIES_FORMAT);
 			}
-			object[] array = binding;
-			foreach (object obj in array)
+			foreach (object obj in binding)
 			{
 				// Constants tied to the other temperature scale are skipped, so only the ones for
 				// the device's Fahrenheit or Celsius setting are shown.
@@ -723,7 +722,7 @@ namespace Raylib.Multidrop.ViewModels
 					{
 						ssb.AppendFormat(" {0}* ", factor);
 					}
-					else if ((double)factor != 1.0)
+					else if (factor != 1.0)
 					{
 						ssb.AppendFormat(" +{0}* ", factor);
 					}
@@ -745,8 +744,8 @@ namespace Raylib.Multidrop.ViewModels
 					}
 					// The constant is shown scaled by its factor with two decimals, e.g. Value 2.5
 					// and factor -2 gives -5.00 followed by the unit abbreviation.
-					float num = (obj as complex_bindConstant).Value * (obj as complex_bindConstant).factor;
-					ssb.Append(num.ToString("N2"));
+					float scaledValue = (obj as complex_bindConstant).Value * (obj as complex_bindConstant).factor;
+					ssb.Append(scaledValue.ToString("N2"));
 					ssb.Append(suffix);
 				}
 			}

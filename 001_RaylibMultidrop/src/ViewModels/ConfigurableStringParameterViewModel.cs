@@ -107,8 +107,8 @@ namespace Raylib.Multidrop.ViewModels
             if (Presets != null)
                 foreach (LocItem<object> item in Presets)
                 {
-                    presetsPreset _pr = (presetsPreset)item.Content;
-                    if (_pr.Value == value)
+                    presetsPreset preset = (presetsPreset)item.Content;
+                    if (preset.Value == value)
                         return item;
                 }
 
@@ -118,12 +118,12 @@ namespace Raylib.Multidrop.ViewModels
         /// <summary>
         /// This function returns a list of selectable presets by removing those having a the 'not_select' flag
         /// </summary>
-        /// <param name="Presets">List of LocItem objects to evaluate</param>
+        /// <param name="presets">List of LocItem objects to evaluate</param>
         /// <returns></returns>
-        private LocItem<object>[] getSelectablePresets(LocItem<object>[] Presets)
+        private LocItem<object>[] getSelectablePresets(LocItem<object>[] presets)
         {
-            // Throws if Presets is null or an item's content is not a presetsPreset.
-            return Presets.Where(o => (o.Content as presetsPreset).not_selectable == false).ToArray();
+            // Throws if presets is null or an item's content is not a presetsPreset.
+            return presets.Where(o => (o.Content as presetsPreset).not_selectable == false).ToArray();
         }
 
         public override void DoSave()
@@ -169,8 +169,7 @@ namespace Raylib.Multidrop.ViewModels
                     && (Value != null ? Value != string.Empty : true)
                     && !Value.Equals(CheckPresets(str).ToString()))
                 {
-                    object[] objArray = new object[] { (string)Name, ":  ", Value, " -> ", CheckPresets(str) };
-                    msg = string.Concat(objArray);
+                    msg = string.Concat(new object[] { (string)Name, ":  ", Value, " -> ", CheckPresets(str) });
                 }
                 else if (Name.ToString().Contains(CheckPresets(str).ToString()))
                 {
@@ -186,12 +185,9 @@ namespace Raylib.Multidrop.ViewModels
                     return;
                 }
 
-                bool res;
-                res = await pWriter.WriteParameter(CommunicationData, str);
-
                 //ignore possible failure because parameter is still set
                 //just react when device doesn't respond
-                if (res || CommunicationData.CommandDeclaration.ascii_cmd.no_response)
+                if (await pWriter.WriteParameter(CommunicationData, str) || CommunicationData.CommandDeclaration.ascii_cmd.no_response)
                 {
                     CanSave = false;
                     // Stores the written text; a preset's value is shown as the preset.

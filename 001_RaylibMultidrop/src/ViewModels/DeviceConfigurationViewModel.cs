@@ -144,7 +144,7 @@ namespace Raylib.Multidrop.ViewModels
                 // unchanged from the previous selection.
                 if (selectedItem != null && SelectedItem is ConfigurableParameterViewModel)
                 {
-                    var config = SelectedItem as ConfigurableParameterViewModel;
+                    var selectedParameter = SelectedItem as ConfigurableParameterViewModel;
                     try
                     {
                         // When no established device is found, CorrectionTableLoaded keeps its
@@ -154,9 +154,9 @@ namespace Raylib.Multidrop.ViewModels
                             CorrectionTableLoaded =
                                 DataModel.S.CorrectionTables.ContainsKey(estDevice.BoxID +
                                                                          estDevice.BoxSerialnumber +
-                                                                         config.CommunicationData.CommandDeclaration
+                                                                         selectedParameter.CommunicationData.CommandDeclaration
                                                                              .cmd_id.ToString() +
-                                                                         config.CommunicationData
+                                                                         selectedParameter.CommunicationData
                                                                              .HeadID);
                     }
                     catch (Exception ex)
@@ -269,8 +269,8 @@ namespace Raylib.Multidrop.ViewModels
                 loadDeviceConfigLocked = true;
                 //remove older Viewmodels from view
                 ConfigurableParameterViewModels = null;
-                var vm = await Workspace.S.TryToStopPollAndInvokeFunction(config, Workspace.S.LoadDeviceConfig);
-                var deviceConfig = vm as DeviceConfiguration;
+                var result = await Workspace.S.TryToStopPollAndInvokeFunction(config, Workspace.S.LoadDeviceConfig);
+                var deviceConfig = result as DeviceConfiguration;
                 if (deviceConfig == null)
                 {
                     Log.Info(Strings.FirmwareUpdateLogLineNoCommunication);
@@ -295,9 +295,7 @@ namespace Raylib.Multidrop.ViewModels
                         {
                             data.DataStream.Clear();
                             data.DataStream.Add(new ResponseData(string.Empty, 0));
-                            ConfigurableParameterViewModel vmFab = fabViewModel(data, pWrite,
-                                estDevice.TemperatureUnit);
-                            vms.Add(vmFab);
+                            vms.Add(fabViewModel(data, pWrite, estDevice.TemperatureUnit));
 
                             // A HeadID of -1 means the parameter does not belong to a measuring
                             // head. Any other value switches on the extra grouping by head.
@@ -333,9 +331,7 @@ namespace Raylib.Multidrop.ViewModels
                                 catch (Exception ex)
                                 {
                                 }
-                                ConfigurableParameterViewModel vmFab = fabViewModel(data, pWrite,
-                                    estDevice.TemperatureUnit);
-                                vms.Add(vmFab);
+                                vms.Add(fabViewModel(data, pWrite, estDevice.TemperatureUnit));
 
                                 if (data.HeadID != -1)
                                 {
@@ -349,7 +345,7 @@ namespace Raylib.Multidrop.ViewModels
                 //Set Binding conditions for hidden items
                 ParameterBindingResolver.Run(vms);
 
-                SortDescription sortByName = new SortDescription("SortID", ListSortDirection.Ascending);
+                SortDescription sortBySortId = new SortDescription("SortID", ListSortDirection.Ascending);
                 SortDescription sortByHead = new SortDescription("HeadID", ListSortDirection.Ascending);
 
                 // The list is assigned before the default view is fetched. CollectionViewSource
@@ -362,7 +358,7 @@ namespace Raylib.Multidrop.ViewModels
                 // Sorting by HeadID first and then by SortID keeps each head's parameters together
                 // and in declared order inside their group.
                 view.SortDescriptions.Add(sortByHead);
-                view.SortDescriptions.Add(sortByName);
+                view.SortDescriptions.Add(sortBySortId);
                 view.GroupDescriptions.Clear();
 
                 // The head grouping is added only when some parameter has a head ID. It must come
@@ -546,12 +542,12 @@ namespace Raylib.Multidrop.ViewModels
 
             // The save-start handler is empty. The save-end handler applies the reload or unit
             // change that the ValueChanged handlers flagged.
-            viewModelFab.DoSaveStart += returnValue_ValueChangeStart;
-            viewModelFab.DoSaveEnd += returnValue_ValueChangeEnd;
+            viewModelFab.DoSaveStart += parameter_DoSaveStart;
+            viewModelFab.DoSaveEnd += parameter_DoSaveEnd;
             return viewModelFab;
         }
 
-        private void returnValue_ValueChangeStart(object sender, EventArgs e)
+        private void parameter_DoSaveStart(object sender, EventArgs e)
         {
         }
 
@@ -559,7 +555,7 @@ namespace Raylib.Multidrop.ViewModels
         /// Each flag is cleared as it is acted on, so only the save that set it reloads or handles
         /// the unit.
         /// </summary>
-        private void returnValue_ValueChangeEnd(object sender, EventArgs e)
+        private void parameter_DoSaveEnd(object sender, EventArgs e)
         {
             if (temperatureUnitChanged)
             {
@@ -748,11 +744,10 @@ namespace Raylib.Multidrop.ViewModels
                 await doLoadDeviceSetup();
                 DeviceParameterSaveFile saveFile = new DeviceParameterSaveFile();
                 saveFile.DeviceParameters = getSaveableDeviceParameterList();
-                DeviceParameterSaveFile saveData = saveFile;
-                saveData.SaveData(dialog.FileName);
+                saveFile.SaveData(dialog.FileName);
                 // A readable description is written next to the binary file, named after it with
                 // ".txt" appended.
-                saveData.SaveDescriptionData(dialog.FileName + ".txt");
+                saveFile.SaveDescriptionData(dialog.FileName + ".txt");
                 Log.Info(Strings.LogLineSavedDeviceConfiguration + " " + dialog.FileName);
             }
         }
@@ -846,7 +841,7 @@ namespace Raylib.Multidrop.ViewModels
                             {
                                 // The archive is extracted into a folder under local application
                                 // data, named after the file without its extension. If that folder
-                                // already exists, its files are deleted first; DeleteFolder
+                                // already exists, its files are deleted first; DeleteFilesInFolder
                                 // removes files only, not subfolders.
                                 tempFolder = Path.Combine(
                                     Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
@@ -857,26 +852,26 @@ namespace Raylib.Multidrop.ViewModels
                                 }
                                 else
                                 {
-                                    DeleteFolder(tempFolder);
+                                    DeleteFilesInFolder(tempFolder);
                                 }
 
                                 ZipFile.ExtractToDirectory(fi.FullName, tempFolder);
                                 DirectoryInfo di = new DirectoryInfo(tempFolder);
-                                bool anyCommandFileFileWrittenToDevice = false;
+                                bool anyMatchingCommandFileFound = false;
                                 var listOfConfigFiles = di.GetFiles("*.txt");
                                 foreach (FileInfo txtFile in listOfConfigFiles)
                                 {
                                     //first detect correct command filte, by comparing devicetype value with filename
-                                    string head = txtFile.Name.Split('.')[0];
-                                    if (getCommandValue(CommunicationData, CommandName.Unitidentification).Contains(head))
+                                    string deviceType = txtFile.Name.Split('.')[0];
+                                    if (getCommandValue(CommunicationData, CommandName.Unitidentification).Contains(deviceType))
                                     {
-                                        anyCommandFileFileWrittenToDevice = true;
+                                        anyMatchingCommandFileFound = true;
                                         convertTo(parametersToWrite, loadASCIICommandList(txtFile));
                                         removeProblematicEntries(parametersToWrite, Config);
                                         setupComData(parametersToWrite, CommunicationData);
                                     }
                                 }
-                                if (!(anyCommandFileFileWrittenToDevice))
+                                if (!(anyMatchingCommandFileFound))
                                 {
                                     errorMessage = Strings.CommandFileWriter_NoDeviceFileFound;
                                 }
@@ -887,7 +882,7 @@ namespace Raylib.Multidrop.ViewModels
                                 // emptied. On success its files stay on disk.
                                 if (Directory.Exists(tempFolder))
                                 {
-                                    DeleteFolder(tempFolder);
+                                    DeleteFilesInFolder(tempFolder);
                                 }
                             }
                         }
@@ -950,14 +945,14 @@ namespace Raylib.Multidrop.ViewModels
         /// Workaround to convince devicdes an ethernet reconnection with new parameters should occur
         /// </summary>
         /// <param name="parametersToWrite"></param>
-        /// <param name="Config"></param>
-        private void removeProblematicEntries(List<Tuple<CommunicationData, string>> parametersToWrite, IConnectionConfiguration Config)
+        /// <param name="connectionConfig"></param>
+        private void removeProblematicEntries(List<Tuple<CommunicationData, string>> parametersToWrite, IConnectionConfiguration connectionConfig)
         {
             // This applies only to Ethernet connections whose serial number has '0' as its sixth
             // character. A port address equal to the current reply is removed, so the connection
             // is not broken. A new port address sets doReconnectEthernet instead.
-            if (Config.Serialnumber.Length > 5 && Config.Serialnumber.ToCharArray()[5] == '0' &&
-                Config is EthernetConfiguration)
+            if (connectionConfig.Serialnumber.Length > 5 && connectionConfig.Serialnumber.ToCharArray()[5] == '0' &&
+                connectionConfig is EthernetConfiguration)
             {
                 foreach (
                     Tuple<CommunicationData, string> data in
@@ -1023,10 +1018,10 @@ namespace Raylib.Multidrop.ViewModels
                 string line = reader.ReadLine();
                 foundPrintScale = line.Contains('%');
             }
-            List<string> rList = new List<string>();
+            List<string> commands = new List<string>();
             if (foundPrintScale == true)
             {
-                rList.Add("CC=berlin");
+                commands.Add("CC=berlin");
             }
             // The same stream is rewound and wrapped in a new reader. The first reader buffers
             // ahead, so its position cannot be trusted after the first pass.
@@ -1039,15 +1034,15 @@ namespace Raylib.Multidrop.ViewModels
                 {
                     if (!(line.Equals("%")))
                     {
-                        rList.Add(line);
+                        commands.Add(line);
                     }
                 }
             }
             if (foundPrintScale == true)
             {
-                rList.Add("%PS");
+                commands.Add("%PS");
             }
-            return rList;
+            return commands;
         }
 
         /// <summary>
@@ -1080,18 +1075,18 @@ namespace Raylib.Multidrop.ViewModels
             {
                 // Each line is split at every '='. Only the first two parts are kept, so a value
                 // that itself contains '=' is cut off. A line without '=' gets an empty value.
-                String[] tuple = s.Split('=');
+                String[] parts = s.Split('=');
                 CommunicationData commDat = new CommunicationData
                 {
                     CommandDeclaration = null,
-                    CommandString = tuple[0],
+                    CommandString = parts[0],
                     DataStream = new List<ResponseData>()
                 };
-                parametersToWrite.Add(Tuple.Create(commDat, tuple.Length > 1 ? tuple[1] : string.Empty));
+                parametersToWrite.Add(Tuple.Create(commDat, parts.Length > 1 ? parts[1] : string.Empty));
             }
         }
 
-        private void DeleteFolder(string dir)
+        private void DeleteFilesInFolder(string dir)
         {
             foreach (string f in Directory.GetFileSystemEntries(dir))
             {
@@ -1136,8 +1131,8 @@ namespace Raylib.Multidrop.ViewModels
                 }
                 // This cast returns null for other selected types. The null dereference on the
                 // next line is then caught below, and the user sees no message.
-                var config = SelectedItem as ConfigurableParameterViewModel;
-                if (config.CommunicationData.CommandDeclaration.ascii_cmd.return_type_physical !=
+                var selectedParameter = SelectedItem as ConfigurableParameterViewModel;
+                if (selectedParameter.CommunicationData.CommandDeclaration.ascii_cmd.return_type_physical !=
                     type_physical.Temperature)
                 {
                     Workspace.S.ShowInformationDialog(Strings.MessagePointer,
@@ -1167,8 +1162,8 @@ namespace Raylib.Multidrop.ViewModels
                             // same way, or a stored table is no longer found.
                             string key = estDevice.BoxID +
                                          estDevice.BoxSerialnumber +
-                                         config.CommunicationData.CommandDeclaration.cmd_id.ToString() +
-                                         config.CommunicationData.HeadID;
+                                         selectedParameter.CommunicationData.CommandDeclaration.cmd_id.ToString() +
+                                         selectedParameter.CommunicationData.HeadID;
                             // An existing table for the same reading is replaced rather than added
                             // a second time.
                             if (DataModel.S.CorrectionTables.ContainsKey(key))
@@ -1208,8 +1203,8 @@ namespace Raylib.Multidrop.ViewModels
                 }
                 if (SelectedItem is ConfigurableParameterViewModel)
                 {
-                    var config = SelectedItem as ConfigurableParameterViewModel;
-                    if (config.CommunicationData.CommandDeclaration.ascii_cmd.return_type_physical !=
+                    var selectedParameter = SelectedItem as ConfigurableParameterViewModel;
+                    if (selectedParameter.CommunicationData.CommandDeclaration.ascii_cmd.return_type_physical !=
                         type_physical.Temperature)
                     {
                         Workspace.S.ShowInformationDialog(Strings.MessagePointer,
@@ -1223,14 +1218,14 @@ namespace Raylib.Multidrop.ViewModels
                     {
                         if (DataModel.S.CorrectionTables.ContainsKey(estDevice.BoxID +
                                                                      estDevice.BoxSerialnumber +
-                                                                     config.CommunicationData.CommandDeclaration.cmd_id.ToString() +
-                                                                     config.CommunicationData.HeadID))
+                                                                     selectedParameter.CommunicationData.CommandDeclaration.cmd_id.ToString() +
+                                                                     selectedParameter.CommunicationData.HeadID))
                         {
                             DataModel.S.CorrectionTables.Remove(
                                 estDevice.BoxID +
                                 estDevice.BoxSerialnumber +
-                                config.CommunicationData.CommandDeclaration.cmd_id.ToString() +
-                                config.CommunicationData.HeadID);
+                                selectedParameter.CommunicationData.CommandDeclaration.cmd_id.ToString() +
+                                selectedParameter.CommunicationData.HeadID);
 
                             // After the removal this reads the same key back, so
                             // CorrectionTableLoaded becomes false. That also disables
@@ -1238,8 +1233,8 @@ namespace Raylib.Multidrop.ViewModels
                             CorrectionTableLoaded =
                                 DataModel.S.CorrectionTables.ContainsKey(estDevice.BoxID +
                                                                          estDevice.BoxSerialnumber +
-                                                                         config.CommunicationData.CommandDeclaration.cmd_id.ToString() +
-                                                                         config.CommunicationData.HeadID);
+                                                                         selectedParameter.CommunicationData.CommandDeclaration.cmd_id.ToString() +
+                                                                         selectedParameter.CommunicationData.HeadID);
                         }
                     }
                 }

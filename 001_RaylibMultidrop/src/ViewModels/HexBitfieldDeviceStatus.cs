@@ -21,7 +21,7 @@ namespace Raylib.Multidrop.ViewModels
 		{
 		}
 
-        private StringBuilder returnValue = new StringBuilder();
+        private StringBuilder _textBuilder = new StringBuilder();
         /// <summary>
         /// Converts Flags to a string with basic information about flag states separated by " | "
         /// </summary>
@@ -30,7 +30,7 @@ namespace Raylib.Multidrop.ViewModels
             // With no presets, the raw number is returned.
             if (Presets != null)
             {
-                returnValue.Clear();
+                _textBuilder.Clear();
                 foreach (var preset in Presets)
                 {
                     var enumDefinition = (model.presets_iPreset)preset.Content;
@@ -40,12 +40,12 @@ namespace Raylib.Multidrop.ViewModels
                         return preset.LocText;
                     else if ((enumDefinition.Value != 0) && ((value & enumDefinition.Value) == enumDefinition.Value))
                     {
-                        if (returnValue.Length > 0)
-                            returnValue.Append(" | ");
-                        returnValue.Append(preset.LocText);
+                        if (_textBuilder.Length > 0)
+                            _textBuilder.Append(" | ");
+                        _textBuilder.Append(preset.LocText);
                     }
                 }
-                return returnValue.ToString();
+                return _textBuilder.ToString();
             }
             return value.ToString();
         }
@@ -58,7 +58,7 @@ namespace Raylib.Multidrop.ViewModels
         {
             if (Presets != null)
             {
-                returnValue.Clear();
+                _textBuilder.Clear();
                 foreach (var preset in Presets)
                 {
                     var enumDefinition = (model.presets_iPreset)preset.Content;
@@ -66,12 +66,12 @@ namespace Raylib.Multidrop.ViewModels
                         return preset.LocText;
                     else if ((enumDefinition.Value != 0) && ((value & enumDefinition.Value) == enumDefinition.Value))
                     {
-                        if (returnValue.Length > 0)
-                            returnValue.Append("\n");
-                        returnValue.Append(preset.LocText);
+                        if (_textBuilder.Length > 0)
+                            _textBuilder.Append("\n");
+                        _textBuilder.Append(preset.LocText);
                     }
                 }
-                return returnValue.ToString();
+                return _textBuilder.ToString();
             }
             return value.ToString();
         }

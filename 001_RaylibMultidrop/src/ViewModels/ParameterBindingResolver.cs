@@ -396,14 +396,14 @@ namespace Raylib.Multidrop.ViewModels
         /// list, including itself. That is n×n visits, so the order of the list decides the order
         /// in which the offsets add up.
         /// </summary>
-        internal static void Run(List<ConfigurableParameterViewModel> temp)
+        internal static void Run(List<ConfigurableParameterViewModel> parameters)
         {
-            foreach (ConfigurableParameterViewModel visited in temp)
+            foreach (ConfigurableParameterViewModel source in parameters)
             {
-                ParameterBindingResolver visitorBind = new ParameterBindingResolver(visited);
-                foreach (var visitor in temp)
+                ParameterBindingResolver resolver = new ParameterBindingResolver(source);
+                foreach (var target in parameters)
                 {
-                    visitor.Accept(visitorBind);
+                    target.Accept(resolver);
                 }
             }
         }
@@ -412,11 +412,11 @@ namespace Raylib.Multidrop.ViewModels
         /// Restores each limit from its command declaration. This is needed before Run again,
         /// because the additive bindings would otherwise build up.
         /// </summary>
-        internal static void Reset(List<ConfigurableParameterViewModel> temp)
+        internal static void Reset(List<ConfigurableParameterViewModel> parameters)
         {
-            foreach (ConfigurableParameterViewModel visited in temp)
+            foreach (ConfigurableParameterViewModel parameter in parameters)
             {
-                visited.SetMinMax(visited.CommunicationData.CommandDeclaration);
+                parameter.SetMinMax(parameter.CommunicationData.CommandDeclaration);
             }
         }
     }
