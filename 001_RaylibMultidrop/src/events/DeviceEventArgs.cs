@@ -12,9 +12,9 @@ namespace Raylib.Multidrop.events
 		public DeviceEventArgs()
 		{ }
 
-		public DeviceEventArgs(object sender)
+		public DeviceEventArgs(object deviceConfiguration)
 		{
-			DeviceConfiguration = sender;
+			DeviceConfiguration = deviceConfiguration;
 		}
 	}
 }

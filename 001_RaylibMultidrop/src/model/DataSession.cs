@@ -20,12 +20,12 @@ namespace Raylib.Multidrop.model
                 // get and is not cached, so edits to it are lost.
                 if (_commands == null)
                 {
-                    CommandDeclaration[] commads = new CommandDeclaration[this.Count];
+                    CommandDeclaration[] commands = new CommandDeclaration[this.Count];
                     for (int i = 0; i < Count; i++)
                     {
-                        commads[i] = this[i].CommandDeclaration;
+                        commands[i] = this[i].CommandDeclaration;
                     }
-                    return commads;
+                    return commands;
                 }
                 else
                 {

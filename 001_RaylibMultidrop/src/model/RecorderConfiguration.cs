@@ -284,14 +284,14 @@ namespace Raylib.Multidrop.model
         /// </summary>
         internal IEnumerator<IConnectionConfiguration> GetAssociatedDevicesByGuid()
         {
-            List<IConnectionConfiguration> tmp = new List<IConnectionConfiguration>();
+            List<IConnectionConfiguration> matches = new List<IConnectionConfiguration>();
             foreach (Guid guid in associatedDevices)
             {
                 foreach (IConnectionConfiguration conn in DataModel.S.ConnectionConfigurations)
                     if (conn.CompareTo(guid) == 0)
-                        tmp.Add(conn);
+                        matches.Add(conn);
             }
-            return tmp.GetEnumerator();
+            return matches.GetEnumerator();
         }
 
         /// <summary>
@@ -300,14 +300,14 @@ namespace Raylib.Multidrop.model
         /// </summary>
         internal IEnumerator<IConnectionConfiguration> GetAssociatedDevicesByName()
         {
-            List<IConnectionConfiguration> tmp = new List<IConnectionConfiguration>();
+            List<IConnectionConfiguration> matches = new List<IConnectionConfiguration>();
             foreach (String name in assciatedDevicesByName)
             {
                 foreach (IConnectionConfiguration conn in DataModel.S.ConnectionConfigurations)
                     if (conn.Name.Equals(name))
-                        tmp.Add(conn);
+                        matches.Add(conn);
             }
-            return tmp.GetEnumerator();
+            return matches.GetEnumerator();
         }
 
         /// <summary>

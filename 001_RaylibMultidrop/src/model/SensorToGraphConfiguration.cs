@@ -63,13 +63,13 @@ namespace Raylib.Multidrop.model
         /// Adds a new active track with this configuration as its parent, without the duplicate
         /// check of AddGraphTrackConfig.
         /// </summary>
-        internal void AddSeriesConfiguration(string p, CommandName commandName, System.Drawing.Color color)
+        internal void AddSeriesConfiguration(string trackName, CommandName commandName, System.Drawing.Color color)
         {
             TrackConfigurations.Add(new GraphTrackConfig()
             {
                 CommandName = commandName,
                 TrackColor = color,
-                TrackName = p,
+                TrackName = trackName,
                 IsActive = true,
                 Parent = this
             });

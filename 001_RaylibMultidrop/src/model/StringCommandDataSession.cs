@@ -26,10 +26,10 @@ namespace Raylib.Multidrop.model
             {
                 if (data == null)
                 {
-                    var array = new ICollection<ResponseData>[Count];
+                    var streams = new ICollection<ResponseData>[Count];
                     for (int i = 0; i < Count; i++)
-                        array[i] = this[i].DataStream;
-                    return array;
+                        streams[i] = this[i].DataStream;
+                    return streams;
                 }
                 else
                     return data;
@@ -51,10 +51,10 @@ namespace Raylib.Multidrop.model
             {
                 if (commands == null)
                 {
-                    var array = new string[Count];
+                    var commandStrings = new string[Count];
                     for (int i = 0; i < Count; i++)
-                        array[i] = this[i].CommandString;
-                    return array;
+                        commandStrings[i] = this[i].CommandString;
+                    return commandStrings;
                 }else
                     return commands;
             }

@@ -64,9 +64,9 @@ namespace Raylib.Multidrop.model
                 throw new InvalidOperationException("Conversion between incompatible types.");
             }
             // convert to SI.
-            double tmp = (value - from.Shift) / from.Scale;
+            double siValue = (value - from.Shift) / from.Scale;
             // convert from SI to target.
-            return tmp * to.Scale + to.Shift;
+            return siValue * to.Scale + to.Shift;
         }
 
         /// <summary>
@@ -84,9 +84,9 @@ namespace Raylib.Multidrop.model
                 throw new InvalidOperationException("Conversion between incompatible types.");
             }
             // convert to SI.
-            float tmp = (value - (float) from.Shift) / (float) from.Scale;
+            float siValue = (value - (float) from.Shift) / (float) from.Scale;
             // convert from SI to target.
-            return tmp * (float) to.Scale + (float) to.Shift;
+            return siValue * (float) to.Scale + (float) to.Shift;
         }
 
         /// <summary>
@@ -114,11 +114,11 @@ namespace Raylib.Multidrop.model
         /// Returns the first unit whose abbreviation or name equals the text exactly, or null when
         /// none does; the text must not be null.
         /// </summary>
-        internal static Unit Parse(string p)
+        internal static Unit Parse(string text)
         {
             foreach (Unit unit in engine.Units.AllUnits)
             {
-                if(p.Equals(unit.Abbreviation) || p.Equals(unit.Name))
+                if(text.Equals(unit.Abbreviation) || text.Equals(unit.Name))
                     return unit;
             }
             return null;

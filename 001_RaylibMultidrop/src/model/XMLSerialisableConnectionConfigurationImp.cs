@@ -98,8 +98,7 @@ namespace Raylib.Multidrop.model
         /// </summary>
         internal static IConnectionConfiguration DeserialiseStatic(Object o)
         {
-            var x = new XMLSerialisableConnectionConfigurationImp(o);
-            return x.Ic;
+            return new XMLSerialisableConnectionConfigurationImp(o).Ic;
         }
 
         #region IConnectionConfiguration Member

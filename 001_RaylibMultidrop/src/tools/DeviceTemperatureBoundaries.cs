@@ -46,10 +46,10 @@ namespace Raylib.Multidrop.tools
         /// <summary>
         /// Replaces only bounds still at their start markers; bounds already set are kept.
         /// </summary>
-        public void FallbackSafety(double defaulHighValue = 3000, double defaultLowValue = -30)
+        public void FallbackSafety(double defaultHighValue = 3000, double defaultLowValue = -30)
         {
             if (high == double.MinValue)
-                high = defaulHighValue;
+                high = defaultHighValue;
             if (low == double.MaxValue)
                 low = defaultLowValue;
         }

@@ -13,8 +13,7 @@ namespace Raylib.Multidrop.tools
         /// </summary>
         internal static bool CheckIfCommandNameIsSupported(EstablishedDevice device, CommandName cmdName)
         {
-            IEnumerable<CommandDeclaration> commandList = null;
-            commandList = device.GetCommandListBox(true, true, true, true);
+            IEnumerable<CommandDeclaration> commandList = device.GetCommandListBox(true, true, true, true);
             if (commandList != null)
             {
                 foreach (var cmd in commandList)

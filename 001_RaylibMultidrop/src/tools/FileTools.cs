@@ -56,8 +56,7 @@ namespace Raylib.Multidrop.tools
         {
             if (System.Threading.Thread.CurrentThread.CurrentCulture.DateTimeFormat.ShortTimePattern.Contains("H"))
             {
-                DateTime time = existingFile.CreationTime;
-                return time.ToString("MM-dd-yy_H-mm-ss") + "_" + existingFile.Name;
+                return existingFile.CreationTime.ToString("MM-dd-yy_H-mm-ss") + "_" + existingFile.Name;
             }
             else
                 return existingFile.CreationTime.ToString("MM-dd-yy_h-mm-ss_tt") + "_" + existingFile.Name;

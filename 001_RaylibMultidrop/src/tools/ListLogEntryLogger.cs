@@ -5,7 +5,7 @@ namespace Raylib.Multidrop.tools
 {
     public class ListLogEntryLogger : Log
     {
-        private SynchronizationContext current;
+        private SynchronizationContext capturedContext;
 
         public ObservableCollection<LogEntry> LogEntries
         {
@@ -23,7 +23,7 @@ namespace Raylib.Multidrop.tools
         /// </summary>
         public ListLogEntryLogger(ObservableCollection<LogEntry> storage)
         {
-            current = SynchronizationContext.Current;
+            capturedContext = SynchronizationContext.Current;
             logEntries = storage;
         }
 
@@ -39,7 +39,7 @@ namespace Raylib.Multidrop.tools
             {
                 // Post is asynchronous, so an entry may appear in the collection after WriteLine
                 // has returned.
-                current.Post(state => logEntries.Add(state as LogEntry), e);
+                capturedContext.Post(state => logEntries.Add(state as LogEntry), e);
             }
         }
     }

@@ -46,7 +46,7 @@ namespace Raylib.Multidrop.tools
         /// Returns spot diameter, X and Y offset in that order, or null when any piece fails to
         /// parse.
         /// </summary>
-        internal static double[] parseVideoComment(string p)
+        internal static double[] parseVideoComment(string comment)
         {
             double[] result = new double[3];
 
@@ -54,7 +54,7 @@ namespace Raylib.Multidrop.tools
             {
                 // The markers act as separators, so order is taken from position: a comment
                 // missing RC shifts RX into slot zero.
-                string[] split = p.Split(new string[] { "RC", "RX", "RY" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] split = comment.Split(new string[] { "RC", "RX", "RY" }, StringSplitOptions.RemoveEmptyEntries);
                 for (int sp = 0; sp < split.Length; sp++)
                 {
                     // More than three pieces overflow the array, which the catch turns into null.
