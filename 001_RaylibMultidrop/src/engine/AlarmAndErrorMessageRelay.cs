@@ -97,8 +97,8 @@ namespace Raylib.Multidrop.engine
 
             // The alarm feed is added to the workspace pipeline for this command and registered
             // under the connection, command, head and multidrop IDs.
-            AlarmFeed fd = ResponsePipelineFactory.AddAlarmFeed(pipeline);
-            Workspace.S.AlarmsSubsystem.AddAlarmFeed(fd, connection.Name, data.CommandDeclaration.cmd_id, data.HeadID, data.MultidropID);
+            AlarmFeed alarmFeed = ResponsePipelineFactory.AddAlarmFeed(pipeline);
+            Workspace.S.AlarmsSubsystem.AddAlarmFeed(alarmFeed, connection.Name, data.CommandDeclaration.cmd_id, data.HeadID, data.MultidropID);
         }
     }
 }

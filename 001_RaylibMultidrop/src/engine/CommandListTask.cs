@@ -47,14 +47,14 @@ namespace Raylib.Multidrop.engine
                     }
 
                     StartOfThread = DateTime.Now;
-                    TimeOfTread.Start();
+                    TimeOfThread.Start();
 
                     // Each command allows three error replies before its answer is accepted;
                     // checkErrorLoopCounter uses these counters.
                     int[] errors = new int[Commands.Length];
-                    for(int reset = 0; reset < errors.Length; reset++)
+                    for(int i = 0; i < errors.Length; i++)
                     {
-                        errors[reset] = 3;
+                        errors[i] = 3;
                     }
 
                     while (!CancellationToken.IsCancellationRequested && CommunicationInterface.IsOpen() && !allCommandsProcessed)
@@ -102,7 +102,7 @@ namespace Raylib.Multidrop.engine
                             {
                                 if (answer != null)
                                 {
-                                    ResponseData rdata = new ResponseData(answer, TimeOfTread.ElapsedMicroseconds);
+                                    ResponseData rdata = new ResponseData(answer, TimeOfThread.ElapsedMicroseconds);
                                     DataStore[currentCommandIndex].Add(rdata);
                                 }
                             }
@@ -116,7 +116,7 @@ namespace Raylib.Multidrop.engine
                             {
                                 if (IgnoreTimeouts)
                                 {
-                                    ResponseData rdata = new ResponseData(RESPONSE_TIMEOUT, TimeOfTread.ElapsedMicroseconds);
+                                    ResponseData rdata = new ResponseData(RESPONSE_TIMEOUT, TimeOfThread.ElapsedMicroseconds);
                                     DataStore[currentCommandIndex].Add(rdata);
                                     nextCommand(ref currentCommandIndex, ref retryCount);
                                 }

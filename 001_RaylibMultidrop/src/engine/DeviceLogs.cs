@@ -40,24 +40,24 @@ namespace Raylib.Multidrop.engine
 
             if (file.Exists)
             {
-                bool fileLocked = false;
+                bool fileOpened = false;
                 int retryCount = 3;
                 // Up to three attempts, sleeping 2, 3 and then 4 ms, because another writer may
                 // still hold the file exclusively.
-                while (!fileLocked && retryCount-- > 0)
+                while (!fileOpened && retryCount-- > 0)
                 {
                     try
                     {
                         FileStream stream = System.IO.File.Open(file.FullName, FileMode.Append, FileAccess.Write, FileShare.None);
                         writer = new StreamWriter(stream);
-                        fileLocked = true;
+                        fileOpened = true;
                     }
                     catch (Exception)
                     {
                         Thread.Sleep(1 + (3 - retryCount));
                     }
                 }
-                if (!fileLocked)
+                if (!fileOpened)
                 {
                     // A null return is not cached, so the next call tries to open the file again.
                     return null;
@@ -85,8 +85,7 @@ namespace Raylib.Multidrop.engine
 
         private string sanitizeFileName(string deviceName)
         {
-            string sanitizedDeviceName = string.Join("_", deviceName.Split(Path.GetInvalidFileNameChars()));
-            return sanitizedDeviceName;
+            return string.Join("_", deviceName.Split(Path.GetInvalidFileNameChars()));
         }
 
         public void Dispose()

@@ -128,14 +128,14 @@ namespace Raylib.Multidrop.engine
             string[] tokens = line.Split('=');
             if (tokens.Length > 1)
             {
-                Tuple<string, string> key = config.ResponseStorage.FirstOrDefault(o => o.Item1 == tokens[0]);
-                if (key != null)
+                Tuple<string, string> entry = config.ResponseStorage.FirstOrDefault(o => o.Item1 == tokens[0]);
+                if (entry != null)
                 {
-                    config.ResponseStorage[config.ResponseStorage.IndexOf(key)] = new Tuple<string, string>(key.Item1, tokens[1]);
+                    config.ResponseStorage[config.ResponseStorage.IndexOf(entry)] = new Tuple<string, string>(entry.Item1, tokens[1]);
                     response = "!" + tokens[0] + tokens[1];
 
                     // Applies a mode change right away.
-                    if (key.Item1 == "SM")
+                    if (entry.Item1 == "SM")
                     {
                         retrieveMode();
                     }
@@ -225,10 +225,10 @@ namespace Raylib.Multidrop.engine
         private bool getResponseFromStorage(out string response, string line)
         {
             // Key is the line without its leading '?', so "?E" answers "!E0.95".
-            Tuple<string, string> key = config.ResponseStorage.FirstOrDefault(o => o.Item1 == line.Substring(1));
-            if (key != null)
+            Tuple<string, string> entry = config.ResponseStorage.FirstOrDefault(o => o.Item1 == line.Substring(1));
+            if (entry != null)
             {
-                response = "!" + line.Substring(1) + key.Item2;
+                response = "!" + line.Substring(1) + entry.Item2;
                 return true;
             }
             else

@@ -81,7 +81,7 @@ namespace Raylib.Multidrop.engine
 		/// Runs on a worker thread. Write failures are logged, not returned, so the pass returns
 		/// true unless an exception is thrown.
 		/// </summary>
-		private System.Threading.Tasks.Task<object> batchWriteString(ICommunication com, Raylib.Multidrop.components.EstablishedDevice esta)
+		private System.Threading.Tasks.Task<object> batchWriteString(ICommunication com, Raylib.Multidrop.components.EstablishedDevice device)
 		{
 			return System.Threading.Tasks.Task.Factory.StartNew<object>(() =>
 			{
@@ -98,15 +98,15 @@ namespace Raylib.Multidrop.engine
 					}
 
 
-					foreach (var cmd in list)
+					foreach (var entry in list)
 					{
-						if (cmd.Item1.ConnectionConfig.PhysicalInterfaceKey != data.ConnectionConfig.PhysicalInterfaceKey)
+						if (entry.Item1.ConnectionConfig.PhysicalInterfaceKey != data.ConnectionConfig.PhysicalInterfaceKey)
 						{
 							continue;
 						}
-						this.value = cmd.Item2;
-						var cmdString = cmd.Item1.CommandDeclaration != null ? cmd.Item1.CommandDeclaration.ascii_cmd.Value : cmd.Item1.CommandString;
-						var completeCmd = data.Protocol.SetString(cmdString, cmd.Item2);
+						this.value = entry.Item2;
+						var cmdString = entry.Item1.CommandDeclaration != null ? entry.Item1.CommandDeclaration.ascii_cmd.Value : entry.Item1.CommandString;
+						var completeCmd = data.Protocol.SetString(cmdString, entry.Item2);
 						com.WriteLine(completeCmd);
 						// The poll pause before the read and after it spaces the traffic to the
 						// device.
@@ -115,22 +115,22 @@ namespace Raylib.Multidrop.engine
 						System.Threading.Tasks.Task.Delay(com.CommunicationConfiguration.PollPause).Wait();
 						// Separate copies are kept because ExtractResult rewrites its argument by
 						// reference.
-						string t1 = result.Clone() as string;
-						string t2 = result.Clone() as string;
-						if (data.Protocol.IsNotification(result) && data.Protocol.ExtractResult(ref t1, cmdString))
+						string notifiedValue = result.Clone() as string;
+						string echoedValue = result.Clone() as string;
+						if (data.Protocol.IsNotification(result) && data.Protocol.ExtractResult(ref notifiedValue, cmdString))
 						{
 							// A leading minus sign is ignored when the echo is compared, so "-5"
 							// and "5" match. An empty value always counts as confirmed.
-							if (value.Length == 0 || t1.TrimStart('-').Contains(value.TrimStart('-')))
+							if (value.Length == 0 || notifiedValue.TrimStart('-').Contains(value.TrimStart('-')))
 							{
 								continue;
 							}
 						}
-						if (data.Protocol.IsError(value) || false == data.Protocol.ExtractResult(ref t2, cmdString) || t2.Contains(value) == false)
+						if (data.Protocol.IsError(value) || false == data.Protocol.ExtractResult(ref echoedValue, cmdString) || echoedValue.Contains(value) == false)
 						{
 							if (data.Protocol.IsOutOfRange(result))
 							{
-								Raylib.Multidrop.tools.Log.Error(string.Format(Raylib.Multidrop.Properties.Strings.LogLineParameterOutOfRange, cmd.Item2));
+								Raylib.Multidrop.tools.Log.Error(string.Format(Raylib.Multidrop.Properties.Strings.LogLineParameterOutOfRange, entry.Item2));
 							}
 							else
 							{
@@ -156,7 +156,7 @@ namespace Raylib.Multidrop.engine
 		/// With no value, a plain Set command is sent. Returns true only when the device's
 		/// notification echoes the value.
 		/// </summary>
-		private System.Threading.Tasks.Task<object> writeString(ICommunication com, Raylib.Multidrop.components.EstablishedDevice esta)
+		private System.Threading.Tasks.Task<object> writeString(ICommunication com, Raylib.Multidrop.components.EstablishedDevice device)
 		{
 			return System.Threading.Tasks.Task.Factory.StartNew<object>(() =>
 			{
@@ -181,10 +181,10 @@ namespace Raylib.Multidrop.engine
 
 					string result = comHelper.ReadLineWithVariableTimeout(com, 2000);
 
-					string t1 = result.Clone() as string;
-					string t2 = result.Clone() as string;
+					string notifiedValue = result.Clone() as string;
+					string echoedValue = result.Clone() as string;
 
-					if (data.Protocol.IsNotification(result) && data.Protocol.ExtractResult(ref t1, data.CommandDeclaration.ascii_cmd.Value))
+					if (data.Protocol.IsNotification(result) && data.Protocol.ExtractResult(ref notifiedValue, data.CommandDeclaration.ascii_cmd.Value))
 					{
 						double nextTimestamp = 0.0;
 						if (data.DataStream.Count > 0)
@@ -198,7 +198,7 @@ namespace Raylib.Multidrop.engine
 
 						// An empty value, sent as the plain Set command, is confirmed by any
 						// notification.
-						if (t1.TrimStart('-').Contains(value.TrimStart('-')))
+						if (notifiedValue.TrimStart('-').Contains(value.TrimStart('-')))
 						{
 							return true;
 						}
@@ -206,7 +206,7 @@ namespace Raylib.Multidrop.engine
 						return false;
 					}
 
-					if (data.Protocol.IsError(value) || false == data.Protocol.ExtractResult(ref t2, data.CommandDeclaration.ascii_cmd.Value) || t2.Contains(value) == false)
+					if (data.Protocol.IsError(value) || false == data.Protocol.ExtractResult(ref echoedValue, data.CommandDeclaration.ascii_cmd.Value) || echoedValue.Contains(value) == false)
 					{
 						return false;
 					}

@@ -52,7 +52,7 @@ namespace Raylib.Multidrop.engine
         public ManualResetEventSlim Pause { get; private set; }
         public ManualResetEventSlim Paused { get; private set; }
         public DateTime StartOfThread { get; protected set; }
-        public MicroStopWatch TimeOfTread { get; private set; }
+        public MicroStopWatch TimeOfThread { get; private set; }
 
         /// <summary>
         /// Empty slots get a new list, so every command has a collection for its replies.
@@ -87,7 +87,7 @@ namespace Raylib.Multidrop.engine
             IgnoreTimeouts = true;
             Pause = new ManualResetEventSlim(true);
             Paused = new ManualResetEventSlim(false);
-            TimeOfTread = new MicroStopWatch();
+            TimeOfThread = new MicroStopWatch();
             TaskObject = new Task(DoWork, TaskCreationOptions.LongRunning);
         }
 
@@ -125,7 +125,7 @@ namespace Raylib.Multidrop.engine
                         CommunicationInterface.OpenConnection();
 
                     StartOfThread = DateTime.Now;
-                    TimeOfTread.Start();
+                    TimeOfThread.Start();
 
                     while (!CancellationToken.IsCancellationRequested && CommunicationInterface.IsOpen())
                     {
@@ -180,7 +180,7 @@ namespace Raylib.Multidrop.engine
                 return;
             lock (DataStore[commandIndex])
             {
-                DataStore[commandIndex].Add(new ResponseData(answer, TimeOfTread.ElapsedMicroseconds));
+                DataStore[commandIndex].Add(new ResponseData(answer, TimeOfThread.ElapsedMicroseconds));
             }
         }
 

@@ -60,15 +60,15 @@ namespace Raylib.Multidrop.engine.ResponsePipeline {
         }
 
         /// <summary>
-        /// Returns the new validation element, not returnValue; when returnValue is not null, the
+        /// Returns the new validation element, not chainHead; when chainHead is not null, the
         /// caller still gets the validation element and not the head it was attached to.
         /// </summary>
-        private static ResultPipelineResponseValidation getResultValidation(ChainOfResponsibility<ResponsePipelineData> returnValue, PipelineFlags PipelineFlags) {
-            ResponsePipelineFactory.PipelineFlags = PipelineFlags;
+        private static ResultPipelineResponseValidation getResultValidation(ChainOfResponsibility<ResponsePipelineData> chainHead, PipelineFlags flags) {
+            ResponsePipelineFactory.PipelineFlags = flags;
             var result = new ResultPipelineResponseValidation();
             // Both range modes use the same DefaultErrorHandlingValidation; the limits are set
             // later by SetDeviceRanges.
-            switch (PipelineFlags) {
+            switch (flags) {
                 case PipelineFlags.USE_DEVICERANGES_FOR_ERRORS:
                 case PipelineFlags.USE_EXTREMES_FOR_ERRORS:
                     result = new DefaultErrorHandlingValidation();
@@ -78,10 +78,10 @@ namespace Raylib.Multidrop.engine.ResponsePipeline {
                 default:
                     break;
             }
-            if (returnValue == null) {
-                returnValue = result;
+            if (chainHead == null) {
+                chainHead = result;
             } else {
-                returnValue.SetSuccessor(result);
+                chainHead.SetSuccessor(result);
             }
 
             return result;

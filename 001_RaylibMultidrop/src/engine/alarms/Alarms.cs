@@ -67,9 +67,9 @@ namespace Raylib.Multidrop.engine.alarms
         /// No session collection is attached here, so evaluations come only from AddAlarmFeed, and
         /// Dispose must not run while dataSessions is null.
         /// </summary>
-        public Alarms(ObservableCollection<AlarmSetting> observableCollection, AlarmSetting defaultAlarmSetting) : this(defaultAlarmSetting)
+        public Alarms(ObservableCollection<AlarmSetting> alarmStorage, AlarmSetting defaultAlarmSetting) : this(defaultAlarmSetting)
         {
-            this.alarmStorage = observableCollection;
+            this.alarmStorage = alarmStorage;
             this.alarmEvals = new List<AlarmEvaluation>();
         }
 
@@ -286,7 +286,7 @@ namespace Raylib.Multidrop.engine.alarms
         /// this object as the deregister callback lets the feed's Dispose remove these evaluations
         /// again.
         /// </summary>
-        internal void AddAlarmFeed(AlarmFeed pipeLineRepsonseParserAdapter, string DeviceName, CommandName cmdID, int HeadID, int multidropID)
+        internal void AddAlarmFeed(AlarmFeed alarmFeed, string DeviceName, CommandName cmdID, int HeadID, int multidropID)
         {
             foreach (AlarmSetting alarm in this.alarmStorage)
             {
@@ -296,13 +296,13 @@ namespace Raylib.Multidrop.engine.alarms
                    alarm.CmdId == cmdID)
                 {
                     if (dataModelInteface != null && dataModelInteface.ApplicationTemperatureUnit == Units.Fahrenheit)                    {
-                        this.alarmEvals.Add(new TemperatureUnitAwareAlarmEvaluation(this, pipeLineRepsonseParserAdapter, alarm, dataModelInteface.ApplicationTemperatureUnit));
+                        this.alarmEvals.Add(new TemperatureUnitAwareAlarmEvaluation(this, alarmFeed, alarm, dataModelInteface.ApplicationTemperatureUnit));
                     }
                     else
                     {
-                        this.alarmEvals.Add(new AlarmEvaluation(this, pipeLineRepsonseParserAdapter, alarm));
+                        this.alarmEvals.Add(new AlarmEvaluation(this, alarmFeed, alarm));
                     }
-                    pipeLineRepsonseParserAdapter.SetDeRegisterCallback(this);
+                    alarmFeed.SetDeRegisterCallback(this);
                     
                 }
             }
