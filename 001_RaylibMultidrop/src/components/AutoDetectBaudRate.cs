@@ -51,7 +51,7 @@ namespace Raylib.Multidrop.components
         /// <summary>
         /// Returns the index into _baudrates of the rate that answered, -1 if none did.
         /// </summary>
-        protected virtual int iterateBaudRates(ref bool returnValue)
+        protected virtual int iterateBaudRates(ref bool found)
         {
             int baudratecounter = _baudrates.Length - 1;
             for (; baudratecounter >= 0; baudratecounter--)
@@ -60,9 +60,9 @@ namespace Raylib.Multidrop.components
                 using (ICommunication com = new SerialPortCommunicationImp(_icom.Config))
                 {
                     if (com.OpenConnection())
-                        returnValue = tryConnection(com);
+                        found = tryConnection(com);
                 }
-                if (returnValue)
+                if (found)
                     break;
             }
             return baudratecounter;

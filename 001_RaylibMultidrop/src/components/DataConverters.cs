@@ -3,16 +3,16 @@ namespace Raylib.Multidrop.components {
     using Raylib.Multidrop.ViewModels;
 
     internal static class DataConverters {
-        internal delegate SensorToGraphConfiguration GraphTrackWizardToConfig(GraphTrackWizardViewModel p1,
-            SensorToGraphConfiguration p2);
+        internal delegate SensorToGraphConfiguration GraphTrackWizardToConfig(GraphTrackWizardViewModel wizard,
+            SensorToGraphConfiguration configuration);
 
         /// <summary>
-        /// Adds one series from the wizard's name, command and colour to p2 and returns that same
+        /// Adds one series from the wizard's name, command and colour to configuration and returns that same
         /// instance.
         /// </summary>
-        internal static SensorToGraphConfiguration DataConverter(GraphTrackWizardViewModel p1, SensorToGraphConfiguration p2) {
-            p2.AddSeriesConfiguration(p1.TrackConfigurationName, p1.TrackCommandAssociation, p1.SelectedColor);
-            return p2;
+        internal static SensorToGraphConfiguration DataConverter(GraphTrackWizardViewModel wizard, SensorToGraphConfiguration configuration) {
+            configuration.AddSeriesConfiguration(wizard.TrackConfigurationName, wizard.TrackCommandAssociation, wizard.SelectedColor);
+            return configuration;
         }
     }
 }

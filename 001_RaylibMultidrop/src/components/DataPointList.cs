@@ -63,7 +63,7 @@ namespace Raylib.Multidrop.components {
         public DataPointList(
         DataPointSeries s,
         IEnumerator<ResponseData> data,
-        CommandDeclaration rawCommand,
+        CommandDeclaration command,
         ChainOfResponsibility<ResponsePipelineData> dataPipleline,
         DateTime timebase, AsciiProtocol proto, IGlobalEvents events, int MAX_DATAPOINTS = 50000) {
             this.events = events;
@@ -80,7 +80,7 @@ namespace Raylib.Multidrop.components {
 
             responsePipelineData = new ResponsePipelineData {
                 Protocol = proto,
-                RawCommand = rawCommand.ascii_cmd.Value,
+                RawCommand = command.ascii_cmd.Value,
                 TemperatureUnit = data.GetUnitForCollection()
             };
 
@@ -98,7 +98,7 @@ namespace Raylib.Multidrop.components {
         }
 
         public DataPointList(SciChart.Charting.Model.ChartSeries.BaseRenderableSeriesViewModel s, IEnumerator<ResponseData> data,
-        CommandDeclaration rawCommand,
+        CommandDeclaration command,
         ChainOfResponsibility<ResponsePipelineData> dataPipleline, DateTime timebase, AsciiProtocol proto,
         IGlobalEvents events,
         int MAX_DATAPOINTS = 50000) {
@@ -116,7 +116,7 @@ namespace Raylib.Multidrop.components {
 
             responsePipelineData = new ResponsePipelineData {
                 Protocol = proto,
-                RawCommand = rawCommand.ascii_cmd.Value,
+                RawCommand = command.ascii_cmd.Value,
                 TemperatureUnit = data.GetUnitForCollection()
             };
 
@@ -138,7 +138,7 @@ namespace Raylib.Multidrop.components {
                 sciChartSeries.FifoCapacity = MAX_DATAPOINTS;
             }
 
-            sciChartSeries.SeriesName = rawCommand.ToString();
+            sciChartSeries.SeriesName = command.ToString();
 
             events.PollingEvent -= This_PollEvent;
             events.PollingEvent += This_PollEvent;
@@ -150,18 +150,18 @@ namespace Raylib.Multidrop.components {
         private void This_PollEvent(object sender, PollEventArgs e) {
             if (e.Start || e.Restart) {
                 //listen
-                events.UpdateGraphDataTick -= t_Elapsed;
-                events.UpdateGraphDataTick += t_Elapsed;
+                events.UpdateGraphDataTick -= events_UpdateGraphDataTick;
+                events.UpdateGraphDataTick += events_UpdateGraphDataTick;
                 return;
             }
             if (e.Stop) {
-                events.UpdateGraphDataTick -= t_Elapsed;
+                events.UpdateGraphDataTick -= events_UpdateGraphDataTick;
 
             }
 
         }
 
-        private void t_Elapsed(object sender, EventArgs e) {
+        private void events_UpdateGraphDataTick(object sender, EventArgs e) {
             ReadAvailableData();
         }
 
@@ -169,7 +169,7 @@ namespace Raylib.Multidrop.components {
         /// Reads the available data from an IEnumeration until it is exhausted or cancellation is requested
         /// </summary>
         public void ReadAvailableData(CancellationToken token = default(CancellationToken),
-            IProgress<int> processedNews = null) {
+            IProgress<int> progress = null) {
 
             int processedCount = 0;
             SciChart.Core.Framework.IUpdateSuspender suspender = null;
@@ -189,22 +189,22 @@ namespace Raylib.Multidrop.components {
 
                 // Progress is reported every 10,000 items; the remainder, possibly zero, is
                 // reported after the loop.
-                if (processedCount >= 10000 && processedNews != null) {
-                    processedNews.Report(processedCount);
+                if (processedCount >= 10000 && progress != null) {
+                    progress.Report(processedCount);
                     processedCount = 0;
                 }
             }
             if (DataUpdated != null) DataUpdated(this, new EventArgs());
 
             if (suspender != null) suspender.Dispose();
-            if (processedNews != null) processedNews.Report(processedCount);
+            if (progress != null) progress.Report(processedCount);
         }
 
         public void Dispose() {
             // Unsubscribing from both events stops further reads and lets the event source drop
             // this instance.
             this.events.PollingEvent -= This_PollEvent;
-            this.events.UpdateGraphDataTick -= t_Elapsed;
+            this.events.UpdateGraphDataTick -= events_UpdateGraphDataTick;
             data = null;
             series = null;
             dataProcessing = null;

@@ -13,19 +13,18 @@ namespace Raylib.Multidrop.components
         int _dataIndexPointer = 0;
         internal static ExportThread ExportDataSession(model.RecorderConfiguration rc)
         {
-            ExportThread thread = new ExportThread(rc);
-            return thread;
+            return new ExportThread(rc);
         }
         public ExportThread(model.RecorderConfiguration rc) : base(rc, null) { }
 
         protected override void doWork(object state)
         {
             double timeindex = 0;
-            bool iscomming = true;
+            bool moreDataComing = true;
             // Each row advances timeindex by RecordingInterval * 1000, and timeindex is divided by
             // 1000 again when converted to milliseconds; an interval of 5 gives a step of 5000 per
             // row.
-            int inc = RecorderConfiguration.RecordingInterval * 1000;
+            int timeStep = RecorderConfiguration.RecordingInterval * 1000;
    // for recalculating the date time for each data element
             // Row times count from the earliest session's start, and each session's samples are
             // moved by its start's offset to it, as in a recording.
@@ -34,94 +33,94 @@ namespace Raylib.Multidrop.components
 
             // WriteHeader must run first, because it returns the column count and sets
             // _dataIndexPointer to the number of temperature, percent and energy channels, which
-            // sizes indexarray.
-            int linedatacounter = WriteHeader(starttime, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
+            // sizes closestIndexes.
+            int columnCount = WriteHeader(starttime, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
 
             //line data for speed optimization
-            DataRecorder.LineData ld = new DataRecorder.LineData();
+            DataRecorder.LineData lineData = new DataRecorder.LineData();
             // One slot per channel with a column, counting session by session and then DataStore
             // by DataStore; both passes below must walk that same order.
-            int[] indexarray = new int[_dataIndexPointer];
-            for (int index = 0; index < indexarray.Length; index++) { indexarray[index] = 0; } //default closest index should be the first one
+            int[] closestIndexes = new int[_dataIndexPointer];
+            for (int index = 0; index < closestIndexes.Length; index++) { closestIndexes[index] = 0; } //default closest index should be the first one
 
-            while (!_cancellationToken.IsCancellationRequested && iscomming != false)
+            while (!_cancellationToken.IsCancellationRequested && moreDataComing != false)
             {
                 //First we check if any of the indexes can be incremented
                 _dataIndexPointer = 0;
                 // The export continues only while some channel still has entries after its current
                 // index. An empty list never keeps it going, since 0 < -1 is false.
-                iscomming = false;
-                foreach (DataSession<CommunicationData> tmpSession in _sessions)
+                moreDataComing = false;
+                foreach (DataSession<CommunicationData> session in _sessions)
                 {
-                    for (int dataIndex = 0; dataIndex < tmpSession.DataStore.Length; dataIndex++)
+                    for (int dataIndex = 0; dataIndex < session.DataStore.Length; dataIndex++)
                     {
                         // Channels that are not temperature, percent or energy have no header
                         // column, so they take no slot.
-                        if (!hasColumn(tmpSession[dataIndex])) { continue; }
-                        ICollection<ResponseData> tmpRDList = tmpSession.DataStore[dataIndex];
-                        int currentIndex = indexarray[_dataIndexPointer];
-                        if (tmpRDList.Count > 0)
+                        if (!hasColumn(session[dataIndex])) { continue; }
+                        ICollection<ResponseData> responses = session.DataStore[dataIndex];
+                        int currentIndex = closestIndexes[_dataIndexPointer];
+                        if (responses.Count > 0)
                         {
-                            indexarray[_dataIndexPointer] = findClosestResponseData(tmpRDList, currentIndex, timeindex - offsetToEarliestSession[_sessions.IndexOf(tmpSession)] * 1000);
+                            closestIndexes[_dataIndexPointer] = findClosestResponseData(responses, currentIndex, timeindex - offsetToEarliestSession[_sessions.IndexOf(session)] * 1000);
                         }
-                        iscomming |= (indexarray[_dataIndexPointer] < tmpRDList.Count - 1);
+                        moreDataComing |= (closestIndexes[_dataIndexPointer] < responses.Count - 1);
                         _dataIndexPointer++;
                     }
                 }
                 // Reset so the export pass addresses the same slots as the index pass.
                 _dataIndexPointer = 0;
                 //then we export it to the dataline
-                ld.Values = new double[linedatacounter];
-                ld.Formatting = new string[linedatacounter];
-                foreach (DataSession<CommunicationData> tmpSession in _sessions)
+                lineData.Values = new double[columnCount];
+                lineData.Formatting = new string[columnCount];
+                foreach (DataSession<CommunicationData> session in _sessions)
                 {
-                    double tmpmaxscantime = double.MaxValue;
-                    for (int dataIndex = 0; dataIndex < tmpSession.DataStore.Length; dataIndex++)
+                    double rowTime = double.MaxValue;
+                    for (int dataIndex = 0; dataIndex < session.DataStore.Length; dataIndex++)
                     {
-                        if (!hasColumn(tmpSession[dataIndex])) { continue; }
-                        int closestIndex = indexarray[_dataIndexPointer];
-                        ICollection<ResponseData> tmpRDList = tmpSession.DataStore[dataIndex];
+                        if (!hasColumn(session[dataIndex])) { continue; }
+                        int closestIndex = closestIndexes[_dataIndexPointer];
+                        ICollection<ResponseData> responses = session.DataStore[dataIndex];
                         // Temperature and percent get two decimals, energy the default formatting,
                         // as in a recording.
-                        ld.Formatting[_dataIndexPointer] = tmpSession[dataIndex].CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Energy ? DataRecorder.LineData.UNFORMATTED : DataRecorder.LineData.DEFAULT;
-                        if (tmpRDList.Count == 0)
+                        lineData.Formatting[_dataIndexPointer] = session[dataIndex].CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Energy ? DataRecorder.LineData.UNFORMATTED : DataRecorder.LineData.DEFAULT;
+                        if (responses.Count == 0)
                         {
                             // An empty channel still fills its column, with 0, so later columns
                             // stay aligned.
-                            ld.Values[_dataIndexPointer++] = 0;
+                            lineData.Values[_dataIndexPointer++] = 0;
                             continue;
                         }
                         // The row's time is the export step's time, and the column gets the
                         // recorded value closest to it, in the application unit.
-                        ResponsePipelineData cmd;
-                        lock (tmpRDList)
+                        ResponsePipelineData pipelineData;
+                        lock (responses)
                         {
-                            tmpmaxscantime = timeindex;
-                            cmd = new ResponsePipelineData
+                            rowTime = timeindex;
+                            pipelineData = new ResponsePipelineData
                             {
-                                Protocol = tmpSession.Protocols[dataIndex],
-                                RawCommand = tmpSession.CommandDeclarations[dataIndex].ascii_cmd.Value,
-                                Response = tmpRDList.ElementAt(closestIndex),
-                                TemperatureUnit = ICollectionExtension.GetUnitForCollection(tmpRDList)
+                                Protocol = session.Protocols[dataIndex],
+                                RawCommand = session.CommandDeclarations[dataIndex].ascii_cmd.Value,
+                                Response = responses.ElementAt(closestIndex),
+                                TemperatureUnit = ICollectionExtension.GetUnitForCollection(responses)
                             };
                         }
-                        ResponsePipelineFactory.CreateUnitCorrectedPipeline().HandleRequest(cmd);
-                        ld.Values[_dataIndexPointer] = cmd.DResult;
+                        ResponsePipelineFactory.CreateUnitCorrectedPipeline().HandleRequest(pipelineData);
+                        lineData.Values[_dataIndexPointer] = pipelineData.DResult;
                         if (RecorderConfiguration.IncludeDateInTimeColumn)
                         {
-                            DateTime currenttime = starttime.AddMilliseconds(tmpmaxscantime / 1000);
-                            ld.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0} {1:HH:mm:ss.fff}"), currenttime.ToShortDateString(), currenttime);
+                            DateTime currenttime = starttime.AddMilliseconds(rowTime / 1000);
+                            lineData.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0} {1:HH:mm:ss.fff}"), currenttime.ToShortDateString(), currenttime);
                         }
                         else
                         {
-                            ld.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0:HH:mm:ss.fff}"), starttime.AddMilliseconds(tmpmaxscantime / 1000));
+                            lineData.TimeString = string.Format(tools.CultureTools.ConvertMilisecondTimeStringToExcelCompatible("{0:HH:mm:ss.fff}"), starttime.AddMilliseconds(rowTime / 1000));
                         }
                         _dataIndexPointer++;
 
                     }
                 }
-                dr.WriteData(ld);
-                timeindex += inc;
+                dr.WriteData(lineData);
+                timeindex += timeStep;
             }
         }
 

@@ -52,13 +52,13 @@ namespace Raylib.Multidrop.components
             this.cancellationToken = cancellationToken;
         }
 
-        protected override int iterateBaudRates(ref bool returnValue) 
+        protected override int iterateBaudRates(ref bool found) 
         {
             int baudratecounter = 0;
             // The clone is not used below; the address is set on the shared _ap.
             var ap = (AsciiProtocol)_ap.DeepClone();
             // box ID iteration outer loop
-            for (int id = lowID; (!returnValue && id <= highID && !cancellationToken.IsCancellationRequested); id++)
+            for (int id = lowID; (!found && id <= highID && !cancellationToken.IsCancellationRequested); id++)
             {
                 // Baud rates are tried from the last array entry down to the first for each
                 // address.
@@ -78,7 +78,7 @@ namespace Raylib.Multidrop.components
                             {
                                 com.OpenConnection();
                                 _ap.MultidropAddress = id;
-                                returnValue = tryConnection(com);
+                                found = tryConnection(com);
                                 // The address is stored on the configuration even when the attempt
                                 // fails; only the last successful or last tried id remains.
                                 _ispc.MultidropAddress = id;
@@ -89,13 +89,13 @@ namespace Raylib.Multidrop.components
                             finally { com.CloseConnection(); }
                         }
                     }
-                    if (returnValue)
+                    if (found)
                         break;
 
 
                 } while ((--baudratecounter >= 0) && (!cancellationToken.IsCancellationRequested));
             }
-            // Index into _baudrates of the matching rate when returnValue is true; after
+            // Index into _baudrates of the matching rate when found is true; after
             // exhausting all rates it is -1.
             return baudratecounter;
         }

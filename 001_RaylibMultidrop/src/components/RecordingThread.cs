@@ -61,9 +61,9 @@ namespace Raylib.Multidrop.components
                 setLogRotationTime(ref rotateFileTime);
                 Dictionary<CommunicationData, ChainOfResponsibility<ResponsePipelineData>> pipelines = new Dictionary<CommunicationData, ChainOfResponsibility<ResponsePipelineData>>();
 
-                IPipelineProvider pp = (context as ThreadDataContext).pipelineProvider;
+                IPipelineProvider provider = (context as ThreadDataContext).pipelineProvider;
 
-                var dataIndexPointer = WriteHeader((context as ThreadDataContext).StartTime, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
+                var columnCount = WriteHeader((context as ThreadDataContext).StartTime, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
                 var lineData = new DataRecorder.LineData();
 
                 var earliestSesion = sessionWithEarliestStartTime(_sessions);
@@ -93,7 +93,7 @@ namespace Raylib.Multidrop.components
                         // The header is written again so that the new file is self-describing; its
                         // start time is the rotation time, while row times stay relative to the
                         // earliest session.
-                        dataIndexPointer = WriteHeader(DateTime.Now, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
+                        columnCount = WriteHeader(DateTime.Now, dr, _sessions, _cancellationToken, ref _dataIndexPointer);
 
                         setLogRotationTime(ref rotateFileTime);
                     }
@@ -111,10 +111,10 @@ namespace Raylib.Multidrop.components
 
                     // Arrays are sized from the header column count, so every row has exactly as
                     // many values as the header has command columns.
-                    lineData.Values = new double[dataIndexPointer];
-                    lineData.Formatting = new string[dataIndexPointer];
+                    lineData.Values = new double[columnCount];
+                    lineData.Formatting = new string[columnCount];
 
-                    double theMin = Int64.MaxValue;
+                    double earliestTimestamp = Int64.MaxValue;
 
                     // pre-allocate array
                     List<IEnumerator<ResponseData>>[] iterators = new List<IEnumerator<ResponseData>>[_sessions.Count];
@@ -146,36 +146,34 @@ namespace Raylib.Multidrop.components
                                 continue;
                             }
 
-                            ChainOfResponsibility<ResponsePipelineData> cor = null;
+                            ChainOfResponsibility<ResponsePipelineData> pipeline = null;
                             // One pipeline is built per channel and kept for the whole run, so its
                             // device ranges are set only once and its correction is the channel's own.
                             if (pipelines.ContainsKey(actualSession[j]))
                             {
-                                cor = pipelines[actualSession[j]];
+                                pipeline = pipelines[actualSession[j]];
                             }
                             else
                             {
-                                cor = pp.GetPipelineFor(actualSession[j].ConnectionConfig, actualSession[j].CommandDeclaration, PipelineFlags.USE_EXTREMES_FOR_ERRORS);
-                                ResponsePipelineFactory.SetDeviceRanges(cor, actualSession[j]);
-                                pipelines.Add(actualSession[j], cor);
+                                pipeline = provider.GetPipelineFor(actualSession[j].ConnectionConfig, actualSession[j].CommandDeclaration, PipelineFlags.USE_EXTREMES_FOR_ERRORS);
+                                ResponsePipelineFactory.SetDeviceRanges(pipeline, actualSession[j]);
+                                pipelines.Add(actualSession[j], pipeline);
                             }
 
-                            ResponsePipelineData cmd = null;
+                            ResponsePipelineData pipelineData = null;
 
                             // Deal with different length data collections
 
-                            var current = actualSession.DataStore[j];
-                            var collection = current;
+                            var collection = actualSession.DataStore[j];
 
                             // The store is locked only while the latest sample is read and
                             // wrapped; the pipeline runs outside the lock so producers are not
                             // held up.
-                            var @lock = collection;
                             bool lockTaken = false;
                             try
                             {
                                 //lock dataStore[j] - prevents potential InvalidCastException (source is not IList)
-                                Monitor.Enter(@lock, ref lockTaken);
+                                Monitor.Enter(collection, ref lockTaken);
 
                                 // Enumerators are cached per session and channel, so each pass
                                 // resumes where the last one stopped; moving to the end yields the
@@ -188,27 +186,24 @@ namespace Raylib.Multidrop.components
                                 var unit = ICollectionExtension.GetUnitForCollection(collection);
 
                                 //schedule whole batch
-                                IEnumerator<ResponseData> cachedCurrentIterator = currentIterator;
-
-                                ResponseData currentLastInEnumerator = lastInEnumerator;
 
                                 // Session timestamps and the offsets are scaled differently: the
                                 // offset in ms is multiplied by 1000 to match the timestamp unit,
                                 // so a session started 2.5 s after the earliest adds 2,500,000 to
                                 // its sample times.
-                                var timeOffsetFromEarliest = currentLastInEnumerator.Timestamp + offsetToEarliestSesion[i] * 1000;
+                                var timeOffsetFromEarliest = lastInEnumerator.Timestamp + offsetToEarliestSesion[i] * 1000;
 
                                 // don't take single sesssions with same starttime as earliest session
-                                if (timeOffsetFromEarliest < theMin && !currentLastInEnumerator.Equals(firstInIterator))
+                                if (timeOffsetFromEarliest < earliestTimestamp && !lastInEnumerator.Equals(firstInIterator))
                                 {
-                                    theMin = timeOffsetFromEarliest;
+                                    earliestTimestamp = timeOffsetFromEarliest;
                                 }
 
-                                cmd = new ResponsePipelineData
+                                pipelineData = new ResponsePipelineData
                                 {
                                     Protocol = actualSession.Protocols[j],
                                     RawCommand = actualSession.CommandDeclarations[j].ascii_cmd.Value,
-                                    Response = currentLastInEnumerator,
+                                    Response = lastInEnumerator,
                                     TemperatureUnit = unit
                                 };
                             }
@@ -216,26 +211,26 @@ namespace Raylib.Multidrop.components
                             {
                                 if (lockTaken)
                                 {
-                                    Monitor.Exit(@lock);
+                                    Monitor.Exit(collection);
                                 }
                             }
 
-                            cor.HandleRequest(cmd);
+                            pipeline.HandleRequest(pipelineData);
 
                             // DResult is read after HandleRequest, so the pipeline must have
                             // filled it synchronously by the time the call returns.
-                            lineData.Values[_dataIndexPointer] = cmd.DResult;
+                            lineData.Values[_dataIndexPointer] = pipelineData.DResult;
 
                             if (actualSession[j].CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Temperature ||
                                 actualSession[j].CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Percent)
                             {
                                 // Temperature and percent get two decimals; energy keeps the
                                 // default numeric formatting.
-                                lineData.Formatting[_dataIndexPointer] = "\t{0:F2}";
+                                lineData.Formatting[_dataIndexPointer] = DataRecorder.LineData.DEFAULT;
                             }
                             else
                             {
-                                lineData.Formatting[_dataIndexPointer] = "\t{0}";
+                                lineData.Formatting[_dataIndexPointer] = DataRecorder.LineData.UNFORMATTED;
                             }
 
                             _dataIndexPointer++;
@@ -244,16 +239,16 @@ namespace Raylib.Multidrop.components
 
 
                     //Check if any device is still connected by checking if any of the log formaters are NULL
-                    if (!lineData.Formatting.Contains(null) && theMin != double.MaxValue && theMin != Int32.MaxValue && theMin != Int64.MaxValue)
+                    if (!lineData.Formatting.Contains(null) && earliestTimestamp != double.MaxValue && earliestTimestamp != Int32.MaxValue && earliestTimestamp != Int64.MaxValue)
                     {
                         DateTime dt = earliestSesion.SessionStart;
                         try
                         {
-                            // theMin is in the same scaled unit as the timestamps, so dividing by
-                            // 1000 gives milliseconds; e.g. theMin 3,000,000 places the row 3000
-                            // ms after the earliest session's start. An out-of-range result leaves
-                            // dt at the session start.
-                            dt = earliestSesion.SessionStart.AddMilliseconds(theMin / 1000);
+                            // earliestTimestamp is in the same scaled unit as the timestamps, so
+                            // dividing by 1000 gives milliseconds; e.g. earliestTimestamp 3,000,000
+                            // places the row 3000 ms after the earliest session's start. An
+                            // out-of-range result leaves dt at the session start.
+                            dt = earliestSesion.SessionStart.AddMilliseconds(earliestTimestamp / 1000);
                         }
                         catch (Exception)
                         {
@@ -296,9 +291,9 @@ namespace Raylib.Multidrop.components
 
                 _filestream = null;
                 dr = null;
-                if (hp != null)
+                if (errorHandlers != null)
                 {
-                    hp(this, new EventArgs());
+                    errorHandlers(this, new EventArgs());
                 }
             }
             finally
@@ -309,18 +304,18 @@ namespace Raylib.Multidrop.components
             }
         }
 
-        protected List<double> getTimeoffsetsToEarliest(List<DataSession<CommunicationData>> _sessions)
+        protected List<double> getTimeoffsetsToEarliest(List<DataSession<CommunicationData>> sessions)
         {
             List<double> offsetToEarliest = new List<double>();
             DataSession<CommunicationData> earliest = null;
-            if (_sessions.Count == 0) { return offsetToEarliest; }
+            if (sessions.Count == 0) { return offsetToEarliest; }
 
-            earliest = sessionWithEarliestStartTime(_sessions);
+            earliest = sessionWithEarliestStartTime(sessions);
 
             //iterate over all sessions
-            foreach (var sesh in _sessions)
+            foreach (var sesh in sessions)
             {
-                // Offsets are in milliseconds and follow the order of _sessions, so index i
+                // Offsets are in milliseconds and follow the order of sessions, so index i
                 // matches session i in doWork.
                 offsetToEarliest.Add((sesh.SessionStart - earliest.SessionStart).TotalMilliseconds);
             }
@@ -369,15 +364,15 @@ namespace Raylib.Multidrop.components
         /// <summary>
         /// Returns null for an empty list; on equal start times the first session in the list wins.
         /// </summary>
-        protected virtual DataSession<CommunicationData> sessionWithEarliestStartTime(List<DataSession<CommunicationData>> session)
+        protected virtual DataSession<CommunicationData> sessionWithEarliestStartTime(List<DataSession<CommunicationData>> sessions)
         {
             DataSession<CommunicationData> sessionWithEarliestTime = null;
-            if (session.Count == 0) { return sessionWithEarliestTime; }
+            if (sessions.Count == 0) { return sessionWithEarliestTime; }
 
-            sessionWithEarliestTime = session[0];
+            sessionWithEarliestTime = sessions[0];
 
             //iterate over all sessions
-            foreach (var sesh in session)
+            foreach (var sesh in sessions)
             {
                 if (sesh.SessionStart < sessionWithEarliestTime.SessionStart)
                 {
@@ -394,13 +389,12 @@ namespace Raylib.Multidrop.components
         /// </summary>
         protected virtual int WriteHeader(DateTime dataStartTime, DataRecorder dr, IList<DataSession<CommunicationData>> sessions, CancellationToken ct, ref int dataIndexPointer)
         {
-            int dataIndexPointer_l = 0;
+            int columnCount = 0;
             if (!ct.IsCancellationRequested)
             {
-                List<string> datalists = new List<string>();
+                List<string> deviceNames = new List<string>();
                 List<string> commands = new List<string>();
                 List<string> units = new List<string>();
-                int dataLength = 0;
                 dataIndexPointer = 0;
                 foreach (var item in sessions)
                 {
@@ -410,7 +404,7 @@ namespace Raylib.Multidrop.components
                             item[data_index].CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Percent ||
                             item[data_index].CommandDeclaration.ascii_cmd.return_type_physical == type_physical.Energy)
                         {
-                            datalists.Add(item[data_index].ConnectionConfig.Name);
+                            deviceNames.Add(item[data_index].ConnectionConfig.Name);
                             commands.Add(item.Commands[data_index]);
                             if (item.CommandDeclarations[data_index].ascii_cmd.return_typeSpecified &&
                                 item.CommandDeclarations[data_index].ascii_cmd.return_type_physical == type_physical.Temperature) // Temperature
@@ -431,15 +425,14 @@ namespace Raylib.Multidrop.components
                 dr.FileHeaders = new DataRecorder.Headers
                 {
                     CommandHeaders = commands.ToArray(),
-                    DeviceNameHeaders = datalists.ToArray(),
+                    DeviceNameHeaders = deviceNames.ToArray(),
                     Unit = units.ToArray(),
                     StartTime = dataStartTime
                 };
-                dataLength = commands.Count;
-                dataIndexPointer_l = dataLength;
+                columnCount = commands.Count;
             }
             dr.WriteFileHeaders();
-            return dataIndexPointer_l;
+            return columnCount;
         }
 
         public void Dispose()
@@ -514,8 +507,7 @@ namespace Raylib.Multidrop.components
         internal async Task<RecordingThread> Stop()
         {
 
-            Task cancel = cancelRecording();
-            await cancel;
+            await cancelRecording();
             dr?.Dispose();
             return this;
         }
@@ -537,31 +529,31 @@ namespace Raylib.Multidrop.components
 
         /// <summary>
         /// Handlers are combined with a compare-exchange loop so concurrent add and remove do not
-        /// lose each other; the loop retries until no other thread changed hp in between.
+        /// lose each other; the loop retries until no other thread changed errorHandlers in between.
         /// </summary>
         public event EventHandler Error
         {
             add
             {
-                EventHandler preHandler = hp;
-                EventHandler newHandler;
+                EventHandler current = errorHandlers;
+                EventHandler expected;
                 do
                 {
-                    newHandler = preHandler;
-                    EventHandler handler = (EventHandler)Delegate.Combine(newHandler, value);
-                    preHandler = System.Threading.Interlocked.CompareExchange(ref hp, handler, newHandler);
-                } while (preHandler != newHandler);
+                    expected = current;
+                    EventHandler updated = (EventHandler)Delegate.Combine(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref errorHandlers, updated, expected);
+                } while (current != expected);
             }
             remove
             {
-                EventHandler preHandler = hp;
-                EventHandler newHandler;
+                EventHandler current = errorHandlers;
+                EventHandler expected;
                 do
                 {
-                    newHandler = preHandler;
-                    EventHandler handler = (EventHandler)Delegate.Remove(newHandler, value);
-                    preHandler = System.Threading.Interlocked.CompareExchange(ref hp, handler, newHandler);
-                } while (preHandler != newHandler);
+                    expected = current;
+                    EventHandler updated = (EventHandler)Delegate.Remove(expected, value);
+                    current = System.Threading.Interlocked.CompareExchange(ref errorHandlers, updated, expected);
+                } while (current != expected);
             }
 
         }
@@ -578,6 +570,6 @@ namespace Raylib.Multidrop.components
             return _task;
         }
 
-        private EventHandler hp;
+        private EventHandler errorHandlers;
     }
 }

@@ -20,24 +20,24 @@ namespace Raylib.Multidrop.components {
 		event ResponseDataEventHandler dataUpdated;
 		public event ResponseDataEventHandler DataUpdated {
 			add {
-				ResponseDataEventHandler h = this.dataUpdated;
-				ResponseDataEventHandler h2;
+				ResponseDataEventHandler current = this.dataUpdated;
+				ResponseDataEventHandler expected;
 				do {
-					h2 = h;
-					ResponseDataEventHandler h3 = (ResponseDataEventHandler)System.Delegate.Combine(h2, value);
+					expected = current;
+					ResponseDataEventHandler updated = (ResponseDataEventHandler)System.Delegate.Combine(expected, value);
 					// If another thread changed the handler list between the read and the
 					// exchange, the loop retries with the newer list so neither change is lost.
-					h = System.Threading.Interlocked.CompareExchange(ref this.dataUpdated, h3, h2);
-				} while ((object)h != (object)h2);
+					current = System.Threading.Interlocked.CompareExchange(ref this.dataUpdated, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 			remove {
-				ResponseDataEventHandler h = this.dataUpdated;
-				ResponseDataEventHandler h2;
+				ResponseDataEventHandler current = this.dataUpdated;
+				ResponseDataEventHandler expected;
 				do {
-					h2 = h;
-					ResponseDataEventHandler h3 = (ResponseDataEventHandler)System.Delegate.Remove(h2, value);
-					h = System.Threading.Interlocked.CompareExchange(ref this.dataUpdated, h3, h2);
-				} while ((object)h != (object)h2);
+					expected = current;
+					ResponseDataEventHandler updated = (ResponseDataEventHandler)System.Delegate.Remove(expected, value);
+					current = System.Threading.Interlocked.CompareExchange(ref this.dataUpdated, updated, expected);
+				} while ((object)current != (object)expected);
 			}
 		}
 
@@ -51,7 +51,7 @@ namespace Raylib.Multidrop.components {
 			// Registering before the first read lets the responses already queued reach Receive.
 			ResponsePipelineFactory.AddResultReceiver(pipeline, this);
 			dispatcherTimer = new DispatcherTimer();
-			dispatcherTimer.Tick += new EventHandler(t_Elapsed);
+			dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
 			// The TimeSpan(long) constructor takes 100 ns ticks, so 5*1000 is 0.5 ms, and
 			// ViewUpdateInterval reads back 0 until it is set.
 			dispatcherTimer.Interval = new TimeSpan(5*1000);
@@ -73,7 +73,7 @@ namespace Raylib.Multidrop.components {
 		}
 
 		public int ViewUpdateInterval {  get { return (int)dispatcherTimer.Interval.TotalMilliseconds; } set { dispatcherTimer.Interval = TimeSpan.FromMilliseconds(value);  } }
-		void t_Elapsed(object sender, EventArgs e) {
+		void dispatcherTimer_Tick(object sender, EventArgs e) {
 			readAvailableData();
 		}
 
