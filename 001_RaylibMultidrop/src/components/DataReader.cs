@@ -49,20 +49,20 @@ namespace Raylib.Multidrop.components
         /// </summary>
         internal DataRecorder.Headers ParseFileHeaders(String line)
         {
-            String[] datatmp = line.Split(_separatorList);
+            String[] columns = line.Split(_separatorList);
             DataRecorder.Headers header = new DataRecorder.Headers();
-            header.DeviceNameHeaders = new String[datatmp.Length - 1];
-            Array.Copy(datatmp, 1, header.DeviceNameHeaders, 0, datatmp.Length - 1);
-            datatmp = ReadLine().Split(_separatorList);
+            header.DeviceNameHeaders = new String[columns.Length - 1];
+            Array.Copy(columns, 1, header.DeviceNameHeaders, 0, columns.Length - 1);
+            columns = ReadLine().Split(_separatorList);
             // A null provider means the current culture, so the header pattern decides which
             // formats are accepted.
-            header.StartTime = DateTime.ParseExact(datatmp[0], tools.CultureTools.GetDateTimePatternForHeader(), null, DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal);
-            header.CommandHeaders = new String[datatmp.Length - 1];
-            Array.Copy(datatmp, 1, header.CommandHeaders, 0, datatmp.Length - 1);
+            header.StartTime = DateTime.ParseExact(columns[0], tools.CultureTools.GetDateTimePatternForHeader(), null, DateTimeStyles.AllowLeadingWhite | DateTimeStyles.AllowTrailingWhite | DateTimeStyles.AllowInnerWhite | DateTimeStyles.AssumeLocal);
+            header.CommandHeaders = new String[columns.Length - 1];
+            Array.Copy(columns, 1, header.CommandHeaders, 0, columns.Length - 1);
             FileHeaders = header;
-            datatmp = ReadLine().Split(_separatorList);
-            header.Unit = new string[datatmp.Length - 1];
-            Array.Copy(datatmp, 1, header.Unit, 0, datatmp.Length - 1);
+            columns = ReadLine().Split(_separatorList);
+            header.Unit = new string[columns.Length - 1];
+            Array.Copy(columns, 1, header.Unit, 0, columns.Length - 1);
             return header;
         }
 
@@ -89,15 +89,15 @@ namespace Raylib.Multidrop.components
         internal DataRecorder.LineData ParseDataLine(String line)
         {
             DataRecorder.LineData data = new DataRecorder.LineData();
-            String[] datatmp = line.Split(_separatorList);
-            data.Values = new double[datatmp.Length - 1];
-            data.TimeString = datatmp[0];
-            for (int i = 1; i < datatmp.Length; i++)
+            String[] columns = line.Split(_separatorList);
+            data.Values = new double[columns.Length - 1];
+            data.TimeString = columns[0];
+            for (int i = 1; i < columns.Length; i++)
             {
                 // Commas become dots before parsing, so files written with either decimal mark can
                 // be read. For example "3,25" is read as 3.25.
-                datatmp[i] = datatmp[i].Replace(',', '.');
-                data.Values[i - 1] = double.Parse(datatmp[i], ci);
+                columns[i] = columns[i].Replace(',', '.');
+                data.Values[i - 1] = double.Parse(columns[i], ci);
             }
             return data;
         }

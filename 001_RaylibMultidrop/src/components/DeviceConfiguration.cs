@@ -53,7 +53,7 @@ namespace Raylib.Multidrop.components {
         /// afterwards; one passed in by the caller is left open.
         /// </summary>
         public async Task ReadDeviceConfiguration() {
-            using (BusyBarIndicator stay = new BusyBarIndicator(Workspace.S, Properties.Strings.PleaseWaitWithParenthesis)) {
+            using (BusyBarIndicator busyIndicator = new BusyBarIndicator(Workspace.S, Properties.Strings.PleaseWaitWithParenthesis)) {
                 bool myComuCreatedLocally = false;
                 try {
                     if (this._icom == null) { this._icom = this.sf.FabCommunication(this._ic); myComuCreatedLocally = true; }
@@ -67,7 +67,7 @@ namespace Raylib.Multidrop.components {
                     foreach (CommandDeclaration command in this._establishedDevice.GetCommandListBox()) {
                         if ((command.cmd_id == CommandName.RestoreHeadFactorydefaults) || (command.cmd_id == CommandName.RestoreFactoryDefaults) ||
                             (command.cmd_id == CommandName.RestoreBoxFactorydefaults)) {
-                            addLater.Add(new AddLaterCommand { cmd = command, i = -1 });
+                            addLater.Add(new AddLaterCommand { command = command, headID = -1 });
                         } else {
                             addCommandToDataSession(this._establishedDevice, deviceData, command, this._icom, protocol.DeepClone() as AsciiProtocol);
                         }
@@ -79,7 +79,7 @@ namespace Raylib.Multidrop.components {
                             foreach (CommandDeclaration command in this._establishedDevice.GetCommandListHead((i - 1), true, true, true, true)) {
                                 if ((command.cmd_id == CommandName.RestoreHeadFactorydefaults) || (command.cmd_id == CommandName.RestoreFactoryDefaults) ||
                                     (command.cmd_id == CommandName.RestoreBoxFactorydefaults)) {
-                                    addLater.Add(new AddLaterCommand { cmd = command, i = i });
+                                    addLater.Add(new AddLaterCommand { command = command, headID = i });
                                 } else {
                                     addCommandToDataSession(this._establishedDevice, deviceData, command, this._icom, protocol.DeepClone() as AsciiProtocol, i);
                                 }
@@ -100,11 +100,11 @@ namespace Raylib.Multidrop.components {
                     // The reset commands are added only as declarations so they appear in the data
                     // set without having been sent; both branches pass the stored head, -1 meaning
                     // the general part.
-                    foreach (AddLaterCommand acmdid in addLater) {
-                        if (acmdid.i >= 0) {
-                            addCommandToDataSession(this._establishedDevice, deviceData, (acmdid.cmd), this._icom, protocol.DeepClone() as AsciiProtocol, acmdid.i);
+                    foreach (AddLaterCommand laterCommand in addLater) {
+                        if (laterCommand.headID >= 0) {
+                            addCommandToDataSession(this._establishedDevice, deviceData, (laterCommand.command), this._icom, protocol.DeepClone() as AsciiProtocol, laterCommand.headID);
                         } else {
-                            addCommandToDataSession(this._establishedDevice, deviceData, (acmdid.cmd), this._icom, protocol.DeepClone() as AsciiProtocol, -1);
+                            addCommandToDataSession(this._establishedDevice, deviceData, (laterCommand.command), this._icom, protocol.DeepClone() as AsciiProtocol, -1);
                         }
                     }
                     // DeviceData is published only after a complete read, so a failed read leaves
@@ -181,25 +181,24 @@ namespace Raylib.Multidrop.components {
                 // The entry read for this command and head (-1 for the general part) is used.
                 for (int i = 0; i < DeviceData.Commands.Length; i++) {
                     if (DeviceData[i].CommandDeclaration.cmd_id == command.cmd_id && DeviceData[i].HeadID == (headID > 0 ? headID : -1)) {
-                        IEnumerator<ResponseData> iret = DeviceData.DataStore[i].GetEnumerator();
+                        IEnumerator<ResponseData> responses = DeviceData.DataStore[i].GetEnumerator();
                         // Runs to the end so the most recent answer is used; an empty store has
                         // nothing to write back.
                         ResponseData? last = null;
-                        while (iret.MoveNext()) { last = iret.Current; }
+                        while (responses.MoveNext()) { last = responses.Current; }
                         if (last == null) { break; }
-                        var r = string.Empty;
-                        r = last.Value.Response;
+                        var answer = last.Value.Response;
                         // Error answers produce no write command, and the search for this command
                         // stops there.
-                        if (DeviceData[i].Protocol.IsError(r)) { break; }//can't be for an error result
-                        DeviceData[i].Protocol.ExtractResult(ref r, command.ascii_cmd.Value);
+                        if (DeviceData[i].Protocol.IsError(answer)) { break; }//can't be for an error result
+                        DeviceData[i].Protocol.ExtractResult(ref answer, command.ascii_cmd.Value);
                         // The entry's address part (multidrop address, and the head for a head
                         // entry) goes in front, as in the poll string.
-                        if (headID == 0) { r = DeviceData[i].Protocol.EmptyString() + DeviceData[i].Protocol.SetCommand(command.ascii_cmd.Value, r); }
+                        if (headID == 0) { answer = DeviceData[i].Protocol.EmptyString() + DeviceData[i].Protocol.SetCommand(command.ascii_cmd.Value, answer); }
                         else if ((headID > 0) && (headID <= this._establishedDevice.HeadCount)) {
-                            r = DeviceData[i].Protocol.EmptyString() + DeviceData[i].Protocol.SetCommand(command.ascii_cmd.Value, r);
+                            answer = DeviceData[i].Protocol.EmptyString() + DeviceData[i].Protocol.SetCommand(command.ascii_cmd.Value, answer);
                         }
-                        processedCommands.Add(r);
+                        processedCommands.Add(answer);
                         break;
                     }
                 }
@@ -221,8 +220,8 @@ namespace Raylib.Multidrop.components {
             WriteData = null;
         }
         class AddLaterCommand {
-            public int i;
-            public CommandDeclaration cmd;
+            public int headID;
+            public CommandDeclaration command;
         }
     }
 }

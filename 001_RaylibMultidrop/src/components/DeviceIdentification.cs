@@ -115,7 +115,7 @@ namespace Raylib.Multidrop.components
 
          //The list of commands to use during the ident is read from an embedded XML resource
 
-         XmlSerializer s = new XmlSerializer(typeof(DeviceDeclaration));
+         XmlSerializer serializer = new XmlSerializer(typeof(DeviceDeclaration));
 
          Stream stream = null;
 
@@ -126,7 +126,7 @@ namespace Raylib.Multidrop.components
          if(stream == null)
             stream = this.GetType().Assembly.GetManifestResourceStream("Raylib.MultidropLib.devicedata.DeviceIdentificationCommands.xml");
 
-         initCommands = (DeviceDeclaration)s.Deserialize(stream);
+         initCommands = (DeviceDeclaration)serializer.Deserialize(stream);
          // Sized by maxHeadIDs, not maxHeads; slots after an early break keep their default values
          // with connected false.
          heads = new Head[maxHeadIDs];
@@ -206,8 +206,7 @@ namespace Raylib.Multidrop.components
       {
          this.com.WriteLine(cmd);
          Thread.Sleep(com.CommunicationConfiguration.PollPause);
-         var s  = com.ReadLine();
-         return s;
+         return com.ReadLine();
       }
 
 

@@ -129,7 +129,7 @@ namespace Raylib.Multidrop.components
             // Up to four attempts (counts 0 to 3). On success the count is set to int.MaxValue -
             // 1, and the finally block raises it to exactly int.MaxValue, which ends the loop and
             // skips the throw.
-            int notReachable = 0;
+            int attempt = 0;
             string casGet = string.Empty;
             do
             {
@@ -139,21 +139,21 @@ namespace Raylib.Multidrop.components
 
                     response = iface.Set(CALIBRATION_MODE, CALIBRATION_MODE_PASSWORD);
                     if (response.Contains(CALIBRATION_MODE))
-                        notReachable = int.MaxValue - 1;
+                        attempt = int.MaxValue - 1;
 
                 }
                 catch (TimeoutException e)
                 {
-                    Console.WriteLine("Error reaching device for burnid. retry " + (notReachable + 1));
+                    Console.WriteLine("Error reaching device for burnid. retry " + (attempt + 1));
                 }
                 finally
                 {
-                    notReachable++;
+                    attempt++;
                 }
             }
-            while (notReachable <= 3);
+            while (attempt <= 3);
 
-            if (notReachable != int.MaxValue)
+            if (attempt != int.MaxValue)
                 throw new DeviceCommunicationError("switching device into flashmode failed");
 
             // casGet is never assigned, so this always returns an empty string.

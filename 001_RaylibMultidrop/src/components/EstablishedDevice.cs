@@ -546,12 +546,12 @@ namespace Raylib.Multidrop.components
 						{
 							if (headData[i].connected)
 							{
-								string headLowerCmd = box.Get(CommandName.DeviceBottomrangelimit, i + 1);
-								string headUpperCmd = box.Get(CommandName.DeviceHighrangelimit, i + 1);
+								string headLowerResult = box.Get(CommandName.DeviceBottomrangelimit, i + 1);
+								string headUpperResult = box.Get(CommandName.DeviceHighrangelimit, i + 1);
 
-								if (box.Protocol.ExtractResult(ref headLowerCmd, box.GetCommandString(CommandName.DeviceBottomrangelimit)) &&
-									box.Protocol.ExtractResult(ref headUpperCmd, box.GetCommandString(CommandName.DeviceHighrangelimit))
-									&& box.ParseResult(headLowerCmd, out double lower) && box.ParseResult(headUpperCmd, out double upper))
+								if (box.Protocol.ExtractResult(ref headLowerResult, box.GetCommandString(CommandName.DeviceBottomrangelimit)) &&
+									box.Protocol.ExtractResult(ref headUpperResult, box.GetCommandString(CommandName.DeviceHighrangelimit))
+									&& box.ParseResult(headLowerResult, out double lower) && box.ParseResult(headUpperResult, out double upper))
 								{
 									// Uses Add, which relies on the Clear above and on each head
 									// index being visited only once.
@@ -631,18 +631,18 @@ namespace Raylib.Multidrop.components
 
 			public bool MoveNext()
 			{
-				int tmpPos = position;
+				int nextPosition = position;
 				do
 				{
-					tmpPos++;
+					nextPosition++;
 				} 
-				while (tmpPos < this.headData.Length - 1 && !this.headData[tmpPos].connected);
+				while (nextPosition < this.headData.Length - 1 && !this.headData[nextPosition].connected);
 
-				if (tmpPos < this.headData.Length && this.headData[tmpPos].connected)
+				if (nextPosition < this.headData.Length && this.headData[nextPosition].connected)
 				{
 					// The position moves only on success, so after false, Current still returns
 					// the last connected head.
-					this.position = tmpPos;
+					this.position = nextPosition;
 					return true;
 				}
 				else

@@ -292,9 +292,7 @@ namespace Raylib.Multidrop.components
         {
             if (isConnected())
             {
-                Boolean connectionWasClosed = _comInterface.CloseConnection();
-
-                return connectionWasClosed;
+                return _comInterface.CloseConnection();
             }
             return false;
         }

@@ -76,9 +76,9 @@ namespace Raylib.Multidrop.components
                 }
                 else if (!helpViewGrouping.ContainsKey(view.GetType()))
                 {
-                    var l = new List<WeakReference<IHelpOverlay>>();
-                    l.Add(new WeakReference<IHelpOverlay>(viewModel));
-                    helpViewGrouping.Add(view.GetType(), l);
+                    var group = new List<WeakReference<IHelpOverlay>>();
+                    group.Add(new WeakReference<IHelpOverlay>(viewModel));
+                    helpViewGrouping.Add(view.GetType(), group);
                 }
             }
         }

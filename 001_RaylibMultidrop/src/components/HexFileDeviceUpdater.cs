@@ -119,31 +119,31 @@ namespace Raylib.Multidrop.components
             // For example, an answer starting "0801" gives ":020000040801".
             string dataLineStart = ":02000004" + appData.Substring(0,4);
             long positionBefore = sr.BaseStream.Position;
-            string lineIndex = sr.ReadLine();
+            string blockLine = sr.ReadLine();
             // On a match the whole first block up to its end record is skipped and the reader is
             // left after it, so writing starts with the next block.
-            if(lineIndex.Contains(dataLineStart))
+            if(blockLine.Contains(dataLineStart))
             {
-               while(lineIndex != null)
+               while(blockLine != null)
                {
                   LineCount++;
-                  if(lineIndex.Contains(":00000001FF"))
+                  if(blockLine.Contains(":00000001FF"))
                   {
                      return;
                   }
-                  lineIndex = sr.ReadLine();
+                  blockLine = sr.ReadLine();
                }
             }
             else
             {
-               while(lineIndex != null)
+               while(blockLine != null)
                {
                   LineCount++;
-                  if(lineIndex.Contains(":00000001FF"))
+                  if(blockLine.Contains(":00000001FF"))
                   {
                      break;
                   }
-                  lineIndex = sr.ReadLine();
+                  blockLine = sr.ReadLine();
                }
             }
             // With no match the lines are only counted for LineCount, then the reader is rewound

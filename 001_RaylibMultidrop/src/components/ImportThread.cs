@@ -162,17 +162,17 @@ namespace Raylib.Multidrop.components
                         }
 
 
-                        var DataStream = new UnitList<ResponseData>();
+                        var dataStream = new UnitList<ResponseData>();
                         var unit = Unit.Parse(headers.Unit[ii]);
                         if (unit != null)
                         {
-                            DataStream.SetUnitForCollection(unit);
+                            dataStream.SetUnitForCollection(unit);
                         }
 
                         var communicationData = new CommunicationData
                         {
                             CommandDeclaration = cdecl,
-                            DataStream = DataStream,
+                            DataStream = dataStream,
                             Protocol = new AsciiProtocol(),
                             CommandString = headers.CommandHeaders[ii],
                             ConnectionConfig = new ImportedDeviceConfiguration { Name = currentUsedDeviceName }
@@ -232,8 +232,7 @@ namespace Raylib.Multidrop.components
                                 // start date. For example, 10:00:05 becomes start date + 10h0m5s.
                                 if (timeStringArray.Length == 1)
                                 {
-                                    var now = DateTime.Now;
-                                    TimeSpan timeSinceMidnight = time.Subtract(now.Date);
+                                    TimeSpan timeSinceMidnight = time.Subtract(DateTime.Now.Date);
                                     time = startTime.Date.Add(timeSinceMidnight);
                                 }
                                 timeSinceStart = time - headers.StartTime;

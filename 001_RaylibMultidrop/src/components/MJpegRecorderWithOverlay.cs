@@ -128,7 +128,7 @@ namespace Raylib.Multidrop.components
                 {
                     long currentStopWatchTimeStamp = stopwatch.ElapsedMilliseconds - lastStopWatchTimeStamp;
                     buf = stream.GetBuffer();
-                    if (lifeEncoder != null)
+                    if (liveEncoder != null)
                     {
                         // Frames are written only once at least maxFrameTime has passed; the
                         // remainder is kept so the write interval does not drift, e.g. 45 ms

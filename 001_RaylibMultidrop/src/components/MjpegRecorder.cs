@@ -25,7 +25,7 @@ namespace Raylib.Multidrop.components
         protected State passed;        
 
         protected FFMpegConverter converter = null;
-        protected ConvertLiveMediaTask lifeEncoder = null;
+        protected ConvertLiveMediaTask liveEncoder = null;
 
         protected int countedFrames = 0;
         protected long overtime = 0;
@@ -109,11 +109,11 @@ namespace Raylib.Multidrop.components
             if (commentMetaData != null)
             {
                 // Any comment set in the constructor becomes metadata, and the overload's
-                // lifeEncoder check still applies.
+                // liveEncoder check still applies.
                 startFFmpeg(filename, Tuple.Create("comment", commentMetaData));
                 return;
             }
-            if (lifeEncoder != null)
+            if (liveEncoder != null)
                 return;
             try
             {
@@ -132,7 +132,7 @@ namespace Raylib.Multidrop.components
                 task.Start();
                 lock (SyncLock)
                 {
-                    lifeEncoder = task;
+                    liveEncoder = task;
                     IsRecording = true;
                 }
             }
@@ -144,7 +144,7 @@ namespace Raylib.Multidrop.components
 
         protected void startFFmpeg(String filename, params Tuple<String, String>[] metaData)
         {
-            if (lifeEncoder != null)
+            if (liveEncoder != null)
                 return;
 
             try
@@ -169,7 +169,7 @@ namespace Raylib.Multidrop.components
                 task.Start();
                 lock (SyncLock)
                 {
-                    lifeEncoder = task;
+                    liveEncoder = task;
                     IsRecording = true;
                 }
             }
@@ -231,8 +231,8 @@ namespace Raylib.Multidrop.components
             ConvertLiveMediaTask task;
             lock(SyncLock)
             {
-                task = lifeEncoder;
-                lifeEncoder = null;
+                task = liveEncoder;
+                liveEncoder = null;
                 converter = null;
                 recordingFilename = String.Empty;
                 IsRecording = false;
@@ -310,7 +310,7 @@ namespace Raylib.Multidrop.components
                 {
                     currentTime = stopwatch.ElapsedMilliseconds - lastStopWatchTimeStamp;
 
-                    if (lifeEncoder != null && currentTime >= maxFrameTime)
+                    if (liveEncoder != null && currentTime >= maxFrameTime)
                     {
                         // The remainder is kept so the pacing stays steady. For example, with a 40
                         // ms gap and 95 ms elapsed, the stamp is set 15 ms back.
@@ -325,7 +325,7 @@ namespace Raylib.Multidrop.components
         {
             try
             {
-                lifeEncoder.Write(frame, 0, frame.Length);
+                liveEncoder.Write(frame, 0, frame.Length);
             }
             catch (Exception ex)
             {

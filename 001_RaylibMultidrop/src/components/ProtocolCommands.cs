@@ -173,8 +173,8 @@ namespace Raylib.Multidrop.components
                 {
                     // Strips the four-character ".xml" suffix and compares the last dot-separated
                     // part with the include name.
-                    String[] arr1 = file.Substring(0, file.Length - 4).Split('.');
-                    if(arr1[arr1.Length - 1] == include.Value)
+                    String[] nameParts = file.Substring(0, file.Length - 4).Split('.');
+                    if(nameParts[nameParts.Length - 1] == include.Value)
                     {
                         DeviceDeclaration includeDevice = ReadDeviceDefinitionResource(serializer, file);
                         ReadBaseUnitParentCommands(firmwareVersion, includeDevice);
@@ -203,17 +203,14 @@ namespace Raylib.Multidrop.components
         private bool matchRegex(string pattern,String characterSequence)
         {
             Regex regex = new Regex(pattern);
-            Match match = regex.Match(characterSequence);
-            return match.Success;
+            return regex.Match(characterSequence).Success;
         }
 
         private DeviceDeclaration ReadDeviceDefinitionResource(XmlSerializer serializer, string fileName)
         {
-            DeviceDeclaration result;
             // Throws on a name that is not a resource, since Deserialize is given a null stream.
             Stream manifestStream = GetType().Assembly.GetManifestResourceStream(fileName);
-            result = (DeviceDeclaration)serializer.Deserialize(manifestStream);
-            return result;
+            return (DeviceDeclaration)serializer.Deserialize(manifestStream);
         }
 
         /// <summary>

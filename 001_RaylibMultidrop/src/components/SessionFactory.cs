@@ -75,28 +75,28 @@ namespace Raylib.Multidrop.components
 
         internal PollTask CreateTaskObject(CommandName[] commands, ICommunication ic, UserOperation uo, AsciiProtocol proto,out CommandDeclaration[] deviceCommands)
         {
-            XmlSerializer commandDeserialitzer = new XmlSerializer(typeof(DeviceDeclaration));
-            System.IO.Stream intputStream = null;
+            XmlSerializer serializer = new XmlSerializer(typeof(DeviceDeclaration));
+            System.IO.Stream inputStream = null;
 
             // An empty or null declaration name falls back to the built-in identification command
             // file; a named declaration must exist as a manifest resource, otherwise the lookup
             // throws.
             if (uo.DeviceCommandDeclaration == null || uo.DeviceCommandDeclaration == string.Empty)
             {
-                intputStream = GetType().Assembly.GetManifestResourceStream("Raylib.Multidrop.devicedata.DeviceIdentificationCommands.xml");
+                inputStream = GetType().Assembly.GetManifestResourceStream("Raylib.Multidrop.devicedata.DeviceIdentificationCommands.xml");
                 // The second resource name differs only in the assembly namespace prefix, so the
                 // same file is found under either root namespace.
-                if (intputStream == null) //this may occurs while developing the library
-                    intputStream = GetType().Assembly.GetManifestResourceStream("Raylib.MultidropLib.devicedata.DeviceIdentificationCommands.xml");
+                if (inputStream == null) //this may occurs while developing the library
+                    inputStream = GetType().Assembly.GetManifestResourceStream("Raylib.MultidropLib.devicedata.DeviceIdentificationCommands.xml");
             }
             else
             {
-                intputStream = GetType().Assembly.GetManifestResourceStream(uo.DeviceCommandDeclaration);
-                if (intputStream == null)
+                inputStream = GetType().Assembly.GetManifestResourceStream(uo.DeviceCommandDeclaration);
+                if (inputStream == null)
                     throw new DeviceDeclarationNotFoundException(uo.DeviceCommandDeclaration);
             }
 
-            DeviceDeclaration devDecl = (DeviceDeclaration)commandDeserialitzer.Deserialize(intputStream);
+            DeviceDeclaration devDecl = (DeviceDeclaration)serializer.Deserialize(inputStream);
 
             // Multidrop must be applied before PollString runs below, because the poll strings
             // carry the multidrop address held by proto.
@@ -127,9 +127,7 @@ namespace Raylib.Multidrop.components
                     throw new UnknownDeviceCommandException(commands[i].ToString());
             }
 
-            PollTask task = CreateTaskObject(stringCommands, ic, uo, proto);
-
-            return task;
+            return CreateTaskObject(stringCommands, ic, uo, proto);
         }
 
         #region create task object (s)
@@ -137,7 +135,7 @@ namespace Raylib.Multidrop.components
         {
             return CreateTaskObject(commands, ic, uo, null, proto);
         }
-        internal PollTask CreateTaskObject(string[] commands, ICommunication ic, UserOperation uo, System.Threading.SendOrPostCallback SendOrPostCallback, AsciiProtocol proto)
+        internal PollTask CreateTaskObject(string[] commands, ICommunication ic, UserOperation uo, System.Threading.SendOrPostCallback callback, AsciiProtocol proto)
         {
             // The multidrop and poll settings are read from this configuration, so a null one is
             // rejected before anything is built.
@@ -153,10 +151,10 @@ namespace Raylib.Multidrop.components
                 case UserOperation.ExclusiveOperations.POLL:
                     // A callback selects the task type that reports through it; without one a
                     // plain poll task is made. PollDelay off means an interval of 0.
-                    if (SendOrPostCallback == null)
+                    if (callback == null)
                         task = new PollTask(ic, commands, (uo.PollDelay) ? ic.CommunicationConfiguration.PollInterval : 0, proto);
                     else
-                        task = new CallbackPollTask(ic, commands, (uo.PollDelay) ? ic.CommunicationConfiguration.PollInterval : 0, SendOrPostCallback, proto);
+                        task = new CallbackPollTask(ic, commands, (uo.PollDelay) ? ic.CommunicationConfiguration.PollInterval : 0, callback, proto);
 
                     if (uo.Retry)
                         task.RetryLimit = uo.RetryLimit;
@@ -246,11 +244,11 @@ namespace Raylib.Multidrop.components
             }
             else if (ic.Type == typeof(EthernetConfiguration))
             {
-                EthernetConfiguration p = (EthernetConfiguration)ic;
-                if (p.UDP)
-                    com = new UDPCommunicationImp(p);
+                EthernetConfiguration ethernetConfig = (EthernetConfiguration)ic;
+                if (ethernetConfig.UDP)
+                    com = new UDPCommunicationImp(ethernetConfig);
                 else
-                    com = new TCPCommunicationImp(p);
+                    com = new TCPCommunicationImp(ethernetConfig);
             }
             else if(ic.Type == typeof(SimulatorConfiguration))
             {
@@ -315,11 +313,11 @@ namespace Raylib.Multidrop.components
             return _sessionData;
         }
 
-        internal PollTask GetTaskForSession(StringCommandDataSession<CommunicationData> dt)
+        internal PollTask GetTaskForSession(StringCommandDataSession<CommunicationData> session)
         {
             // Only the most recent session can be resolved; sessions replaced by a later Init are
             // rejected.
-            if (_sessionData == dt)
+            if (_sessionData == session)
                 return _task;
             else
                 throw new NotImplementedException("cannot provide task for unknown sessiondata object");
@@ -340,7 +338,7 @@ namespace Raylib.Multidrop.components
             {
                 CommandDeclaration firstMatch = null;
 
-                CommunicationData comput = null;
+                CommunicationData existing = null;
 
                 if (trackConf.HeadIDEnabled)
                     firstMatch = device.GetCommandListBoxAndHead(trackConf.HeadID).FirstOrDefault(o => o.cmd_id == trackConf.CommandName);
@@ -349,7 +347,7 @@ namespace Raylib.Multidrop.components
 
                 if (firstMatch != null)
                 {
-                    comput = dataSession.Find(o =>
+                    existing = dataSession.Find(o =>
                     {
                         // A track counts as already present only when command, head, multidrop
                         // address and physical interface all match; -1 stands for a connection
@@ -362,7 +360,7 @@ namespace Raylib.Multidrop.components
 
                     // A new entry is added only when the search found no matching one, so a
                     // repeated track configuration adds one stream at most.
-                    if (!comput)
+                    if (!existing)
                     {
                         // The same protocol object is reused across the loop, so the head ID must
                         // be set again for every track before its poll string is built.
@@ -429,11 +427,11 @@ namespace Raylib.Multidrop.components
 
             CommandDeclaration firstMatch = device.GetCommandListBox().FirstOrDefault(o => o.cmd_id == CommandName.ErrorCode);
 
-            CommunicationData comput = null;
+            CommunicationData existing = null;
 
             if (firstMatch != null)
             {
-                comput = dataSession.Find(o =>
+                existing = dataSession.Find(o =>
                 {
                     // Error codes are always read with head 0, independent of any track head
                     // setting.
@@ -443,7 +441,7 @@ namespace Raylib.Multidrop.components
                         o.ConnectionConfig.PhysicalInterfaceKey == com.PhysicalInterfaceKey;
                 });
 
-                if (!comput)
+                if (!existing)
                 {
                     dataSession.Add(new CommunicationData()
                     {

@@ -31,9 +31,9 @@ namespace Raylib.Multidrop.components.collections
             {
                 foreach (D item in e.NewItems)
                 {
-                    E tmp = new E();
-                    tmp.Composite = item;
-                    this.Add(tmp);
+                    E wrapper = new E();
+                    wrapper.Composite = item;
+                    this.Add(wrapper);
                 }
             }
             else if (e.Action == NotifyCollectionChangedAction.Remove)
@@ -43,9 +43,9 @@ namespace Raylib.Multidrop.components.collections
                     // Wrappers are matched by Equals on the wrapped element, so with duplicate
                     // elements the first match is removed, not necessarily the one at the removed
                     // position.
-                    E remove = this.First(o => o.Composite.Equals(item));
-                    remove.Dispose();
-                    this.Remove(remove);
+                    E wrapper = this.First(o => o.Composite.Equals(item));
+                    wrapper.Dispose();
+                    this.Remove(wrapper);
                 }
             }
             else if (e.Action == NotifyCollectionChangedAction.Replace)
@@ -55,26 +55,26 @@ namespace Raylib.Multidrop.components.collections
                 {
                     if (startInsert == -1)
                     {
-                        var _i = this.First(o => o.Composite.Equals(item));
-                        _i.Dispose();
+                        var wrapper = this.First(o => o.Composite.Equals(item));
+                        wrapper.Dispose();
                         // The first removed wrapper's position becomes the insert point, so the
                         // new items replace the old ones in place.
-                        startInsert = this.IndexOf(_i);
+                        startInsert = this.IndexOf(wrapper);
                         this.RemoveAt(startInsert);
                     }
                     else
                     {
-                        var _i = this.First(o => o.Composite.Equals(item));
-                        _i.Dispose();
-                        this.RemoveAt(IndexOf(_i));
+                        var wrapper = this.First(o => o.Composite.Equals(item));
+                        wrapper.Dispose();
+                        this.RemoveAt(IndexOf(wrapper));
                     }
                 }
                 foreach (D item in e.NewItems)
                 {
-                    E tmp = new E();
-                    tmp.Composite = item;
+                    E wrapper = new E();
+                    wrapper.Composite = item;
                     // startInsert stays -1 if OldItems is empty, and Insert would then throw.
-                    this.Insert(startInsert++, tmp);
+                    this.Insert(startInsert++, wrapper);
                 }
             }
             else if(e.Action == NotifyCollectionChangedAction.Reset)
@@ -112,9 +112,9 @@ namespace Raylib.Multidrop.components.collections
             this.Clear();
             foreach (D item in _sub)
             {
-                E tmp = new E();
-                tmp.Composite = item;
-                this.Add(tmp);
+                E wrapper = new E();
+                wrapper.Composite = item;
+                this.Add(wrapper);
             }
         }
     }

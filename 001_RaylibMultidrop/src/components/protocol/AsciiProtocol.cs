@@ -224,13 +224,13 @@ namespace Raylib.Multidrop.components.protocol
 
             // The first occurrence of cmdString is taken. Whatever follows it is the value, e.g.
             // "?1TEMP" with "1TEMP" gives nothing, and "!1TEMP23.4" gives "23.4".
-            int tmp = value.IndexOf(cmdString);
-            if (tmp >= 0 && (tmp + cmdString.Length) < value.Length)
+            int commandIndex = value.IndexOf(cmdString);
+            if (commandIndex >= 0 && (commandIndex + cmdString.Length) < value.Length)
             {
-                value = value.Substring(tmp + cmdString.Length);
+                value = value.Substring(commandIndex + cmdString.Length);
                 return true;
             }
-            else if (tmp >= 0 && (tmp + cmdString.Length) == value.Length)
+            else if (commandIndex >= 0 && (commandIndex + cmdString.Length) == value.Length)
             {
                 value = string.Empty;
                 return true;
@@ -269,73 +269,73 @@ namespace Raylib.Multidrop.components.protocol
         /// Returns true when no known error or notification code is found. Errors are checked
         /// before notifications, and the first match wins.
         /// </summary>
-        public virtual bool GetErrorCode(string p, out ResponseErrorType errorCode)  
+        public virtual bool GetErrorCode(string response, out ResponseErrorType errorCode)  
         {
             bool returnValue = true;
             errorCode = ResponseErrorType.NULL;
             // Error codes are matched by substring. An error prefix without a known text leaves
             // NULL and returns true.
-            if (IsError(p))
+            if (IsError(response))
             {
-                if (p.Contains(errorString)) { errorCode = ResponseErrorType.SYNTAX_ERROR; returnValue = false; }
-                else if (p.Contains(errorStringHeadNumber)) { errorCode = ResponseErrorType.HEADNUMBER_ERROR; returnValue = false; }
-                else if (p.Contains(responseTimeoutString)) { errorCode = ResponseErrorType.RESPONSE_TIMEOUT; returnValue = false; }
+                if (response.Contains(errorString)) { errorCode = ResponseErrorType.SYNTAX_ERROR; returnValue = false; }
+                else if (response.Contains(errorStringHeadNumber)) { errorCode = ResponseErrorType.HEADNUMBER_ERROR; returnValue = false; }
+                else if (response.Contains(responseTimeoutString)) { errorCode = ResponseErrorType.RESPONSE_TIMEOUT; returnValue = false; }
             }
-            else if (IsNotification(p))
+            else if (IsNotification(response))
             {
                 // Order matters because markers can overlap. Over and under range are tested
                 // before head lost and the heater, internal and attenuation codes.
-                if (IsOverRange(p)) { errorCode = ResponseErrorType.OVER_RANGE; returnValue = false; }
-                else if (IsUnderRange(p)) { errorCode = ResponseErrorType.UNDER_RANGE; returnValue = false; }
-                else if (IsHeadLost(p)) { errorCode = ResponseErrorType.HEAD_LOST; returnValue = false; }
-                else if (IsHeaterOverRange(p)) { errorCode = ResponseErrorType.HEATER_OVER_RANGE; returnValue = false; }
-                else if (IsHeaterUnderRange(p)) { errorCode = ResponseErrorType.HEATER_UNDER_RANGE; returnValue = false; }
-                else if (IsInternalOverRange(p)) { errorCode = ResponseErrorType.INTERNAL_OVER_RANGE; returnValue = false; }
-                else if (IsInternalUnderRange(p)) { errorCode = ResponseErrorType.INTERNAL_UNDER_RANGE; returnValue = false; }
-                else if (IsAttenuation(p)) { errorCode = ResponseErrorType.ATTENUATION_ERROR; returnValue = false; }
+                if (IsOverRange(response)) { errorCode = ResponseErrorType.OVER_RANGE; returnValue = false; }
+                else if (IsUnderRange(response)) { errorCode = ResponseErrorType.UNDER_RANGE; returnValue = false; }
+                else if (IsHeadLost(response)) { errorCode = ResponseErrorType.HEAD_LOST; returnValue = false; }
+                else if (IsHeaterOverRange(response)) { errorCode = ResponseErrorType.HEATER_OVER_RANGE; returnValue = false; }
+                else if (IsHeaterUnderRange(response)) { errorCode = ResponseErrorType.HEATER_UNDER_RANGE; returnValue = false; }
+                else if (IsInternalOverRange(response)) { errorCode = ResponseErrorType.INTERNAL_OVER_RANGE; returnValue = false; }
+                else if (IsInternalUnderRange(response)) { errorCode = ResponseErrorType.INTERNAL_UNDER_RANGE; returnValue = false; }
+                else if (IsAttenuation(response)) { errorCode = ResponseErrorType.ATTENUATION_ERROR; returnValue = false; }
                 else returnValue = true;
             }
             return returnValue;
         }
 
-        public virtual bool IsUnderRange( string p)
+        public virtual bool IsUnderRange( string response)
         {
-            return (p.Contains(outOfRangeStringLower) || p.Contains(outOfRangeStringLowerEndurance));
+            return (response.Contains(outOfRangeStringLower) || response.Contains(outOfRangeStringLowerEndurance));
         }
-        public virtual bool IsHeaterUnderRange(string p)
+        public virtual bool IsHeaterUnderRange(string response)
         {
-            return (p.Contains(heaterControlTemperatureUnderRange));   
-        }
-
-        public virtual bool IsHeaterOverRange(string p)
-        {
-            return (p.Contains(heaterControlTemperatureOverRange));
+            return (response.Contains(heaterControlTemperatureUnderRange));   
         }
 
-        internal virtual bool IsInternalUnderRange(string p)
+        public virtual bool IsHeaterOverRange(string response)
         {
-            return (p.Contains(internalTemperatureUnderRange));
+            return (response.Contains(heaterControlTemperatureOverRange));
         }
 
-        internal virtual bool IsInternalOverRange(string p)
+        internal virtual bool IsInternalUnderRange(string response)
         {
-            return (p.Contains(internalTemperatureOverRange));
+            return (response.Contains(internalTemperatureUnderRange));
         }
 
-        internal virtual bool IsAttenuation(string p)
+        internal virtual bool IsInternalOverRange(string response)
         {
-            return p.Contains(attenuationToHigh);
+            return (response.Contains(internalTemperatureOverRange));
         }
 
-        internal virtual bool IsHeadLost( string p)
+        internal virtual bool IsAttenuation(string response)
         {
-            return (p.Contains(headLost));
+            return response.Contains(attenuationToHigh);
+        }
+
+        internal virtual bool IsHeadLost( string response)
+        {
+            return (response.Contains(headLost));
         }
 
 
-        internal virtual bool IsOverRange( string p)
+        internal virtual bool IsOverRange( string response)
         {
-            return (p.Contains(outOfRangeStringUpper) || p.Contains(outOfRangeStringUpperEndurance));
+            return (response.Contains(outOfRangeStringUpper) || response.Contains(outOfRangeStringUpperEndurance));
         }
 
         /// <summary>
@@ -457,18 +457,18 @@ namespace Raylib.Multidrop.components.protocol
             return result;
         }
 
-        private bool isTargetHead(int _headID)
+        private bool isTargetHead(int headID)
         {
-            return (_headID > 0);
+            return (headID > 0);
         }
 
         /// <summary>
         /// Ids outside 0 to 999 mean no multidrop addressing. This matches the three-digit limit in
         /// PadMultidropID.
         /// </summary>
-        private bool isMultidrop(int _multidropID)
+        private bool isMultidrop(int multidropID)
         {
-            return (_multidropID >= 0 && _multidropID < 1000);
+            return (multidropID >= 0 && multidropID < 1000);
         }
 
         /// <summary>
@@ -477,13 +477,12 @@ namespace Raylib.Multidrop.components.protocol
         /// </summary>
         public virtual object DeepClone()
         {
-            AsciiProtocol result = new AsciiProtocol() { _headID = this._headID, _multidropID = this._multidropID };
-            return result;
+            return new AsciiProtocol() { _headID = this._headID, _multidropID = this._multidropID };
         }
 
-        internal virtual bool IsOutOfRange(string p)
+        internal virtual bool IsOutOfRange(string response)
         {
-            return _isOutOfRangeStatic(p);
+            return _isOutOfRangeStatic(response);
         }
     }
 }
