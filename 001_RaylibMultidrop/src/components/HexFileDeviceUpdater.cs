@@ -23,7 +23,7 @@ namespace Raylib.Multidrop.components
       public static string EVERYTHING = "99";
       protected GenericDeviceInterface iface;
       private ICommunication com;
-      private const string UPDATE_FIRMWARE_LINE_TRANSPER = "%P";
+      private const string UPDATE_FIRMWARE_LINE_TRANSFER = "%P";
       private const string HEX_FILE_LINE_START_CHECK_STRING = ":";
       private const string LINE_PREFIX_REPLACEMENT_MARKER = ":";
 
@@ -64,14 +64,14 @@ namespace Raylib.Multidrop.components
                string response = string.Empty;
                if(line.Substring(0,1) == HEX_FILE_LINE_START_CHECK_STRING)
                {
-                  iface.WriteLine(iface.Protocol.SetString(UPDATE_FIRMWARE_LINE_TRANSPER,line.Substring(1,line.Length-1)));
+                  iface.WriteLine(iface.Protocol.SetString(UPDATE_FIRMWARE_LINE_TRANSFER,line.Substring(1,line.Length-1)));
                   if(pollPause)
                      Thread.Sleep(1);
 
                   // Allows up to 35 seconds per record for the device to acknowledge it.
                   response = comHelper.ReadLineWithVariableTimeout(iface,35000);
 
-                  if(!response.Contains("!" + UPDATE_FIRMWARE_LINE_TRANSPER)) 
+                  if(!response.Contains("!" + UPDATE_FIRMWARE_LINE_TRANSFER)) 
                   {
                      throw new Exception("Firmware write failed.");
                   }

@@ -310,9 +310,7 @@ namespace Raylib.Multidrop.engine.alarms
 
         public void RaiseAlarmEvent(AlarmSetting setting, AlarmState state, double triggerTemperature)
         {
-            // The trigger temperature goes into the TripperTemperature field of the event
-            // arguments.
-            this.Alarm?.Invoke(this, new AlarmEventArgs() { Alarm = setting, AlarmState = state, TripperTemperature = triggerTemperature });
+            this.Alarm?.Invoke(this, new AlarmEventArgs() { Alarm = setting, AlarmState = state, TriggerTemperature = triggerTemperature });
         }
 
         public virtual void Dispose()

@@ -143,7 +143,7 @@ set { setting = value; }
             get;
             set;
         }
-        public double TripperTemperature
+        public double TriggerTemperature
         {
             get;
             set;
