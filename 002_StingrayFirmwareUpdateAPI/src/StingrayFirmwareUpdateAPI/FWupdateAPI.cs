@@ -1995,7 +1995,7 @@ namespace StingrayFirmwareUpdateAPI
             int j, line_count = 0, block_index, block_number=0;
             int bytes_programmed = 0;
             int sendtimes = 0;
-            int bytes_local = 0;
+            int bytes_per_line = 0;
             byte[] hart_re_targ;
             byte[] hart_targ;
             byte chksum = 0;
@@ -2054,12 +2054,12 @@ namespace StingrayFirmwareUpdateAPI
                 info = "  Program flash is failed: No valid code for specified address.\n";
                 return ret;
             }
-            bytes_local = Convert.ToInt32(line_valid[0].Substring(0, 2),16);
+            bytes_per_line = Convert.ToInt32(line_valid[0].Substring(0, 2),16);
             for (j = 0; j < line_count; )
             {
                 temp_string2 = "";
                 byte batchsize = 0;
-                for (int i = 0; i < 128 / bytes_local; i++)//allow max 128 payload
+                for (int i = 0; i < 128 / bytes_per_line; i++)//allow max 128 payload
                 {
                     if (i == 0)
                     {
@@ -2074,7 +2074,7 @@ namespace StingrayFirmwareUpdateAPI
                         if (j + i > line_count - 1)
                             break;
                         byte start_datalength = Convert.ToByte(line_valid[j + i].Substring(0, 2), 16);
-                        if (start_datalength < bytes_local || Convert.ToInt32(line_valid[j + i - 1].Substring(2, 8), 16) + bytes_local != Convert.ToInt32(line_valid[j + i].Substring(2, 8), 16))
+                        if (start_datalength < bytes_per_line || Convert.ToInt32(line_valid[j + i - 1].Substring(2, 8), 16) + bytes_per_line != Convert.ToInt32(line_valid[j + i].Substring(2, 8), 16))
                             break;
                         temp_string2 = temp_string2 + line_valid[j + i].Remove(0, 10);
                         batchsize++;
