@@ -143,14 +143,13 @@ namespace StingrayFirmwareUpdateAPI
         private static extern FT_STATUS FT_SetBitMode(UInt32 ftHandle, Byte ucMask, Byte ucEnable);
 
         private UInt32 uiPort = 999;
-        private string desired_answer = "";
         private string current_cmd_answer = "";
         private string SerialIn = "";
         StingrayHartPortAPI.StingrayHartPort StingrayHartport = new StingrayHartPortAPI.StingrayHartPort();
         private StingrayHartPort.COM_RX_STATUS hart_status;
         private SerialPort StingrayCommport = new System.IO.Ports.SerialPort();
         private string hart_portdata = "";
-        private double hart_timeout;
+        private double hart_time_ms;
         private System.Timers.Timer mytimer = new System.Timers.Timer();
 
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
@@ -160,8 +159,7 @@ namespace StingrayFirmwareUpdateAPI
         }
         private void CurrentProgressValue(int Percent, Object state)
         {
-            ProgressChangedEventArgs e = new ProgressChangedEventArgs(Percent, state);
-            OnChanged(e);
+            OnChanged(new ProgressChangedEventArgs(Percent, state));
         }
 
         public FWupdateAPI()
@@ -195,10 +193,10 @@ namespace StingrayFirmwareUpdateAPI
 
         public void FwVersionToUpdateReading(string zipfile, out string analogVersion, out string mainVersion)
         {
-            string createFilePath = zipfile.Remove(zipfile.Length - 3, 3);
-            createFilePath = createFilePath.Substring(createFilePath.LastIndexOf(@"\") + 1);
+            string folderName = zipfile.Remove(zipfile.Length - 3, 3);
+            folderName = folderName.Substring(folderName.LastIndexOf(@"\") + 1);
 
-            string rootPath = System.IO.Path.GetTempPath() + createFilePath;
+            string rootPath = System.IO.Path.GetTempPath() + folderName;
 
             if (!Directory.Exists(rootPath))
             {
@@ -206,7 +204,7 @@ namespace StingrayFirmwareUpdateAPI
             }//假如没有此文件夹，则创建   
             else
             {
-                DeleteFolder(rootPath);
+                DeleteFilesInFolder(rootPath);
             }
 
             ZipFile.ExtractToDirectory(zipfile, rootPath);
@@ -228,7 +226,7 @@ namespace StingrayFirmwareUpdateAPI
             else
                 mainVersion = string.Empty;
 
-            DeleteFolder(rootPath);
+            DeleteFilesInFolder(rootPath);
             Directory.Delete(rootPath);
         }
 
@@ -252,16 +250,15 @@ namespace StingrayFirmwareUpdateAPI
                 if (communicate_well)
                 {
                     model_info = current_cmd_answer;
-                    string regex_string = @"(-)";
-                    Regex regex = new Regex(regex_string);
+                    Regex regex = new Regex(@"(-)");
                     string[] splitedstring;
                     splitedstring = regex.Split(model_info, 5);
-                    string XU_index = splitedstring[8].Substring(0, 1);
-                    if (XU_index == "0")
+                    string wire_digit = splitedstring[8].Substring(0, 1);
+                    if (wire_digit == "0")
                         wireType = WIRE_TYPE.TWOWIRE;
-                    else if (XU_index == "1" || XU_index == "2")
+                    else if (wire_digit == "1" || wire_digit == "2")
                         wireType = WIRE_TYPE.SIXTWELVEWIRE;
-                    else if (XU_index == "3")
+                    else if (wire_digit == "3")
                         wireType = WIRE_TYPE.FOURWIRE;
                     else
                         throw new Exception("Can not recognize the unit!");
@@ -272,7 +269,7 @@ namespace StingrayFirmwareUpdateAPI
                     if (StingrayCommport.IsOpen) StingrayCommport.Close();
                     StingrayHartport.ConfigHartPort(comm);
                     StingrayHartport.Open();
-                    hart_status = StingrayHartport.Com_Send("?XU", out hart_portdata, out hart_timeout);
+                    hart_status = StingrayHartport.Com_Send("?XU", out hart_portdata, out hart_time_ms);
                     if (hart_status == StingrayHartPort.COM_RX_STATUS.OK)
                     {
                         model_info = hart_portdata;
@@ -326,7 +323,7 @@ namespace StingrayFirmwareUpdateAPI
                 DataReceivedHandler(StingrayCommport, null);
         }
 
-        private void DeleteFolder(string dir)
+        private void DeleteFilesInFolder(string dir)
         {
             foreach (string d in Directory.GetFileSystemEntries(dir))
             {
@@ -349,10 +346,10 @@ namespace StingrayFirmwareUpdateAPI
 
         public void FirmwareUpdate(string Commport, string zipFile)
         {
-            string createFilePath = zipFile.Remove(zipFile.Length - 3, 3);
-            createFilePath = createFilePath.Substring(createFilePath.LastIndexOf(@"\") + 1);
+            string folderName = zipFile.Remove(zipFile.Length - 3, 3);
+            folderName = folderName.Substring(folderName.LastIndexOf(@"\") + 1);
 
-            string rootPath = System.IO.Path.GetTempPath() + createFilePath;
+            string rootPath = System.IO.Path.GetTempPath() + folderName;
 
             if (!Directory.Exists(rootPath))
             {
@@ -360,7 +357,7 @@ namespace StingrayFirmwareUpdateAPI
             }//假如没有此文件夹，则创建   
             else
             {
-                DeleteFolder(rootPath);
+                DeleteFilesInFolder(rootPath);
             }
 
             ZipFile.ExtractToDirectory(zipFile, rootPath);
@@ -396,7 +393,7 @@ namespace StingrayFirmwareUpdateAPI
             }
             finally
             {
-                DeleteFolder(rootPath);
+                DeleteFilesInFolder(rootPath);
                 Directory.Delete(rootPath);
             }
         }
@@ -486,7 +483,7 @@ namespace StingrayFirmwareUpdateAPI
             }
         }
 
-        private void UartSendCmd_Single(string cmd, string answer_index, int answer_length, int ms)
+        private void UartSendCmd_Single(string cmd, string answer_check, int answer_length, int ms)
         {
             try
             {
@@ -526,9 +523,9 @@ namespace StingrayFirmwareUpdateAPI
                 }
                 mytimer.Enabled = false;
 
-                if (answer_index != "")
+                if (answer_check != "")
                 {
-                    if (current_cmd_answer != "" && current_cmd_answer.IndexOf(answer_index) >= 0)
+                    if (current_cmd_answer != "" && current_cmd_answer.IndexOf(answer_check) >= 0)
                         communicate_well = true;
                     else
                         communicate_well = false;
@@ -540,12 +537,12 @@ namespace StingrayFirmwareUpdateAPI
             }
         }
 
-        private void UartSendCmd_Single(string cmd, string answer_index, int answer_length, int ms, int max_times)
+        private void UartSendCmd_Single(string cmd, string answer_check, int answer_length, int ms, int max_times)
         {
             communicate_well = false;
             for (int i = 0; i < max_times; i++)
             {
-                UartSendCmd_Single(cmd, answer_index, answer_length, ms);
+                UartSendCmd_Single(cmd, answer_check, answer_length, ms);
                 if (communicate_well)
                     break;
             }
@@ -842,9 +839,9 @@ namespace StingrayFirmwareUpdateAPI
             desired_answer_bytes_length = 1;
             byte chksum = 0;
             cmd = cmd.Replace(" ", "") + start_address.ToString("X6") + page_num.ToString("X2");
-            byte[] l_cmd_targ = DataPacketTrans.StringToBytes(cmd);
-            for (int i = 0; i < l_cmd_targ.Length - 2; i++)
-                chksum += l_cmd_targ[i + 2];
+            byte[] sendbytes = DataPacketTrans.StringToBytes(cmd);
+            for (int i = 0; i < sendbytes.Length - 2; i++)
+                chksum += sendbytes[i + 2];
             chksum = (byte)(0 - chksum);
             cmd += chksum.ToString("X2");
             UartSendCmd_Single(cmd, hex_string, desired_answer_bytes_length, 8000, 3);
@@ -870,7 +867,7 @@ namespace StingrayFirmwareUpdateAPI
         {
             bool final_ret = false;
             string cmd = "";
-            string cmd1 = "07 0E";
+            string cmd_head = "07 0E";
             byte[] data_array = { 0x06 };
             string hex_string = DataPacketTrans.BytesToString(data_array);
             desired_answer_bytes_length = 1;
@@ -914,22 +911,22 @@ namespace StingrayFirmwareUpdateAPI
             for (j = 0; j < line_count4k - 2; j++)
             {
                 temp_string = File_Lines[j].Replace(":", "");
-                byte[] l_targ = DataPacketTrans.StringToBytes(temp_string);
+                byte[] line_bytes = DataPacketTrans.StringToBytes(temp_string);
                 line_check_sum = 0;
-                for (int i = 0; i < l_targ.Length - 1; i++) line_check_sum += l_targ[i];
+                for (int i = 0; i < line_bytes.Length - 1; i++) line_check_sum += line_bytes[i];
                 line_check_sum = (byte)(0 - line_check_sum);
-                if (line_check_sum != l_targ[l_targ.Length - 1])
+                if (line_check_sum != line_bytes[line_bytes.Length - 1])
                 {
                     info = "  Program flash is failed: Wrong check_sum @ line " + j.ToString() + " of HEX file.\n";
                     return final_ret;
                 }
-                if (l_targ[3] == 0)
+                if (line_bytes[3] == 0)
                 {
-                    bytes_programmed += l_targ[0];
-                    bytesHexToSend = 5 + l_targ[0];
-                    flash_add = (UInt32)(flash_segment + ((l_targ[1] << 8) + l_targ[2]));
+                    bytes_programmed += line_bytes[0];
+                    bytesHexToSend = 5 + line_bytes[0];
+                    flash_add = (UInt32)(flash_segment + ((line_bytes[1] << 8) + line_bytes[2]));
                     temp_string = temp_string.Substring(8, temp_string.Length - 10);
-                    cmd = cmd1.Replace(" ", "") + bytesHexToSend.ToString("X2") + "57" + flash_add.ToString("X8") + temp_string;
+                    cmd = cmd_head.Replace(" ", "") + bytesHexToSend.ToString("X2") + "57" + flash_add.ToString("X8") + temp_string;
                     byte[] sendbytes = DataPacketTrans.StringToBytes(cmd);
                     chksum = 0;
                     for (int i = 0; i < sendbytes.Length - 2; i++) chksum += sendbytes[i + 2];
@@ -939,8 +936,8 @@ namespace StingrayFirmwareUpdateAPI
                     if (!communicate_well)
                         break;
                 }
-                else if (l_targ[3] == 2)
-                    flash_segment += (UInt32)(((l_targ[4] << 8) + l_targ[5]) << 4);
+                else if (line_bytes[3] == 2)
+                    flash_segment += (UInt32)(((line_bytes[4] << 8) + line_bytes[5]) << 4);
             }
             if (j == line_count4k - 2)
             {
@@ -962,7 +959,7 @@ namespace StingrayFirmwareUpdateAPI
                 }
                 bytesHexToSend = 17;
                 temp_string = File_Lines[version_target_line].Replace(":", "").Substring(8, 24);
-                cmd = cmd1.Replace(" ", "") + bytesHexToSend.ToString("X2") + "5700" + version_address + temp_string;
+                cmd = cmd_head.Replace(" ", "") + bytesHexToSend.ToString("X2") + "5700" + version_address + temp_string;
                 byte[] sendbytes = DataPacketTrans.StringToBytes(cmd);
                 chksum = 0;
                 for (int i = 0; i < sendbytes.Length - 2; i++) chksum += sendbytes[i + 2];
@@ -983,7 +980,7 @@ namespace StingrayFirmwareUpdateAPI
         private bool program_flash(UInt32 start_address, UInt32 end_address, out string info)
         {
             bool final_ret = false;
-            string cmd1 = "07 0E";
+            string cmd_head = "07 0E";
             byte[] data_array = { 0x06 };
             string hex_string = DataPacketTrans.BytesToString(data_array);
             desired_answer_bytes_length = 1;
@@ -1024,17 +1021,17 @@ namespace StingrayFirmwareUpdateAPI
                 for (j = 0; j < File_Lines.Length; j++)
                 {
                     temp_string = File_Lines[j].Remove(0, 1);
-                    byte[] l_targ = DataPacketTrans.StringToBytes(temp_string);
-                    if (l_targ[3] == 0)
+                    byte[] line_bytes = DataPacketTrans.StringToBytes(temp_string);
+                    if (line_bytes[3] == 0)
                     {
-                        flash_add = (UInt32)(flash_segment + ((l_targ[1] << 8) + l_targ[2]));
+                        flash_add = (UInt32)(flash_segment + ((line_bytes[1] << 8) + line_bytes[2]));
 
                         if (flash_add >= start_address && flash_add <= end_address)
                         {
                             line_check_sum = 0;
-                            for (int i = 0; i < l_targ.Length - 1; i++) line_check_sum += l_targ[i];
+                            for (int i = 0; i < line_bytes.Length - 1; i++) line_check_sum += line_bytes[i];
                             line_check_sum = (byte)(0 - line_check_sum);
-                            if (line_check_sum != l_targ[l_targ.Length - 1])
+                            if (line_check_sum != line_bytes[line_bytes.Length - 1])
                             {
                                 info = "  Program flash is failed: Wrong check_sum @ line " + j.ToString() + " of HEX file.\n";
                                 return final_ret;
@@ -1042,10 +1039,10 @@ namespace StingrayFirmwareUpdateAPI
                             line_valid[validline_no++] = temp_string.Remove(temp_string.Length - 2, 2).Remove(2, 6).Insert(2, flash_add.ToString("X8"));
                         }
                     }
-                    else if (l_targ[3] == 2)
-                        flash_segment += (UInt32)(((l_targ[4] << 8) + l_targ[5]) << 4);
-                    else if (l_targ[3] == 4)
-                        flash_segment += (UInt32)(((l_targ[4] << 8) + l_targ[5]) << 16);
+                    else if (line_bytes[3] == 2)
+                        flash_segment += (UInt32)(((line_bytes[4] << 8) + line_bytes[5]) << 4);
+                    else if (line_bytes[3] == 4)
+                        flash_segment += (UInt32)(((line_bytes[4] << 8) + line_bytes[5]) << 16);
                 }
                 if (validline_no == 0)
                 {
@@ -1059,7 +1056,7 @@ namespace StingrayFirmwareUpdateAPI
                     bytes_per_line = Convert.ToInt32(line_valid[j].Substring(0, 2), 16);
                     bytes_programmed += bytes_per_line;
                     bytes_per_line += 5;
-                    cmd = cmd1.Replace(" ", "") + bytes_per_line.ToString("X2") + "57" + line_valid[j].Remove(0, 2);
+                    cmd = cmd_head.Replace(" ", "") + bytes_per_line.ToString("X2") + "57" + line_valid[j].Remove(0, 2);
                     byte[] sendbytes = DataPacketTrans.StringToBytes(cmd);
                     chksum = 0;
                     for (int i = 0; i < sendbytes.Length - 2; i++) chksum += sendbytes[i + 2];
@@ -1101,9 +1098,8 @@ namespace StingrayFirmwareUpdateAPI
 
         private bool verify_flash(out string info)
         {
-            bool final_ret = false;
             info = "";
-            return final_ret;
+            return false;
         }
 
         private bool software_reset(out string info)
@@ -1166,18 +1162,15 @@ namespace StingrayFirmwareUpdateAPI
 
         private bool unhook_KLchip(out string info)
         {
-            bool final_ret = false;
             UInt16 crc = 0;
             string cmd = "51";
-            string cmd_re = "";
             desired_answer_bytes_length = 0;
             CRC_ResetCRC(ref crc, 0xFFFF);
             CRC_AddByte(ref crc, Convert.ToByte(cmd, 16));
             cmd += crc.ToString("X4");
-            UartSendCmd_Single(cmd, cmd_re, desired_answer_bytes_length, 200);
+            UartSendCmd_Single(cmd, "", desired_answer_bytes_length, 200);
             info = "  Kinetis chip enter into Normal mode is successful.\n";
-            final_ret = true;
-            return final_ret;
+            return true;
         }
 
         private bool sync_KLchip(out string info)
@@ -1214,11 +1207,10 @@ namespace StingrayFirmwareUpdateAPI
         {
             bool ret = false;
             string cmd = "49";
-            string cmd_re = "";
             desired_answer_bytes_length = 37;
             int read_back_ind;
             string tmp_str = "";
-            UartSendCmd_Single(cmd, cmd_re, desired_answer_bytes_length, 200);
+            UartSendCmd_Single(cmd, "", desired_answer_bytes_length, 200);
             if (communicate_well)
             {
                 KLChipInfo = current_cmd_answer;
@@ -1266,7 +1258,7 @@ namespace StingrayFirmwareUpdateAPI
             byte[] data_array = { 0xFC };
             string hex_string = DataPacketTrans.BytesToString(data_array);
             desired_answer_bytes_length = 3;
-            string cmd_re = "";
+            string cmd_frame = "";
             UInt16 crc = 0;
             UInt32 addr = 0;
             CRC_ResetCRC(ref crc, 0xFFFF);
@@ -1283,8 +1275,8 @@ namespace StingrayFirmwareUpdateAPI
                         CRC_ResetCRC(ref crc, 0xFFFF);
                         CRC_AddByte(ref crc, Convert.ToByte(cmd, 16));
                         CRC_AddLong(ref crc, addr);
-                        cmd_re = cmd + addr.ToString("X8") + crc.ToString("X4");
-                        UartSendCmd_Single(cmd_re, "", desired_answer_bytes_length, 1000);
+                        cmd_frame = cmd + addr.ToString("X8") + crc.ToString("X4");
+                        UartSendCmd_Single(cmd_frame, "", desired_answer_bytes_length, 1000);
                         if (communicate_well)
                         {
                             string current_cmd_answer_data = ((byte)current_cmd_answer[0]).ToString("X2") + ((byte)current_cmd_answer[1]).ToString("X2") + ((byte)current_cmd_answer[2]).ToString("X2");
@@ -1315,8 +1307,8 @@ namespace StingrayFirmwareUpdateAPI
                     CRC_ResetCRC(ref crc, 0xFFFF);
                     CRC_AddByte(ref crc, Convert.ToByte(cmd, 16));
                     CRC_AddLong(ref crc, addr);
-                    cmd_re = cmd + addr.ToString("X8") + crc.ToString("X4");
-                    UartSendCmd_Single(cmd_re, "", desired_answer_bytes_length, 1000);
+                    cmd_frame = cmd + addr.ToString("X8") + crc.ToString("X4");
+                    UartSendCmd_Single(cmd_frame, "", desired_answer_bytes_length, 1000);
                     if (communicate_well)
                     {
                         string current_cmd_answer_data = ((byte)current_cmd_answer[0]).ToString("X2") + ((byte)current_cmd_answer[1]).ToString("X2") + ((byte)current_cmd_answer[2]).ToString("X2");
@@ -1345,7 +1337,7 @@ namespace StingrayFirmwareUpdateAPI
             byte[] data_array = { 0xFC };
             string hex_string = DataPacketTrans.BytesToString(data_array);
             desired_answer_bytes_length = 3;
-            string cmd_re = "";
+            string cmd_frame = "";
             UInt16 crc = 0;
             UInt32 addr = 0;
             CRC_ResetCRC(ref crc, 0xFFFF);
@@ -1545,11 +1537,11 @@ namespace StingrayFirmwareUpdateAPI
                     CRC_AddLong(ref crc, addr);
                     CRC_AddByte(ref crc, (byte)KLChip_writeBlockSize);
                     CRC_AddByteArray(ref crc, ref line_read_data, (int)KLChip_writeBlockSize);
-                    cmd_re = cmd + addr.ToString("X8") + KLChip_writeBlockSize.ToString("X2");
+                    cmd_frame = cmd + addr.ToString("X8") + KLChip_writeBlockSize.ToString("X2");
                     for (cnt = 0; cnt < KLChip_writeBlockSize; cnt++)
-                        cmd_re += line_read_data[cnt].ToString("X2");
-                    cmd_re += crc.ToString("X4");
-                    UartSendCmd_Single(cmd_re, "", desired_answer_bytes_length, 1000);
+                        cmd_frame += line_read_data[cnt].ToString("X2");
+                    cmd_frame += crc.ToString("X4");
+                    UartSendCmd_Single(cmd_frame, "", desired_answer_bytes_length, 1000);
 
                     if (progressMax <= 90)
                         progressValue = 90;
@@ -1688,8 +1680,7 @@ namespace StingrayFirmwareUpdateAPI
                 }
                 if (wireType == WIRE_TYPE.SIXTWELVEWIRE)// have to switch to bootloader mode before switch ADuC chip into Download mode
                 {
-                    desired_answer = "@BURT";
-                    UartSendCmd_Single("@BUR", desired_answer, 0, 1000);
+                    UartSendCmd_Single("@BUR", "@BURT", 0, 1000);
                     if (!communicate_well)
                         throw new Exception("Can't config ADuC chip, please wait for 10sec OR click <Program Main FW> button to reprogram KL16 chip!\n");
                     if (StingrayCommport.IsOpen)
@@ -1899,7 +1890,7 @@ namespace StingrayFirmwareUpdateAPI
             info = "";
             while (true)
             {
-                hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_timeout);
+                hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_time_ms);
                 if (hart_status == StingrayHartPort.COM_RX_STATUS.OK)
                 {
                     List<String> hart_re = new List<String>();
@@ -1938,7 +1929,7 @@ namespace StingrayFirmwareUpdateAPI
         {
             bool ret = false;
             string cmd = "";
-            string cmd1 = "01";
+            string cmd_head = "01";
             byte[] hart_re_targ;
             uint errcounter = 0;
             info = "";
@@ -1947,11 +1938,11 @@ namespace StingrayFirmwareUpdateAPI
                 start_address = 0x00003000;
                 page_num = 216;
             }
-            cmd = cmd1 + start_address.ToString("X8") + page_num.ToString("X2");
+            cmd = cmd_head + start_address.ToString("X8") + page_num.ToString("X2");
 
             while (true)
             {
-                hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_timeout);
+                hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_time_ms);
                 if (hart_status == StingrayHartPort.COM_RX_STATUS.OK)
                 {
                     List<String> hart_re = new List<String>();
@@ -1993,16 +1984,16 @@ namespace StingrayFirmwareUpdateAPI
         {
             bool ret = false;
             int j, line_count = 0, block_index, block_number=0;
-            int bytes_programmed = 0;
+            int bytes_sent = 0;
             int sendtimes = 0;
             int bytes_per_line = 0;
             byte[] hart_re_targ;
-            byte[] hart_targ;
+            byte[] line_bytes;
             byte chksum = 0;
             string[] line_valid = new string[File_Lines.Length];
             string[] block_txstr = new string[File_Lines.Length];
-            string temp_string1, temp_string2;
-            string cmd1 = "02";
+            string hex_line, block_cmd;
+            string cmd_head = "02";
             UInt32 flash_add = 0;
             UInt32 flash_segment = 0;
             info = "";
@@ -2026,28 +2017,28 @@ namespace StingrayFirmwareUpdateAPI
 
             for (j = 0; j < File_Lines.Length; j++)
             {
-                temp_string1 = File_Lines[j].Remove(0, 1);//remove ":"
-                hart_targ = DataPacketTrans.StringToBytes(temp_string1);
-                if (hart_targ[3] == 0)
+                hex_line = File_Lines[j].Remove(0, 1);//remove ":"
+                line_bytes = DataPacketTrans.StringToBytes(hex_line);
+                if (line_bytes[3] == 0)
                 {
-                    flash_add = (UInt32)(flash_segment + ((hart_targ[1] << 8) + hart_targ[2]));
+                    flash_add = (UInt32)(flash_segment + ((line_bytes[1] << 8) + line_bytes[2]));
                     if (flash_add >= start_address && flash_add <= end_address)
                     {
                         chksum = 0;
-                        for (int i = 0; i < hart_targ.Length - 1; i++) chksum += hart_targ[i];
+                        for (int i = 0; i < line_bytes.Length - 1; i++) chksum += line_bytes[i];
                         chksum = (byte)(0 - chksum);
-                        if (chksum != hart_targ[hart_targ.Length - 1])
+                        if (chksum != line_bytes[line_bytes.Length - 1])
                         {
                             info = "  Program flash is failed: Wrong check_sum @ line " + j.ToString() + " of HEX file.\n";
                             return ret;
                         }
-                        line_valid[line_count++] = temp_string1.Remove(temp_string1.Length - 2, 2).Remove(2, 6).Insert(2, flash_add.ToString("X8"));
+                        line_valid[line_count++] = hex_line.Remove(hex_line.Length - 2, 2).Remove(2, 6).Insert(2, flash_add.ToString("X8"));
                     }
                 }
-                else if (hart_targ[3] == 2)
-                    flash_segment += (UInt32)(((hart_targ[4] << 8) + hart_targ[5]) << 4);
-                else if (hart_targ[3] == 4)
-                    flash_segment += (UInt32)(((hart_targ[4] << 8) + hart_targ[5]) << 16);
+                else if (line_bytes[3] == 2)
+                    flash_segment += (UInt32)(((line_bytes[4] << 8) + line_bytes[5]) << 4);
+                else if (line_bytes[3] == 4)
+                    flash_segment += (UInt32)(((line_bytes[4] << 8) + line_bytes[5]) << 16);
             }
             if (line_count == 0)
             {
@@ -2057,14 +2048,14 @@ namespace StingrayFirmwareUpdateAPI
             bytes_per_line = Convert.ToInt32(line_valid[0].Substring(0, 2),16);
             for (j = 0; j < line_count; )
             {
-                temp_string2 = "";
+                block_cmd = "";
                 byte batchsize = 0;
                 for (int i = 0; i < 128 / bytes_per_line; i++)//allow max 128 payload
                 {
                     if (i == 0)
                     {
                         block_number++;
-                        temp_string2 = cmd1 + block_number.ToString("X4") + line_valid[j].Remove(0, 2);
+                        block_cmd = cmd_head + block_number.ToString("X4") + line_valid[j].Remove(0, 2);
                         batchsize++;
                         if (j == line_count-1)
                             break;
@@ -2073,17 +2064,17 @@ namespace StingrayFirmwareUpdateAPI
                     {
                         if (j + i > line_count - 1)
                             break;
-                        byte start_datalength = Convert.ToByte(line_valid[j + i].Substring(0, 2), 16);
-                        if (start_datalength < bytes_per_line || Convert.ToInt32(line_valid[j + i - 1].Substring(2, 8), 16) + bytes_per_line != Convert.ToInt32(line_valid[j + i].Substring(2, 8), 16))
+                        byte line_datalength = Convert.ToByte(line_valid[j + i].Substring(0, 2), 16);
+                        if (line_datalength < bytes_per_line || Convert.ToInt32(line_valid[j + i - 1].Substring(2, 8), 16) + bytes_per_line != Convert.ToInt32(line_valid[j + i].Substring(2, 8), 16))
                             break;
-                        temp_string2 = temp_string2 + line_valid[j + i].Remove(0, 10);
+                        block_cmd = block_cmd + line_valid[j + i].Remove(0, 10);
                         batchsize++;
                     }
                 }
-                block_txstr[++sendtimes] = temp_string2;
+                block_txstr[++sendtimes] = block_cmd;
                 j += batchsize;
             }
-            block_txstr[0] = cmd1 + "000000000000" + sendtimes.ToString("X4");
+            block_txstr[0] = cmd_head + "000000000000" + sendtimes.ToString("X4");
             progressMax = sendtimes;
             UInt32 errcounter = 0;
             for (block_index = 0; block_index <= sendtimes; block_index++)
@@ -2092,12 +2083,12 @@ namespace StingrayFirmwareUpdateAPI
                     progressValue = 90;
                 else
                     progressValue = block_index * 90 / progressMax;
-                temp_string2 = block_txstr[block_index];
-                block_number = Convert.ToInt32(temp_string2.Substring(2, 4), 16);
+                block_cmd = block_txstr[block_index];
+                block_number = Convert.ToInt32(block_cmd.Substring(2, 4), 16);
                 errcounter = 0;
                 while (true)
                 {
-                    hart_status = StingrayHartport.Com_Send(temp_string2, true, out hart_portdata, out hart_timeout);
+                    hart_status = StingrayHartport.Com_Send(block_cmd, true, out hart_portdata, out hart_time_ms);
                     if (hart_status == StingrayHartPort.COM_RX_STATUS.OK)
                     {
                         List<String> hart_re = new List<String>();
@@ -2109,7 +2100,7 @@ namespace StingrayFirmwareUpdateAPI
                         block_number = (hart_re_targ[9] << 8) + hart_re_targ[10];
                         if (hart_re_targ[11] == 2 && block_number == (Convert.ToInt32(block_txstr[block_index].Substring(2, 4), 16)))
                         {
-                            bytes_programmed += temp_string2.Length / 2;
+                            bytes_sent += block_cmd.Length / 2;
                             if (progressValue > progresslastValue)
                             {
                                 progresslastValue = progressValue;
@@ -2137,7 +2128,7 @@ namespace StingrayFirmwareUpdateAPI
             progresslastValue = 0;
             if (block_index == sendtimes + 1)
             {
-                info = "  Program " + bytes_programmed.ToString() + "B flash is successful.\n";
+                info = "  Program " + bytes_sent.ToString() + "B flash is successful.\n";
                 ret = true;
             }
             else
@@ -2160,7 +2151,7 @@ namespace StingrayFirmwareUpdateAPI
             uint errcounter = 0;
             while (true)
             {
-                hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_timeout);
+                hart_status = StingrayHartport.Com_Send(cmd, true, out hart_portdata, out hart_time_ms);
                 if (hart_status == StingrayHartPort.COM_RX_STATUS.OK)
                 {
                     List<String> hart_re = new List<String>();

@@ -190,9 +190,9 @@ namespace StingrayHartPortAPI
             int index = 0;
             string send_ch = "";
             string preamble = "";
-            string tmp = "";
+            string payload = "";
             byte send_checksum;
-            byte send_cmd;
+            byte frame_byte;
             string str_preamble = "FFFFFFFFFF";     //preamble預設5個0xFF
             string delimiter = "02";            //delimiter
             string address = "80";              //address
@@ -214,9 +214,9 @@ namespace StingrayHartPortAPI
                     send_ch = delimiter + " " + address + " " + hart_command_code + " " + string.Format("{0:X2}", (cmd.Length / 2)) + " ";
                     for (index = 0; index < cmd.Length; index += 2)
                     {
-                        tmp = tmp + cmd.Substring(index, 2) + " ";
+                        payload = payload + cmd.Substring(index, 2) + " ";
                     }
-                    send_ch += tmp;
+                    send_ch += payload;
                     //checksum
                     string[] send_checksum_array;
                     // The trailing space is removed before splitting so no empty token reaches
@@ -229,8 +229,8 @@ namespace StingrayHartPortAPI
                     send_checksum = 0x00;
                     for (index = 0; index < send_checksum_array.Length; index++)
                     {
-                        send_cmd = Convert.ToByte(send_checksum_array[index], 16);
-                        send_checksum = (byte)(send_checksum ^ send_cmd);
+                        frame_byte = Convert.ToByte(send_checksum_array[index], 16);
+                        send_checksum = (byte)(send_checksum ^ frame_byte);
                     }
                     //checksum
                     send_ch = preamble + send_ch.ToUpper() + send_checksum.ToString("X2") + " ";
@@ -257,7 +257,7 @@ namespace StingrayHartPortAPI
             string preamble = "";
             char[] chars = cmd.ToCharArray();
             byte send_checksum;
-            byte send_cmd;
+            byte frame_byte;
             string str_preamble = "FFFFFFFFFF";     //preamble預設5個0xFF
             string delimiter = "02";            //delimiter
             string address = "80";              //address
@@ -285,8 +285,8 @@ namespace StingrayHartPortAPI
                     send_checksum = 0x00;
                     for (index = 0; index < send_checksum_array.Length; index++)
                     {
-                        send_cmd = Convert.ToByte(send_checksum_array[index], 16);
-                        send_checksum = (byte)(send_checksum ^ send_cmd);
+                        frame_byte = Convert.ToByte(send_checksum_array[index], 16);
+                        send_checksum = (byte)(send_checksum ^ frame_byte);
                     }
                     //checksum
                     send_ch = preamble + send_ch.ToUpper() + send_checksum.ToString("X2") + " ";
@@ -312,35 +312,35 @@ namespace StingrayHartPortAPI
                 // then waits until the timer fires.
                 if (HartPort.IsOpen == true)
                 {
-                    string charFormat;
+                    string frame;
                     if (isHex == true)
                     {
                         //Hex格式
-                        charFormat = Translate_to_hart_data(data);
+                        frame = Translate_to_hart_data(data);
                     }
                     else
                     {
                         //Char格式
-                        charFormat = Translate_to_hart_cmd(data);
+                        frame = Translate_to_hart_cmd(data);
                     }
                     // Spaces are removed so the string becomes a flat run of hex digit pairs. Each
                     // pair becomes one byte on the wire.
-                    charFormat = charFormat.Replace(" ", "");
+                    frame = frame.Replace(" ", "");
                     // An odd digit count would leave half a byte at the end, so the last digit is
                     // dropped.
-                    if (charFormat.Length % 2 == 1)
+                    if (frame.Length % 2 == 1)
                     {
-                        charFormat = charFormat.Remove(charFormat.Length - 1, 1);
+                        frame = frame.Remove(frame.Length - 1, 1);
                     }
                     //一個byte對應兩個char
-                    List<string> charArray = new List<string>();
-                    for (int i = 0; i < charFormat.Length; i += 2)
-                        charArray.Add(charFormat.Substring(i, 2));
+                    List<string> hexPairs = new List<string>();
+                    for (int i = 0; i < frame.Length; i += 2)
+                        hexPairs.Add(frame.Substring(i, 2));
                     //產生要寫到序列埠上的資料
-                    byte[] cmdData = new byte[charArray.Count];
+                    byte[] cmdData = new byte[hexPairs.Count];
                     for (int i = 0; i < cmdData.Length; i++)
                     {
-                        cmdData[i] = (byte)(Convert.ToInt32(charArray[i], 16));
+                        cmdData[i] = (byte)(Convert.ToInt32(hexPairs[i], 16));
                     }
                     //寫到HART port
                     HartPort.Write(cmdData, 0, cmdData.Length);
@@ -506,7 +506,7 @@ namespace StingrayHartPortAPI
             // runs the handler once per earlier call; the effect is the same, but the list keeps
             // growing.
             tmr_time_out.Elapsed += new ElapsedEventHandler(tmr_time_out_Elapsed);
-            DateTime dtTimeOut = DateTime.Now;
+            DateTime dtStart = DateTime.Now;
             try
             {
                 if (isHex == true)
@@ -594,9 +594,7 @@ namespace StingrayHartPortAPI
             // The timer is stopped only after the wait. If it fires in between, it can set
             // TIME_OUT for the next call after that call has reset the status.
             tmr_time_out.Enabled = false;
-            DateTime ed = DateTime.Now;
-            TimeSpan ts = ed - dtTimeOut;
-            time_ms = ts.TotalMilliseconds;
+            time_ms = (DateTime.Now - dtStart).TotalMilliseconds;
             answer = current_answer;
             // Clears the receive state. Bytes that arrive after this point are dropped when the
             // next command starts.

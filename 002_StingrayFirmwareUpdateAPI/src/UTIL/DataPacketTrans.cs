@@ -82,11 +82,10 @@ namespace UTIL
         ///▉ byte数组转结构体
         public static Object BytesToStruct(Byte[] buf, int len, Type type)
         {
-            int size = len;
-            IntPtr buffer = Marshal.AllocHGlobal(size);
+            IntPtr buffer = Marshal.AllocHGlobal(len);
             try
             {
-                Marshal.Copy(buf, 0, buffer, size);
+                Marshal.Copy(buf, 0, buffer, len);
                 return Marshal.PtrToStructure(buffer, type);
             }
             finally
@@ -96,11 +95,10 @@ namespace UTIL
         }
         public static void BytesToStruct(Byte[] buf, int len, Object rtn)
         {
-            int size = len;
-            IntPtr buffer = Marshal.AllocHGlobal(size);
+            IntPtr buffer = Marshal.AllocHGlobal(len);
             try
             {
-                Marshal.Copy(buf, 0, buffer, size);
+                Marshal.Copy(buf, 0, buffer, len);
                 Marshal.PtrToStructure(buffer, rtn);
             }
             finally
@@ -142,10 +140,10 @@ namespace UTIL
         public static string StringToHexString(string input)
         {
             string output = "";
-            byte[] array = UTF8Encoding.UTF8.GetBytes(input);
-            for (int i = 0; i < array.Length; i++)
+            byte[] bytes = UTF8Encoding.UTF8.GetBytes(input);
+            for (int i = 0; i < bytes.Length; i++)
             {
-                output += array[i].ToString("X2").ToUpper();
+                output += bytes[i].ToString("X2").ToUpper();
             }
             return output;
         }

@@ -137,8 +137,7 @@ namespace UTIL
             }
             //--Find String--
             string val = lines[i].Remove(0, name.Length);
-            string[] keys = val.Split(',');
-            return keys;
+            return val.Split(',');
         }
         /// <summary>
         /// Converts each field to double. One bad field fails the whole line with the
@@ -147,17 +146,17 @@ namespace UTIL
         private static double[] SearchLine(ref string[] lines, string name)
         {
             int i;
-            string[] keys;
+            string[] fields;
             double[] vals = new double[]{0};
             //--Find String--
-            keys = SearchLineString(ref lines, name);
+            fields = SearchLineString(ref lines, name);
             //--Find Double--
-            vals = new double[keys.Length];
+            vals = new double[fields.Length];
             try
             {
-                for (i = 0; i < keys.Length; i++)
+                for (i = 0; i < fields.Length; i++)
                 {
-                    vals[i] = Convert.ToDouble(keys[i]);
+                    vals[i] = Convert.ToDouble(fields[i]);
                 }
             }
             catch
@@ -289,9 +288,9 @@ namespace UTIL
         }
         public static void SearchParam(ref string[] lines, string name, ref string str)
         {
-            string[] keys = SearchLineString(ref lines, name);
+            string[] fields = SearchLineString(ref lines, name);
             // Returns only the text before the first comma.
-            str = keys[0];
+            str = fields[0];
         }
         public static void SearchParam(ref string[] lines, string name, out string[] strs)
         {
