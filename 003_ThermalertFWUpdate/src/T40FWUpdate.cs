@@ -23,7 +23,7 @@ namespace ThermalertFWUpdate
         private StingrayHartPort hart_port = new StingrayHartPort();
         private StingrayHartPortAPI.StingrayHartPort.COM_RX_STATUS hart_status;
         private string hart_portdata = "";
-        private double hart_timeout;
+        private double hart_time_ms;
         private string wiretype = "";
 
         
@@ -34,11 +34,11 @@ namespace ThermalertFWUpdate
         {
             InitializeComponent();
             this.AppendtoSend = AppendType.AppendCRLF;
-            fwupAPI.ProgressChanged += new EventHandler<ProgressChangedEventArgs>(OnWorkerChanged);
+            fwupAPI.ProgressChanged += new EventHandler<ProgressChangedEventArgs>(fwupAPI_ProgressChanged);
         }
 
         //Process bar
-        private void OnWorkerChanged(object sender, ProgressChangedEventArgs args)
+        private void fwupAPI_ProgressChanged(object sender, ProgressChangedEventArgs args)
         {
             // Invoke runs the bar update on the UI thread, whichever thread raises
             // ProgressChanged.
@@ -154,8 +154,8 @@ namespace ThermalertFWUpdate
             // others from being restored. A path is shown only if its file still exists.
             try
             {
-                FileInfo configFileAnalog = new FileInfo(Properties.Settings.Default.LastPathAnalog);
-                if (configFileAnalog.Exists)
+                FileInfo lastAnalogFile = new FileInfo(Properties.Settings.Default.LastPathAnalog);
+                if (lastAnalogFile.Exists)
                 {
                     this.analoglink.Text = Properties.Settings.Default.LastPathAnalog;
                 }
@@ -164,8 +164,8 @@ namespace ThermalertFWUpdate
             { }
             try
             {
-                FileInfo configFileMain = new FileInfo(Properties.Settings.Default.LastPathMain);
-                if (configFileMain.Exists)
+                FileInfo lastMainFile = new FileInfo(Properties.Settings.Default.LastPathMain);
+                if (lastMainFile.Exists)
                 {
                     this.mainlink.Text = Properties.Settings.Default.LastPathMain;
 
@@ -175,8 +175,8 @@ namespace ThermalertFWUpdate
             { }
             try
             {
-                FileInfo configFileZIP = new FileInfo(Properties.Settings.Default.LastPathZip);
-                if (configFileZIP.Exists)
+                FileInfo lastZipFile = new FileInfo(Properties.Settings.Default.LastPathZip);
+                if (lastZipFile.Exists)
                 {
                     this.zipFilelink.Text = Properties.Settings.Default.LastPathZip;
                 }
@@ -204,7 +204,7 @@ namespace ThermalertFWUpdate
                     Close.Enabled = true;
                     FWupdate.Enabled = false;
                 }
-                hart_status = hart_port.Com_Send(cmd, out hart_portdata, out hart_timeout);
+                hart_status = hart_port.Com_Send(cmd, out hart_portdata, out hart_time_ms);
                 ans = hart_portdata;
             
 
