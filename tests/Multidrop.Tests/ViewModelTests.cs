@@ -12,6 +12,7 @@ namespace Multidrop.Tests
 {
     // What the view models compute without WPF: the command filters, track choice, graph and alarm settings.
     // The parameter view models cannot be built under Mono: their Presets setter uses WPF.
+    [Collection("Pipeline state")]
     public class ViewModelTests
     {
         static CommandDeclaration Command(CommandName id, type_list type, type_physical physical, bool set = false)
